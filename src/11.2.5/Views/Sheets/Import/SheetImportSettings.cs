@@ -1,0 +1,21 @@
+using RalveZo.Newtonsoft.Json;
+
+namespace RalveZo.Glyph.Core.CommandSettings.Sheets
+{
+    [JsonObject]
+    public class SheetImportSettings : IGlyphTaskSettings
+    {
+        [JsonProperty]
+        public string TitleBlockTypeUniqueId { get; set; }
+        
+        [JsonIgnore]
+        public SheetImportData CreationData { get; set; }
+
+        public string FilePath { get; set; } = "";
+
+        [JsonConstructor]
+        public SheetImportSettings()
+        {
+        }
+    }
+}

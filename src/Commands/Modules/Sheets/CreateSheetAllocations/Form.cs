@@ -1,0 +1,18 @@
+using Autodesk.Revit.DB;
+using RalveZo.Glyph.Core.Settings.SheetSchema;
+using System.Collections.Generic;
+
+namespace RalveZo.Glyph.Revit.Commands.Sheets
+{
+    /// <summary>
+    /// Helper Class that pairs a Zone with all eligible Views for that Zone.
+    /// </summary>
+    class ZoneAndEligibleViews
+    {
+        public ZoneAndEligibleViews()
+        {
+        }
+        public Zone Zone { get; }
+        public List<ElementId> EligibleViews { get; }
+    }
+}

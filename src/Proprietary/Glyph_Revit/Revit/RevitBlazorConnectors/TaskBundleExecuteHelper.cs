@@ -1,0 +1,5 @@
+namespace RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors;
+
+public partial class TaskBundleExecuteHelper
+{
+}

@@ -1,0 +1,19 @@
+using RalveZo.Common.Utils;
+using RalveZo.Glyph.Model.Exceptions;
+using RalveZo.Glyph.Model.Logger;
+
+namespace RalveZo.Glyph.Revit.Commands.Sheets
+{
+	/// <summary>
+	///     Error with something in the sheet pack.
+	/// </summary>
+	public class InvalidSheetPackSettingsException : GlyphException
+    {
+		/// <summary>
+		///     Initializes an instance of the <see cref="InvalidSheetPackSettingsException" /> class.
+		/// </summary>
+		/// <param name="status">The status that has a message for the exception.</param>
+		public InvalidSheetPackSettingsException(Status status)
+            : base(status, SheetPackError.InvalidSettings.GetDescription()) { }
+    }
+}

@@ -1,0 +1,54 @@
+using RalveZo.Glyph.UI.ViewModels.Base;
+using System;
+using System.Windows.Input;
+using RalveZo.Common.UI.Commands;
+using System.Linq;
+using RalveZo.Glyph.UI.Controls;
+using RalveZo.Revit.CommandQueue;
+using RalveZo.Glyph.Core.Enums;
+
+namespace RalveZo.Glyph.UI.State
+{
+    public class SyncDocumentData : BaseViewModel
+    {
+        public ICommand SyncDataCommand { get; }
+
+        public SyncDocumentData()
+        {
+            SyncDataCommand = new RelayCommand(SyncData);
+        }
+
+        public static void SyncData()
+        {
+            SyncData(null);
+        }
+
+        private static void SyncData(object obj)
+        {
+            if (RevitStateViewModel.Instance != null && ItemInventoryControlViewModel.Instance.GetAllItemsForExport().Any())
+            {
+                RevitExecutionQueue.Enqueue(() =>
+                {
+                    try
+                    {
+                        var items = ItemInventoryControlViewModel.Instance.GetAllItemsForExport();
+                        var tasks = items.Where(vm => vm is Core.Task.GlyphTask).Cast<Core.Task.GlyphTask>().ToList();
+                        var bundles = items.Where(vm => vm is Core.Task.GlyphBundle).Cast<Core.Task.GlyphBundle>().ToList();
+
+                        Revit.State.DocumentStateManager.SaveItems(Core.State.RevitState.Document, new Core.Task.GlyphItemList(tasks, bundles));
+                        Revit.State.DocumentStateManager.ChangeStateToNewDocument(Core.State.RevitState.Document);
+                        if (obj != null)
+                        {
+                            MainWindow.OpenSnackBar("Sync Completed.", ReportType.Success);
+                        }
+                        Revit.Analytics.TriggerEvent(Revit.GlyphExtApp.Instance, "Sync Data", "Sync Data - Completed");
+                    }
+                    catch (Exception e)
+                    {
+                        Revit.Analytics.TriggerEvent(Revit.GlyphExtApp.Instance, "Sync Data", $"Sync Data - Failed :: {e.Message}");
+                    }
+                });
+            }
+        }
+    }
+}

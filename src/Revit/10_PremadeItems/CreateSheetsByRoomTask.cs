@@ -1,0 +1,37 @@
+using RalveZo.Common.DependencyInjection;
+using RalveZo.Common.Utils.AssemblyUtil;
+using RalveZo.Glyph.Core;
+using RalveZo.Glyph.Core.CommandSettings.Sheets;
+using RalveZo.Glyph.Core.Enums;
+using RalveZo.Glyph.Core.Settings.NamingScheme;
+using RalveZo.Glyph.Core.Task;
+using RalveZo.Glyph.Revit.Commands.Sheets;
+using System;
+using System.Reflection;
+
+namespace RalveZo.Glyph.Revit.PremadeItems
+{
+    public class CreateSheetsByRoomTask : GlyphTask
+    {
+        public CreateSheetsByRoomTask() : base(ItemAction.Create, TaskObject.Sheet, TaskObject.Room)
+        {
+            Name = $"Create Sheets by Room";
+
+            base.Description = $"Create sheets and sheet naming scheme based on the rooms selected." +
+                                $"{Environment.NewLine}{Environment.NewLine}" +
+                                $"Use the task settings to adjust the starting sheet number, sheet settings " +
+                                $"and naming scheme.";
+            IconPath = ResourceHelper.GetLocationUri($"Resources/TaskIcon_CreateSheet_48px.png", Assembly.GetCallingAssembly()).AbsoluteUri;
+
+            // user selection settings
+            var settings = DependencyInjector.Instance.DynamicConstruct<SheetCreationSettings>();
+            var namingScheme = NamingSchemeUtil.CreateDefaultNamingSchemeSetting(TaskObject.Room);
+            namingScheme.AddUserUnit(TaskObject.Room.ToString()); // create a default unit
+            settings.SheetNaming = namingScheme;
+            base.Settings = settings;
+
+            // command
+            base.Command = new SheetCreationCommand();
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+
+using RalveZo.Glyph.Model.Strings;
+using RalveZo.Revit.Elements;
+using RalveZo.Revit.Sheets;
+
+
+namespace RalveZo.Glyph.Revit.Commands.Sheets.Helpers
+{
+    public class TitleBlockDrawingArea
+    {
+        public int TitleBlockTypeId { get; }
+        public double Width { get; }
+        public double Height { get; }
+        public double BorderLeft { get; }
+        public double BorderBottom { get; }
+        public bool DrawingAreaCalculatedSuccesfully { get; }
+
+        public TitleBlockDrawingArea(FamilySymbol titleBlockType)
+        {
+            TitleBlockTypeId = FamilyElementUtil.GetElementIdInteger(titleBlockType.Id);
+
+            double xMin;
+            double yMin;
+            double xMax;
+            double yMax;
+            BoundingBoxUV tbOutline;
+            DrawingAreaCalculatedSuccesfully = SheetUtil.GetTitleBlockBorderWidths(titleBlockType, out xMin, out yMin, out xMax, out yMax, out tbOutline);
+
+            var outlineWidth = tbOutline.Max.U - tbOutline.Min.U;
+            Width = outlineWidth - (xMin + xMax);
+
+            var outlineHeight = tbOutline.Max.V - tbOutline.Min.V;
+            Height = outlineHeight - (yMax + yMin);
+
+            BorderLeft = xMax;
+            BorderBottom = yMax;
+        }
+    }
+}
