@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
-using RalveZo.Common.Revit;
 using RalveZo.Revit.Extensions;
 using RalveZo.Revit.Elements;
 using RalveZo.Revit.Geometry;

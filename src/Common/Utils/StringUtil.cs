@@ -142,7 +142,7 @@ namespace RalveZo.Common.Utils
             }
         }
 
-        public static string StringBuilderChars(IEnumerable<char> charSequence)
+        public static string StringBuilderChars(this IEnumerable<char> charSequence)
         {
             StringBuilder sb = new StringBuilder();
             foreach (char c in charSequence)

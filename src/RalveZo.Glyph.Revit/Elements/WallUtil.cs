@@ -6,7 +6,7 @@ using Autodesk.Revit.DB.Architecture;
 using RalveZo.Revit.Extensions;
 using RalveZo.Revit.Geometry;
 using RalveZo.Revit.Geometry.Extensions;
-using RalveZo.Revit.Handlers;
+using static RalveZo.Revit.Handlers;
 using ThirdParty.Revit;
 using static System.Math;
 using JtUtil = ThirdParty.Revit.JtUtil;

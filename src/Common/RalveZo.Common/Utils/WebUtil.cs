@@ -2,7 +2,7 @@ using System.Net;
 
 namespace RalveZo.Common.Utils
 {
-    public static class WebUtil
+    public static partial class WebUtil
     {
         public class HeadOnlyWebClient : WebClient
         {

@@ -93,7 +93,7 @@ namespace RalveZo.Revit.UI
             return null;
         }
 
-        public static bool ShowRevitParameterError(Parameter newParam, object oldParameter)
+        public static bool ShowRevitParameterError(this Parameter newParam, object oldParameter)
         {
             string pName = newParam.Definition.Name;
             Type? oldType = oldParameter.GetType();

@@ -1,0 +1,200 @@
+// Stand-in for Revit's API (RevitAPI.dll / RevitAPIUI.dll): the application, the UI application and document, commands and dialogs.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+
+namespace Autodesk.Revit.ApplicationServices
+{
+    public enum LanguageType { Unknown = -1, English_USA = 0, German, Spanish, French, Italian, Dutch, Chinese_Simplified, Chinese_Traditional, Japanese, Korean, Russian, Czech, Polish, Hungarian, Brazilian_Portuguese, English_GB }
+
+    public class Application
+    {
+        private readonly List<Document> _documents = new List<Document>();
+        public Application(string versionNumber = "2025") { VersionNumber = versionNumber; }
+        public string VersionNumber { get; }
+        public string VersionName => "Autodesk Revit " + VersionNumber;
+        public string VersionBuild => VersionNumber + ".0.0.0";
+        public string SubVersionNumber => VersionNumber + ".0";
+        public LanguageType Language { get; set; } = LanguageType.English_USA;
+        public string Username { get; set; } = "user";
+        public DocumentSet Documents => new DocumentSet(_documents);
+        internal void AddDocument(Document d) => _documents.Add(d);
+        internal void RemoveDocument(Document d) => _documents.Remove(d);
+        public Document NewProjectDocument(string templateFileName) => new Document(this, "Project" + (_documents.Count + 1));
+    }
+
+    public class DocumentSet : IEnumerable
+    {
+        private readonly List<Document> _items;
+        internal DocumentSet(IEnumerable<Document> items) { _items = items.ToList(); }
+        public int Size => _items.Count;
+        public bool IsEmpty => _items.Count == 0;
+        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+    }
+}
+
+namespace Autodesk.Revit.DB
+{
+    public class Rectangle
+    {
+        public Rectangle(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+        public int Left { get; }
+        public int Top { get; }
+        public int Right { get; }
+        public int Bottom { get; }
+    }
+}
+
+namespace Autodesk.Revit.Attributes
+{
+    public enum TransactionMode { Automatic, Manual, ReadOnly }
+    public enum RegenerationOption { Automatic, Manual }
+    public enum JournalingMode { UsingCommandData, NoCommandData }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class TransactionAttribute : Attribute { public TransactionAttribute(TransactionMode mode) { Mode = mode; } public TransactionMode Mode { get; } }
+    [AttributeUsage(AttributeTargets.Class)]
+    public class RegenerationAttribute : Attribute { public RegenerationAttribute(RegenerationOption option) { Option = option; } public RegenerationOption Option { get; } }
+    [AttributeUsage(AttributeTargets.Class)]
+    public class JournalingAttribute : Attribute { public JournalingAttribute(JournalingMode mode) { Mode = mode; } public JournalingMode Mode { get; } }
+}
+
+namespace Autodesk.Revit.UI
+{
+    using Autodesk.Revit.ApplicationServices;
+
+    public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
+
+    public interface IExternalCommand
+    {
+        Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements);
+    }
+
+    public interface IExternalCommandAvailability
+    {
+        bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories);
+    }
+
+    public class ExternalCommandData
+    {
+        public ExternalCommandData(UIApplication application) { Application = application; }
+        public UIApplication Application { get; }
+        public View View => Application.ActiveUIDocument?.Document.ActiveView;
+        public IDictionary<string, string> JournalData { get; } = new Dictionary<string, string>();
+    }
+
+    public class UIApplication
+    {
+        public UIApplication(Application application) { Application = application; }
+        public Application Application { get; }
+        public UIDocument ActiveUIDocument { get; set; }
+        public UIDocument OpenAndActivateDocument(Document document) { ActiveUIDocument = new UIDocument(document); return ActiveUIDocument; }
+        public IntPtr MainWindowHandle => IntPtr.Zero;
+    }
+
+    public class UIDocument
+    {
+        public UIDocument(Document document) { Document = document; Selection = new Selection.Selection(document); }
+        public Document Document { get; }
+        public Selection.Selection Selection { get; }
+        public View ActiveView { get => Document.ActiveView; set => Document.ActiveView = value; }
+        public View ActiveGraphicalView => Document.ActiveView;
+        public void RefreshActiveView() { }
+        public void ShowElements(ElementId id) { }
+        public void ShowElements(ICollection<ElementId> ids) { }
+        public IList<UIView> GetOpenUIViews() => Document.ActiveView == null ? new List<UIView>() : new List<UIView> { new UIView(Document.ActiveView) };
+    }
+
+    public class UIView
+    {
+        internal UIView(View view) { ViewId = view.Id; _view = view; }
+        private readonly View _view;
+        public ElementId ViewId { get; }
+        public Rectangle GetWindowRectangle() => new Rectangle(0, 0, 1600, 900);
+        public IList<XYZ> GetZoomCorners()
+        {
+            var cb = _view.CropBox;
+            return new List<XYZ> { cb.Transform.OfPoint(cb.Min), cb.Transform.OfPoint(cb.Max) };
+        }
+        public void ZoomAndCenterRectangle(XYZ viewCorner1, XYZ viewCorner2) { }
+        public void ZoomToFit() { }
+        public void Close() { }
+    }
+
+
+    public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8, CommandLink1 = 1001, CommandLink2 = 1002, CommandLink3 = 1003, CommandLink4 = 1004 }
+    [Flags] public enum TaskDialogCommonButtons { None = 0, Ok = 1, Yes = 2, No = 4, Cancel = 8, Retry = 16, Close = 32 }
+    public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2, CommandLink3, CommandLink4 }
+    public enum TaskDialogIcon { TaskDialogIconNone, TaskDialogIconWarning, TaskDialogIconError, TaskDialogIconInformation, TaskDialogIconShield }
+
+    /// <summary>A dialog that nobody sees: it records what it showed and answers with <see cref="NextResult"/>.</summary>
+    public class TaskDialog
+    {
+        public static readonly List<string> Shown = new List<string>();
+        public static TaskDialogResult NextResult { get; set; } = TaskDialogResult.Close;
+        public TaskDialog(string title) { Title = title; }
+        public string Title { get; set; }
+        public string MainInstruction { get; set; }
+        public string MainContent { get; set; }
+        public string ExpandedContent { get; set; }
+        public string FooterText { get; set; }
+        public string VerificationText { get; set; }
+        public bool AllowCancellation { get; set; }
+        public TaskDialogIcon MainIcon { get; set; }
+        public TaskDialogCommonButtons CommonButtons { get; set; }
+        public TaskDialogResult DefaultButton { get; set; }
+        public bool TitleAutoPrefix { get; set; }
+        public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent) { }
+        public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent, string supportingContent) { }
+        public TaskDialogResult Show() { Shown.Add($"{Title}: {MainInstruction} {MainContent}".Trim()); return NextResult; }
+        public static TaskDialogResult Show(string title, string mainInstruction) { Shown.Add($"{title}: {mainInstruction}"); return NextResult; }
+        public static TaskDialogResult Show(string title, string mainInstruction, TaskDialogCommonButtons buttons) { Shown.Add($"{title}: {mainInstruction}"); return NextResult; }
+    }
+}
+
+namespace Autodesk.Revit.UI.Selection
+{
+    public enum ObjectType { Nothing, Element, PointOnElement, Edge, Face, LinkedElement, Subelement }
+
+    public interface ISelectionFilter
+    {
+        bool AllowElement(Element elem);
+        bool AllowReference(Reference reference, XYZ position);
+    }
+
+    /// <summary>The current selection. Picking answers from <see cref="PickQueue"/>; an empty queue is a cancelled pick, as Esc is in Revit.</summary>
+    public class Selection
+    {
+        private readonly Document _doc;
+        private List<ElementId> _ids = new List<ElementId>();
+        internal Selection(Document doc) { _doc = doc; }
+        public Queue<Reference> PickQueue { get; } = new Queue<Reference>();
+        public ICollection<ElementId> GetElementIds() => _ids.ToList();
+        public void SetElementIds(ICollection<ElementId> ids) => _ids = ids.ToList();
+        public Reference PickObject(ObjectType type) => PickObject(type, null, null);
+        public Reference PickObject(ObjectType type, string statusPrompt) => PickObject(type, null, statusPrompt);
+        public Reference PickObject(ObjectType type, ISelectionFilter filter) => PickObject(type, filter, null);
+        public Reference PickObject(ObjectType type, ISelectionFilter filter, string statusPrompt)
+        {
+            while (PickQueue.Count > 0)
+            {
+                var r = PickQueue.Dequeue();
+                if (filter == null || filter.AllowElement(_doc.GetElement(r))) return r;
+            }
+            throw new Exceptions.OperationCanceledException("The user aborted the pick operation.");
+        }
+        public IList<Reference> PickObjects(ObjectType type, ISelectionFilter filter, string statusPrompt)
+        {
+            var picked = PickQueue.Where(r => filter == null || filter.AllowElement(_doc.GetElement(r))).ToList();
+            PickQueue.Clear();
+            if (picked.Count == 0) throw new Exceptions.OperationCanceledException("The user aborted the pick operation.");
+            return picked;
+        }
+        public IList<Reference> PickObjects(ObjectType type) => PickObjects(type, null, null);
+        public IList<Reference> PickObjects(ObjectType type, string statusPrompt) => PickObjects(type, null, statusPrompt);
+        public IList<Reference> PickObjects(ObjectType type, ISelectionFilter filter) => PickObjects(type, filter, null);
+        public XYZ PickPoint(string statusPrompt) => PickObject(ObjectType.PointOnElement).GlobalPoint ?? XYZ.Zero;
+    }
+}

@@ -1,0 +1,805 @@
+// Stand-in for Revit's API (RevitAPI.dll): elements and their creators, written from the add-in's calls.
+// Properties live in a bag so that an open transaction can undo every change.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB.Architecture;
+
+namespace Autodesk.Revit.DB
+{
+    public class Element : IDisposable
+    {
+        private readonly Dictionary<string, object> _bag = new Dictionary<string, object>();
+        private readonly List<Parameter> _parameters = new List<Parameter>();
+        private readonly BuiltInCategory _category;
+
+        protected Element(BuiltInCategory category) { _category = category; }
+        /// <summary>The name an element made by a constructor takes when it joins a document.</summary>
+        protected internal string PendingName;
+
+        internal void Attach(Document document, ElementId id)
+        {
+            Document = document; Id = id;
+            UniqueId = Guid.NewGuid().ToString() + "-" + id.Value.ToString("x8");
+            if (_category != BuiltInCategory.INVALID) Category = document.Settings.Categories.get_Item(_category);
+            if (PendingName != null) _bag["Name"] = PendingName;
+            AddParameter(BuiltInParameter.ID_PARAM, "Id", StorageType.ElementId, () => Id, null);
+            OnAttached();
+        }
+
+        /// <summary>Where an element type registers its built-in parameters, once it is in a document.</summary>
+        protected virtual void OnAttached() { }
+
+        protected internal T Get<T>(string key, T fallback = default) => _bag.TryGetValue(key, out var v) ? (T)v : fallback;
+        protected internal void Set(string key, object value)
+        {
+            var had = _bag.TryGetValue(key, out var old);
+            if (Document != null)
+            {
+                Document.EnsureModifiable();
+                Document.Record(() => { if (had) _bag[key] = old; else _bag.Remove(key); });
+            }
+            _bag[key] = value;
+        }
+
+        protected internal void AddParameter(BuiltInParameter bip, string name, StorageType type, Func<object> get, Action<object> set) =>
+            _parameters.Add(new Parameter(this, bip, name, type, get, set));
+
+        /// <summary>Adds a project or shared parameter to this element (what binding a parameter to its category does in Revit).</summary>
+        public Parameter AddParameter(string name, StorageType type, object value = null, Guid? guid = null, bool isReadOnly = false)
+        {
+            var p = new Parameter(this, name, type, value, BuiltInParameter.INVALID, isReadOnly, guid);
+            _parameters.Add(p);
+            Document?.Record(() => _parameters.Remove(p));
+            return p;
+        }
+
+        public Document Document { get; private set; }
+        public ElementId Id { get; private set; }
+        public string UniqueId { get; private set; }
+        public bool IsValidObject { get; internal set; } = true;
+        public Category Category { get; internal set; }
+        public virtual string Name { get => Get<string>("Name", string.Empty); set => Set("Name", value); }
+        public bool Pinned { get => Get<bool>("Pinned"); set => Set("Pinned", value); }
+        public virtual ElementId LevelId { get => Get("LevelId", ElementId.InvalidElementId); set => Set("LevelId", value); }
+        public ElementId OwnerViewId { get => Get("OwnerViewId", ElementId.InvalidElementId); internal set => Set("OwnerViewId", value); }
+        public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
+        public ElementId GroupId => ElementId.InvalidElementId;
+        public ElementId AssemblyInstanceId { get => Get("AssemblyInstanceId", ElementId.InvalidElementId); internal set => Set("AssemblyInstanceId", value); }
+        public virtual Location Location { get => Get<Location>("Location"); internal set { if (value != null) value.Owner = this; Set("Location", value); } }
+        public ElementId CreatedPhaseId { get => Get("CreatedPhaseId", ElementId.InvalidElementId); set => Set("CreatedPhaseId", value); }
+        public ElementId DemolishedPhaseId { get => Get("DemolishedPhaseId", ElementId.InvalidElementId); set => Set("DemolishedPhaseId", value); }
+        public ParameterSet Parameters => new ParameterSet(_parameters);
+        public ParameterMap ParametersMap => new ParameterMap(_parameters);
+        public Parameter LookupParameter(string name) => _parameters.FirstOrDefault(p => p.Definition.Name == name);
+        public IList<Parameter> GetParameters(string name) => _parameters.Where(p => p.Definition.Name == name).ToList();
+        public IList<Parameter> GetOrderedParameters() => _parameters.ToList();
+        public Parameter get_Parameter(BuiltInParameter parameterId) => _parameters.FirstOrDefault(p => p.Id.Value == (long)parameterId);
+        public Parameter get_Parameter(Guid guid) => _parameters.FirstOrDefault(p => p.IsShared && p.GUID == guid);
+        public Parameter get_Parameter(Definition definition) => _parameters.FirstOrDefault(p => p.Definition == definition);
+        public Parameter GetParameter(ForgeTypeId id) => null;
+        public virtual ElementId GetTypeId() => Get("TypeId", ElementId.InvalidElementId);
+        public virtual void ChangeTypeId(ElementId typeId) => Set("TypeId", typeId);
+        public virtual bool IsValidType(ElementId typeId) => Document.GetElement(typeId) is ElementType;
+
+        /// <summary>The model bounding box of the element's geometry, or null where it has none.</summary>
+        public virtual BoundingBoxXYZ get_BoundingBox(View view)
+        {
+            var solids = GeometrySolids().ToList();
+            if (solids.Count == 0) return null;
+            var boxes = solids.Select(s => s.GetBoundingBox()).ToList();
+            return new BoundingBoxXYZ
+            {
+                Min = new XYZ(boxes.Min(b => b.Min.X), boxes.Min(b => b.Min.Y), boxes.Min(b => b.Min.Z)),
+                Max = new XYZ(boxes.Max(b => b.Max.X), boxes.Max(b => b.Max.Y), boxes.Max(b => b.Max.Z))
+            };
+        }
+
+        protected virtual IEnumerable<GeometryObject> BuildGeometry() => Enumerable.Empty<GeometryObject>();
+        private IEnumerable<Solid> GeometrySolids() => BuildGeometry().OfType<Solid>();
+        public GeometryElement get_Geometry(Options options)
+        {
+            var items = BuildGeometry().ToList();
+            if (options != null && options.ComputeReferences)
+                foreach (var s in items.OfType<Solid>())
+                {
+                    foreach (Face f in s.Faces) f.Reference = new Reference(this) { ElementReferenceType = ElementReferenceType.REFERENCE_TYPE_SURFACE, GeometryObject = f };
+                    foreach (Edge e in s.Edges) e.Reference = new Reference(this) { ElementReferenceType = ElementReferenceType.REFERENCE_TYPE_LINEAR, GeometryObject = e };
+                }
+            return items.Count == 0 ? null : new GeometryElement(items);
+        }
+        public GeometryObject GetGeometryObjectFromReference(Reference reference) => reference?.GeometryObject;
+        public virtual ExternalFileReference GetExternalFileReference() => null;
+        public bool IsExternalFileReference() => GetExternalFileReference() != null;
+
+        /// <summary>True where this element goes when <paramref name="other"/> is deleted (its view, host or owner).</summary>
+        internal virtual bool DependsOn(Element other) => OwnerViewId == other.Id || HostElementId == other.Id;
+        internal ElementId HostElementId { get => Get("HostId", ElementId.InvalidElementId); set => Set("HostId", value); }
+        public IList<ElementId> GetDependentElements(ElementFilter filter) =>
+            Document.AllElements.Where(e => e.DependsOn(this) && (filter == null || filter.PassesFilter(e))).Select(e => e.Id).ToList();
+        public ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) => new List<ElementId>();
+        public WorksetId WorksetId => WorksetId.InvalidWorksetId;
+        public void Dispose() { }
+    }
+
+    public class WorksetId
+    {
+        public static readonly WorksetId InvalidWorksetId = new WorksetId(-1);
+        public WorksetId(int id) { IntegerValue = id; }
+        public int IntegerValue { get; }
+    }
+
+    public abstract class Location
+    {
+        internal Element Owner;
+    }
+
+    public class LocationPoint : Location
+    {
+        public LocationPoint(XYZ point, double rotation = 0) { Point = point; Rotation = rotation; }
+        public XYZ Point { get; set; }
+        public double Rotation { get; }
+    }
+
+    public class LocationCurve : Location
+    {
+        public LocationCurve(Curve curve) { Curve = curve; }
+        public Curve Curve { get; set; }
+
+        /// <summary>The other elements whose location curves meet this one at the given end.</summary>
+        public ElementArray get_ElementsAtJoin(int end)
+        {
+            var result = new ElementArray();
+            var point = Curve.GetEndPoint(end);
+            foreach (var e in Owner.Document.AllElements.Where(e => e != Owner && e.Location is LocationCurve))
+            {
+                var c = ((LocationCurve)e.Location).Curve;
+                if (c.GetEndPoint(0).IsAlmostEqualTo(point, 1e-6) || c.GetEndPoint(1).IsAlmostEqualTo(point, 1e-6)) result.Items.Add(e);
+            }
+            return result;
+        }
+    }
+
+    public class ElementType : Element
+    {
+        protected ElementType(BuiltInCategory category) : base(category) { }
+        public string FamilyName { get => Get<string>("FamilyName", string.Empty); set => Set("FamilyName", value); }
+        public virtual bool CanBeDeleted => true;
+        public virtual ElementType Duplicate(string name)
+        {
+            var copy = (ElementType)MemberwiseCloneForDuplicate();
+            copy.Name = name;
+            return copy;
+        }
+        protected virtual Element MemberwiseCloneForDuplicate() => throw new Exceptions.InvalidOperationException("This type cannot be duplicated here.");
+        protected override void OnAttached()
+        {
+            AddParameter(BuiltInParameter.SYMBOL_NAME_PARAM, "Type Name", StorageType.String, () => Name, v => Name = (string)v);
+        }
+    }
+
+    public enum ViewFamily { Invalid, ThreeDimensional, Walkthrough, ImageView, Schedule, CostReport, Sheet, Drafting, Legend, FloorPlan, CeilingPlan, AreaPlan, StructuralPlan, Section, Detail, Elevation, GraphicalColumnSchedule, PanelSchedule, SystemsAnalysisReport }
+
+    public class ViewFamilyType : ElementType
+    {
+        public ViewFamilyType(ViewFamily family, string name) : base(BuiltInCategory.INVALID) { ViewFamily = family; PendingName = name; }
+        public ViewFamily ViewFamily { get; }
+        public ElementId DefaultTemplateId { get => Get("DefaultTemplateId", ElementId.InvalidElementId); set => Set("DefaultTemplateId", value); }
+        protected override Element MemberwiseCloneForDuplicate() => Document.AddElement(new ViewFamilyType(ViewFamily, Name));
+    }
+
+    public class WallType : ElementType
+    {
+        public WallType(string name, double width, WallKind kind = WallKind.Basic) : base(BuiltInCategory.INVALID) { PendingName = name; InitialWidth = width; Kind = kind; }
+        internal double InitialWidth;
+        public WallKind Kind { get; }
+        public double Width { get => Get("Width", InitialWidth); set => Set("Width", value); }
+        protected override void OnAttached()
+        {
+            base.OnAttached();
+            AddParameter(BuiltInParameter.WALL_ATTR_WIDTH_PARAM, "Width", StorageType.Double, () => Width, null);
+        }
+        protected override Element MemberwiseCloneForDuplicate() => Document.AddElement(new WallType(Name, Width, Kind));
+    }
+
+    public enum WallKind { Unknown, Basic, Curtain, Stacked }
+
+    public class DimensionType : ElementType
+    {
+        public DimensionType(string name, DimensionStyleType styleType = DimensionStyleType.Linear) : base(BuiltInCategory.INVALID) { PendingName = name; StyleType = styleType; }
+        public DimensionStyleType StyleType { get; }
+        protected override Element MemberwiseCloneForDuplicate() => Document.AddElement(new DimensionType(Name, StyleType));
+    }
+
+    public enum DimensionStyleType { Linear, Angular, Radial, ArcLength, SpotElevation, SpotCoordinate, SpotSlope, Diameter, AlignmentStationLabel, LinearFixed, DiameterLinked }
+
+    public class Family : Element
+    {
+        public Family(string name, BuiltInCategory category) : base(BuiltInCategory.INVALID) { PendingName = name; FamilyCategoryId = new ElementId(category); }
+        /// <summary>Adds a family and one type of it to the document (what loading a family does).</summary>
+        public static FamilySymbol Load(DB.Document document, string familyName, string typeName, BuiltInCategory category)
+        {
+            var family = document.AddElement(new Family(familyName, category));
+            var symbol = document.AddElement(new FamilySymbol(family, typeName, category));
+            symbol.FamilyName = familyName;
+            return symbol;
+        }
+        public ElementId FamilyCategoryId { get; }
+        public Category FamilyCategory => Category.GetCategory(Document, FamilyCategoryId);
+        public ISet<ElementId> GetFamilySymbolIds() => new HashSet<ElementId>(Document.AllElements.OfType<FamilySymbol>().Where(s => s.FamilyId == Id).Select(s => s.Id));
+    }
+
+    public class FamilySymbol : ElementType
+    {
+        public FamilySymbol(Family family, string name, BuiltInCategory category) : base(category) { InitialFamily = family; PendingName = name; }
+        internal Family InitialFamily;
+        internal ElementId FamilyId => InitialFamily?.Id ?? ElementId.InvalidElementId;
+        public Family Family => InitialFamily;
+        public bool IsActive { get => Get("IsActive", true); private set => Set("IsActive", value); }
+        public void Activate() => IsActive = true;
+        protected override Element MemberwiseCloneForDuplicate() => Document.AddElement(new FamilySymbol(InitialFamily, Name, Category.BuiltInCategory));
+    }
+
+    public class FamilyInstance : Element
+    {
+        internal FamilyInstance(FamilySymbol symbol, XYZ point) : base(symbol.Category?.BuiltInCategory ?? BuiltInCategory.OST_GenericModel)
+        {
+            InitialSymbol = symbol; InitialPoint = point;
+        }
+        internal FamilySymbol InitialSymbol;
+        internal XYZ InitialPoint;
+        protected override void OnAttached()
+        {
+            Location = new LocationPoint(InitialPoint);
+            ChangeTypeId(InitialSymbol.Id);
+        }
+        public FamilySymbol Symbol => Document.GetElement(GetTypeId()) as FamilySymbol;
+        public Element Host => Document.GetElement(HostElementId);
+        public bool FacingFlipped => false;
+        public bool HandFlipped => false;
+        public XYZ FacingOrientation => XYZ.BasisY;
+        public XYZ HandOrientation => XYZ.BasisX;
+        public Transform GetTransform() => Transform.CreateTranslation((Location as LocationPoint)?.Point ?? XYZ.Zero);
+        public ICollection<ElementId> GetSubComponentIds() => new List<ElementId>();
+        public Room Room => null;
+    }
+
+    public class Level : Element
+    {
+        private Level() : base(BuiltInCategory.OST_Levels) { }
+        public static Level Create(Document document, double elevation)
+        {
+            var level = document.AddElement(new Level());
+            level.Elevation = elevation;
+            level.Name = "Level " + document.AllElements.OfType<Level>().Count();
+            return level;
+        }
+        public double Elevation { get => Get<double>("Elevation"); set => Set("Elevation", value); }
+        public double ProjectElevation => Elevation;
+        public override ElementId LevelId { get => Id; set { } }
+    }
+
+    public class Grid : Element
+    {
+        private Grid() : base(BuiltInCategory.OST_Grids) { }
+        public static Grid Create(Document document, Line line)
+        {
+            var grid = document.AddElement(new Grid());
+            grid.Location = new LocationCurve(line);
+            grid.Name = (document.AllElements.OfType<Grid>().Count()).ToString();
+            return grid;
+        }
+        public Curve Curve => (Location as LocationCurve).Curve;
+        public bool IsCurved => !(Curve is Line);
+    }
+
+    public class HostObject : Element
+    {
+        protected HostObject(BuiltInCategory category) : base(category) { }
+    }
+
+    public class Floor : HostObject
+    {
+        private Floor() : base(BuiltInCategory.OST_Floors) { }
+        /// <summary>A flat floor: the profile extruded down by the thickness from the level plus the offset.</summary>
+        public static Floor Create(Document document, IList<CurveLoop> profile, ElementId floorTypeId, ElementId levelId)
+        {
+            var floor = document.AddElement(new Floor());
+            floor.LevelId = levelId;
+            floor.Set("Profile", profile);
+            return floor;
+        }
+        public double Thickness { get => Get("Thickness", 1.0); set => Set("Thickness", value); }
+        public double HeightOffset { get => Get<double>("Offset"); set => Set("Offset", value); }
+        protected override void OnAttached()
+        {
+            AddParameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, "Height Offset From Level", StorageType.Double, () => HeightOffset, v => HeightOffset = (double)v);
+            AddParameter(BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM, "Thickness", StorageType.Double, () => Thickness, null);
+        }
+        protected override IEnumerable<GeometryObject> BuildGeometry()
+        {
+            var top = ((Document.GetElement(LevelId) as Level)?.Elevation ?? 0) + HeightOffset;
+            var loops = Get<IList<CurveLoop>>("Profile").Select(l => CurveLoop.CreateViaTransform(l, Transform.CreateTranslation(new XYZ(0, 0, top - Thickness - l.First().GetEndPoint(0).Z)))).ToList();
+            yield return GeometryCreationUtilities.CreateExtrusionGeometry(loops, XYZ.BasisZ, Thickness);
+        }
+    }
+
+    public class RoofBase : HostObject
+    {
+        protected RoofBase() : base(BuiltInCategory.OST_Roofs) { }
+    }
+
+    public class ElementArray : IEnumerable
+    {
+        internal readonly List<Element> Items = new List<Element>();
+        public int Size => Items.Count;
+        public bool IsEmpty => Items.Count == 0;
+        public Element get_Item(int i) => Items[i];
+        public IEnumerator GetEnumerator() => Items.GetEnumerator();
+    }
+
+    public enum ShellLayerType { Exterior, Interior }
+
+    public static class HostObjectUtils
+    {
+        /// <summary>References to the wall's side face on the exterior or the interior side.</summary>
+        public static IList<Reference> GetSideFaces(HostObject hostObject, ShellLayerType side)
+        {
+            var wall = hostObject as Wall;
+            var result = new List<Reference>();
+            if (wall == null) return result;
+            var outward = side == ShellLayerType.Exterior ? wall.Orientation : -wall.Orientation;
+            foreach (var solid in wall.get_Geometry(new Options { ComputeReferences = true }).OfType<Solid>())
+                foreach (Face f in solid.Faces)
+                    if (f.ComputeNormal(new UV(0, 0)).IsAlmostEqualTo(outward, 1e-6)) result.Add(f.Reference);
+            return result;
+        }
+    }
+
+    public enum FindReferenceTarget { Element, Mesh, Edge, Curve, Face, All }
+
+    public class ReferenceWithContext
+    {
+        private readonly Reference _reference;
+        internal ReferenceWithContext(Reference reference, double proximity) { _reference = reference; Proximity = proximity; }
+        public double Proximity { get; }
+        public Reference GetReference() => _reference;
+        public Transform GetInstanceTransform() => Transform.Identity;
+    }
+
+    /// <summary>Casts rays against the planar faces of the elements that pass the filter (levels count as their planes).</summary>
+    public class ReferenceIntersector
+    {
+        private readonly ElementFilter _filter;
+        private readonly View3D _view;
+        public ReferenceIntersector(ElementFilter filter, FindReferenceTarget targetType, View3D view3d) { _filter = filter; _view = view3d; }
+        public bool FindReferencesInRevitLinks { get; set; }
+        public IList<ReferenceWithContext> Find(XYZ origin, XYZ direction)
+        {
+            var dir = direction.Normalize();
+            var hits = new List<ReferenceWithContext>();
+            foreach (var e in _view.Document.AllElements.Where(_filter.PassesFilter).ToList())
+            {
+                if (e is Level level)
+                {
+                    if (Math.Abs(dir.Z) < 1e-12) continue;
+                    var t = (level.Elevation - origin.Z) / dir.Z;
+                    if (t > 1e-9) hits.Add(new ReferenceWithContext(new Reference(e) { GlobalPoint = origin + dir * t, ElementReferenceType = ElementReferenceType.REFERENCE_TYPE_SURFACE }, t));
+                    continue;
+                }
+                var geometry = e.get_Geometry(new Options { ComputeReferences = true });
+                if (geometry == null) continue;
+                foreach (var solid in geometry.OfType<Solid>())
+                    foreach (PlanarFace f in solid.Faces)
+                    {
+                        var denom = f.FaceNormal.DotProduct(dir);
+                        if (Math.Abs(denom) < 1e-12) continue;
+                        var t = (f.Origin - origin).DotProduct(f.FaceNormal) / denom;
+                        if (t <= 1e-9) continue;
+                        var hit = f.Project(origin + dir * t);
+                        if (hit == null || hit.Distance > 1e-6) continue;
+                        hits.Add(new ReferenceWithContext(new Reference(e) { GlobalPoint = hit.XYZPoint, ElementReferenceType = ElementReferenceType.REFERENCE_TYPE_SURFACE, GeometryObject = f }, t));
+                    }
+            }
+            return hits.OrderBy(h => h.Proximity).ToList();
+        }
+        public ReferenceWithContext FindNearest(XYZ origin, XYZ direction) => Find(origin, direction).FirstOrDefault();
+    }
+
+    public class TextNoteType : ElementType
+    {
+        public TextNoteType(string name) : base(BuiltInCategory.INVALID) { PendingName = name; }
+        protected override void OnAttached()
+        {
+            base.OnAttached();
+            AddParameter(BuiltInParameter.TEXT_SIZE, "Text Size", StorageType.Double, () => Get("TextSize", 3.0 / 32 / 12), v => Set("TextSize", v));
+        }
+        protected override Element MemberwiseCloneForDuplicate() => Document.AddElement(new TextNoteType(Name));
+    }
+
+    public class Wall : HostObject
+    {
+        private Wall() : base(BuiltInCategory.OST_Walls) { }
+        public ElementId SketchId => ElementId.InvalidElementId;
+
+        public static Wall Create(Document document, Curve curve, ElementId levelId, bool structural)
+        {
+            var type = document.AllElements.OfType<WallType>().FirstOrDefault(t => t.Kind == WallKind.Basic);
+            return Create(document, curve, type.Id, levelId, 10.0, 0.0, false, structural);
+        }
+
+        public static Wall Create(Document document, Curve curve, ElementId wallTypeId, ElementId levelId, double height, double offset, bool flip, bool structural)
+        {
+            var wall = document.AddElement(new Wall());
+            wall.Location = new LocationCurve(curve);
+            wall.ChangeTypeId(wallTypeId);
+            wall.LevelId = levelId;
+            wall.UnconnectedHeight = height;
+            wall.BaseOffset = offset;
+            wall.Flipped = flip;
+            wall.Structural = structural;
+            return wall;
+        }
+
+        protected override void OnAttached()
+        {
+            AddParameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM, "Unconnected Height", StorageType.Double, () => UnconnectedHeight, v => UnconnectedHeight = (double)v);
+            AddParameter(BuiltInParameter.WALL_BASE_OFFSET, "Base Offset", StorageType.Double, () => BaseOffset, v => BaseOffset = (double)v);
+            AddParameter(BuiltInParameter.WALL_TOP_OFFSET, "Top Offset", StorageType.Double, () => Get<double>("TopOffset"), v => Set("TopOffset", v));
+            AddParameter(BuiltInParameter.WALL_HEIGHT_TYPE, "Top Constraint", StorageType.ElementId, () => Get("TopLevel", ElementId.InvalidElementId), v => Set("TopLevel", v));
+            AddParameter(BuiltInParameter.CURVE_ELEM_LENGTH, "Length", StorageType.Double, () => ((LocationCurve)Location).Curve.Length, null);
+            AddParameter(BuiltInParameter.WALL_ATTR_WIDTH_PARAM, "Width", StorageType.Double, () => Width, null);
+            AddParameter(BuiltInParameter.ALL_MODEL_MARK, "Mark", StorageType.String, () => Get<string>("Mark"), v => Set("Mark", v));
+        }
+
+        public double UnconnectedHeight { get => Get<double>("Height"); set => Set("Height", value); }
+        public double BaseOffset { get => Get<double>("BaseOffset"); set => Set("BaseOffset", value); }
+        public bool Flipped { get => Get<bool>("Flipped"); private set => Set("Flipped", value); }
+        public bool Structural { get => Get<bool>("Structural"); set => Set("Structural", value); }
+        public void Flip() => Flipped = !Flipped;
+        public WallType WallType { get => Document.GetElement(GetTypeId()) as WallType; set => ChangeTypeId(value.Id); }
+        public double Width => WallType?.Width ?? 0;
+        public ElementId StackedWallOwnerId => ElementId.InvalidElementId;
+        public bool IsStackedWall => false;
+        public bool IsStackedWallMember => false;
+        public CurtainGrid CurtainGrid => WallType?.Kind == WallKind.Curtain ? new CurtainGrid() : null;
+
+        /// <summary>The wall's exterior direction: left of its location line, reversed when flipped.</summary>
+        public XYZ Orientation
+        {
+            get
+            {
+                var c = ((LocationCurve)Location).Curve;
+                var d = c.ComputeDerivatives(0.5, true).BasisX.Normalize();
+                var o = new XYZ(d.Y, -d.X, 0);
+                return Flipped ? -o : o;
+            }
+        }
+
+        protected override IEnumerable<GeometryObject> BuildGeometry()
+        {
+            var c = ((LocationCurve)Location).Curve;
+            var level = Document.GetElement(LevelId) as Level;
+            var z = (level?.Elevation ?? 0) + BaseOffset;
+            var half = Width / 2;
+            var p0 = c.GetEndPoint(0); var p1 = c.GetEndPoint(1);
+            var dir = (p1 - p0).Normalize();
+            var n = new XYZ(-dir.Y, dir.X, 0) * half;
+            var b0 = new XYZ(p0.X, p0.Y, z); var b1 = new XYZ(p1.X, p1.Y, z);
+            var loop = CurveLoop.Create(new List<Curve> { Line.CreateBound(b0 - n, b1 - n), Line.CreateBound(b1 - n, b1 + n), Line.CreateBound(b1 + n, b0 + n), Line.CreateBound(b0 + n, b0 - n) });
+            yield return GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { loop }, XYZ.BasisZ, UnconnectedHeight);
+        }
+    }
+
+    public class CurtainGrid
+    {
+        public ICollection<ElementId> GetPanelIds() => new List<ElementId>();
+        public ICollection<ElementId> GetMullionIds() => new List<ElementId>();
+        public ICollection<ElementId> GetUGridLineIds() => new List<ElementId>();
+        public ICollection<ElementId> GetVGridLineIds() => new List<ElementId>();
+        public int NumULines => 0;
+        public int NumVLines => 0;
+    }
+
+    public class CurveElement : Element
+    {
+        protected CurveElement(BuiltInCategory category) : base(category) { }
+        public Curve GeometryCurve { get => ((LocationCurve)Location).Curve; set => Location = new LocationCurve(value); }
+        public Element LineStyle { get => Document.GetElement(Get("LineStyle", ElementId.InvalidElementId)); set => Set("LineStyle", value.Id); }
+        public SketchPlane SketchPlane => null;
+        protected override IEnumerable<GeometryObject> BuildGeometry() { yield return GeometryCurve; }
+    }
+
+    public class DetailCurve : CurveElement
+    {
+        internal DetailCurve() : base(BuiltInCategory.OST_Lines) { }
+    }
+
+    public class DetailLine : DetailCurve { }
+
+    public class ModelCurve : CurveElement
+    {
+        internal ModelCurve() : base(BuiltInCategory.OST_Lines) { }
+    }
+
+    public class SketchPlane : Element
+    {
+        private SketchPlane() : base(BuiltInCategory.INVALID) { }
+        public static SketchPlane Create(Document document, Plane plane) { var s = document.AddElement(new SketchPlane()); s.Set("Plane", plane); return s; }
+        public static SketchPlane Create(Document document, ElementId levelId) => Create(document, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, new XYZ(0, 0, ((Level)document.GetElement(levelId)).Elevation)));
+        public static SketchPlane Create(Document document, Reference planarFace) =>
+            planarFace.GeometryObject is PlanarFace f ? Create(document, Plane.CreateByOriginAndBasis(f.Origin, f.XVector, f.YVector)) : Create(document, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, planarFace.GlobalPoint ?? XYZ.Zero));
+        public Plane GetPlane() => Get<Plane>("Plane");
+    }
+
+    public class Sketch : Element
+    {
+        internal Sketch() : base(BuiltInCategory.INVALID) { }
+        public CurveArrArray Profile { get; } = new CurveArrArray();
+    }
+
+    public class CurveArrArray : IEnumerable
+    {
+        internal readonly List<CurveArray> Items = new List<CurveArray>();
+        public int Size => Items.Count;
+        public IEnumerator GetEnumerator() => Items.GetEnumerator();
+    }
+
+    public class RevitLinkType : ElementType
+    {
+        public RevitLinkType(string path) : base(BuiltInCategory.OST_RvtLinks) { Path = path; }
+        internal string Path;
+        public override ExternalFileReference GetExternalFileReference() => new ExternalFileReference(new FilePath(Path));
+    }
+
+    public class RevitLinkInstance : Element
+    {
+        public RevitLinkInstance(RevitLinkType type, Document linkDocument) : base(BuiltInCategory.OST_RvtLinks) { InitialType = type; _link = linkDocument; }
+        private readonly Document _link;
+        internal RevitLinkType InitialType;
+        protected override void OnAttached() => ChangeTypeId(InitialType.Id);
+        public Document GetLinkDocument() => _link;
+        public Transform GetTotalTransform() => Transform.Identity;
+        public Transform GetTransform() => Transform.Identity;
+    }
+
+    public class ModelPath
+    {
+        internal ModelPath(string path) { Path = path; }
+        internal string Path;
+        public bool Empty => string.IsNullOrEmpty(Path);
+    }
+
+    public class FilePath : ModelPath
+    {
+        public FilePath(string path) : base(path) { }
+    }
+
+    public static class ModelPathUtils
+    {
+        public static string ConvertModelPathToUserVisiblePath(ModelPath path) => path.Path;
+        public static ModelPath ConvertUserVisiblePathToModelPath(string path) => new ModelPath(path);
+    }
+
+    public class ExternalFileReference
+    {
+        private readonly ModelPath _path;
+        internal ExternalFileReference(ModelPath path) { _path = path; }
+        public ModelPath GetAbsolutePath() => _path;
+        public ModelPath GetPath() => _path;
+        public ExternalFileReferenceType ExternalFileReferenceType => ExternalFileReferenceType.RevitLink;
+    }
+
+    public enum ExternalFileReferenceType { CADLink, DWFMarkup, Decal, KeynoteTable, AssemblyCodeTable, RevitLink, StructuralLink, PointCloud, ImportedRevitModel }
+
+    public class AssemblyInstance : Element
+    {
+        internal AssemblyInstance() : base(BuiltInCategory.OST_Assemblies) { }
+        public string AssemblyTypeName { get => Name; set => Name = value; }
+        public ICollection<ElementId> GetMemberIds() => Document.AllElements.Where(e => e.AssemblyInstanceId == Id).Select(e => e.Id).ToList();
+        public static AssemblyInstance Create(Document document, ICollection<ElementId> memberIds, ElementId namingCategoryId)
+        {
+            var a = document.AddElement(new AssemblyInstance());
+            foreach (var id in memberIds) document.GetElement(id).AssemblyInstanceId = a.Id;
+            return a;
+        }
+    }
+
+    public class Phase : Element
+    {
+        private Phase() : base(BuiltInCategory.OST_Phases) { }
+        public static Phase Create(Document document, string name) { var p = document.AddElement(new Phase()); p.Name = name; return p; }
+    }
+
+    public class GraphicsStyle : Element
+    {
+        internal GraphicsStyle() : base(BuiltInCategory.INVALID) { }
+        public Category GraphicsStyleCategory { get; internal set; }
+        public GraphicsStyleType GraphicsStyleType => GraphicsStyleType.Projection;
+    }
+
+    public class ParameterElement : Element
+    {
+        internal ParameterElement() : base(BuiltInCategory.INVALID) { }
+        public Definition GetDefinition() => new Definition(Name);
+    }
+
+    public class SharedParameterElement : ParameterElement
+    {
+        public Guid GuidValue { get; internal set; }
+    }
+
+    public class TextNote : Element
+    {
+        internal TextNote() : base(BuiltInCategory.OST_TextNotes) { }
+        public string Text { get => Get<string>("Text", string.Empty); set => Set("Text", value); }
+        public XYZ Coord { get => Get<XYZ>("Coord"); set => Set("Coord", value); }
+        public static TextNote Create(Document document, ElementId viewId, XYZ position, string text, ElementId typeId)
+        {
+            var t = document.AddElement(new TextNote());
+            t.OwnerViewId = viewId; t.Coord = position; t.Text = text; t.ChangeTypeId(typeId);
+            return t;
+        }
+    }
+
+    // failures and duplicate-type handling: the add-in's preprocessors are called with what the stand-in reports
+    public enum FailureSeverity { None, Warning, Error, DocumentCorruption }
+    public enum FailureProcessingResult { Continue, ProceedWithCommit, WaitForUserInput, ProceedWithRollBack }
+
+    public class FailureMessageAccessor
+    {
+        internal FailureMessageAccessor(FailureSeverity severity, string description) { _severity = severity; _description = description; }
+        private readonly FailureSeverity _severity;
+        private readonly string _description;
+        public FailureSeverity GetSeverity() => _severity;
+        public string GetDescriptionText() => _description;
+        public ICollection<ElementId> GetFailingElementIds() => new List<ElementId>();
+    }
+
+    public class FailuresAccessor
+    {
+        private readonly List<FailureMessageAccessor> _messages;
+        public FailuresAccessor(IEnumerable<FailureMessageAccessor> messages) { _messages = messages.ToList(); }
+        public IList<FailureMessageAccessor> GetFailureMessages() => _messages.ToList();
+        public void DeleteWarning(FailureMessageAccessor message) { if (message.GetSeverity() == FailureSeverity.Warning) _messages.Remove(message); }
+        public void DeleteAllWarnings() => _messages.RemoveAll(m => m.GetSeverity() == FailureSeverity.Warning);
+        public void ResolveFailure(FailureMessageAccessor message) => _messages.Remove(message);
+        public FailureSeverity GetSeverity() => _messages.Count == 0 ? FailureSeverity.None : _messages.Max(m => m.GetSeverity());
+    }
+
+    public interface IFailuresPreprocessor
+    {
+        FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor);
+    }
+
+    public enum DuplicateTypeAction { UseDestinationTypes, Abort }
+
+    public class DuplicateTypeNamesHandlerArgs
+    {
+        public ICollection<ElementId> GetTypeIds() => new List<ElementId>();
+    }
+
+    public interface IDuplicateTypeNamesHandler
+    {
+        DuplicateTypeAction OnDuplicateTypeNamesFound(DuplicateTypeNamesHandlerArgs args);
+    }
+
+    public class CopyPasteOptions
+    {
+        internal IDuplicateTypeNamesHandler Handler;
+        public void SetDuplicateTypeNamesHandler(IDuplicateTypeNamesHandler handler) => Handler = handler;
+    }
+}
+
+namespace Autodesk.Revit.DB.Architecture
+{
+    public class SpatialElement : Element
+    {
+        protected SpatialElement(BuiltInCategory category) : base(category) { }
+        public string Number { get => Get<string>("Number", string.Empty); set => Set("Number", value); }
+        public double Area => Boundary == null ? 0 : Math.Abs(Boundary.Select(c => c.GetEndPoint(0)).Zip(Boundary.Select(c => c.GetEndPoint(1)), (a, b) => a.X * b.Y - b.X * a.Y).Sum()) / 2;
+        public Level Level => Document.GetElement(LevelId) as Level;
+        internal List<Curve> Boundary { get => Get<List<Curve>>("Boundary"); set => Set("Boundary", value); }
+        public IList<IList<BoundarySegment>> GetBoundarySegments(SpatialElementBoundaryOptions options) =>
+            Boundary == null ? new List<IList<BoundarySegment>>() : new List<IList<BoundarySegment>> { Boundary.Select(c => new BoundarySegment(c)).ToList() };
+        public XYZ LocationPoint => (Location as LocationPoint)?.Point;
+    }
+
+    public class Room : SpatialElement
+    {
+        internal Room() : base(BuiltInCategory.OST_Rooms) { }
+        protected override void OnAttached()
+        {
+            AddParameter(BuiltInParameter.ROOM_NAME, "Name", StorageType.String, () => Name, v => Name = (string)v);
+            AddParameter(BuiltInParameter.ROOM_AREA, "Area", StorageType.Double, () => Area, null);
+            AddParameter(BuiltInParameter.ROOM_IS_PLACED, "Is Placed", StorageType.Integer, () => Location != null ? 1 : (object)null, null);
+            AddParameter(BuiltInParameter.ALL_MODEL_MARK, "Number", StorageType.String, () => Number, v => Number = (string)v);
+        }
+        public double UnboundedHeight { get => Get("UnboundedHeight", 10.0); set => Set("UnboundedHeight", value); }
+        public bool IsPointInRoom(XYZ point)
+        {
+            if (Boundary == null) return false;
+            var inside = false;
+            foreach (var c in Boundary)
+            {
+                var a = c.GetEndPoint(0); var b = c.GetEndPoint(1);
+                if ((a.Y > point.Y) != (b.Y > point.Y) && point.X < (b.X - a.X) * (point.Y - a.Y) / (b.Y - a.Y) + a.X) inside = !inside;
+            }
+            return inside;
+        }
+        protected override IEnumerable<GeometryObject> BuildGeometry()
+        {
+            if (Boundary == null) yield break;
+            var z = Level?.Elevation ?? 0;
+            var loop = CurveLoop.Create(Boundary.Select(c => c.CreateTransformed(Transform.CreateTranslation(new XYZ(0, 0, z - c.GetEndPoint(0).Z)))).ToList());
+            yield return GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { loop }, XYZ.BasisZ, UnboundedHeight);
+        }
+    }
+
+    public class RoomFilter : ElementFilter
+    {
+        public override bool PassesFilter(Element element) => element is Room;
+    }
+
+    public class RoomTag : SpatialElementTag
+    {
+        internal RoomTag() : base(BuiltInCategory.OST_RoomTags) { }
+        public Room Room => Document.GetElement(HostElementId) as Room;
+    }
+}
+
+namespace Autodesk.Revit.DB
+{
+    public class SpatialElementTag : Element
+    {
+        protected SpatialElementTag(BuiltInCategory category) : base(category) { }
+    }
+
+    public enum SpatialElementBoundaryLocation { Finish, Center, CoreBoundary, CoreCenter }
+
+    public class SpatialElementBoundaryOptions
+    {
+        public SpatialElementBoundaryLocation SpatialElementBoundaryLocation { get; set; }
+        public bool StoreFreeBoundaryFaces { get; set; }
+    }
+
+    public class BoundarySegment
+    {
+        private readonly Curve _curve;
+        internal BoundarySegment(Curve curve) { _curve = curve; }
+        public Curve GetCurve() => _curve;
+        public ElementId ElementId => ElementId.InvalidElementId;
+    }
+}
+
+namespace Autodesk.Revit.DB
+{
+    public class MullionType : FamilySymbol
+    {
+        public MullionType(Family family, string name) : base(family, name, BuiltInCategory.OST_CurtainWallMullions) { }
+    }
+
+    public class Mullion : FamilyInstance
+    {
+        internal Mullion(MullionType type, XYZ point) : base(type, point) { }
+        public MullionType MullionType => Symbol as MullionType;
+        public bool Invisible => false;
+        public Curve LocationCurve => Get<Curve>("Curve");
+    }
+
+    public class Panel : FamilyInstance
+    {
+        internal Panel(FamilySymbol type, XYZ point) : base(type, point) { }
+        /// <summary>The wall a nested curtain wall panel stands for, or the invalid id for a plain panel.</summary>
+        public ElementId FindHostPanel() => Get("HostPanel", ElementId.InvalidElementId);
+    }
+
+    public class CurtainGridLine : Element
+    {
+        internal CurtainGridLine() : base(BuiltInCategory.OST_CurtainGrids) { }
+        public bool IsUGridLine { get => Get<bool>("IsU"); internal set => Set("IsU", value); }
+        public Curve FullCurve { get => Get<Curve>("Curve"); internal set => Set("Curve", value); }
+        public CurveArray AllSegmentCurves { get { var a = new CurveArray(); if (FullCurve != null) a.Append(FullCurve); return a; } }
+    }
+}

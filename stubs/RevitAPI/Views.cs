@@ -1,0 +1,828 @@
+// Stand-in for Revit's API (RevitAPI.dll): views, sheets, viewports, annotations and the creation document.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB.Architecture;
+
+namespace Autodesk.Revit.DB
+{
+    public enum ViewType
+    {
+        Undefined = 0, FloorPlan = 1, EngineeringPlan = 115, AreaPlan = 116, CeilingPlan = 2, Elevation = 3, Section = 117, Detail = 118,
+        ThreeD = 4, Schedule = 5, DrawingSheet = 6, ProjectBrowser = 7, Report = 8, DraftingView = 10, Legend = 11, SystemBrowser = 12,
+        CostReport = 13, LoadsReport = 14, PresureLossReport = 15, ColumnSchedule = 16, PanelSchedule = 17, Walkthrough = 124, Rendering = 125,
+        SystemsAnalysisReport = 126, Internal = 214
+    }
+
+    public enum ViewDuplicateOption { Duplicate, AsDependent, WithDetailing }
+    public enum ViewDiscipline { Architectural = 1, Structural = 2, Mechanical = 4, Electrical = 8, Plumbing = 16, Coordination = 4095 }
+    public enum DisplayStyle { Undefined, Wireframe, HLR, Shading, ShadingWithEdges, Rendering, Realistic, FlatColors, RealisticWithEdges }
+    public enum TemporaryViewMode { TemporaryHideIsolate, RevealHiddenElements, WorksharingDisplay, TemporaryViewProperties }
+
+    public class View : Element
+    {
+        protected View(BuiltInCategory category, ViewType viewType) : base(category) { ViewType = viewType; }
+        internal View(ViewType viewType) : this(BuiltInCategory.OST_Views, viewType) { }
+
+        protected override void OnAttached()
+        {
+            AddParameter(BuiltInParameter.VIEW_NAME, "View Name", StorageType.String, () => Name, v => Name = (string)v);
+            AddParameter(BuiltInParameter.VIEW_SCALE, "View Scale", StorageType.Integer, () => Scale, v => Scale = (int)v);
+            AddParameter(BuiltInParameter.VIEW_SCALE_PULLDOWN_METRIC, "View Scale", StorageType.Integer, () => Scale, v => Scale = (int)v);
+            AddParameter(BuiltInParameter.VIEW_DETAIL_LEVEL, "Detail Level", StorageType.Integer, () => (int)DetailLevel, v => DetailLevel = (ViewDetailLevel)(int)v);
+            AddParameter(BuiltInParameter.VIEW_DISCIPLINE, "Discipline", StorageType.Integer, () => (int)Discipline, v => Discipline = (ViewDiscipline)(int)v);
+            AddParameter(BuiltInParameter.VIEW_DESCRIPTION, "Title on Sheet", StorageType.String, () => Get<string>("Title", string.Empty), v => Set("Title", v));
+            AddParameter(BuiltInParameter.VIEW_TYPE, "View Type", StorageType.String, () => ViewType.ToString(), null);
+            AddParameter(BuiltInParameter.VIEW_FAMILY, "Family", StorageType.String, () => (Document.GetElement(GetTypeId()) as ViewFamilyType)?.ViewFamily.ToString() ?? ViewType.ToString(), null);
+            AddParameter(BuiltInParameter.VIEW_PHASE, "Phase", StorageType.ElementId, () => Get("Phase", ElementId.InvalidElementId), v => Set("Phase", v));
+            AddParameter(BuiltInParameter.VIEWER_CROP_REGION_VISIBLE, "Crop Region Visible", StorageType.Integer, () => CropBoxVisible ? 1 : 0, v => CropBoxVisible = (int)v != 0);
+            AddParameter(BuiltInParameter.VIEWER_ANNOTATION_CROP_ACTIVE, "Annotation Crop", StorageType.Integer, () => Get("AnnotationCrop", 0), v => Set("AnnotationCrop", v));
+            AddParameter(BuiltInParameter.VIEWER_VOLUME_OF_INTEREST_CROP, "Scope Box", StorageType.ElementId, () => Get("ScopeBox", ElementId.InvalidElementId), v => Set("ScopeBox", v));
+            AddParameter(BuiltInParameter.VIEWER_COLOR_FILL_SCHEMA_ID, "Color Scheme", StorageType.ElementId, () => Get("ColorScheme", ElementId.InvalidElementId), v => Set("ColorScheme", v));
+            AddParameter(BuiltInParameter.VIEWER_SHEET_NUMBER, "Sheet Number", StorageType.String, () => SheetNumberOfView(), null);
+            AddParameter(BuiltInParameter.VIEWPORT_SHEET_NUMBER, "Sheet Number", StorageType.String, () => SheetNumberOfView(), null);
+            AddParameter(BuiltInParameter.VIEW_TEMPLATE_FOR_SCHEDULE, "View Template", StorageType.ElementId, () => ViewTemplateId, v => ViewTemplateId = (ElementId)v);
+        }
+
+        private string SheetNumberOfView() =>
+            (Document.AllElements.OfType<Viewport>().FirstOrDefault(vp => vp.ViewId == Id) is Viewport vp ? (Document.GetElement(vp.SheetId) as ViewSheet)?.SheetNumber : null) ?? "---";
+
+        public ViewType ViewType { get; }
+        public int Scale { get => Get("Scale", 96); set => Set("Scale", value); }
+        public ViewDetailLevel DetailLevel { get => Get("DetailLevel", ViewDetailLevel.Coarse); set => Set("DetailLevel", value); }
+        public ViewDiscipline Discipline { get => Get("Discipline", ViewDiscipline.Architectural); set => Set("Discipline", value); }
+        public DisplayStyle DisplayStyle { get => Get("DisplayStyle", DisplayStyle.HLR); set => Set("DisplayStyle", value); }
+        public bool IsTemplate { get => Get<bool>("IsTemplate"); internal set => Set("IsTemplate", value); }
+        public ElementId ViewTemplateId { get => Get("ViewTemplateId", ElementId.InvalidElementId); set => Set("ViewTemplateId", value); }
+        public bool CropBoxActive { get => Get<bool>("CropBoxActive"); set => Set("CropBoxActive", value); }
+        public bool CropBoxVisible { get => Get<bool>("CropBoxVisible", true); set => Set("CropBoxVisible", value); }
+        public bool CanBePrinted => ViewType != ViewType.Schedule;
+        public string Title => ViewType == ViewType.DrawingSheet ? Name : $"{ViewType}: {Name}";
+
+        /// <summary>The crop box in view coordinates (Transform maps them to the model).</summary>
+        public BoundingBoxXYZ CropBox
+        {
+            get => Get<BoundingBoxXYZ>("CropBox") ?? new BoundingBoxXYZ { Min = new XYZ(-50, -50, -50), Max = new XYZ(50, 50, 50), Transform = ViewTransform };
+            set => Set("CropBox", new BoundingBoxXYZ { Min = value.Min, Max = value.Max, Transform = value.Transform ?? ViewTransform, Enabled = value.Enabled });
+        }
+
+        internal Transform ViewTransform
+        {
+            get
+            {
+                var t = Transform.Identity;
+                t.Origin = Origin; t.BasisX = RightDirection; t.BasisY = UpDirection; t.BasisZ = ViewDirection;
+                return t;
+            }
+        }
+
+        public XYZ Origin { get => Get("Origin", XYZ.Zero); internal set => Set("Origin", value); }
+        public XYZ ViewDirection { get => Get("ViewDirection", XYZ.BasisZ); internal set => Set("ViewDirection", value); }
+        public XYZ UpDirection { get => Get("UpDirection", XYZ.BasisY); internal set => Set("UpDirection", value); }
+        public XYZ RightDirection { get => Get("RightDirection", XYZ.BasisX); internal set => Set("RightDirection", value); }
+        public Level GenLevel => Document.GetElement(Get("GenLevel", ElementId.InvalidElementId)) as Level;
+        internal ElementId GenLevelId { set => Set("GenLevel", value); }
+        public SketchPlane SketchPlane { get => Document.GetElement(Get("SketchPlane", ElementId.InvalidElementId)) as SketchPlane; set => Set("SketchPlane", value?.Id ?? ElementId.InvalidElementId); }
+
+        /// <summary>The view's extent on its sheet, in feet of paper: the crop box divided by the scale.</summary>
+        public BoundingBoxUV Outline
+        {
+            get
+            {
+                var cb = CropBox;
+                return new BoundingBoxUV(cb.Min.X / Scale, cb.Min.Y / Scale, cb.Max.X / Scale, cb.Max.Y / Scale);
+            }
+        }
+
+        public ViewCropRegionShapeManager GetCropRegionShapeManager() => new ViewCropRegionShapeManager(this);
+
+        public bool CanViewBeDuplicated(ViewDuplicateOption option) => ViewType != ViewType.DrawingSheet && ViewType != ViewType.ProjectBrowser && ViewType != ViewType.SystemBrowser && !IsTemplate;
+
+        public ElementId Duplicate(ViewDuplicateOption option)
+        {
+            if (!CanViewBeDuplicated(option)) throw new Exceptions.InvalidOperationException("The view cannot be duplicated.");
+            var copy = Document.AddElement(CreateEmptyCopy());
+            copy.Name = NextCopyName(Name);
+            copy.ChangeTypeId(GetTypeId());
+            copy.Scale = Scale; copy.Origin = Origin; copy.ViewDirection = ViewDirection; copy.UpDirection = UpDirection; copy.RightDirection = RightDirection;
+            copy.Set("GenLevel", Get("GenLevel", ElementId.InvalidElementId));
+            copy.CropBoxActive = CropBoxActive; copy.CropBox = CropBox; copy.ViewTemplateId = ViewTemplateId;
+            if (option == ViewDuplicateOption.AsDependent) copy.Set("PrimaryView", Id);
+            if (option == ViewDuplicateOption.WithDetailing)
+                foreach (var e in Document.AllElements.Where(e => e.OwnerViewId == Id && e is CurveElement).ToList())
+                {
+                    var line = Document.Create.NewDetailCurve(copy, ((CurveElement)e).GeometryCurve);
+                }
+            return copy.Id;
+        }
+
+        private string NextCopyName(string name)
+        {
+            for (var i = 1; ; i++)
+            {
+                var candidate = $"{name} Copy {i}";
+                if (!Document.AllElements.OfType<View>().Any(v => v.Name == candidate)) return candidate;
+            }
+        }
+
+        protected virtual View CreateEmptyCopy() => new View(ViewType);
+        public ElementId GetPrimaryViewId() => Get("PrimaryView", ElementId.InvalidElementId);
+        public ICollection<ElementId> GetDependentViewIds() => Document.AllElements.OfType<View>().Where(v => v.GetPrimaryViewId() == Id).Select(v => v.Id).ToList();
+        internal override bool DependsOn(Element other) => base.DependsOn(other) || GetPrimaryViewId() == other.Id;
+
+        /// <summary>What a collector over this view returns: elements it owns, and model elements inside its crop box.</summary>
+        internal virtual bool Shows(Element e)
+        {
+            if (e.OwnerViewId != ElementId.InvalidElementId) return e.OwnerViewId == Id;
+            if (e is View || e is ElementType || e.Category == null || e.Category.CategoryType != CategoryType.Model && !(e is Level) && !(e is Grid)) return false;
+            if (ViewType == ViewType.Schedule || ViewType == ViewType.Legend || ViewType == ViewType.DraftingView) return false;
+            if (!CropBoxActive) return true;
+            var bb = e.get_BoundingBox(this);
+            if (bb == null) return true;
+            var cb = CropBox; var t = cb.Transform;
+            var corners = new[] { cb.Min, cb.Max, new XYZ(cb.Min.X, cb.Max.Y, cb.Min.Z), new XYZ(cb.Max.X, cb.Min.Y, cb.Max.Z) }.Select(t.OfPoint).ToList();
+            var outline = new Outline(new XYZ(corners.Min(p => p.X), corners.Min(p => p.Y), corners.Min(p => p.Z)), new XYZ(corners.Max(p => p.X), corners.Max(p => p.Y), corners.Max(p => p.Z)));
+            return outline.Intersects(new Outline(bb.Min, bb.Max), 1e-6);
+        }
+
+        private readonly HashSet<ElementId> _hidden = new HashSet<ElementId>();
+        private HashSet<ElementId> _isolated;
+        public void HideElements(ICollection<ElementId> ids) { foreach (var id in ids) _hidden.Add(id); }
+        public void UnhideElements(ICollection<ElementId> ids) { foreach (var id in ids) _hidden.Remove(id); }
+        public void HideElementTemporary(ElementId id) => _hidden.Add(id);
+        public void IsolateElementTemporary(ElementId id) => _isolated = new HashSet<ElementId> { id };
+        public void IsolateElementsTemporary(ICollection<ElementId> ids) => _isolated = new HashSet<ElementId>(ids);
+        public void DisableTemporaryViewMode(TemporaryViewMode mode) => _isolated = null;
+        public bool IsInTemporaryViewMode(TemporaryViewMode mode) => _isolated != null;
+        public bool IsElementVisibleInTemporaryViewMode(TemporaryViewMode mode, ElementId id) => _isolated == null || _isolated.Contains(id);
+        public bool IsHidden(ElementId id) => _hidden.Contains(id);
+        public void SetCategoryHidden(ElementId categoryId, bool hide) { }
+        public bool GetCategoryHidden(ElementId categoryId) => false;
+        public OverrideGraphicSettings GetCategoryOverrides(ElementId categoryId) => new OverrideGraphicSettings();
+        public void SetCategoryOverrides(ElementId categoryId, OverrideGraphicSettings settings) { }
+        public OverrideGraphicSettings GetElementOverrides(ElementId elementId) => new OverrideGraphicSettings();
+        public void SetElementOverrides(ElementId elementId, OverrideGraphicSettings settings) { }
+        public void ApplyViewTemplateParameters(View template) { }
+        public static bool IsValidViewTemplate(ElementId templateId) => templateId != ElementId.InvalidElementId;
+        public bool CanHaveAnnotationCrop => ViewType != ViewType.ThreeD && ViewType != ViewType.DrawingSheet;
+    }
+
+    public class OverrideGraphicSettings
+    {
+        public OverrideGraphicSettings SetProjectionLineColor(Color color) => this;
+        public OverrideGraphicSettings SetProjectionLineWeight(int weight) => this;
+        public OverrideGraphicSettings SetHalftone(bool halftone) => this;
+        public OverrideGraphicSettings SetSurfaceTransparency(int transparency) => this;
+        public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color color) => this;
+        public OverrideGraphicSettings SetSurfaceForegroundPatternId(ElementId id) => this;
+    }
+
+    public class ViewCropRegionShapeManager
+    {
+        private readonly View _view;
+        internal ViewCropRegionShapeManager(View view) { _view = view; }
+        public bool CanHaveShape => _view.ViewType != ViewType.ThreeD;
+        public bool ShapeSet => _view.CropBoxActive && _shape != null;
+        public bool CanHaveAnnotationCrop => _view.CanHaveAnnotationCrop;
+        private CurveLoop _shape;
+        public IList<CurveLoop> GetCropShape()
+        {
+            var cb = _view.CropBox; var t = cb.Transform;
+            var z = cb.Max.Z;
+            var p = new[] { new XYZ(cb.Min.X, cb.Min.Y, z), new XYZ(cb.Max.X, cb.Min.Y, z), new XYZ(cb.Max.X, cb.Max.Y, z), new XYZ(cb.Min.X, cb.Max.Y, z) }.Select(t.OfPoint).ToList();
+            var loop = CurveLoop.Create(new List<Curve> { Line.CreateBound(p[0], p[1]), Line.CreateBound(p[1], p[2]), Line.CreateBound(p[2], p[3]), Line.CreateBound(p[3], p[0]) });
+            return new List<CurveLoop> { loop };
+        }
+        /// <summary>Sets the crop to the loop's extent in the view's plane.</summary>
+        public void SetCropShape(CurveLoop boundary)
+        {
+            var inv = _view.CropBox.Transform.Inverse;
+            var pts = boundary.SelectMany(c => c.Tessellate()).Select(inv.OfPoint).ToList();
+            var cb = _view.CropBox;
+            _view.CropBox = new BoundingBoxXYZ { Min = new XYZ(pts.Min(p => p.X), pts.Min(p => p.Y), cb.Min.Z), Max = new XYZ(pts.Max(p => p.X), pts.Max(p => p.Y), cb.Max.Z), Transform = cb.Transform };
+            _view.CropBoxActive = true;
+            _shape = boundary;
+        }
+        public void RemoveCropRegionShape() => _shape = null;
+        public double LeftAnnotationCropOffset { get; set; }
+        public double RightAnnotationCropOffset { get; set; }
+        public double TopAnnotationCropOffset { get; set; }
+        public double BottomAnnotationCropOffset { get; set; }
+        public IList<CurveLoop> GetAnnotationCropShape() => GetCropShape();
+    }
+
+    public class ViewPlan : View
+    {
+        internal ViewPlan(ViewType type) : base(type) { }
+        protected override View CreateEmptyCopy() => new ViewPlan(ViewType);
+        public static ViewPlan Create(Document document, ElementId viewFamilyTypeId, ElementId levelId)
+        {
+            var type = document.GetElement(viewFamilyTypeId) as ViewFamilyType;
+            var level = document.GetElement(levelId) as Level;
+            if (type == null || level == null) throw new Exceptions.ArgumentException("viewFamilyTypeId or levelId is not valid.");
+            var viewType = type.ViewFamily == ViewFamily.CeilingPlan ? ViewType.CeilingPlan : type.ViewFamily == ViewFamily.StructuralPlan ? ViewType.EngineeringPlan : type.ViewFamily == ViewFamily.AreaPlan ? ViewType.AreaPlan : ViewType.FloorPlan;
+            var plan = document.AddElement(new ViewPlan(viewType));
+            plan.ChangeTypeId(viewFamilyTypeId);
+            plan.GenLevelId = levelId;
+            plan.Origin = new XYZ(0, 0, level.Elevation);
+            if (viewType == ViewType.CeilingPlan) { plan.ViewDirection = -XYZ.BasisZ; plan.UpDirection = XYZ.BasisY; plan.RightDirection = -XYZ.BasisX; }
+            plan.Name = UniqueName(document, level.Name);
+            plan.ViewTemplateId = type.DefaultTemplateId;
+            return plan;
+        }
+        internal static string UniqueName(Document document, string name)
+        {
+            var candidate = name;
+            for (var i = 1; document.AllElements.OfType<View>().Any(v => v.Name == candidate); i++) candidate = $"{name}({i})";
+            return candidate;
+        }
+        public PlanViewRange GetViewRange() => Get<PlanViewRange>("ViewRange") ?? new PlanViewRange(GenLevel?.Id);
+        public void SetViewRange(PlanViewRange range) => Set("ViewRange", range);
+        internal override bool Shows(Element e)
+        {
+            if (!base.Shows(e)) return false;
+            if (e.OwnerViewId != ElementId.InvalidElementId || e is Grid) return true;
+            var bb = e.get_BoundingBox(this);
+            var z = GenLevel?.Elevation ?? Origin.Z;
+            return bb == null ? e.LevelId == Get("GenLevel", ElementId.InvalidElementId) : bb.Min.Z <= z + 4 + 1e-9 && bb.Max.Z >= z - 1e-9;
+        }
+    }
+
+    public enum PlanViewPlane { TopClipPlane, CutPlane, BottomClipPlane, UnderlayBottom, ViewDepthPlane }
+
+    public class PlanViewRange
+    {
+        private readonly Dictionary<PlanViewPlane, double> _offsets = new Dictionary<PlanViewPlane, double> { [PlanViewPlane.TopClipPlane] = 7.5, [PlanViewPlane.CutPlane] = 4, [PlanViewPlane.BottomClipPlane] = 0, [PlanViewPlane.ViewDepthPlane] = 0 };
+        private readonly ElementId _level;
+        internal PlanViewRange(ElementId level) { _level = level ?? ElementId.InvalidElementId; }
+        public double GetOffset(PlanViewPlane plane) => _offsets.TryGetValue(plane, out var v) ? v : 0;
+        public void SetOffset(PlanViewPlane plane, double offset) => _offsets[plane] = offset;
+        public ElementId GetLevelId(PlanViewPlane plane) => _level;
+        public void SetLevelId(PlanViewPlane plane, ElementId id) { }
+    }
+
+    public class ViewSection : View
+    {
+        internal ViewSection(ViewType type) : base(type) { }
+        protected override View CreateEmptyCopy() => new ViewSection(ViewType);
+
+        /// <summary>A section whose crop box (in its own coordinates) is the given box; the box's transform places it.</summary>
+        public static ViewSection CreateSection(Document document, ElementId viewFamilyTypeId, BoundingBoxXYZ sectionBox)
+        {
+            var type = document.GetElement(viewFamilyTypeId) as ViewFamilyType;
+            if (type == null) throw new Exceptions.ArgumentException("viewFamilyTypeId is not valid.");
+            var section = document.AddElement(new ViewSection(type.ViewFamily == ViewFamily.Detail ? ViewType.Detail : ViewType.Section));
+            section.ChangeTypeId(viewFamilyTypeId);
+            section.Place(sectionBox);
+            section.Name = ViewPlan.UniqueName(document, "Section 1");
+            return section;
+        }
+
+        public static ViewSection CreateDetail(Document document, ElementId viewFamilyTypeId, BoundingBoxXYZ sectionBox) => CreateSection(document, viewFamilyTypeId, sectionBox);
+
+        public static View CreateCallout(Document document, ElementId parentViewId, ElementId viewFamilyTypeId, XYZ point1, XYZ point2)
+        {
+            var parent = document.GetElement(parentViewId) as View;
+            View callout = parent is ViewPlan ? (View)document.AddElement(new ViewPlan(parent.ViewType)) : document.AddElement(new ViewSection(parent.ViewType));
+            callout.ChangeTypeId(viewFamilyTypeId);
+            callout.Origin = parent.Origin; callout.ViewDirection = parent.ViewDirection; callout.UpDirection = parent.UpDirection; callout.RightDirection = parent.RightDirection;
+            callout.Set("GenLevel", parent.GenLevel?.Id ?? ElementId.InvalidElementId);
+            var inv = parent.ViewTransform.Inverse;
+            var a = inv.OfPoint(point1); var b = inv.OfPoint(point2);
+            callout.CropBoxActive = true;
+            callout.CropBox = new BoundingBoxXYZ { Min = new XYZ(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), -50), Max = new XYZ(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), 50), Transform = callout.ViewTransform };
+            callout.Name = ViewPlan.UniqueName(document, "Callout of " + parent.Name);
+            callout.Set("PrimaryView", parentViewId);
+            return callout;
+        }
+
+        internal void Place(BoundingBoxXYZ box)
+        {
+            var t = box.Transform ?? Transform.Identity;
+            Origin = t.Origin; RightDirection = t.BasisX.Normalize(); UpDirection = t.BasisY.Normalize(); ViewDirection = t.BasisZ.Normalize();
+            CropBoxActive = true;
+            CropBox = new BoundingBoxXYZ { Min = box.Min, Max = box.Max, Transform = ViewTransform };
+        }
+    }
+
+    public class View3D : View
+    {
+        internal View3D() : base(ViewType.ThreeD) { }
+        protected override View CreateEmptyCopy() => new View3D();
+        public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId)
+        {
+            var v = document.AddElement(new View3D());
+            v.ChangeTypeId(viewFamilyTypeId);
+            v.ViewDirection = new XYZ(-1, 1, -1).Normalize();
+            v.UpDirection = new XYZ(1, -1, 2).Normalize();
+            v.RightDirection = v.UpDirection.CrossProduct(v.ViewDirection);
+            v.Name = ViewPlan.UniqueName(document, "{3D}");
+            return v;
+        }
+        public bool IsSectionBoxActive { get => Get<bool>("SectionBoxActive"); set => Set("SectionBoxActive", value); }
+        public void SetSectionBox(BoundingBoxXYZ box) { Set("SectionBox", box); IsSectionBoxActive = true; }
+        public BoundingBoxXYZ GetSectionBox() => Get<BoundingBoxXYZ>("SectionBox");
+        public bool IsPerspective => false;
+        public bool IsLocked => false;
+    }
+
+    public class ViewDrafting : View
+    {
+        internal ViewDrafting() : base(ViewType.DraftingView) { }
+        public static ViewDrafting Create(Document document, ElementId viewFamilyTypeId)
+        {
+            var v = document.AddElement(new ViewDrafting());
+            v.ChangeTypeId(viewFamilyTypeId);
+            v.Name = ViewPlan.UniqueName(document, "Drafting 1");
+            return v;
+        }
+    }
+
+    public class ViewSchedule : View
+    {
+        internal ViewSchedule() : base(BuiltInCategory.OST_Schedules, ViewType.Schedule) { }
+        public ScheduleDefinition Definition { get; } = new ScheduleDefinition();
+        public static ViewSchedule CreateSchedule(Document document, ElementId categoryId)
+        {
+            var s = document.AddElement(new ViewSchedule());
+            s.Definition.CategoryId = categoryId;
+            s.Name = ViewPlan.UniqueName(document, "Schedule");
+            return s;
+        }
+        public bool IsTitleblockRevisionSchedule => false;
+        public bool IsInternalKeynoteSchedule => false;
+    }
+
+    public class ScheduleDefinition
+    {
+        internal ElementId CategoryId = ElementId.InvalidElementId;
+        private readonly List<ScheduleField> _fields = new List<ScheduleField>();
+        private readonly List<ScheduleFilter> _filters = new List<ScheduleFilter>();
+        private readonly List<ScheduleSortGroupField> _sortFields = new List<ScheduleSortGroupField>();
+        public ElementId CategoryIdValue => CategoryId;
+        public int GetFieldCount() => _fields.Count;
+        public ScheduleField GetField(int index) => _fields[index];
+        public ScheduleField GetField(ScheduleFieldId id) => _fields.FirstOrDefault(f => f.FieldId.IntegerValue == id.IntegerValue);
+        public IList<ScheduleFieldId> GetFieldOrder() => _fields.Select(f => f.FieldId).ToList();
+        public ScheduleField AddField(ScheduleFieldType type, ElementId parameterId) { var f = new ScheduleField(new ScheduleFieldId(_fields.Count), parameterId); _fields.Add(f); return f; }
+        public IList<ScheduleFilter> GetFilters() => _filters.ToList();
+        public int GetFilterCount() => _filters.Count;
+        public ScheduleFilter GetFilter(int index) => _filters[index];
+        public void AddFilter(ScheduleFilter filter) => _filters.Add(filter);
+        public void SetFilter(int index, ScheduleFilter filter) => _filters[index] = filter;
+        public void RemoveFilter(int index) => _filters.RemoveAt(index);
+        public void ClearFilters() => _filters.Clear();
+        public int GetSortGroupFieldCount() => _sortFields.Count;
+        public void AddSortGroupField(ScheduleSortGroupField field) => _sortFields.Add(field);
+        public bool IsItemized { get; set; } = true;
+        public bool ShowGrandTotal { get; set; }
+    }
+
+    public enum ScheduleFieldType { Instance, ElementType, Count, ViewBased, Formula, Percentage, Room, FromRoom, ToRoom, ProjectInfo, Material, MaterialQuantity, RevitLinkInstance, RevitLinkType, StructuralMaterial, Space, Analytical }
+    public enum ScheduleFilterType { Invalid, Equal, NotEqual, GreaterThan, GreaterThanOrEqual, LessThan, LessThanOrEqual, Contains, NotContains, BeginsWith, NotBeginsWith, EndsWith, NotEndsWith, HasParameter, HasValue, HasNoValue, IsAssociatedWithGlobalParameter, IsNotAssociatedWithGlobalParameter }
+    public enum ScheduleSortOrder { Ascending, Descending }
+
+    public class ScheduleFieldId
+    {
+        public ScheduleFieldId(int id) { IntegerValue = id; }
+        public int IntegerValue { get; }
+    }
+
+    public class ScheduleField
+    {
+        internal ScheduleField(ScheduleFieldId id, ElementId parameterId) { FieldId = id; ParameterId = parameterId; }
+        public ScheduleFieldId FieldId { get; }
+        public ElementId ParameterId { get; }
+        public string ColumnHeading { get; set; } = string.Empty;
+        public bool IsHidden { get; set; }
+        public ScheduleFieldType FieldType => ScheduleFieldType.Instance;
+        public string GetName() => ColumnHeading;
+        public bool CanFilter() => true;
+    }
+
+    public class ScheduleFilter
+    {
+        public ScheduleFilter() { }
+        public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType) { FieldId = fieldId; FilterType = filterType; }
+        public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType, string value) : this(fieldId, filterType) { _value = value; }
+        public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType, int value) : this(fieldId, filterType) { _value = value; }
+        public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType, double value) : this(fieldId, filterType) { _value = value; }
+        public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType, ElementId value) : this(fieldId, filterType) { _value = value; }
+        private object _value;
+        public ScheduleFieldId FieldId { get; set; }
+        public ScheduleFilterType FilterType { get; set; }
+        public bool IsStringValue => _value is string;
+        public bool IsIntegerValue => _value is int;
+        public bool IsDoubleValue => _value is double;
+        public bool IsElementIdValue => _value is ElementId;
+        public bool IsNullValue => _value == null;
+        public string GetStringValue() => _value as string;
+        public int GetIntegerValue() => _value is int i ? i : 0;
+        public double GetDoubleValue() => _value is double d ? d : 0;
+        public ElementId GetElementIdValue() => _value as ElementId;
+        public void SetValue(string value) => _value = value;
+        public void SetValue(int value) => _value = value;
+        public void SetValue(double value) => _value = value;
+        public void SetValue(ElementId value) => _value = value;
+        public void SetNullValue() => _value = null;
+    }
+
+    public class ScheduleSortGroupField
+    {
+        public ScheduleSortGroupField(ScheduleFieldId fieldId) { FieldId = fieldId; }
+        public ScheduleSortGroupField(ScheduleFieldId fieldId, ScheduleSortOrder order) { FieldId = fieldId; SortOrder = order; }
+        public ScheduleFieldId FieldId { get; }
+        public ScheduleSortOrder SortOrder { get; }
+    }
+
+    public class ViewSheet : View
+    {
+        internal ViewSheet() : base(BuiltInCategory.OST_Sheets, ViewType.DrawingSheet) { }
+        protected override void OnAttached()
+        {
+            base.OnAttached();
+            AddParameter(BuiltInParameter.SHEET_NUMBER, "Sheet Number", StorageType.String, () => SheetNumber, v => SheetNumber = (string)v);
+        }
+        public static ViewSheet Create(Document document, ElementId titleBlockTypeId)
+        {
+            var sheet = document.AddElement(new ViewSheet());
+            var number = document.AllElements.OfType<ViewSheet>().Count();
+            while (document.AllElements.OfType<ViewSheet>().Any(s => s.SheetNumber == "A" + number)) number++;
+            sheet.SheetNumber = "A" + number;
+            sheet.Name = "Unnamed";
+            sheet.Scale = 1;
+            if (titleBlockTypeId != ElementId.InvalidElementId && document.GetElement(titleBlockTypeId) is FamilySymbol symbol)
+            {
+                var tb = document.Create.NewFamilyInstance(XYZ.Zero, symbol, sheet);
+            }
+            return sheet;
+        }
+        public static ViewSheet CreatePlaceholder(Document document) => Create(document, ElementId.InvalidElementId);
+        public string SheetNumber { get => Get<string>("SheetNumber", string.Empty); set { if (Document.AllElements.OfType<ViewSheet>().Any(s => s != this && s.SheetNumber == value)) throw new Exceptions.ArgumentException("Sheet number is already in use."); Set("SheetNumber", value); } }
+        public bool IsPlaceholder => false;
+        public ISet<ElementId> GetAllPlacedViews() => new HashSet<ElementId>(Document.AllElements.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.ViewId));
+        public ICollection<ElementId> GetAllViewports() => Document.AllElements.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.Id).ToList();
+        public IList<ElementId> GetAllRevisionIds() => new List<ElementId>();
+        internal override bool Shows(Element e) => e.OwnerViewId == Id;
+        public override BoundingBoxXYZ get_BoundingBox(View view) => null;
+        public new BoundingBoxUV Outline
+        {
+            get
+            {
+                var tb = Document.AllElements.OfType<FamilyInstance>().FirstOrDefault(f => f.OwnerViewId == Id && f.Category?.Id.Value == (long)BuiltInCategory.OST_TitleBlocks);
+                var w = tb?.Symbol?.LookupParameter("Sheet Width")?.AsDouble() ?? 2.75;
+                var h = tb?.Symbol?.LookupParameter("Sheet Height")?.AsDouble() ?? 1.7;
+                return new BoundingBoxUV(0, 0, w, h);
+            }
+        }
+    }
+
+    public class Viewport : Element
+    {
+        private Viewport() : base(BuiltInCategory.OST_Viewports) { }
+        protected override void OnAttached()
+        {
+            AddParameter(BuiltInParameter.VIEWPORT_DETAIL_NUMBER, "Detail Number", StorageType.String, () => Get<string>("DetailNumber", "1"), v => Set("DetailNumber", v));
+            AddParameter(BuiltInParameter.VIEWPORT_SHEET_NUMBER, "Sheet Number", StorageType.String, () => (Document.GetElement(SheetId) as ViewSheet)?.SheetNumber, null);
+            AddParameter(BuiltInParameter.VIEWPORT_ATTR_SHOW_LABEL, "Show Title", StorageType.Integer, () => Get("ShowLabel", 1), v => Set("ShowLabel", v));
+        }
+        public static bool CanAddViewToSheet(Document document, ElementId viewSheetId, ElementId viewId)
+        {
+            var view = document.GetElement(viewId) as View;
+            if (view == null || view is ViewSheet || view.IsTemplate || view is ViewSchedule) return false;
+            var placed = document.AllElements.OfType<Viewport>().Any(v => v.ViewId == viewId);
+            return !placed || view.ViewType == ViewType.Legend;
+        }
+        public static Viewport Create(Document document, ElementId viewSheetId, ElementId viewId, XYZ point)
+        {
+            if (!CanAddViewToSheet(document, viewSheetId, viewId)) throw new Exceptions.ArgumentException("The view cannot be added to the sheet.");
+            var vp = document.AddElement(new Viewport());
+            vp.Set("SheetId", viewSheetId); vp.Set("ViewId", viewId);
+            vp.OwnerViewId = viewSheetId;
+            vp.Set("Center", point);
+            var number = document.AllElements.OfType<Viewport>().Count(v => v.SheetId == viewSheetId);
+            vp.get_Parameter(BuiltInParameter.VIEWPORT_DETAIL_NUMBER).Set(number.ToString());
+            return vp;
+        }
+        public ElementId SheetId => Get("SheetId", ElementId.InvalidElementId);
+        public ElementId ViewId => Get("ViewId", ElementId.InvalidElementId);
+        public XYZ GetBoxCenter() => Get("Center", XYZ.Zero);
+        public void SetBoxCenter(XYZ center) => Set("Center", center);
+        public XYZ LabelOffset { get => Get("LabelOffset", XYZ.Zero); set => Set("LabelOffset", value); }
+        public double LabelLineLength { get => Get("LabelLineLength", 0.1); set => Set("LabelLineLength", value); }
+        public ViewportRotation Rotation { get => Get("Rotation", ViewportRotation.None); set => Set("Rotation", value); }
+        /// <summary>The viewport's box on the sheet: the view's outline centred on the box centre.</summary>
+        public Outline GetBoxOutline()
+        {
+            var o = (Document.GetElement(ViewId) as View).Outline;
+            var w = o.Max.U - o.Min.U; var h = o.Max.V - o.Min.V;
+            var c = GetBoxCenter();
+            return new Outline(new XYZ(c.X - w / 2, c.Y - h / 2, 0), new XYZ(c.X + w / 2, c.Y + h / 2, 0));
+        }
+        public Outline GetLabelOutline()
+        {
+            var box = GetBoxOutline();
+            var origin = box.MinimumPoint + LabelOffset;
+            return new Outline(new XYZ(origin.X, origin.Y - 0.05, 0), new XYZ(origin.X + LabelLineLength, origin.Y, 0));
+        }
+        public override BoundingBoxXYZ get_BoundingBox(View view)
+        {
+            var o = GetBoxOutline();
+            return new BoundingBoxXYZ { Min = o.MinimumPoint, Max = o.MaximumPoint };
+        }
+        internal override bool DependsOn(Element other) => base.DependsOn(other) || ViewId == other.Id;
+    }
+
+    public enum ViewportRotation { None, Clockwise, Counterclockwise }
+
+    public class ElevationMarker : Element
+    {
+        private ElevationMarker() : base(BuiltInCategory.OST_Elev) { }
+        public static ElevationMarker CreateElevationMarker(Document document, ElementId viewFamilyTypeId, XYZ origin, int initialViewScale)
+        {
+            var m = document.AddElement(new ElevationMarker());
+            m.Location = new LocationPoint(origin);
+            m.ChangeTypeId(viewFamilyTypeId);
+            m.Set("Scale", initialViewScale);
+            return m;
+        }
+        public int MaximumViewCount => 4;
+        public int CurrentViewCount => Enumerable.Range(0, 4).Count(i => !IsAvailableIndex(i));
+        public bool IsAvailableIndex(int index) => Get("View" + index, ElementId.InvalidElementId) == ElementId.InvalidElementId;
+        public bool HasElevations() => CurrentViewCount > 0;
+        public ElementId GetViewId(int index) => Get("View" + index, ElementId.InvalidElementId);
+
+        /// <summary>Index 0 looks west (-X), 1 north (+Y), 2 east (+X), 3 south (-Y), as Revit's marker arms do.</summary>
+        public ViewSection CreateElevation(Document document, ElementId viewPlanId, int index)
+        {
+            if (!IsAvailableIndex(index)) throw new Exceptions.ArgumentException("The index is already used.");
+            var plan = document.GetElement(viewPlanId) as ViewPlan;
+            var origin = ((LocationPoint)Location).Point;
+            var z = plan?.GenLevel?.Elevation ?? origin.Z;
+            var looks = new[] { -XYZ.BasisX, XYZ.BasisY, XYZ.BasisX, -XYZ.BasisY };
+            var look = looks[index];
+            var section = document.AddElement(new ViewSection(ViewType.Elevation));
+            section.ChangeTypeId(GetTypeId());
+            section.Scale = Get("Scale", 96);
+            section.Origin = new XYZ(origin.X, origin.Y, z);
+            section.ViewDirection = -look;
+            section.UpDirection = XYZ.BasisZ;
+            section.RightDirection = XYZ.BasisZ.CrossProduct(-look).Negate();
+            section.RightDirection = section.UpDirection.CrossProduct(section.ViewDirection);
+            section.CropBoxActive = true;
+            section.CropBox = new BoundingBoxXYZ { Min = new XYZ(-10, 0, 0), Max = new XYZ(10, 10, 30), Transform = section.ViewTransform };
+            section.Name = ViewPlan.UniqueName(document, "Elevation " + (document.AllElements.OfType<ViewSection>().Count(v => v.ViewType == ViewType.Elevation)) + " - " + "abcd"[index]);
+            section.Set("Marker", Id);
+            Set("View" + index, section.Id);
+            return section;
+        }
+    }
+
+    public enum DimensionShape { Linear, Angular, Radial, ArcLength, SpotElevation, SpotCoordinate, SpotSlope, Diameter, LinearFixed, DiameterLinked }
+
+    public class Dimension : Element
+    {
+        internal Dimension() : base(BuiltInCategory.OST_Dimensions) { }
+        public Curve Curve { get => Get<Curve>("Curve"); internal set => Set("Curve", value); }
+        public ReferenceArray References { get; internal set; } = new ReferenceArray();
+        public DimensionType DimensionType { get => Document.GetElement(GetTypeId()) as DimensionType; set => ChangeTypeId(value.Id); }
+        public View View => Document.GetElement(OwnerViewId) as View;
+        public double? Value => Segments.Size == 0 ? Curve?.Length : (double?)null;
+        public string ValueString => Value?.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
+        public int NumberOfSegments => Segments.Size;
+        public DimensionSegmentArray Segments { get; internal set; } = new DimensionSegmentArray();
+        public XYZ Origin => Curve?.Evaluate(0.5, true);
+        public XYZ TextPosition { get => Get("TextPosition", Origin); set => Set("TextPosition", value); }
+        public XYZ LeaderEndPosition { get => Get("LeaderEnd", Origin); set => Set("LeaderEnd", value); }
+        public bool HasLeader { get; set; }
+        public DimensionShape DimensionShape => DimensionShape.Linear;
+        public string Prefix { get; set; }
+        public string Suffix { get; set; }
+        public string Above { get; set; }
+        public string Below { get; set; }
+        protected override IEnumerable<GeometryObject> BuildGeometry() { if (Curve != null) yield return Curve; }
+    }
+
+    public class DimensionSegment
+    {
+        internal DimensionSegment(double value, XYZ origin) { Value = value; Origin = origin; }
+        public double? Value { get; }
+        public string ValueString => Value?.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
+        public XYZ Origin { get; }
+        public XYZ TextPosition { get; set; }
+        public XYZ LeaderEndPosition { get; set; }
+        public bool IsTextPositionAdjustable() => true;
+        public string Prefix { get; set; }
+        public string Suffix { get; set; }
+    }
+
+    public class DimensionSegmentArray : System.Collections.IEnumerable
+    {
+        internal readonly List<DimensionSegment> Items = new List<DimensionSegment>();
+        public int Size => Items.Count;
+        public bool IsEmpty => Items.Count == 0;
+        public DimensionSegment get_Item(int i) => Items[i];
+        public System.Collections.IEnumerator GetEnumerator() => Items.GetEnumerator();
+    }
+
+    public enum TagMode { TM_ADDBY_CATEGORY, TM_ADDBY_MULTICATEGORY, TM_ADDBY_MATERIAL }
+    public enum TagOrientation { Horizontal, Vertical, AnyModelDirection }
+    public enum LeaderEndCondition { Attached, Free }
+
+    public class IndependentTag : Element
+    {
+        private IndependentTag(BuiltInCategory category) : base(category) { }
+        public static IndependentTag Create(Document document, ElementId ownerDBViewId, Reference referenceToTag, bool addLeader, TagMode tagMode, TagOrientation tagOrientation, XYZ pnt)
+        {
+            var tagged = document.GetElement(referenceToTag);
+            var category = TagCategoryOf(tagged?.Category?.BuiltInCategory ?? BuiltInCategory.INVALID);
+            var tag = document.AddElement(new IndependentTag(category));
+            tag.OwnerViewId = ownerDBViewId;
+            tag.Set("Tagged", new List<ElementId> { referenceToTag.ElementId });
+            tag.HasLeader = addLeader; tag.TagOrientation = tagOrientation; tag.TagHeadPosition = pnt;
+            return tag;
+        }
+        public static IndependentTag Create(Document document, ElementId symbolId, ElementId ownerDBViewId, Reference referenceToTag, bool addLeader, TagOrientation tagOrientation, XYZ pnt)
+        {
+            var tag = Create(document, ownerDBViewId, referenceToTag, addLeader, TagMode.TM_ADDBY_CATEGORY, tagOrientation, pnt);
+            tag.ChangeTypeId(symbolId);
+            return tag;
+        }
+        internal static BuiltInCategory TagCategoryOf(BuiltInCategory category)
+        {
+            switch (category)
+            {
+                case BuiltInCategory.OST_Walls: return BuiltInCategory.OST_WallTags;
+                case BuiltInCategory.OST_Doors: return BuiltInCategory.OST_DoorTags;
+                case BuiltInCategory.OST_Windows: return BuiltInCategory.OST_WindowTags;
+                case BuiltInCategory.OST_Rooms: return BuiltInCategory.OST_RoomTags;
+                case BuiltInCategory.OST_DuctCurves: return BuiltInCategory.OST_DuctTags;
+                case BuiltInCategory.OST_PipeCurves: return BuiltInCategory.OST_PipeTags;
+                case BuiltInCategory.OST_FlexDuctCurves: return BuiltInCategory.OST_FlexDuctTags;
+                case BuiltInCategory.OST_FlexPipeCurves: return BuiltInCategory.OST_FlexPipeTags;
+                default: return BuiltInCategory.OST_MultiCategoryTags;
+            }
+        }
+        public bool HasLeader { get => Get<bool>("HasLeader"); set => Set("HasLeader", value); }
+        public bool MultiLeader => GetTaggedLocalElementIds().Count > 1;
+        public TagOrientation TagOrientation { get => Get("Orientation", TagOrientation.Horizontal); set => Set("Orientation", value); }
+        public XYZ TagHeadPosition { get => Get<XYZ>("Head"); set => Set("Head", value); }
+        public LeaderEndCondition LeaderEndCondition { get => Get("LeaderEnd", LeaderEndCondition.Attached); set => Set("LeaderEnd", value); }
+        public bool IsOrphaned => GetTaggedLocalElementIds().All(id => Document.GetElement(id) == null);
+        public ICollection<ElementId> GetTaggedLocalElementIds() => Get("Tagged", new List<ElementId>()).ToList();
+        public ISet<ElementId> GetTaggedElementIds() => new HashSet<ElementId>(GetTaggedLocalElementIds());
+        public IList<Reference> GetTaggedReferences() => GetTaggedLocalElementIds().Select(id => Document.GetElement(id)).Where(e => e != null).Select(e => new Reference(e)).ToList();
+        public ICollection<Element> GetTaggedLocalElements() => GetTaggedLocalElementIds().Select(Document.GetElement).Where(e => e != null).ToList();
+        public void SetLeaderEnd(Reference reference, XYZ point) => Set("LeaderEndPoint", point);
+        public XYZ GetLeaderEnd(Reference reference) => Get<XYZ>("LeaderEndPoint") ?? TagHeadPosition;
+        public void SetLeaderElbow(Reference reference, XYZ point) => Set("Elbow", point);
+        public XYZ GetLeaderElbow(Reference reference) => Get<XYZ>("Elbow") ?? TagHeadPosition;
+        public bool HasLeaderElbow(Reference reference) => Get<XYZ>("Elbow") != null;
+        public string TagText => string.Join(", ", GetTaggedLocalElements().Select(e => e.Name));
+        internal override bool DependsOn(Element other) => base.DependsOn(other) || GetTaggedLocalElementIds().Contains(other.Id);
+        /// <summary>A tag's extent in the model: a small box about its head, grown with the view scale.</summary>
+        public override BoundingBoxXYZ get_BoundingBox(View view)
+        {
+            var head = TagHeadPosition ?? XYZ.Zero;
+            var scale = (Document.GetElement(OwnerViewId) as View)?.Scale ?? 96;
+            var half = new XYZ(0.02 * scale, 0.01 * scale, 0);
+            return new BoundingBoxXYZ { Min = head - half, Max = head + half };
+        }
+    }
+}
+
+namespace Autodesk.Revit.Creation
+{
+    using Autodesk.Revit.DB;
+    using Autodesk.Revit.DB.Architecture;
+
+    /// <summary>Stand-in for Revit's creation document (Document.Create).</summary>
+    public class Document
+    {
+        private readonly DB.Document _doc;
+        internal Document(DB.Document doc) { _doc = doc; }
+
+        public DetailCurve NewDetailCurve(View view, Curve geometryCurve)
+        {
+            var line = _doc.AddElement(geometryCurve is Line ? new DetailLine() : new DetailCurve());
+            line.GeometryCurve = geometryCurve;
+            line.OwnerViewId = view.Id;
+            return line;
+        }
+
+        public ModelCurve NewModelCurve(Curve geometryCurve, SketchPlane sketchPlane)
+        {
+            var c = _doc.AddElement(new ModelCurve());
+            c.GeometryCurve = geometryCurve;
+            return c;
+        }
+
+        /// <summary>A linear dimension along the line, with one segment between each pair of neighbouring references.</summary>
+        public Dimension NewDimension(View view, Line line, ReferenceArray references) => NewDimension(view, line, references, null);
+
+        public Dimension NewDimension(View view, Line line, ReferenceArray references, DimensionType dimensionType)
+        {
+            if (references.Size < 2) throw new Exceptions.ArgumentException("A dimension needs at least two references.");
+            var dim = _doc.AddElement(new Dimension());
+            dim.OwnerViewId = view.Id;
+            var dir = line.Direction;
+            var positions = references.Items.Select(r => ReferencePosition(r, line)).OrderBy(p => (p - line.Origin).DotProduct(dir)).ToList();
+            var start = line.Origin + dir * (positions.First() - line.Origin).DotProduct(dir);
+            var end = line.Origin + dir * (positions.Last() - line.Origin).DotProduct(dir);
+            dim.Curve = start.IsAlmostEqualTo(end) ? (Curve)line : Line.CreateBound(start, end);
+            foreach (Reference r in references) dim.References.Append(r);
+            if (positions.Count > 2)
+                for (var i = 0; i + 1 < positions.Count; i++)
+                {
+                    var a = (positions[i] - line.Origin).DotProduct(dir); var b = (positions[i + 1] - line.Origin).DotProduct(dir);
+                    dim.Segments.Items.Add(new DimensionSegment(b - a, line.Origin + dir * ((a + b) / 2)));
+                }
+            if (dimensionType != null) dim.ChangeTypeId(dimensionType.Id);
+            return dim;
+        }
+
+        private XYZ ReferencePosition(Reference r, Line line)
+        {
+            if (r.GlobalPoint != null) return r.GlobalPoint;
+            switch (r.GeometryObject)
+            {
+                case PlanarFace f:
+                    var denom = f.FaceNormal.DotProduct(line.Direction);
+                    return Math.Abs(denom) < 1e-12 ? f.Origin : line.Origin + line.Direction * ((f.Origin - line.Origin).DotProduct(f.FaceNormal) / denom);
+                case Edge edge:
+                    return edge.Evaluate(0.5);
+            }
+            var e = _doc.GetElement(r.ElementId);
+            switch (e)
+            {
+                case Grid g: return g.Curve.GetEndPoint(0);
+                case Level l: return new XYZ(line.Origin.X, line.Origin.Y, l.Elevation);
+                default:
+                    var bb = e?.get_BoundingBox(null);
+                    return bb == null ? line.Origin : (bb.Min + bb.Max) / 2;
+            }
+        }
+
+        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, View specView)
+        {
+            var fi = _doc.AddElement(new FamilyInstance(symbol, location));
+            fi.OwnerViewId = specView.Id;
+            return fi;
+        }
+
+        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, DB.Structure.StructuralType structuralType) => _doc.AddElement(new FamilyInstance(symbol, location));
+
+        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, DB.Structure.StructuralType structuralType)
+        {
+            var fi = _doc.AddElement(new FamilyInstance(symbol, location));
+            fi.HostElementId = host.Id;
+            return fi;
+        }
+
+        /// <summary>A room at the point: its boundary is the nearest wall face in each axis direction (rooms here are rectangles of walls).</summary>
+        public Room NewRoom(Level level, UV point)
+        {
+            var room = _doc.AddElement(new Room());
+            room.LevelId = level.Id;
+            var p = new XYZ(point.U, point.V, level.Elevation);
+            room.Location = new LocationPoint(p);
+            room.Number = (_doc.AllElements.OfType<Room>().Count()).ToString();
+            room.Name = "Room";
+            var walls = _doc.AllElements.OfType<Wall>().Where(w => w.LevelId == level.Id).Select(w => w.get_BoundingBox(null)).Where(b => b != null).ToList();
+            double Nearest(Func<BoundingBoxXYZ, bool> spans, Func<BoundingBoxXYZ, double> face, Func<double, bool> ahead, bool min) =>
+                walls.Where(spans).Select(face).Where(ahead).DefaultIfEmpty(double.NaN).Aggregate((a, b) => double.IsNaN(a) ? b : min ? Math.Min(a, b) : Math.Max(a, b));
+            var east = Nearest(b => b.Min.Y <= p.Y && b.Max.Y >= p.Y, b => b.Min.X, x => x > p.X, true);
+            var west = Nearest(b => b.Min.Y <= p.Y && b.Max.Y >= p.Y, b => b.Max.X, x => x < p.X, false);
+            var north = Nearest(b => b.Min.X <= p.X && b.Max.X >= p.X, b => b.Min.Y, y => y > p.Y, true);
+            var south = Nearest(b => b.Min.X <= p.X && b.Max.X >= p.X, b => b.Max.Y, y => y < p.Y, false);
+            if (!new[] { east, west, north, south }.Any(double.IsNaN))
+            {
+                var z = level.Elevation;
+                var c = new[] { new XYZ(west, south, z), new XYZ(east, south, z), new XYZ(east, north, z), new XYZ(west, north, z) };
+                room.Boundary = new List<Curve> { Line.CreateBound(c[0], c[1]), Line.CreateBound(c[1], c[2]), Line.CreateBound(c[2], c[3]), Line.CreateBound(c[3], c[0]) };
+            }
+            return room;
+        }
+
+        public ModelCurveArray NewRoomBoundaryLines(SketchPlane sketchPlane, CurveArray curves, View view)
+        {
+            var result = new ModelCurveArray();
+            foreach (Curve c in curves) result.Items.Add(NewModelCurve(c, sketchPlane));
+            return result;
+        }
+
+        public TextNote NewTextNote(View view, XYZ origin, string text) => TextNote.Create(_doc, view.Id, origin, text, ElementId.InvalidElementId);
+    }
+
+    public class ModelCurveArray : System.Collections.IEnumerable
+    {
+        internal readonly List<ModelCurve> Items = new List<ModelCurve>();
+        public int Size => Items.Count;
+        public System.Collections.IEnumerator GetEnumerator() => Items.GetEnumerator();
+    }
+}
+
+namespace Autodesk.Revit.DB.Structure
+{
+    public enum StructuralType { NonStructural, Beam, Brace, Column, Footing, UnknownFraming }
+}
