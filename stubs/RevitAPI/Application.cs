@@ -25,6 +25,14 @@ namespace Autodesk.Revit.ApplicationServices
         public Document NewProjectDocument(string templateFileName) => new Document(this, "Project" + (_documents.Count + 1));
     }
 
+    public class ControlledApplication
+    {
+        private readonly Application _application;
+        internal ControlledApplication(Application application) { _application = application; }
+        public string VersionNumber => _application.VersionNumber;
+        public LanguageType Language => _application.Language;
+    }
+
     public class DocumentSet : IEnumerable
     {
         private readonly List<Document> _items;
@@ -44,6 +52,17 @@ namespace Autodesk.Revit.DB
         public int Top { get; }
         public int Right { get; }
         public int Bottom { get; }
+    }
+}
+
+namespace Autodesk.Revit.DB
+{
+    public class AddInId
+    {
+        private readonly Guid _guid;
+        public AddInId(Guid guid) { _guid = guid; }
+        public Guid GetGUID() => _guid;
+        public string GetAddInName() => "Glyph";
     }
 }
 
@@ -92,6 +111,16 @@ namespace Autodesk.Revit.UI
         public UIDocument ActiveUIDocument { get; set; }
         public UIDocument OpenAndActivateDocument(Document document) { ActiveUIDocument = new UIDocument(document); return ActiveUIDocument; }
         public IntPtr MainWindowHandle => IntPtr.Zero;
+        public AddInId ActiveAddInId { get; set; } = new AddInId(Guid.Empty);
+    }
+
+    /// <summary>What Revit hands an add-in's OnStartup; the UI application sits in a private field, as in Revit.</summary>
+    public class UIControlledApplication
+    {
+        private readonly UIApplication m_uiapplication;
+        public UIControlledApplication(UIApplication application) { m_uiapplication = application; }
+        public ControlledApplication ControlledApplication => new ControlledApplication(m_uiapplication.Application);
+        public AddInId ActiveAddInId => m_uiapplication.ActiveAddInId;
     }
 
     public class UIDocument

@@ -277,6 +277,7 @@ namespace Autodesk.Revit.DB
         }
         public double Elevation { get => Get<double>("Elevation"); set => Set("Elevation", value); }
         public double ProjectElevation => Elevation;
+        protected override void OnAttached() => AddParameter(BuiltInParameter.DATUM_TEXT, "Name", StorageType.String, () => Name, v => Name = (string)v);
         public override ElementId LevelId { get => Id; set { } }
     }
 
@@ -597,6 +598,7 @@ namespace Autodesk.Revit.DB
     {
         internal AssemblyInstance() : base(BuiltInCategory.OST_Assemblies) { }
         public string AssemblyTypeName { get => Name; set => Name = value; }
+        protected override void OnAttached() => AddParameter(BuiltInParameter.ASSEMBLY_NAME, "Assembly Name", StorageType.String, () => Name, v => Name = (string)v);
         public ICollection<ElementId> GetMemberIds() => Document.AllElements.Where(e => e.AssemblyInstanceId == Id).Select(e => e.Id).ToList();
         public static AssemblyInstance Create(Document document, ICollection<ElementId> memberIds, ElementId namingCategoryId)
         {
@@ -714,7 +716,7 @@ namespace Autodesk.Revit.DB.Architecture
             AddParameter(BuiltInParameter.ROOM_NAME, "Name", StorageType.String, () => Name, v => Name = (string)v);
             AddParameter(BuiltInParameter.ROOM_AREA, "Area", StorageType.Double, () => Area, null);
             AddParameter(BuiltInParameter.ROOM_IS_PLACED, "Is Placed", StorageType.Integer, () => Location != null ? 1 : (object)null, null);
-            AddParameter(BuiltInParameter.ALL_MODEL_MARK, "Number", StorageType.String, () => Number, v => Number = (string)v);
+            AddParameter(BuiltInParameter.ROOM_NUMBER, "Number", StorageType.String, () => Number, v => Number = (string)v);
         }
         public double UnboundedHeight { get => Get("UnboundedHeight", 10.0); set => Set("UnboundedHeight", value); }
         public bool IsPointInRoom(XYZ point)

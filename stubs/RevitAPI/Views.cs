@@ -442,6 +442,7 @@ namespace Autodesk.Revit.DB
         {
             base.OnAttached();
             AddParameter(BuiltInParameter.SHEET_NUMBER, "Sheet Number", StorageType.String, () => SheetNumber, v => SheetNumber = (string)v);
+            AddParameter(BuiltInParameter.SHEET_NAME, "Sheet Name", StorageType.String, () => Name, v => Name = (string)v);
         }
         public static ViewSheet Create(Document document, ElementId titleBlockTypeId)
         {

@@ -1,12 +1,11 @@
 using System.Collections.Generic;
 using RalveZo.Common.Enums.Revit;
-using RalveZo.Glyph.Core.Enums;
-using RalveZo.Glyph.Core.Models;
-using RalveZo.Glyph.Core.Settings.NamingScheme;
-using RalveZo.Glyph.UI.ViewModels.Revit.Elements;
-using RalveZo.Newtonsoft.Json;
+using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.Model.Models;
+using RalveZo.Glyph.Model.Settings.NamingScheme;
+using Newtonsoft.Json;
 
-namespace RalveZo.Glyph.Core.CommandSettings.Views
+namespace RalveZo.Glyph.Model.CommandSettings.Views
 {
     [JsonObject]
     public class ViewCreationSetting
@@ -41,6 +40,27 @@ namespace RalveZo.Glyph.Core.CommandSettings.Views
 
         public GlyphFilterSet ParameterSetter { get; set; }
         public List<RoomScheduleFilter> RoomScheduleFilters { get; set; }
+        public double ViewCropOffsetNorth { get; set; } = -1;
+        public double ViewCropOffsetEast { get; set; } = -1;
+        public double ViewCropOffsetSouth { get; set; } = -1;
+        public double ViewCropOffsetWest { get; set; } = -1;
+        public string RevitScheduleTemplateSelectedName { get; set; }
+        public bool AvoidDuplicateViews { get; set; }
+        public bool IsOrientationEnabled { get; set; }
+        public ViewOrientationEnum SelectedViewOrientation { get; set; }
+        public double ElevationMarkerOffset { get; set; }
+        public bool IsSortingOutputEnabled { get; set; }
+        public ViewSortingOption SelectedViewSortingOption { get; set; }
+        public string SelectedSortingParameterName { get; set; }
+
+        /// <summary>
+        /// The crop offsets clockwise from the top (north, east, south, west); a side left unset (-1) takes the single ViewCropOffset.
+        /// </summary>
+        public (double top, double right, double bottom, double left) GetCropOffsetTupleClockWise()
+        {
+            double Side(double offset) => offset < 0 ? ViewCropOffset : offset;
+            return (Side(ViewCropOffsetNorth), Side(ViewCropOffsetEast), Side(ViewCropOffsetSouth), Side(ViewCropOffsetWest));
+        }
 
         [JsonConstructor]
         ViewCreationSetting()

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
-using RalveZo.Glyph.Core.Enums;
-using RalveZo.Glyph.Core.LanguageConverter;
-using RalveZo.Glyph.Core.Settings.NamingScheme;
-using RalveZo.Newtonsoft.Json;
+using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.Model.LanguageConverter;
+using RalveZo.Glyph.Model.Settings.NamingScheme;
+using Newtonsoft.Json;
 
-namespace RalveZo.Glyph.Core.CommandSettings.Views
+namespace RalveZo.Glyph.Model.CommandSettings.Views
 {
     [JsonObject]
     public class ViewCreationSettings : IGlyphTaskSettings

@@ -1,12 +1,11 @@
 using System.Linq;
 using System.Text;
 using Autodesk.Revit.DB;
-using RalveZo.Glyph.Core.Models;
-using RalveZo.Glyph.Core.Settings.NamingScheme;
-using RalveZo.Glyph.UI.ViewModels.Revit.Elements;
-using RalveZo.Newtonsoft.Json;
+using RalveZo.Glyph.Model.Models;
+using RalveZo.Glyph.Model.Settings.NamingScheme;
+using Newtonsoft.Json;
 
-namespace RalveZo.Glyph.Core.CommandSettings.Sheets
+namespace RalveZo.Glyph.Model.CommandSettings.Sheets
 {
     [JsonObject]
     public class SheetCreationSettings : IGlyphTaskSettings

@@ -4,13 +4,13 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using RalveZo.Common.IO;
 
-namespace RalveZo.Glyph.Core.CommandSettings.Sheets
+namespace RalveZo.Glyph.Model.CommandSettings.Sheets
 {
     public class SheetImportData
     {
         public IList<TabularSheetData> WorkbookData { get; } = new List<TabularSheetData>();
 
-        Dictionary<Guid, int> ColumnIdToParameterIdDict { get; } = new Dictionary<Guid, int>();
+        public Dictionary<Guid, int> ColumnIdToParameterIdDict { get; } = new Dictionary<Guid, int>();
 
         public void AddColumnParameterKeyValuePair(Guid id, int i)
         {

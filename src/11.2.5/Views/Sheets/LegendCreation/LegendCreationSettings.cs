@@ -1,6 +1,6 @@
-using RalveZo.Newtonsoft.Json;
+using Newtonsoft.Json;
 
-namespace RalveZo.Glyph.Core.CommandSettings.Sheets
+namespace RalveZo.Glyph.Model.CommandSettings.Sheets
 {
     [JsonObject]
     public class LegendCreationSettings : IGlyphTaskSettings

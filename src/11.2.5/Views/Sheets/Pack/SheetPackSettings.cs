@@ -1,10 +1,9 @@
 using System.Collections.Generic;
-using RalveZo.Glyph.Core.Enums;
-using RalveZo.Glyph.Core.Settings.SheetSchema;
-using RalveZo.Glyph.UI.ViewModels.Revit.Elements;
-using RalveZo.Newtonsoft.Json;
+using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.Model.Settings.SheetSchema;
+using Newtonsoft.Json;
 
-namespace RalveZo.Glyph.Core.CommandSettings.Sheets
+namespace RalveZo.Glyph.Model.CommandSettings.Sheets
 {
     [JsonObject]
     public class SheetPackSettings : IGlyphTaskSettings
