@@ -56,6 +56,20 @@ namespace RalveZo.Revit.Views
             return sanitized;
         }
 
+        /// <summary>
+        ///     The candidate name without prohibited characters, incremented until no existing name has it.
+        /// </summary>
+        public static string GetUniqueViewName(string candidate, List<string> existingNames, out bool hadProhibitedCharacters)
+        {
+            var name = SanitizeViewName(candidate, out hadProhibitedCharacters);
+            while (existingNames.Contains(name))
+            {
+                name = RalveZo.Common.Utils.StringUtil.IncrementAlphanumString(name);
+            }
+
+            return name;
+        }
+
 
         /// <summary>
         ///     Removes the " Copy - " suffix that Revit appends to the names of duplicated views.
@@ -349,7 +363,7 @@ namespace RalveZo.Revit.Views
         }
 
 
-        public static double FindAngleToRotate(CurveLoop cropLoop) {
+        public static double FindAngleToRotate(this CurveLoop cropLoop) {
             IList<double> angles = new List<double>();
             IList<IList<Curve>> linelist = new List<IList<Curve>>();
 

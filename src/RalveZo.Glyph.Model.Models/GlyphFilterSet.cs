@@ -18,6 +18,6 @@ namespace RalveZo.Glyph.Model.Models
         public int CategoryId { get; set; }
         public string ParameterName { get; set; }
         public FilterEvaluator Evaluator { get; set; }
-        public object Input { get; set; }
+        public string Input { get; set; }
     }
 }

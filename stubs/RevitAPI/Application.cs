@@ -14,6 +14,9 @@ namespace Autodesk.Revit.ApplicationServices
         private readonly List<Document> _documents = new List<Document>();
         public Application(string versionNumber = "2025") { VersionNumber = versionNumber; }
         public string VersionNumber { get; }
+        /// <summary>Revit's shortest allowed curve, in feet.</summary>
+        public double ShortCurveTolerance => 0.00256;
+        public double VertexTolerance => 0.0005;
         public string VersionName => "Autodesk Revit " + VersionNumber;
         public string VersionBuild => VersionNumber + ".0.0.0";
         public string SubVersionNumber => VersionNumber + ".0";

@@ -17,6 +17,7 @@ namespace Autodesk.Revit.DB
         OST_Furniture = -2000080,
         OST_Columns = -2000100,
         OST_Stairs = -2000120,
+        OST_Topography = -2001340,
         OST_StairsRailing = -2000126,
         OST_Railings = -2000127,
         OST_GenericAnnotation = -2000150,
@@ -148,6 +149,7 @@ namespace Autodesk.Revit.DB
                 case BuiltInCategory.OST_Sheets: return "Sheets";
                 case BuiltInCategory.OST_SpecialityEquipment: return "Specialty Equipment";
                 case BuiltInCategory.OST_Stairs: return "Stairs";
+                case BuiltInCategory.OST_Topography: return "Topography";
                 case BuiltInCategory.OST_StairsRailing: return "Railings";
                 case BuiltInCategory.OST_StructuralColumns: return "Structural Columns";
                 case BuiltInCategory.OST_StructuralFoundation: return "Structural Foundation";

@@ -273,6 +273,7 @@ namespace Autodesk.Revit.DB
         public bool IsModifiable => OpenTransaction != null;
         public bool IsValidObject => true;
         public ProjectLocation ActiveProjectLocation { get; } = new ProjectLocation();
+        public PhaseArray Phases => new PhaseArray(AllElements.OfType<Phase>());
 
         internal long NextParameterId() => _nextParameterId++;
 
@@ -691,6 +692,16 @@ namespace Autodesk.Revit.DB
         public Reference get_Item(int i) => Items[i];
         public void Clear() => Items.Clear();
         public IEnumerator GetEnumerator() => Items.GetEnumerator();
+    }
+
+    public class PhaseArray : IEnumerable
+    {
+        private readonly List<Phase> _items;
+        internal PhaseArray(IEnumerable<Phase> items) { _items = items.ToList(); }
+        public int Size => _items.Count;
+        public bool IsEmpty => _items.Count == 0;
+        public Phase get_Item(int index) => _items[index];
+        public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
     public class ElementSet : IEnumerable

@@ -10,8 +10,8 @@ namespace Autodesk.Revit.DB
 {
     public class Element : IDisposable
     {
-        private readonly Dictionary<string, object> _bag = new Dictionary<string, object>();
-        private readonly List<Parameter> _parameters = new List<Parameter>();
+        private Dictionary<string, object> _bag = new Dictionary<string, object>();
+        private List<Parameter> _parameters = new List<Parameter>();
         private readonly BuiltInCategory _category;
 
         protected Element(BuiltInCategory category) { _category = category; }
@@ -25,6 +25,7 @@ namespace Autodesk.Revit.DB
             if (_category != BuiltInCategory.INVALID) Category = document.Settings.Categories.get_Item(_category);
             if (PendingName != null) _bag["Name"] = PendingName;
             AddParameter(BuiltInParameter.ID_PARAM, "Id", StorageType.ElementId, () => Id, null);
+            AddParameter(BuiltInParameter.OWNER_VIEW_ID, "Owner View", StorageType.ElementId, () => OwnerViewId, null);
             OnAttached();
         }
 
@@ -120,7 +121,46 @@ namespace Autodesk.Revit.DB
             Document.AllElements.Where(e => e.DependsOn(this) && (filter == null || filter.PassesFilter(e))).Select(e => e.Id).ToList();
         public ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) => new List<ElementId>();
         public WorksetId WorksetId => WorksetId.InvalidWorksetId;
+
+        /// <summary>The element's entity of the schema, or an entity without a schema where it has none.</summary>
+        public ExtensibleStorage.Entity GetEntity(ExtensibleStorage.Schema schema) =>
+            Get<Dictionary<Guid, ExtensibleStorage.Entity>>("Entities")?.TryGetValue(schema.GUID, out var e) == true ? new ExtensibleStorage.Entity(e) : new ExtensibleStorage.Entity();
+        public void SetEntity(ExtensibleStorage.Entity entity)
+        {
+            var entities = new Dictionary<Guid, ExtensibleStorage.Entity>(Get<Dictionary<Guid, ExtensibleStorage.Entity>>("Entities") ?? new Dictionary<Guid, ExtensibleStorage.Entity>());
+            entities[entity.Schema.GUID] = new ExtensibleStorage.Entity(entity);
+            Set("Entities", entities);
+        }
+        public bool DeleteEntity(ExtensibleStorage.Schema schema)
+        {
+            var entities = new Dictionary<Guid, ExtensibleStorage.Entity>(Get<Dictionary<Guid, ExtensibleStorage.Entity>>("Entities") ?? new Dictionary<Guid, ExtensibleStorage.Entity>());
+            var removed = entities.Remove(schema.GUID);
+            Set("Entities", entities);
+            return removed;
+        }
+        public IList<Guid> GetEntitySchemaGuids() => (Get<Dictionary<Guid, ExtensibleStorage.Entity>>("Entities") ?? new Dictionary<Guid, ExtensibleStorage.Entity>()).Keys.ToList();
         public void Dispose() { }
+
+        /// <summary>Moves the element's location by the transform; subclasses move what else they own.</summary>
+        internal virtual void ApplyTransform(Transform t)
+        {
+            switch (Location)
+            {
+                case LocationPoint p: Location = new LocationPoint(t.OfPoint(p.Point), p.Rotation + Math.Atan2(t.BasisX.Y, t.BasisX.X)); break;
+                case LocationCurve c: Location = new LocationCurve(c.Curve.CreateTransformed(t)); break;
+            }
+        }
+
+        /// <summary>A copy of the element in the document, with its properties and parameters' values (what CopyElement does).</summary>
+        internal Element CopyInto(Document document)
+        {
+            var copy = (Element)MemberwiseClone();
+            copy._bag = new Dictionary<string, object>();
+            copy._parameters = new List<Parameter>();
+            document.AddElement(copy);
+            foreach (var kv in _bag) copy._bag[kv.Key] = kv.Value;
+            return copy;
+        }
     }
 
     public class WorksetId
@@ -184,6 +224,18 @@ namespace Autodesk.Revit.DB
     public class ViewFamilyType : ElementType
     {
         public ViewFamilyType(ViewFamily family, string name) : base(BuiltInCategory.INVALID) { ViewFamily = family; PendingName = name; }
+        protected override void OnAttached()
+        {
+            base.OnAttached();
+            FamilyName = FamilyNames.TryGetValue(ViewFamily, out var familyName) ? familyName : ViewFamily.ToString();
+        }
+        private static readonly Dictionary<ViewFamily, string> FamilyNames = new Dictionary<ViewFamily, string>
+        {
+            [ViewFamily.FloorPlan] = "Floor Plan", [ViewFamily.CeilingPlan] = "Ceiling Plan", [ViewFamily.StructuralPlan] = "Structural Plan",
+            [ViewFamily.AreaPlan] = "Area Plan", [ViewFamily.Elevation] = "Elevation", [ViewFamily.Section] = "Section", [ViewFamily.Detail] = "Detail View",
+            [ViewFamily.ThreeDimensional] = "3D View", [ViewFamily.Legend] = "Legend", [ViewFamily.Drafting] = "Drafting View",
+            [ViewFamily.Sheet] = "Sheet", [ViewFamily.Schedule] = "Schedule"
+        };
         public ViewFamily ViewFamily { get; }
         public ElementId DefaultTemplateId { get => Get("DefaultTemplateId", ElementId.InvalidElementId); set => Set("DefaultTemplateId", value); }
         protected override Element MemberwiseCloneForDuplicate() => Document.AddElement(new ViewFamilyType(ViewFamily, Name));
@@ -719,6 +771,7 @@ namespace Autodesk.Revit.DB.Architecture
             AddParameter(BuiltInParameter.ROOM_NUMBER, "Number", StorageType.String, () => Number, v => Number = (string)v);
         }
         public double UnboundedHeight { get => Get("UnboundedHeight", 10.0); set => Set("UnboundedHeight", value); }
+        public GeometryElement ClosedShell => get_Geometry(new Options()) ?? new GeometryElement(new List<GeometryObject>());
         public bool IsPointInRoom(XYZ point)
         {
             if (Boundary == null) return false;
@@ -803,5 +856,58 @@ namespace Autodesk.Revit.DB
         public bool IsUGridLine { get => Get<bool>("IsU"); internal set => Set("IsU", value); }
         public Curve FullCurve { get => Get<Curve>("Curve"); internal set => Set("Curve", value); }
         public CurveArray AllSegmentCurves { get { var a = new CurveArray(); if (FullCurve != null) a.Append(FullCurve); return a; } }
+    }
+}
+
+namespace Autodesk.Revit.DB
+{
+    public enum FamilyInstanceReferenceType { Left, CenterLeftRight, Right, Front, CenterFrontBack, Back, Bottom, CenterElevation, Top, NotAReference, StrongReference, WeakReference }
+}
+
+namespace Autodesk.Revit.DB.Architecture
+{
+    public class Stairs : Element
+    {
+        internal Stairs() : base(BuiltInCategory.OST_Stairs) { }
+        public double Height => 10;
+        public ElementId BaseLevelId => LevelId;
+    }
+
+    public class Railing : Element
+    {
+        internal Railing() : base(BuiltInCategory.OST_StairsRailing) { }
+        public Curve GetPath() => (Location as LocationCurve)?.Curve;
+    }
+
+    public class TopographySurface : Element
+    {
+        internal TopographySurface() : base(BuiltInCategory.OST_Topography) { }
+    }
+}
+
+namespace Autodesk.Revit.DB
+{
+    /// <summary>Moves, rotates and copies elements by changing their locations (and a view's crop when its crop region is rotated).</summary>
+    public static class ElementTransformUtils
+    {
+        public static void MoveElement(Document document, ElementId elementId, XYZ translation) => TransformElement(document.GetElement(elementId), Transform.CreateTranslation(translation));
+        public static void MoveElements(Document document, ICollection<ElementId> ids, XYZ translation) { foreach (var id in ids) MoveElement(document, id, translation); }
+        public static void RotateElement(Document document, ElementId elementId, Line axis, double angle) =>
+            TransformElement(document.GetElement(elementId), Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin));
+        public static void RotateElements(Document document, ICollection<ElementId> ids, Line axis, double angle) { foreach (var id in ids) RotateElement(document, id, axis, angle); }
+        public static ICollection<ElementId> CopyElement(Document document, ElementId elementId, XYZ translation)
+        {
+            document.EnsureModifiable();
+            if (document.GetElement(elementId) is ElevationMarker marker) return new List<ElementId> { marker.CopyWithElevations(translation).Id };
+            var copy = document.GetElement(elementId).CopyInto(document);
+            TransformElement(copy, Transform.CreateTranslation(translation));
+            return new List<ElementId> { copy.Id };
+        }
+        internal static void TransformElement(Element e, Transform t)
+        {
+            document(e).EnsureModifiable();
+            e.ApplyTransform(t);
+        }
+        private static Document document(Element e) => e.Document;
     }
 }

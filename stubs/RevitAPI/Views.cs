@@ -42,7 +42,10 @@ namespace Autodesk.Revit.DB
             AddParameter(BuiltInParameter.VIEWER_SHEET_NUMBER, "Sheet Number", StorageType.String, () => SheetNumberOfView(), null);
             AddParameter(BuiltInParameter.VIEWPORT_SHEET_NUMBER, "Sheet Number", StorageType.String, () => SheetNumberOfView(), null);
             AddParameter(BuiltInParameter.VIEW_TEMPLATE_FOR_SCHEDULE, "View Template", StorageType.ElementId, () => ViewTemplateId, v => ViewTemplateId = (ElementId)v);
+            if (HasCropRegion) Document.AddElement(new ViewCropRegion(this));
         }
+
+        private bool HasCropRegion => !(this is ViewSheet) && !(this is ViewSchedule) && ViewType != ViewType.Legend && ViewType != ViewType.DraftingView;
 
         private string SheetNumberOfView() =>
             (Document.AllElements.OfType<Viewport>().FirstOrDefault(vp => vp.ViewId == Id) is Viewport vp ? (Document.GetElement(vp.SheetId) as ViewSheet)?.SheetNumber : null) ?? "---";
@@ -128,7 +131,16 @@ namespace Autodesk.Revit.DB
         protected virtual View CreateEmptyCopy() => new View(ViewType);
         public ElementId GetPrimaryViewId() => Get("PrimaryView", ElementId.InvalidElementId);
         public ICollection<ElementId> GetDependentViewIds() => Document.AllElements.OfType<View>().Where(v => v.GetPrimaryViewId() == Id).Select(v => v.Id).ToList();
-        internal override bool DependsOn(Element other) => base.DependsOn(other) || GetPrimaryViewId() == other.Id;
+        internal override bool DependsOn(Element other) => base.DependsOn(other) || GetPrimaryViewId() == other.Id || Get("Marker", ElementId.InvalidElementId) == other.Id;
+
+        /// <summary>Moves the view with its marker: its origin, directions and crop.</summary>
+        internal override void ApplyTransform(Transform t)
+        {
+            var crop = CropBox;
+            Origin = t.OfPoint(Origin);
+            ViewDirection = t.OfVector(ViewDirection); UpDirection = t.OfVector(UpDirection); RightDirection = t.OfVector(RightDirection);
+            CropBox = new BoundingBoxXYZ { Min = crop.Min, Max = crop.Max, Transform = t.Multiply(crop.Transform), Enabled = crop.Enabled };
+        }
 
         /// <summary>What a collector over this view returns: elements it owns, and model elements inside its crop box.</summary>
         internal virtual bool Shows(Element e)
@@ -165,6 +177,22 @@ namespace Autodesk.Revit.DB
         public void ApplyViewTemplateParameters(View template) { }
         public static bool IsValidViewTemplate(ElementId templateId) => templateId != ElementId.InvalidElementId;
         public bool CanHaveAnnotationCrop => ViewType != ViewType.ThreeD && ViewType != ViewType.DrawingSheet;
+    }
+
+    /// <summary>A view's crop region: an element the view owns; rotating it rotates the view's crop.</summary>
+    public class ViewCropRegion : Element
+    {
+        private readonly View _view;
+        internal ViewCropRegion(View view) : base(BuiltInCategory.OST_Viewers) { _view = view; }
+        protected override void OnAttached() => OwnerViewId = _view.Id;
+        internal override void ApplyTransform(Transform t)
+        {
+            var crop = _view.CropBox;
+            _view.RightDirection = t.OfVector(_view.RightDirection);
+            _view.UpDirection = t.OfVector(_view.UpDirection);
+            _view.Origin = t.OfPoint(_view.Origin);
+            _view.CropBox = new BoundingBoxXYZ { Min = crop.Min, Max = crop.Max, Transform = t.Multiply(crop.Transform), Enabled = crop.Enabled };
+        }
     }
 
     public class OverrideGraphicSettings
@@ -323,7 +351,17 @@ namespace Autodesk.Revit.DB
         public void SetSectionBox(BoundingBoxXYZ box) { Set("SectionBox", box); IsSectionBoxActive = true; }
         public BoundingBoxXYZ GetSectionBox() => Get<BoundingBoxXYZ>("SectionBox");
         public bool IsPerspective => false;
+        public void SetOrientation(ViewOrientation3D orientation) { ViewDirection = -orientation.ForwardDirection; UpDirection = orientation.UpDirection; RightDirection = UpDirection.CrossProduct(ViewDirection); Set("Eye", orientation.EyePosition); }
+        public ViewOrientation3D GetOrientation() => new ViewOrientation3D(Get("Eye", XYZ.Zero), UpDirection, -ViewDirection);
         public bool IsLocked => false;
+    }
+
+    public class ViewOrientation3D
+    {
+        public ViewOrientation3D(XYZ eyePosition, XYZ upDirection, XYZ forwardDirection) { EyePosition = eyePosition; UpDirection = upDirection.Normalize(); ForwardDirection = forwardDirection.Normalize(); }
+        public XYZ EyePosition { get; }
+        public XYZ UpDirection { get; }
+        public XYZ ForwardDirection { get; }
     }
 
     public class ViewDrafting : View
@@ -548,19 +586,48 @@ namespace Autodesk.Revit.DB
             return m;
         }
         public int MaximumViewCount => 4;
+        /// <summary>The marker's symbol: a box two feet across at 1/4" scale, grown with the scale.</summary>
+        public override BoundingBoxXYZ get_BoundingBox(View view)
+        {
+            var p = ((LocationPoint)Location).Point;
+            var half = new XYZ(1, 1, 0) * (Get("Scale", 96) / 96.0);
+            return new BoundingBoxXYZ { Min = p - half, Max = p + half };
+        }
         public int CurrentViewCount => Enumerable.Range(0, 4).Count(i => !IsAvailableIndex(i));
         public bool IsAvailableIndex(int index) => Get("View" + index, ElementId.InvalidElementId) == ElementId.InvalidElementId;
         public bool HasElevations() => CurrentViewCount > 0;
         public ElementId GetViewId(int index) => Get("View" + index, ElementId.InvalidElementId);
 
-        /// <summary>Index 0 looks west (-X), 1 north (+Y), 2 east (+X), 3 south (-Y), as Revit's marker arms do.</summary>
+        /// <summary>Moves the marker and the elevations it carries.</summary>
+        internal override void ApplyTransform(Transform t)
+        {
+            base.ApplyTransform(t);
+            for (var i = 0; i < 4; i++) (Document.GetElement(GetViewId(i)) as View)?.ApplyTransform(t);
+        }
+
+        /// <summary>A copy of the marker carries copies of its elevations, as in Revit.</summary>
+        internal ElevationMarker CopyWithElevations(XYZ translation)
+        {
+            var copy = CreateElevationMarker(Document, GetTypeId(), ((LocationPoint)Location).Point, Get("Scale", 96));
+            for (var i = 0; i < 4; i++)
+            {
+                if (!(Document.GetElement(GetViewId(i)) is ViewSection original)) continue;
+                var elevation = copy.CreateElevation(Document, Get("Plan" + i, ElementId.InvalidElementId), i);
+                elevation.Origin = original.Origin; elevation.ViewDirection = original.ViewDirection; elevation.UpDirection = original.UpDirection; elevation.RightDirection = original.RightDirection;
+                elevation.CropBox = original.CropBox;
+            }
+            ElementTransformUtils.TransformElement(copy, Transform.CreateTranslation(translation));
+            return copy;
+        }
+
+        /// <summary>Index 0 looks at the north (+Y), 1 west (-X), 2 south (-Y), 3 east (+X): counter-clockwise from north.</summary>
         public ViewSection CreateElevation(Document document, ElementId viewPlanId, int index)
         {
             if (!IsAvailableIndex(index)) throw new Exceptions.ArgumentException("The index is already used.");
             var plan = document.GetElement(viewPlanId) as ViewPlan;
             var origin = ((LocationPoint)Location).Point;
             var z = plan?.GenLevel?.Elevation ?? origin.Z;
-            var looks = new[] { -XYZ.BasisX, XYZ.BasisY, XYZ.BasisX, -XYZ.BasisY };
+            var looks = new[] { XYZ.BasisY, -XYZ.BasisX, -XYZ.BasisY, XYZ.BasisX };
             var look = looks[index];
             var section = document.AddElement(new ViewSection(ViewType.Elevation));
             section.ChangeTypeId(GetTypeId());
@@ -568,13 +635,13 @@ namespace Autodesk.Revit.DB
             section.Origin = new XYZ(origin.X, origin.Y, z);
             section.ViewDirection = -look;
             section.UpDirection = XYZ.BasisZ;
-            section.RightDirection = XYZ.BasisZ.CrossProduct(-look).Negate();
             section.RightDirection = section.UpDirection.CrossProduct(section.ViewDirection);
             section.CropBoxActive = true;
             section.CropBox = new BoundingBoxXYZ { Min = new XYZ(-10, 0, 0), Max = new XYZ(10, 10, 30), Transform = section.ViewTransform };
-            section.Name = ViewPlan.UniqueName(document, "Elevation " + (document.AllElements.OfType<ViewSection>().Count(v => v.ViewType == ViewType.Elevation)) + " - " + "abcd"[index]);
+            section.Name = ViewPlan.UniqueName(document, "Elevation " + (document.AllElements.OfType<ViewSection>().Count(v => v.ViewType == ViewType.Elevation)) + " - " + new[] { "North", "West", "South", "East" }[index]);
             section.Set("Marker", Id);
             Set("View" + index, section.Id);
+            Set("Plan" + index, viewPlanId);
             return section;
         }
     }
@@ -597,6 +664,7 @@ namespace Autodesk.Revit.DB
         public XYZ LeaderEndPosition { get => Get("LeaderEnd", Origin); set => Set("LeaderEnd", value); }
         public bool HasLeader { get; set; }
         public DimensionShape DimensionShape => DimensionShape.Linear;
+        public string ValueOverride { get => Get<string>("ValueOverride"); set => Set("ValueOverride", value); }
         public string Prefix { get; set; }
         public string Suffix { get; set; }
         public string Above { get; set; }
@@ -613,6 +681,7 @@ namespace Autodesk.Revit.DB
         public XYZ TextPosition { get; set; }
         public XYZ LeaderEndPosition { get; set; }
         public bool IsTextPositionAdjustable() => true;
+        public string ValueOverride { get; set; }
         public string Prefix { get; set; }
         public string Suffix { get; set; }
     }
@@ -772,6 +841,13 @@ namespace Autodesk.Revit.Creation
         }
 
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, DB.Structure.StructuralType structuralType) => _doc.AddElement(new FamilyInstance(symbol, location));
+
+        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, Level level, DB.Structure.StructuralType structuralType)
+        {
+            var fi = NewFamilyInstance(location, symbol, host, structuralType);
+            fi.LevelId = level?.Id ?? host.LevelId;
+            return fi;
+        }
 
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, DB.Structure.StructuralType structuralType)
         {

@@ -1,5 +1,4 @@
 using RalveZo.Common.Extensions;
-using RalveZo.Glyph.Core.Commands.Filters;
 using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model.CommandSettings;
 using RalveZo.Glyph.Model.CommandSettings.Sheets;
@@ -7,12 +6,10 @@ using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.LanguageConverter;
-using RalveZo.Glyph.Model.Models.Settings;
 using RalveZo.Glyph.Revit.Commands.Dimensions.Helpers;
 using RalveZo.Glyph.Revit.Commands.Views.Helpers;
 using RalveZo.Revit.Elements;
 using RalveZo.Revit.Extensions;
-using RalveZo.Revit.Elements.Colors;
 using RalveZo.Revit.Geometry;
 using RalveZo.Revit.Geometry.Extensions;
 using RalveZo.Revit.Views;
@@ -28,7 +25,6 @@ using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.DB.Structure;
 using RalveZo.Glyph.Model.Commands;
 using RalveZo.Glyph.Model.Models;
-using RalveZo.Glyph.Revit.Commands.Core.ReferenceAndStableRepresentationUtil;
 using RalveZo.Glyph.Revit.Commands.Sheets;
 using Family = Autodesk.Revit.DB.Family;
 using ViewType = RalveZo.Glyph.Model.Enums.ViewType;
@@ -614,7 +610,7 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                             var edgeEndPoint = x.AsCurve().GetEndPoint(0);
                             var edgeIsOnFrontSide = DimensionRefineryHelper.DistanceBetweenPlaneAndPoint(plane, edgeEndPoint).AlmostEquals(0);
                             var xValue = Math.Round(edgeEndPoint.X, 2);
-                            double zValue = Convert.ToInt32(edgeEndPoint.Z);
+                            double zValue = System.Convert.ToInt32(edgeEndPoint.Z);
                             if (edgeIsOnFrontSide && !edgeHorizontalXValueTrackers.Contains(xValue))
                             {
                                 if (zValue.Equals(wallHeight) || zValue.Equals(levelToUse.ProjectElevation))
@@ -674,7 +670,7 @@ namespace RalveZo.Glyph.Revit.Commands.Views
             {
                 var edgeEndPoint = x.AsCurve().GetEndPoint(0);
                 var edgeIsOnBackSide = DimensionRefineryHelper.DistanceBetweenPlaneAndPoint(plane, edgeEndPoint);
-                double zValue = Convert.ToInt32(edgeEndPoint.Z);
+                double zValue = System.Convert.ToInt32(edgeEndPoint.Z);
                 if (edgeIsOnBackSide.AlmostEquals(0))
                 {
                     if(zValue.Equals(wallHeight) || zValue.Equals(levelToUse.ProjectElevation))

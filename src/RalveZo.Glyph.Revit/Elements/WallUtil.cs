@@ -185,7 +185,7 @@ namespace RalveZo.Revit.Elements
             return null;
         }
 
-        public static void GetWallEdges(Wall wall, out List<Edge> horizontalEdges, out List<Edge> verticalEdges)
+        public static void GetWallEdges(this Wall wall, out List<Edge> horizontalEdges, out List<Edge> verticalEdges)
         {
             horizontalEdges = new List<Edge>();
             verticalEdges = new List<Edge>();

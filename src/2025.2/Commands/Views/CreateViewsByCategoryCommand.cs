@@ -818,7 +818,7 @@ namespace RalveZo.Glyph.Revit.Commands.Views
 
             if (elementRefined.Element is FamilyInstance familyInstance)
             {
-                var bbox = BoundingBoxUtil.MakeBoundingBoxFromElements(planView, new() { familyInstance });
+                var bbox = BoundingBoxUtil.MakeBoundingBoxFromElements(planView, new List<Element> { familyInstance });
                 if (bbox != null)
                 {
                     var height = bbox.GetHeight();

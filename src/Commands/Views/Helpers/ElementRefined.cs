@@ -12,7 +12,6 @@ using MathNet.Numerics;
 using Autodesk.Revit.UI;
 using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Revit.Commands.Dimensions.Helpers;
-using RalveZo.Glyph.Revit.Commands.Dimensions.Properties;
 using ThirdParty.Revit;
 
 #endregion

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using RalveZo.Glyph.Core.CommandUtils;
 using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model.CommandSettings;
 using RalveZo.Glyph.Model.CommandSettings.Views;

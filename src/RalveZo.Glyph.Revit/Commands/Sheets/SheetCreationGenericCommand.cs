@@ -4,16 +4,13 @@ using RalveZo.Common.Utils;
 using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model.CommandSettings;
 using RalveZo.Glyph.Model.CommandSettings.Sheets;
-using RalveZo.Glyph.Model.CommandSettings.Sheets.Enums;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
 using RalveZo.Glyph.Revit.Commands.General.ParameterSetter;
-using RalveZo.Glyph.Revit.Commands.Sheets.SheetUtils;
 using RalveZo.Glyph.Revit.Core.Commands;
 using RalveZo.Revit.Elements;
-using RalveZo.Revit.Utils;
 
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,7 @@ using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model.CommandSettings;
 using RalveZo.Glyph.Model.CommandSettings.Sheets;
 using RalveZo.Glyph.Model.Exceptions;
-using RalveZo.Glyph.Model.ImportSheetsViewModels.IO;
+using RalveZo.Common.IO;
 using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.Revit.Core.Commands;

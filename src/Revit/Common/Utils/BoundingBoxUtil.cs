@@ -59,7 +59,7 @@ namespace RalveZo.Revit.Geometry
             };
         }
 
-        public static XYZ GetBoundingBoxCenter(BoundingBoxXYZ bb)
+        public static XYZ GetBoundingBoxCenter(this BoundingBoxXYZ bb)
         {
             double width = bb.GetWidth() / 2;
             double height = bb.GetHeight() / 2;

@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using RalveZo.Glyph.Model.Enums;
-using RalveZo.Glyph.Model.Serializable;
 using RalveZo.Revit.Geometry;
 using System.Collections.Generic;
 using System.Linq;

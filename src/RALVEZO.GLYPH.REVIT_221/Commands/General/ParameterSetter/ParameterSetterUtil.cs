@@ -71,7 +71,7 @@ namespace RalveZo.Glyph.Revit.Commands.General.ParameterSetter
 					return result;
 				case StorageType.Double:
 					{
-						double value3 = Convert.ToDouble(input);
+						double value3 = System.Convert.ToDouble(input);
 						result = parameter.Set(value3);
 						return result;
 					}
@@ -178,7 +178,7 @@ namespace RalveZo.Glyph.Revit.Commands.General.ParameterSetter
 			if (input.Contains(" 1 : "))
 			{
 				string s = input.Replace(" 1 : ", "");
-				int num = Convert.ToInt32(s);
+				int num = System.Convert.ToInt32(s);
 				return num;
 			}
 			return -1;

@@ -1,0 +1,230 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Architecture;
+using RalveZo.Glyph.Core.State;
+using RalveZo.Glyph.Model.CommandSettings;
+using RalveZo.Glyph.Model.CommandSettings.Views;
+using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.Model.Exceptions;
+using RalveZo.Glyph.Model.Logger;
+using RalveZo.Glyph.Model.Models;
+using RalveZo.Glyph.Revit.Commands.General.ParameterSetter;
+using RalveZo.Revit.Rooms;
+using RalveZo.Revit.Views;
+using ViewType = RalveZo.Glyph.Model.Enums.ViewType;
+
+namespace RalveZo.Glyph.Revit.Commands.Views
+{
+    public partial class CreateViewsByRoomCommand
+    {
+        private static readonly string[] ElevationSides = { "North", "West", "South", "East" };
+
+        /// <summary>
+        /// Makes the views each enabled setting asks for, for every placed room among the inputs: plans or callouts
+        /// cropped to the room, elevations round it, a 3D view boxed to it, and a room schedule.
+        /// </summary>
+        public override List<GlyphElementUnit> Execute(IGlyphTaskSettings taskSettings, List<GlyphElementUnit> glyphElementUnits, Action<int> updateProgressBar)
+        {
+            var doc = RevitState.Document;
+            if (!(taskSettings is ViewCreationSettings settings))
+            {
+                GlyphLogger.Log(new TaskLog { Status = Status.Failed, Notes = "The task settings are not view creation settings." });
+                throw new GlyphException(Status.Failed, "The task settings are not view creation settings.");
+            }
+
+            var rooms = (glyphElementUnits ?? new List<GlyphElementUnit>()).SelectMany(u => u.InputUniqueIds).Distinct()
+                .Select(id => doc.GetElement(id)).OfType<Room>().Where(RoomUtil.IsBound).ToList();
+            if (!rooms.Any())
+            {
+                GlyphLogger.Log(new TaskLog { Status = Status.SuccessSeeNotes, Notes = "No placed rooms were selected." });
+                throw new GlyphException(Status.SuccessSeeNotes, "No placed rooms were selected.");
+            }
+
+            var enabled = settings.AllViewCreationSettings.Where(s => s.MakeView).ToList();
+            var existingViewNames = new FilteredElementCollector(doc).OfClass(typeof(View)).Cast<View>().Select(v => v.Name).ToList();
+            var results = new List<GlyphElementUnit>();
+            updateProgressBar?.Invoke(0);
+
+            using (var group = new TransactionGroup(doc, "Create Views by Room"))
+            {
+                group.Start();
+                for (var i = 0; i < rooms.Count; i++)
+                {
+                    var room = rooms[i];
+                    var views = new List<View>();
+                    ViewPlan roomPlan = null;
+                    foreach (var setting in enabled.OrderBy(s => s.ViewType == ViewType.Elevation ? 1 : 0))
+                    {
+                        try
+                        {
+                            var created = CreateRoomViews(doc, room, setting, ref roomPlan, existingViewNames);
+                            foreach (var view in created)
+                                SetParameters(view, setting.ParameterSetter, room);
+                            views.AddRange(created);
+                        }
+                        catch (Exception e)
+                        {
+                            GlyphLogger.Log(new TaskLog { ElementId = room.Id.ToString(), ElementName = room.Name, Status = Status.Failed, Notes = e.Message });
+                        }
+                    }
+
+                    results.Add(new GlyphElementUnit { InputUniqueIds = new List<string> { room.UniqueId }, OutputUniqueIds = views.Select(v => v.UniqueId).ToList() });
+                    updateProgressBar?.Invoke((i + 1) * 100 / rooms.Count);
+                }
+                group.Assimilate();
+            }
+
+            return results;
+        }
+
+        private static List<View> CreateRoomViews(Document doc, Room room, ViewCreationSetting setting, ref ViewPlan roomPlan, List<string> existingViewNames)
+        {
+            var viewFamilyType = GetViewFamilyType(doc, setting);
+            if (viewFamilyType == null)
+            {
+                Log(room, ElementAction.CreatePlanView, Status.Failed, $"No view family type makes {setting.ViewType.ViewTypeToRevitViewFamilyName().ToLower()}s.");
+                return new List<View>();
+            }
+
+            var name = UniqueName(setting.ViewNaming?.GetSettingString(room) ?? $"{room.Number} - {room.Name}", existingViewNames, room);
+            var template = doc.GetElement(setting.ViewTemplate ?? string.Empty) as View;
+            var created = new List<View>();
+
+            if (setting.ViewType == ViewType.Elevation)
+            {
+                roomPlan = roomPlan ?? FindOrCreatePlanOnLevel(doc, room);
+                ViewCreation.CreateRoomElevationsCardinal(roomPlan, room, 0, setting.RoomElevationHeight, viewFamilyType.Id, out var elevations);
+                using (var t = new Transaction(doc).SetFailureHandling())
+                {
+                    t.Start("Name Room Elevations");
+                    for (var side = 0; side < elevations.Count; side++)
+                    {
+                        elevations[side].Name = UniqueName($"{name} - {ElevationSides[side]}", existingViewNames, room);
+                        Finish(elevations[side], template);
+                        created.Add(elevations[side]);
+                    }
+                    t.Commit();
+                }
+                Log(room, ElementAction.CreateElevationView, Status.Success, null);
+                return created;
+            }
+
+            using (var t = new Transaction(doc).SetFailureHandling())
+            {
+                t.Start("Create Room View");
+                View view;
+                switch (setting.ViewType)
+                {
+                    case ViewType.Plan:
+                    case ViewType.ReflectedCeilingPlan:
+                    case ViewType.StructuralPlan:
+                    case ViewType.AreaPlan:
+                        var parent = doc.GetElement(setting.ParentViewIdSelected ?? string.Empty) as View;
+                        view = setting.CreationModeSelected == ViewCreationMode.Callout && parent != null
+                            ? ViewCreation.CreateRoomPlanAsCallout(doc, room, parent, viewFamilyType.Id, setting.ViewCropOffset)
+                            : ViewCreation.CreateRoomPlan(doc, room, viewFamilyType.Id, setting.ViewCropOffset, false);
+                        if (setting.ViewType == ViewType.Plan && view is ViewPlan plan) roomPlan = plan;
+                        Log(room, setting.ViewType == ViewType.ReflectedCeilingPlan ? ElementAction.CreateRCPView : ElementAction.CreatePlanView, Status.Success, null);
+                        break;
+                    case ViewType.ThreeD:
+                        view = ViewCreation.CreateRoom3DView(room, viewFamilyType.Id, setting.ViewCropOffset);
+                        Log(room, ElementAction.Create3DView, Status.Success, null);
+                        break;
+                    case ViewType.Schedule:
+                        var scheduleTemplate = doc.GetElement(setting.RevitScheduleTemplateSelectedUniqueId ?? string.Empty) as ViewSchedule;
+                        view = scheduleTemplate != null
+                            ? doc.GetElement(scheduleTemplate.Duplicate(ViewDuplicateOption.Duplicate)) as View
+                            : ViewSchedule.CreateSchedule(doc, new ElementId(BuiltInCategory.OST_Rooms));
+                        break;
+                    default:
+                        t.RollBack();
+                        Log(room, ElementAction.CreatePlanView, Status.SuccessSeeNotes, $"Rooms do not make {setting.ViewType} views.");
+                        return created;
+                }
+
+                view.Name = name;
+                Finish(view, template);
+                t.Commit();
+                created.Add(view);
+            }
+            return created;
+        }
+
+        private static ViewFamilyType GetViewFamilyType(Document doc, ViewCreationSetting setting)
+        {
+            var familyName = setting.ViewType.ViewTypeToRevitViewFamilyName();
+            return doc.GetElement(setting.ViewFamilyTypeId ?? string.Empty) as ViewFamilyType
+                   ?? new FilteredElementCollector(doc).OfClass(typeof(ViewFamilyType)).Cast<ViewFamilyType>().FirstOrDefault(t => t.FamilyName == familyName);
+        }
+
+        private static ViewPlan FindOrCreatePlanOnLevel(Document doc, Room room)
+        {
+            var plan = new FilteredElementCollector(doc).OfClass(typeof(ViewPlan)).Cast<ViewPlan>()
+                .FirstOrDefault(v => !v.IsTemplate && v.ViewType == Autodesk.Revit.DB.ViewType.FloorPlan && v.GenLevel?.Id == room.LevelId);
+            if (plan != null) return plan;
+            var floorPlanType = new FilteredElementCollector(doc).OfClass(typeof(ViewFamilyType)).Cast<ViewFamilyType>().First(t => t.ViewFamily == ViewFamily.FloorPlan);
+            using (var t = new Transaction(doc).SetFailureHandling())
+            {
+                t.Start("Create Plan for Room Elevations");
+                plan = ViewPlan.Create(doc, floorPlanType.Id, room.LevelId);
+                t.Commit();
+            }
+            return plan;
+        }
+
+        private static string UniqueName(string candidate, List<string> existingViewNames, Room room)
+        {
+            var name = ViewUtil.GetUniqueViewName(candidate, existingViewNames, out var hadProhibitedCharacters);
+            if (hadProhibitedCharacters)
+                Log(room, ElementAction.NameChanged, Status.SuccessSeeNotes, $"View name '{candidate}' contained prohibited characters which were removed. New name: '{name}'");
+            existingViewNames.Add(name);
+            return name;
+        }
+
+        private static void Finish(View view, View template)
+        {
+            if (template != null && template.IsTemplate) view.ViewTemplateId = template.Id;
+            AdjustViewAnnotationCrop(view, 0d);
+        }
+
+        private static void SetParameters(View view, GlyphFilterSet parameterSetter, Room room)
+        {
+            if (parameterSetter == null || !parameterSetter.Filters.Any()) return;
+            using (var t = new Transaction(view.Document).SetFailureHandling())
+            {
+                t.Start("Set Parameters");
+                foreach (var filter in parameterSetter.Filters)
+                {
+                    var success = ParameterSetterUtil.SetParameter(view, filter.ParameterName, filter.Input, out var notes);
+                    Log(room, ElementAction.SetParameter, success ? Status.Success : Status.Failed, notes);
+                }
+                t.Commit();
+            }
+        }
+
+        /// <summary>
+        /// Crops the elevation across the room: sideways to the room boundary as the elevation sees it, and deep enough to
+        /// reach from the marker point to the far side of the room.
+        /// </summary>
+        private static void AdjustCropBoxToMatchRoomCurveLoop(XYZ markerPoint, ViewSection elevation, CurveLoop roomLoop)
+        {
+            if (elevation == null || roomLoop == null) return;
+            var crop = elevation.CropBox;
+            var inverse = crop.Transform.Inverse;
+            var local = roomLoop.SelectMany(c => c.Tessellate()).Select(inverse.OfPoint).ToList();
+            var markerDepth = inverse.OfPoint(markerPoint).Z;
+            elevation.CropBoxActive = true;
+            elevation.CropBox = new BoundingBoxXYZ
+            {
+                Min = new XYZ(local.Min(p => p.X), crop.Min.Y, Math.Min(local.Min(p => p.Z), markerDepth)),
+                Max = new XYZ(local.Max(p => p.X), crop.Max.Y, markerDepth),
+                Transform = crop.Transform
+            };
+        }
+
+        private static void Log(Room room, ElementAction action, Status status, string notes) =>
+            GlyphLogger.Log(new TaskLog { ElementId = room.Id.ToString(), ElementName = room.Name, ElementAction = action, Status = status, Notes = notes });
+    }
+}
