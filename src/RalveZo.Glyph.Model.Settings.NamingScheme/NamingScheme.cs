@@ -137,35 +137,36 @@ namespace RalveZo.Glyph.Model.Settings.NamingScheme
         /// <summary>
         /// The default name of a task's output: the source element's name, a separator and the suffix.
         /// </summary>
-        public static NamingScheme MakeDefaultNaming(TaskObject taskObject, string suffix) =>
-            NamingSchemeUtil.CreateDefaultNamingSchemeSetting(taskObject).AddSeparator(" - ").AddUserUnit(suffix);
+        public static NamingScheme MakeDefaultNaming(TaskObject taskObject, string suffix)
+        {
+            var (_, nameParameterId, nameLabel) = NamingSchemeUtil.DefaultsFor(taskObject);
+            return NamingSchemeUtil.CreateDefaultNamingSchemeSetting(taskObject)
+                .AddParameterUnit(nameParameterId, nameLabel).AddSeparator(" - ").AddUserUnit(suffix);
+        }
     }
 
     public static class NamingSchemeUtil
     {
         /// <summary>
-        /// A scheme for the category of the task object that starts with the object's name.
+        /// An empty scheme for the category of the task object.
         /// </summary>
-        public static NamingScheme CreateDefaultNamingSchemeSetting(TaskObject taskObject)
+        public static NamingScheme CreateDefaultNamingSchemeSetting(TaskObject taskObject) => new NamingScheme(DefaultsFor(taskObject).CategoryId);
+
+        /// <summary>
+        /// The category of a task object and the parameter that holds its name.
+        /// </summary>
+        internal static (int CategoryId, int NameParameterId, string NameLabel) DefaultsFor(TaskObject taskObject)
         {
             switch (taskObject)
             {
-                case TaskObject.Level:
-                    return new NamingScheme((int)BuiltInCategory.OST_Levels).AddParameterUnit((int)BuiltInParameter.DATUM_TEXT, "Name");
-                case TaskObject.Room:
-                    return new NamingScheme((int)BuiltInCategory.OST_Rooms).AddParameterUnit((int)BuiltInParameter.ROOM_NUMBER, "Number")
-                        .AddSeparator(" - ").AddParameterUnit((int)BuiltInParameter.ROOM_NAME, "Name");
-                case TaskObject.ScopeBox:
-                    return new NamingScheme((int)BuiltInCategory.OST_VolumeOfInterest).AddParameterUnit((int)BuiltInParameter.VOLUME_OF_INTEREST_NAME, "Name");
-                case TaskObject.Sheet:
-                    return new NamingScheme((int)BuiltInCategory.OST_Sheets).AddParameterUnit((int)BuiltInParameter.SHEET_NAME, "Sheet Name");
-                case TaskObject.Assembly:
-                    return new NamingScheme((int)BuiltInCategory.OST_Assemblies).AddParameterUnit((int)BuiltInParameter.ASSEMBLY_NAME, "Assembly Name");
+                case TaskObject.Level: return ((int)BuiltInCategory.OST_Levels, (int)BuiltInParameter.DATUM_TEXT, "Name");
+                case TaskObject.Room: return ((int)BuiltInCategory.OST_Rooms, (int)BuiltInParameter.ROOM_NAME, "Name");
+                case TaskObject.ScopeBox: return ((int)BuiltInCategory.OST_VolumeOfInterest, (int)BuiltInParameter.VOLUME_OF_INTEREST_NAME, "Name");
+                case TaskObject.Sheet: return ((int)BuiltInCategory.OST_Sheets, (int)BuiltInParameter.SHEET_NAME, "Sheet Name");
+                case TaskObject.Assembly: return ((int)BuiltInCategory.OST_Assemblies, (int)BuiltInParameter.ASSEMBLY_NAME, "Assembly Name");
                 case TaskObject.View:
-                case TaskObject.Legend:
-                    return new NamingScheme((int)BuiltInCategory.OST_Views).AddParameterUnit((int)BuiltInParameter.VIEW_NAME, "View Name");
-                default:
-                    return new NamingScheme(-1).AddParameterUnit((int)BuiltInParameter.ALL_MODEL_MARK, "Mark");
+                case TaskObject.Legend: return ((int)BuiltInCategory.OST_Views, (int)BuiltInParameter.VIEW_NAME, "View Name");
+                default: return (-1, (int)BuiltInParameter.ALL_MODEL_MARK, "Mark");
             }
         }
     }

@@ -1,10 +1,10 @@
 using RalveZo.Common.DependencyInjection;
-using RalveZo.Common.Utils.AssemblyUtil;
+using RalveZo.Common.Utils;
 using RalveZo.Glyph.Core;
-using RalveZo.Glyph.Core.CommandSettings.Sheets;
-using RalveZo.Glyph.Core.Enums;
-using RalveZo.Glyph.Core.Settings.NamingScheme;
-using RalveZo.Glyph.Core.Task;
+using RalveZo.Glyph.Model.CommandSettings.Sheets;
+using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.Model.Settings.NamingScheme;
+using RalveZo.Glyph.Model.Task;
 using RalveZo.Glyph.Revit.Commands.Sheets;
 using System;
 using System.Reflection;

@@ -1,11 +1,11 @@
-using RalveZo.Common.Utils.AssemblyUtil;
-using RalveZo.Glyph.Core.CommandSettings.Dimensions;
-using RalveZo.Glyph.Core.CommandSettings.Sheets;
-using RalveZo.Glyph.Core.CommandSettings.Views;
-using RalveZo.Glyph.Core.Enums;
-using RalveZo.Glyph.Core.Models;
-using RalveZo.Glyph.Core.Settings.SheetSchema;
-using RalveZo.Glyph.Core.Task;
+using RalveZo.Common.Utils;
+using RalveZo.Glyph.Model.CommandSettings.Dimensions;
+using RalveZo.Glyph.Model.CommandSettings.Sheets;
+using RalveZo.Glyph.Model.CommandSettings.Views;
+using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.Model.Models;
+using RalveZo.Glyph.Model.Settings.SheetSchema;
+using RalveZo.Glyph.Model.Task;
 using RalveZo.Glyph.UI.Controls.SheetSchema.Editor;
 using System.Collections.Generic;
 using System.Linq;
@@ -115,7 +115,7 @@ namespace RalveZo.Glyph.Revit.PremadeItems
             // scheme
             if (settings != null)
             {
-                var unit = settings.SheetNaming.GetNamingSchemeUnits().FirstOrDefault() as Core.Settings.NamingScheme.UserNamingUnit;
+                var unit = settings.SheetNaming.GetNamingSchemeUnits().FirstOrDefault() as Model.Settings.NamingScheme.UserNamingUnit;
                 if (unit != null)
                 {
                     settings.NumberOfSheets = 1;
@@ -153,7 +153,7 @@ namespace RalveZo.Glyph.Revit.PremadeItems
             spLayout.ZonesAndSettings = SheetPackLayout.CreateDefaultZoneSettings(gridData.Zones);
             // adjust settings
             var settingTuple = spLayout.ZonesAndSettings[0].Item2;
-            settingTuple.ArrangeOrientation = Core.Enums.ZoneArrangeOrientation.Rows;
+            settingTuple.ArrangeOrientation = Model.Enums.ZoneArrangeOrientation.Rows;
 
             var noFilter = new GlyphFilterSet();
             noFilter.TrueForAll = false;

@@ -1,9 +1,9 @@
 using RalveZo.Common.DependencyInjection;
-using RalveZo.Common.Utils.AssemblyUtil;
+using RalveZo.Common.Utils;
 using RalveZo.Glyph.Core;
-using RalveZo.Glyph.Core.CommandSettings.Tags;
-using RalveZo.Glyph.Core.Enums;
-using RalveZo.Glyph.Core.Task;
+using RalveZo.Glyph.Model.CommandSettings.Tags;
+using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.Model.Task;
 using RalveZo.Glyph.Revit.Commands.Tags;
 using System;
 using System.Reflection;

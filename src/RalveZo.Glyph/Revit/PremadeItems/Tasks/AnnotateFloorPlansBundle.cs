@@ -1,6 +1,6 @@
-using RalveZo.Common.Utils.AssemblyUtil;
-using RalveZo.Glyph.Core.Enums;
-using RalveZo.Glyph.Core.Task;
+using RalveZo.Common.Utils;
+using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.Model.Task;
 using System.Collections.Generic;
 using System.Reflection;
 

@@ -1,7 +1,7 @@
-using RalveZo.Common.Utils.AssemblyUtil;
-using RalveZo.Glyph.Core.Enums;
-using RalveZo.Glyph.Core.Settings.SheetSchema;
-using RalveZo.Glyph.Core.Task;
+using RalveZo.Common.Utils;
+using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.Model.Settings.SheetSchema;
+using RalveZo.Glyph.Model.Task;
 using RalveZo.Glyph.UI.Controls.SheetSchema.Editor;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,14 +35,14 @@ namespace RalveZo.Glyph.Revit.PremadeItems
         {
             var task = new CreateViewsByRoomsTask();
 
-            if (!(task.Settings is Core.CommandSettings.Views.ViewCreationSettings viewCreationSettings))
+            if (!(task.Settings is Model.CommandSettings.Views.ViewCreationSettings viewCreationSettings))
                 return null;
 
             var plansViewSetting = viewCreationSettings.AllViewCreationSettings.FirstOrDefault(s => s.ViewType == ViewType.Plan);
             if (plansViewSetting != null)
             {
                 plansViewSetting.MakeView = true;
-                plansViewSetting.CreationModeSelected = Core.Enums.ViewCreationMode.Callout;
+                plansViewSetting.CreationModeSelected = Model.Enums.ViewCreationMode.Callout;
             }
 
             var elevationViewSetting = viewCreationSettings.AllViewCreationSettings.FirstOrDefault(s => s.ViewType == ViewType.Elevation);
@@ -94,7 +94,7 @@ namespace RalveZo.Glyph.Revit.PremadeItems
         private static PlaceSheetsViewsBySheetTask PlaceViewsByRoomBundleTaskCreation()
         {
             var task = new PlaceSheetsViewsBySheetTask();
-            if (!(task.Settings is Core.CommandSettings.Sheets.SheetPackSettings sheetPackSettings))
+            if (!(task.Settings is Model.CommandSettings.Sheets.SheetPackSettings sheetPackSettings))
                 return null;
 
             sheetPackSettings.SheetPackItemSetting = SheetPackItemSetting.SingleItemPerSheet;
@@ -104,21 +104,21 @@ namespace RalveZo.Glyph.Revit.PremadeItems
             var sheetPackGridData = new SheetPackGridData(sheetPackLayout, true);
             sheetPackLayout.ZonesAndSettings = SheetPackLayout.CreateDefaultZoneSettings(sheetPackGridData.Zones);
             var zoneSettingPlan = sheetPackLayout.ZonesAndSettings[0].Item2;
-            zoneSettingPlan.ArrangeOrientation = Core.Enums.ZoneArrangeOrientation.Columns;
-            var plansWithDetailLevelFilter = new Core.Models.GlyphFilterSet()
+            zoneSettingPlan.ArrangeOrientation = Model.Enums.ZoneArrangeOrientation.Columns;
+            var plansWithDetailLevelFilter = new Model.Models.GlyphFilterSet()
             {
                 TrueForAll = false,
-                Filters = new List<Core.Models.GlyphFilter>
+                Filters = new List<Model.Models.GlyphFilter>
                         {
                         }
             };
             zoneSettingPlan.ZonePackItemSettings[0] = (ZoneViewItemType.Views, ViewType.Plan, string.Empty, plansWithDetailLevelFilter);
             var zoneSettingElevation = sheetPackLayout.ZonesAndSettings[1].Item2;
-            zoneSettingElevation.ArrangeOrientation = Core.Enums.ZoneArrangeOrientation.Columns;
-            var specialFilterSet = new Core.Models.GlyphFilterSet()
+            zoneSettingElevation.ArrangeOrientation = Model.Enums.ZoneArrangeOrientation.Columns;
+            var specialFilterSet = new Model.Models.GlyphFilterSet()
             {
                 TrueForAll = false,
-                Filters = new List<Core.Models.GlyphFilter>
+                Filters = new List<Model.Models.GlyphFilter>
                         {
                         }
             };
