@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using Autodesk.Revit.DB;
+using RalveZo.Glyph.Analytics;
+using RalveZo.Glyph.Model.Enums.Licensing;
 
 namespace RalveZo.Glyph.Model
 {
@@ -27,6 +29,12 @@ namespace RalveZo.Glyph.Model
             Directory.CreateDirectory(AnnotationCollisionDirectory);
         }
 
+        /// <summary>
+        /// The poster every error path reports through. Until a command sets it up with the session's details it has no
+        /// measurement id and sends nothing, so reporting an error at startup never raises a second one.
+        /// </summary>
+        public RevitAnalyticsPoster AppAnalytics { get; set; } = new RevitAnalyticsPoster(null, null, "Glyph", null, null, null, null, null, null, null);
+        public LicenseGlyphStatus LicenseStatus { get; set; }
         public DisplayUnit RevitGlyphUnit { get; set; } = DisplayUnit.IMPERIAL;
         public string Language { get; set; } = "English_USA";
         public string AppVersion { get; set; }
