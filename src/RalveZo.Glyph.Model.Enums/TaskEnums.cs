@@ -121,6 +121,27 @@ namespace RalveZo.Glyph.Model.Enums
         NameDescending
     }
 
+    /// <summary>
+    /// The unit system of the project, as Glyph shows values in it.
+    /// </summary>
+    public enum RevitDisplayUnit
+    {
+        Imperial,
+        Metric
+    }
+
+    /// <summary>
+    /// The kind of value a parameter holds, as the Glyph filters and view models see it.
+    /// </summary>
+    public enum StorageType
+    {
+        None,
+        Integer,
+        Double,
+        String,
+        ElementId
+    }
+
     public enum FilterEvaluator
     {
         Equals,

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
-using Autodesk.Revit.DB;
 using RalveZo.Glyph.Analytics;
+using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Enums.Licensing;
 
 namespace RalveZo.Glyph.Model
@@ -35,7 +35,7 @@ namespace RalveZo.Glyph.Model
         /// </summary>
         public RevitAnalyticsPoster AppAnalytics { get; set; } = new RevitAnalyticsPoster(null, null, "Glyph", null, null, null, null, null, null, null);
         public LicenseGlyphStatus LicenseStatus { get; set; }
-        public DisplayUnit RevitGlyphUnit { get; set; } = DisplayUnit.IMPERIAL;
+        public RevitDisplayUnit RevitGlyphUnit { get; set; } = RevitDisplayUnit.Imperial;
         public string Language { get; set; } = "English_USA";
         public string AppVersion { get; set; }
         public bool CloseButtonClicked { get; set; }

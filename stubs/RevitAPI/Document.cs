@@ -224,10 +224,18 @@ namespace Autodesk.Revit.DB
         internal Transaction OpenTransaction;
         internal TransactionGroup OpenGroup;
 
-        public Document(Application application, string title, string pathName = "")
+        public Document(Application application, string title, string pathName = "") : this(application, title, pathName, true) { }
+
+        private Document(Application application, string title, string pathName, bool projectTemplate)
         {
             Application = application; Title = title; PathName = pathName;
             Settings = new Settings(this);
+            if (!projectTemplate)
+            {
+                IsFamilyDocument = true;
+                FamilyManager = new FamilyManager();
+                return;
+            }
             application?.AddDocument(this);
             using (var t = new Transaction(this, "Project template"))
             {
@@ -276,6 +284,40 @@ namespace Autodesk.Revit.DB
         public PhaseArray Phases => new PhaseArray(AllElements.OfType<Phase>());
 
         internal long NextParameterId() => _nextParameterId++;
+
+        public FamilyManager FamilyManager { get; }
+
+        /// <summary>
+        /// Opens the family for editing: a family document with one type per type of the family. A title block family draws
+        /// its sheet edge, its border (1 1/2" on the left, 1/2" elsewhere) and the line of its title strip (3 1/2" from the right).
+        /// </summary>
+        public Document EditFamily(Family family)
+        {
+            if (IsModifiable) throw new Exceptions.InvalidOperationException("A family cannot be edited while a transaction is open.");
+            var familyDoc = new Document(Application, family.Name + ".rfa", string.Empty, false);
+            var symbols = AllElements.OfType<FamilySymbol>().Where(s => s.Family == family).ToList();
+            foreach (var symbol in symbols) familyDoc.FamilyManager.TypeList.Add(new FamilyType(symbol.Name));
+            familyDoc.FamilyManager.CurrentType = familyDoc.FamilyManager.TypeList.FirstOrDefault();
+            if (family.FamilyCategoryId.Value == (long)BuiltInCategory.OST_TitleBlocks && symbols.Any())
+            {
+                var width = symbols[0].LookupParameter("Sheet Width")?.AsDouble() ?? 2.75;
+                var height = symbols[0].LookupParameter("Sheet Height")?.AsDouble() ?? 1.7;
+                using (var t = new Transaction(familyDoc, "Draw title block"))
+                {
+                    t.Start();
+                    void Rectangle(double l, double b, double r, double top)
+                    {
+                        var c = new[] { new XYZ(l, b, 0), new XYZ(r, b, 0), new XYZ(r, top, 0), new XYZ(l, top, 0) };
+                        for (var i = 0; i < 4; i++) familyDoc.AddElement(new DetailLine()).GeometryCurve = Line.CreateBound(c[i], c[(i + 1) % 4]);
+                    }
+                    Rectangle(0, 0, width, height);
+                    Rectangle(1.5 / 12, 0.5 / 12, width - 0.5 / 12, height - 0.5 / 12);
+                    familyDoc.AddElement(new DetailLine()).GeometryCurve = Line.CreateBound(new XYZ(width - 3.5 / 12, 0.5 / 12, 0), new XYZ(width - 3.5 / 12, height - 0.5 / 12, 0));
+                    t.Commit();
+                }
+            }
+            return familyDoc;
+        }
 
         internal void EnsureModifiable()
         {
@@ -341,6 +383,42 @@ namespace Autodesk.Revit.DB
         public bool Close(bool saveModified = false) { Application?.RemoveDocument(this); return true; }
         public void Save() => IsModified = false;
         public void Dispose() { }
+    }
+
+    public class FamilyType
+    {
+        internal FamilyType(string name) { Name = name; }
+        public string Name { get; }
+    }
+
+    public class FamilyParameter
+    {
+    }
+
+    public class FamilyManager
+    {
+        internal readonly List<FamilyType> TypeList = new List<FamilyType>();
+        public FamilyTypeSet Types => new FamilyTypeSet(TypeList);
+        public FamilyType CurrentType { get; set; }
+        public FamilyParameter GetAssociatedFamilyParameter(Parameter elementParameter) => null;
+    }
+
+    public class FamilyTypeSet : IEnumerable
+    {
+        private readonly List<FamilyType> _items;
+        internal FamilyTypeSet(IEnumerable<FamilyType> items) { _items = items.ToList(); }
+        public int Size => _items.Count;
+        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+    }
+
+    public enum CurveElementType { Invalid, ModelCurve, DetailCurve, SymbolicCurve, ReferenceLine, AreaSeparation, RoomSeparation, CurveByPoints, InsulationLines, RevisionCloud, SpaceSeparation, ZoneSeparation }
+
+    public class CurveElementFilter : ElementFilter
+    {
+        private readonly CurveElementType _type;
+        public CurveElementFilter(CurveElementType type) { _type = type; }
+        public override bool PassesFilter(Element e) =>
+            _type == CurveElementType.DetailCurve ? e is DetailCurve : _type == CurveElementType.ModelCurve ? e is ModelCurve : e is CurveElement;
     }
 
     public class ProjectLocation

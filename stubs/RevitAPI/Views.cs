@@ -903,3 +903,26 @@ namespace Autodesk.Revit.DB.Structure
 {
     public enum StructuralType { NonStructural, Beam, Brace, Column, Footing, UnknownFraming }
 }
+
+namespace Autodesk.Revit.DB
+{
+    /// <summary>A schedule placed on a sheet.</summary>
+    public class ScheduleSheetInstance : Element
+    {
+        private ScheduleSheetInstance() : base(BuiltInCategory.OST_ScheduleGraphics) { }
+        public static ScheduleSheetInstance Create(Document document, ElementId viewSheetId, ElementId scheduleId, XYZ origin)
+        {
+            var instance = document.AddElement(new ScheduleSheetInstance());
+            instance.OwnerViewId = viewSheetId;
+            instance.Set("Schedule", scheduleId);
+            instance.Point = origin;
+            return instance;
+        }
+        public ElementId ScheduleId => Get("Schedule", ElementId.InvalidElementId);
+        public XYZ Point { get => Get("Point", XYZ.Zero); set => Set("Point", value); }
+        public bool IsTitleblockRevisionSchedule => false;
+        /// <summary>A schedule's box on the sheet: half a foot wide, a tenth of a foot per row, hanging down from its point.</summary>
+        public override BoundingBoxXYZ get_BoundingBox(View view) => new BoundingBoxXYZ { Min = Point - new XYZ(0, 0.3, 0), Max = Point + new XYZ(0.5, 0, 0) };
+        internal override bool DependsOn(Element other) => base.DependsOn(other) || ScheduleId == other.Id;
+    }
+}

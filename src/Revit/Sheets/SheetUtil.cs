@@ -53,7 +53,7 @@ namespace RalveZo.Revit.Sheets
         }
 
         // Titleblock
-        public static FamilyInstance GetTitleBlockInstance(ViewSheet sheet)
+        public static FamilyInstance GetTitleBlockInstance(this ViewSheet sheet)
         {
             Document doc = sheet.Document;
 

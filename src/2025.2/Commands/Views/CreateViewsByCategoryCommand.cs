@@ -19,6 +19,7 @@ using System.Collections.Generic;
 using System.Linq;
 using View = Autodesk.Revit.DB.View;
 using ViewType = RalveZo.Glyph.Model.Enums.ViewType;
+using StorageType = Autodesk.Revit.DB.StorageType;
 
 namespace RalveZo.Glyph.Revit.Commands.Views
 {

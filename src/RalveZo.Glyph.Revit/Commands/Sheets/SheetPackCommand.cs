@@ -8,7 +8,6 @@ using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.Models;
-using RalveZo.Glyph.Model.Serialization;
 using RalveZo.Glyph.Model.Settings.SheetSchema;
 using RalveZo.Glyph.Revit.Commands.Sheets.Helpers;
 using RalveZo.Glyph.Revit.Core;

@@ -3,7 +3,6 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
-using RalveZo.Glyph.Model.Strings;
 using RalveZo.Revit.Elements;
 using RalveZo.Revit.Sheets;
 

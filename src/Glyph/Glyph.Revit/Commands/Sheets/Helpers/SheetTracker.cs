@@ -60,7 +60,7 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets.Helpers
 
                 //Schedule set up
                 //Check to allow schedules to be placed ONLY in zones with the right settings
-                if(doc.GetElement(view.RevitId) is View v && v.ViewType == ViewType.Schedule)
+                if(doc.GetElement(view.RevitId) is View v && v.ViewType == Autodesk.Revit.DB.ViewType.Schedule)
                 {
                     List<(ZoneViewItemType, Model.Enums.ViewType, string, Model.Models.GlyphFilterSet)> scheduleSettings = regularZones
                         .SelectMany(x => x.Settings.ZonePackItemSettings)

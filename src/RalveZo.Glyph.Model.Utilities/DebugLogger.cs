@@ -1,0 +1,10 @@
+using System.Diagnostics;
+
+namespace RalveZo.Glyph.Model.Utilities
+{
+    public static class DebugLogger
+    {
+        [Conditional("DEBUG")]
+        public static void Log(string message) => Debug.WriteLine(message);
+    }
+}
