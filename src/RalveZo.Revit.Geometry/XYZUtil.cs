@@ -17,5 +17,11 @@ namespace RalveZo.Revit.Geometry
             new XYZ(vector.X * Math.Cos(angle) - vector.Y * Math.Sin(angle), vector.X * Math.Sin(angle) + vector.Y * Math.Cos(angle), vector.Z);
 
         public static XYZ FindDirection(XYZ from, XYZ to) => (to - from).Normalize();
+
+        /// <summary>
+        /// The vector turned about the axis by the angle (in radians), counter-clockwise looking down the axis.
+        /// </summary>
+        public static XYZ RotateUnitVector3D(this XYZ vector, XYZ axis, double angle) =>
+            Transform.CreateRotation(axis, angle).OfVector(vector);
     }
 }

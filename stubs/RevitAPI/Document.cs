@@ -262,6 +262,8 @@ namespace Autodesk.Revit.DB
             Family.Load(this, "Door Tag", "Door Tag", BuiltInCategory.OST_DoorTags);
             Family.Load(this, "Room Tag", "Room Tag", BuiltInCategory.OST_RoomTags);
             Family.Load(this, "Wall Tag", "Wall Tag", BuiltInCategory.OST_WallTags);
+            AddElement(new FillPatternElement(new FillPattern("<Solid fill>", true)));
+            AddElement(new FillPatternElement(new FillPattern("Diagonal crosshatch", false)));
             Phase.Create(this, "Existing");
             Phase.Create(this, "New Construction");
         }
@@ -375,6 +377,28 @@ namespace Autodesk.Revit.DB
         }
 
         public void Regenerate() { }
+
+        /// <summary>
+        /// Writes each view as a plain white image (nothing renders here), named as Revit names them:
+        /// the file path without its extension, then " - " and the view's title.
+        /// </summary>
+        public void ExportImage(ImageExportOptions options)
+        {
+            foreach (var view in options.Views.Select(GetElement).OfType<View>())
+            {
+                var outline = view.Outline;
+                var width = Math.Max(1, options.PixelSize);
+                var ratio = (outline.Max.V - outline.Min.V) / Math.Max(1e-9, outline.Max.U - outline.Min.U);
+                var height = Math.Max(1, (int)Math.Round(width * ratio));
+                var path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(options.FilePath) ?? string.Empty,
+                    System.IO.Path.GetFileNameWithoutExtension(options.FilePath) + " - " + view.Title.Replace(": ", " - ") + ".jpg");
+                using (var bitmap = new System.Drawing.Bitmap(width, height))
+                {
+                    using (var g = System.Drawing.Graphics.FromImage(bitmap)) g.Clear(System.Drawing.Color.White);
+                    bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Jpeg);
+                }
+            }
+        }
         public Units GetUnits() => new Units(DisplayUnitSystem);
         public ElementId GetDefaultElementTypeId(ElementTypeGroup group) =>
             _defaultTypes.TryGetValue(group, out var id) ? id : ElementId.InvalidElementId;
@@ -755,6 +779,8 @@ namespace Autodesk.Revit.DB
         public XYZ GlobalPoint { get; internal set; }
         internal GeometryObject GeometryObject;
         public ElementReferenceType ElementReferenceType { get; internal set; } = ElementReferenceType.REFERENCE_TYPE_NONE;
+        /// <summary>The reference as the host model sees an element of the link.</summary>
+        public Reference CreateLinkReference(RevitLinkInstance linkInstance) => new Reference(linkInstance.Id, ElementId) { GlobalPoint = GlobalPoint, ElementReferenceType = ElementReferenceType.REFERENCE_TYPE_LINEAR };
         public string ConvertToStableRepresentation(Document document) => document.GetElement(ElementId)?.UniqueId ?? ElementId.ToString();
         public static Reference ParseFromStableRepresentation(Document document, string representation) => new Reference(document.GetElement(representation));
     }
@@ -780,6 +806,18 @@ namespace Autodesk.Revit.DB
         public bool IsEmpty => _items.Count == 0;
         public Phase get_Item(int index) => _items[index];
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
+    }
+
+    public class LinkElementId : IEquatable<LinkElementId>
+    {
+        public bool Equals(LinkElementId other) => other != null && other.HostElementId == HostElementId && other.LinkInstanceId == LinkInstanceId && other.LinkedElementId == LinkedElementId;
+        public override bool Equals(object obj) => Equals(obj as LinkElementId);
+        public override int GetHashCode() => (HostElementId.Value * 397 ^ LinkInstanceId.Value * 31 ^ LinkedElementId.Value).GetHashCode();
+        public LinkElementId(ElementId hostElementId) { HostElementId = hostElementId; LinkInstanceId = ElementId.InvalidElementId; LinkedElementId = ElementId.InvalidElementId; }
+        public LinkElementId(ElementId linkInstanceId, ElementId linkedElementId) { HostElementId = ElementId.InvalidElementId; LinkInstanceId = linkInstanceId; LinkedElementId = linkedElementId; }
+        public ElementId HostElementId { get; }
+        public ElementId LinkInstanceId { get; }
+        public ElementId LinkedElementId { get; }
     }
 
     public class ElementSet : IEnumerable

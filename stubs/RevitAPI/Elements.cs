@@ -117,6 +117,8 @@ namespace Autodesk.Revit.DB
         /// <summary>True where this element goes when <paramref name="other"/> is deleted (its view, host or owner).</summary>
         internal virtual bool DependsOn(Element other) => OwnerViewId == other.Id || HostElementId == other.Id;
         internal ElementId HostElementId { get => Get("HostId", ElementId.InvalidElementId); set => Set("HostId", value); }
+        /// <summary>The element's parts that can be tagged on their own; plain elements have none.</summary>
+        public IList<Subelement> GetSubelements() => new List<Subelement>();
         public IList<ElementId> GetDependentElements(ElementFilter filter) =>
             Document.AllElements.Where(e => e.DependsOn(this) && (filter == null || filter.PassesFilter(e))).Select(e => e.Id).ToList();
         public ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) => new List<ElementId>();
@@ -261,6 +263,8 @@ namespace Autodesk.Revit.DB
     {
         public DimensionType(string name, DimensionStyleType styleType = DimensionStyleType.Linear) : base(BuiltInCategory.INVALID) { PendingName = name; StyleType = styleType; }
         public DimensionStyleType StyleType { get; }
+        public FormatOptions GetAlternateUnitsFormatOptions() => new FormatOptions();
+        public FormatOptions GetUnitsFormatOptions() => new FormatOptions();
         protected override Element MemberwiseCloneForDuplicate() => Document.AddElement(new DimensionType(Name, StyleType));
     }
 
@@ -801,6 +805,10 @@ namespace Autodesk.Revit.DB.Architecture
     {
         internal RoomTag() : base(BuiltInCategory.OST_RoomTags) { }
         public Room Room => Document.GetElement(HostElementId) as Room;
+        public bool HasLeader { get => Get<bool>("HasLeader"); set => Set("HasLeader", value); }
+        public TagOrientation TagOrientation { get => Get("Orientation", TagOrientation.Horizontal); set => Set("Orientation", value); }
+        public XYZ LeaderElbow { get => Get<XYZ>("Elbow"); set => Set("Elbow", value); }
+        public XYZ TagHeadPosition => (Location as LocationPoint)?.Point;
     }
 }
 
@@ -876,7 +884,7 @@ namespace Autodesk.Revit.DB.Architecture
     public class Railing : Element
     {
         internal Railing() : base(BuiltInCategory.OST_StairsRailing) { }
-        public Curve GetPath() => (Location as LocationCurve)?.Curve;
+        public IList<Curve> GetPath() => (Location as LocationCurve)?.Curve is Curve c ? new List<Curve> { c } : new List<Curve>();
     }
 
     public class TopographySurface : Element
@@ -909,5 +917,55 @@ namespace Autodesk.Revit.DB
             e.ApplyTransform(t);
         }
         private static Document document(Element e) => e.Document;
+    }
+}
+
+namespace Autodesk.Revit.DB
+{
+    public class Ceiling : HostObject
+    {
+        internal Ceiling() : base(BuiltInCategory.OST_Ceilings) { }
+    }
+
+    public class Subelement
+    {
+        internal Subelement(Element element, Reference reference) { Element = element; _reference = reference; }
+        private readonly Reference _reference;
+        public Element Element { get; }
+        public Reference GetReference() => _reference;
+    }
+
+    public partial class FabricationPart : Element
+    {
+        internal FabricationPart(BuiltInCategory category) : base(category) { }
+        public ConnectorManager ConnectorManager => new ConnectorManager();
+        public FabricationHostedInfo GetHostedInfo() => new FabricationHostedInfo(HostElementId);
+        public double CenterlineLength => ((Location as LocationCurve)?.Curve?.Length) ?? 0;
+    }
+
+    public class FabricationHostedInfo
+    {
+        internal FabricationHostedInfo(ElementId hostId) { HostId = hostId; }
+        public ElementId HostId { get; }
+    }
+
+    public class ConnectorManager
+    {
+        public ConnectorSet Connectors => new ConnectorSet();
+    }
+
+    public class ConnectorSet : IEnumerable
+    {
+        public int Size => 0;
+        public IEnumerator GetEnumerator() { yield break; }
+    }
+}
+
+namespace Autodesk.Revit.DB.Structure
+{
+    public class Rebar : Element
+    {
+        internal Rebar() : base(BuiltInCategory.OST_Rebar) { }
+        public int NumberOfBarPositions => 1;
     }
 }

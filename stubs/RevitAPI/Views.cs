@@ -177,6 +177,7 @@ namespace Autodesk.Revit.DB
         public void ApplyViewTemplateParameters(View template) { }
         public static bool IsValidViewTemplate(ElementId templateId) => templateId != ElementId.InvalidElementId;
         public bool CanHaveAnnotationCrop => ViewType != ViewType.ThreeD && ViewType != ViewType.DrawingSheet;
+        public bool AreGraphicsOverridesAllowed() => !(this is ViewSchedule) && ViewType != ViewType.DrawingSheet;
     }
 
     /// <summary>A view's crop region: an element the view owns; rotating it rotates the view's crop.</summary>
@@ -197,6 +198,15 @@ namespace Autodesk.Revit.DB
 
     public class OverrideGraphicSettings
     {
+        public OverrideGraphicSettings() { }
+        public OverrideGraphicSettings(OverrideGraphicSettings other) { }
+        public OverrideGraphicSettings SetCutForegroundPatternColor(Color color) => this;
+        public OverrideGraphicSettings SetCutForegroundPatternId(ElementId id) => this;
+        public OverrideGraphicSettings SetCutBackgroundPatternColor(Color color) => this;
+        public OverrideGraphicSettings SetCutBackgroundPatternId(ElementId id) => this;
+        public OverrideGraphicSettings SetCutLineColor(Color color) => this;
+        public OverrideGraphicSettings SetCutForegroundPatternVisible(bool visible) => this;
+        public OverrideGraphicSettings SetSurfaceForegroundPatternVisible(bool visible) => this;
         public OverrideGraphicSettings SetProjectionLineColor(Color color) => this;
         public OverrideGraphicSettings SetProjectionLineWeight(int weight) => this;
         public OverrideGraphicSettings SetHalftone(bool halftone) => this;
@@ -672,6 +682,15 @@ namespace Autodesk.Revit.DB
         protected override IEnumerable<GeometryObject> BuildGeometry() { if (Curve != null) yield return Curve; }
     }
 
+    public class FormatOptions
+    {
+        public FormatOptions() { }
+        public bool UseDefault { get; set; } = true;
+        public double Accuracy { get; set; } = 1.0 / 256;
+        public ForgeTypeId GetUnitTypeId() => new ForgeTypeId("autodesk.unit.unit:feetFractionalInches-1.0.1");
+        public ForgeTypeId GetSymbolTypeId() => new ForgeTypeId(string.Empty);
+    }
+
     public class DimensionSegment
     {
         internal DimensionSegment(double value, XYZ origin) { Value = value; Origin = origin; }
@@ -740,7 +759,9 @@ namespace Autodesk.Revit.DB
         public LeaderEndCondition LeaderEndCondition { get => Get("LeaderEnd", LeaderEndCondition.Attached); set => Set("LeaderEnd", value); }
         public bool IsOrphaned => GetTaggedLocalElementIds().All(id => Document.GetElement(id) == null);
         public ICollection<ElementId> GetTaggedLocalElementIds() => Get("Tagged", new List<ElementId>()).ToList();
-        public ISet<ElementId> GetTaggedElementIds() => new HashSet<ElementId>(GetTaggedLocalElementIds());
+        public ISet<LinkElementId> GetTaggedElementIds() => new HashSet<LinkElementId>(GetTaggedLocalElementIds().Select(id => new LinkElementId(id)));
+        public void AddReferences(IList<Reference> references) => Set("Tagged", GetTaggedLocalElementIds().Concat(references.Select(r => r.ElementId)).Distinct().ToList());
+        public bool CanLeaderEndConditionBeAssigned(LeaderEndCondition condition) => HasLeader;
         public IList<Reference> GetTaggedReferences() => GetTaggedLocalElementIds().Select(id => Document.GetElement(id)).Where(e => e != null).Select(e => new Reference(e)).ToList();
         public ICollection<Element> GetTaggedLocalElements() => GetTaggedLocalElementIds().Select(Document.GetElement).Where(e => e != null).ToList();
         public void SetLeaderEnd(Reference reference, XYZ point) => Set("LeaderEndPoint", point);
@@ -888,6 +909,16 @@ namespace Autodesk.Revit.Creation
             return result;
         }
 
+        public RoomTag NewRoomTag(LinkElementId roomId, UV point, ElementId viewId)
+        {
+            var tag = _doc.AddElement(new RoomTag());
+            tag.OwnerViewId = viewId;
+            tag.HostElementId = roomId.HostElementId != ElementId.InvalidElementId ? roomId.HostElementId : roomId.LinkedElementId;
+            var level = (_doc.GetElement(viewId) as View)?.GenLevel?.Elevation ?? 0;
+            tag.Location = new LocationPoint(new XYZ(point.U, point.V, level));
+            return tag;
+        }
+
         public TextNote NewTextNote(View view, XYZ origin, string text) => TextNote.Create(_doc, view.Id, origin, text, ElementId.InvalidElementId);
     }
 
@@ -924,5 +955,48 @@ namespace Autodesk.Revit.DB
         /// <summary>A schedule's box on the sheet: half a foot wide, a tenth of a foot per row, hanging down from its point.</summary>
         public override BoundingBoxXYZ get_BoundingBox(View view) => new BoundingBoxXYZ { Min = Point - new XYZ(0, 0.3, 0), Max = Point + new XYZ(0.5, 0, 0) };
         internal override bool DependsOn(Element other) => base.DependsOn(other) || ScheduleId == other.Id;
+    }
+}
+
+namespace Autodesk.Revit.DB
+{
+    public enum ZoomFitType { FitToPage, Zoom }
+    public enum ImageResolution { DPI_72, DPI_150, DPI_300, DPI_600 }
+    public enum ImageFileType { BMP, JPEGLossless, JPEGMedium, JPEGSmart, PNG, TARGA, TIFF }
+    public enum ExportRange { CurrentView, VisibleRegionOfCurrentView, SetOfViews }
+    public enum FitDirectionType { Horizontal, Vertical }
+
+    public class ImageExportOptions
+    {
+        internal IList<ElementId> Views = new List<ElementId>();
+        public ZoomFitType ZoomType { get; set; }
+        public int PixelSize { get; set; } = 512;
+        public string FilePath { get; set; }
+        public string ViewName { get; set; }
+        public ImageResolution ImageResolution { get; set; }
+        public ImageFileType ShadowViewsFileType { get; set; }
+        public ImageFileType HLRandWFViewsFileType { get; set; }
+        public ExportRange ExportRange { get; set; }
+        public FitDirectionType FitDirection { get; set; }
+        public void SetViewsAndSheets(IList<ElementId> views) => Views = views.ToList();
+    }
+
+    public class FillPattern
+    {
+        internal FillPattern(string name, bool solid) { Name = name; IsSolidFill = solid; }
+        public string Name { get; }
+        public bool IsSolidFill { get; }
+        public FillPatternTarget Target => FillPatternTarget.Drafting;
+    }
+
+    public enum FillPatternTarget { Drafting, Model }
+
+    public class FillPatternElement : Element
+    {
+        private readonly FillPattern _pattern;
+        internal FillPatternElement(FillPattern pattern) : base(BuiltInCategory.INVALID) { _pattern = pattern; PendingName = pattern.Name; }
+        public FillPattern GetFillPattern() => _pattern;
+        public static FillPatternElement GetFillPatternElementByName(Document doc, FillPatternTarget target, string name) =>
+            doc.AllElements.OfType<FillPatternElement>().FirstOrDefault(f => f.Name == name);
     }
 }

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using ThirdParty.Drawing;
 using ThirdParty.Revit;
 
 namespace RalveZo.Glyph.Revit.Commands.AnnotationCollision;
@@ -304,7 +303,7 @@ public class AnnotationCollision
         double height = viewBoundingBox.Min.DistanceTo(new UV(viewBoundingBox.Max.U, viewBoundingBox.Min.V));
         ImageExportOptions options = new ImageExportOptions();
         options.ZoomType = ZoomFitType.FitToPage;
-        options.PixelSize = Convert.ToInt32(height * magnification);
+        options.PixelSize = System.Convert.ToInt32(height * magnification);
         options.FilePath = imagePath;
         options.ViewName = view.Name;
         options.SetViewsAndSheets(new List<ElementId>() { view.Id });
@@ -390,8 +389,8 @@ public class AnnotationCollision
             pointResult = new XYZ(val1, val2, 0);
         }
 
-        int x = Math.Abs(Convert.ToInt32(pointResult.X * magnification));
-        int y = Math.Abs(Convert.ToInt32(pointResult.Y * magnification));
+        int x = Math.Abs(System.Convert.ToInt32(pointResult.X * magnification));
+        int y = Math.Abs(System.Convert.ToInt32(pointResult.Y * magnification));
         return (x, y);
     }
 
@@ -411,7 +410,7 @@ public class AnnotationCollision
 
             XYZ pointFromLocTocropViewOutlineMaxPoint = new(viewBoundingBox.Max.U, viewBoundingBox.Min.V, 0);
 
-            XYZ smallVectorFromPixel = new XYZ(Convert.ToDouble(newPixelValue.Item1) / 250, -Convert.ToDouble(newPixelValue.Item2) / 250, 0);
+            XYZ smallVectorFromPixel = new XYZ(System.Convert.ToDouble(newPixelValue.Item1) / 250, -System.Convert.ToDouble(newPixelValue.Item2) / 250, 0);
             XYZ pointFromLocTocropViewOutlineMinPoint = XYZUtil.MovePointByVectorAndDistance(smallVectorFromPixel, XYZ.BasisY,
                                                                                              viewBoundingBox.Max.V - viewBoundingBox.Min.V);
 
@@ -491,8 +490,8 @@ public class AnnotationCollision
         }
 
         XYZ firstModyfyPoint = dimensionMovements.FirstOrDefault();
-        int firstModyfyPointX = Convert.ToInt32(firstModyfyPoint.X);
-        int firstModyfyPointY = Convert.ToInt32(firstModyfyPoint.Y);
+        int firstModyfyPointX = System.Convert.ToInt32(firstModyfyPoint.X);
+        int firstModyfyPointY = System.Convert.ToInt32(firstModyfyPoint.Y);
 
         List<(DimensionSegmentText, (int, int) maxPoint, (int, int) minPoint)> dimensionSegmentAndPixelPoints =
                                              BuildDimensionSegmentAndPixelPoint(view, bottomCurve, leftCurve, magnification, dimensionHeightWidth.SegmentTexts);
@@ -521,8 +520,8 @@ public class AnnotationCollision
                 }
                 else
                 {
-                    firstModyfyPointX = Convert.ToInt32(getNextMovementIfClosest.X);
-                    firstModyfyPointY = Convert.ToInt32(getNextMovementIfClosest.Y);
+                    firstModyfyPointX = System.Convert.ToInt32(getNextMovementIfClosest.X);
+                    firstModyfyPointY = System.Convert.ToInt32(getNextMovementIfClosest.Y);
                     firstModyfyPoint = getNextMovementIfClosest;
                     increaseDistancePixelValue = 0;
                     continue;
@@ -742,21 +741,21 @@ public class AnnotationCollision
         }
         List<XYZ> tagMovements = GetTagMovementsBasedOnCategoryAndViewType(view, elementdirecton, elementCategory, view.ViewType);
 
-        int firstModyfyPointX = Convert.ToInt32(tagMovements.FirstOrDefault().X);
-        int firstModyfyPointY = Convert.ToInt32(tagMovements.FirstOrDefault().Y);
+        int firstModyfyPointX = System.Convert.ToInt32(tagMovements.FirstOrDefault().X);
+        int firstModyfyPointY = System.Convert.ToInt32(tagMovements.FirstOrDefault().Y);
         List<((int, int), double)> percentageGetOfHiddenArea = new List<((int, int), double)>();
         int countCombinations = 0;
         double pixelWidthScale = PixelWidthInRevitCoordinates(annotationCollision.ExportedImage.Width, annotationCollision.CropBoxBottomCurve.Length);
         int valueIncreaseDistancePixelValue = 10;
         if (view.Document.DisplayUnitSystem == DisplayUnit.METRIC)
         {
-            int numberOfMM = Convert.ToInt32(Math.Ceiling(1.5 / pixelWidthScale));
-            valueIncreaseDistancePixelValue = Convert.ToInt32(numberOfMM * maxValueAwayFromElement);
+            int numberOfMM = System.Convert.ToInt32(Math.Ceiling(1.5 / pixelWidthScale));
+            valueIncreaseDistancePixelValue = System.Convert.ToInt32(numberOfMM * maxValueAwayFromElement);
         }
         else if (view.Document.DisplayUnitSystem == DisplayUnit.IMPERIAL)
         {
-            int numberOfInch = Convert.ToInt32(Math.Ceiling(0.4 / pixelWidthScale));
-            valueIncreaseDistancePixelValue = Convert.ToInt32(numberOfInch * maxValueAwayFromElement);
+            int numberOfInch = System.Convert.ToInt32(Math.Ceiling(0.4 / pixelWidthScale));
+            valueIncreaseDistancePixelValue = System.Convert.ToInt32(numberOfInch * maxValueAwayFromElement);
         }
         int increaseDistancePixelValue = 1;
         while (ratioArea > goodPercentage)
@@ -782,8 +781,8 @@ public class AnnotationCollision
                     possibleTagPlacementMinPoint = minPlacementConvertedToPixel;
                     possibleTagPixelPoint = pointConvertedToPixel;
                     increaseDistancePixelValue = 1;
-                    firstModyfyPointX = Convert.ToInt32(getNextMovementIfClosest.X);
-                    firstModyfyPointY = Convert.ToInt32(getNextMovementIfClosest.Y);
+                    firstModyfyPointX = System.Convert.ToInt32(getNextMovementIfClosest.X);
+                    firstModyfyPointY = System.Convert.ToInt32(getNextMovementIfClosest.Y);
                     continue;
                 }
             }

@@ -19,6 +19,7 @@ using RalveZo.Revit.Collection;
 using RalveZo.Revit.Elements;
 using RalveZo.Revit.Geometry.Extensions;
 using RalveZo.Revit.Views;
+using ViewType = Autodesk.Revit.DB.ViewType;
 
 namespace RalveZo.Glyph.Revit.Commands.Tags;
 

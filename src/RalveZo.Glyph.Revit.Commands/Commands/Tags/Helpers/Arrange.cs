@@ -425,7 +425,7 @@ namespace RalveZo.Glyph.Revit.Commands.Tags.Helpers
                     try
                     {
                         tempIndepTag = IndependentTag.Create(view.Document, tag.GetTypeId(), view.Id,
-                       taggedReference, false, TagOrientation.Horizontal, loc);
+                       taggedReference, false, Autodesk.Revit.DB.TagOrientation.Horizontal, loc);
                     }
                     catch (Exception s)
                     {
