@@ -75,14 +75,14 @@ namespace RalveZo.Glyph.Analytics
         /// background unless <paramref name="waitForResult"/>; failures to send are swallowed, as analytics must never break a task.
         /// </summary>
         public Task PostRevitAnalyticsEvent(string eventName, AnalyticsEventStatus status, IEnumerable<AnalyticsEventParam> eventParams,
-            bool capParamValues, bool waitForResult = false)
+            bool capErrorLines, bool waitForResult = false)
         {
             if (!CanSend)
                 return Task.CompletedTask;
             var parameters = AnalyticsPoster.CommonParams.Where(p => p.Value != null).ToDictionary(p => p.Key, p => p.Value);
             parameters["status"] = status.ToString();
             foreach (var p in eventParams ?? Enumerable.Empty<AnalyticsEventParam>())
-                parameters[p.Name] = capParamValues && p.Value != null && p.Value.Length > MaxParamLength ? p.Value.Substring(0, MaxParamLength) : p.Value;
+                parameters[p.Name] = capErrorLines && p.Value != null && p.Value.Length > MaxParamLength ? p.Value.Substring(0, MaxParamLength) : p.Value;
             var body = JsonConvert.SerializeObject(new
             {
                 client_id = AnalyticsPoster.ClientId,

@@ -22,9 +22,17 @@ namespace RalveZo.Glyph.Model.PremadeItems
                 new CreateSheetsByRoomTask(),
                 new CreateSheetsByScopeBoxTask(),
                 new CreateSheetsByCategoryTask(),
-                new ImportSheetsByExcelTask()
+                new ImportSheetsByExcelTask(),
+                new DimensionViewsByCategoryTask(),
+                new DimensionViewsBySheetTask(),
+                new TagSheetsByCategoryTaskTask()
             },
-            Bundles = new List<GlyphBundle>()
+            Bundles = new List<GlyphBundle>
+            {
+                new AnnotateFloorPlansBundle(),
+                new EnlargedPlansBundle(),
+                new CurtainWallElevationsBundle()
+            }
         };
     }
 }

@@ -15,18 +15,16 @@ namespace RalveZo.Glyph.Revit.Commands.Tags.SettingsProcessor
     public static class TagSettingsProcessor
     {
         /// <summary>
-        /// The tags to make: the first element unit holds the views; further units, where given, hold the only elements to tag.
+        /// The tags to make, in the views of the element units (see <see cref="CommandHelpers.GetViewsAndElements"/>).
         /// In each view, each category's elements that no tag names yet get a tag of the category's tag type.
         /// </summary>
         public static (List<ViewTagData>, TagCreationSettings) SettingsPreprocessor(Document doc, IGlyphTaskSettings taskSettings, List<GlyphElementUnit> glyphElementUnits)
         {
             if (!(taskSettings is TagCreationSettings settings) || !settings.TagCategorySettings.Any())
                 throw new GlyphException(Status.Failed, "No categories to tag were set.");
-            var views = glyphElementUnits?.FirstOrDefault()?.InputUniqueIds.Select(doc.GetElement).OfType<View>().Where(v => !v.IsTemplate).ToList()
-                        ?? new List<View>();
+            var (views, only) = CommandHelpers.GetViewsAndElements(doc, glyphElementUnits);
             if (!views.Any())
                 throw new GlyphException(Status.SuccessSeeNotes, "No views were selected.");
-            var only = glyphElementUnits.Skip(1).SelectMany(u => u.InputUniqueIds).ToList();
             var onlyIds = only.Any() ? new HashSet<string>(only) : null;
 
             var result = new List<ViewTagData>();

@@ -1,12 +1,28 @@
+using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using RalveZo.Glyph.Model.CommandSettings.Sheets;
+using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
 
 namespace RalveZo.Glyph.Revit.Commands
 {
     public static class CommandHelpers
     {
+        /// <summary>
+        /// The views among the units' input elements (for a sheet, the views placed on it), and the other input elements:
+        /// where there are any, the annotation commands annotate only those.
+        /// </summary>
+        public static (List<View> Views, List<string> OnlyUniqueIds) GetViewsAndElements(Document doc, IEnumerable<GlyphElementUnit> units)
+        {
+            var inputs = (units ?? Enumerable.Empty<GlyphElementUnit>()).SelectMany(u => u.InputUniqueIds).Distinct()
+                .Select(doc.GetElement).Where(e => e != null).ToList();
+            var views = inputs.OfType<View>()
+                .SelectMany(v => v is ViewSheet sheet ? sheet.GetAllPlacedViews().Select(doc.GetElement).OfType<View>() : new[] { v })
+                .Where(v => !v.IsTemplate).Distinct().ToList();
+            return (views, inputs.Where(e => !(e is View)).Select(e => e.UniqueId).ToList());
+        }
+
         /// <summary>
         /// A curve of a linked model in the host model's coordinates.
         /// </summary>

@@ -49,7 +49,8 @@ namespace RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors
         }
 
         /// <summary>
-        /// Runs the bundle's tasks in order. A selection that asks for ElementsPreviousTask takes the units the task before made;
+        /// Runs the bundle's tasks in order. A selection that asks for ElementsPreviousTask takes the units the task before gave back
+        /// (each its source elements and what was made from them);
         /// the others take the elements saved in the task's selection lists.
         /// </summary>
         public static List<GlyphElementUnit> ExecuteBundle(GlyphBundle glyphBundle, Action<int> updateProgressBar)
@@ -76,7 +77,7 @@ namespace RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors
                 if (option == ElementSelectionOption.ElementsPreviousTask)
                 {
                     if (previousOutput != null)
-                        inputs.AddRange(previousOutput.Select(u => new GlyphElementUnit { InputUniqueIds = u.OutputUniqueIds.ToList() }));
+                        inputs.AddRange(previousOutput);
                 }
                 else if (i < task.ElementSelectionLists.Count)
                 {

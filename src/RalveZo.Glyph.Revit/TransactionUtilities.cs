@@ -1,17 +1,16 @@
 using Autodesk.Revit.DB;
-using RalveZo.Revit;
 
 namespace RalveZo.Glyph.Revit
 {
     public static class TransactionUtilities
     {
         /// <summary>
-        /// Lets the commands' transactions commit through warnings: they are deleted before Revit would show them.
+        /// Lets the commands' transactions commit through warnings and errors, as <see cref="FailureHandler"/> handles them.
         /// </summary>
         public static Transaction SetFailureHandling(this Transaction transaction)
         {
             var options = transaction.GetFailureHandlingOptions();
-            options.SetFailuresPreprocessor(new Handlers.WarningErrorHandler());
+            options.SetFailuresPreprocessor(new FailureHandler());
             transaction.SetFailureHandlingOptions(options);
             return transaction;
         }

@@ -262,6 +262,7 @@ namespace Autodesk.Revit.DB
             Family.Load(this, "Door Tag", "Door Tag", BuiltInCategory.OST_DoorTags);
             Family.Load(this, "Room Tag", "Room Tag", BuiltInCategory.OST_RoomTags);
             Family.Load(this, "Wall Tag", "Wall Tag", BuiltInCategory.OST_WallTags);
+            Family.Load(this, "Single-Flush", "36\" x 84\"", BuiltInCategory.OST_Doors);
             AddElement(new FillPatternElement(new FillPattern("<Solid fill>", true)));
             AddElement(new FillPatternElement(new FillPattern("Diagonal crosshatch", false)));
             Phase.Create(this, "Existing");
@@ -781,8 +782,29 @@ namespace Autodesk.Revit.DB
         public ElementReferenceType ElementReferenceType { get; internal set; } = ElementReferenceType.REFERENCE_TYPE_NONE;
         /// <summary>The reference as the host model sees an element of the link.</summary>
         public Reference CreateLinkReference(RevitLinkInstance linkInstance) => new Reference(linkInstance.Id, ElementId) { GlobalPoint = GlobalPoint, ElementReferenceType = ElementReferenceType.REFERENCE_TYPE_LINEAR };
-        public string ConvertToStableRepresentation(Document document) => document.GetElement(ElementId)?.UniqueId ?? ElementId.ToString();
-        public static Reference ParseFromStableRepresentation(Document document, string representation) => new Reference(document.GetElement(representation));
+        /// <summary>Stand-in form: "uniqueId" for an element, "uniqueId:n:SURFACE|LINEAR" for its faces and reference lines.</summary>
+        internal string Stable;
+        public string ConvertToStableRepresentation(Document document) => Stable ?? document.GetElement(ElementId)?.UniqueId ?? ElementId.ToString();
+
+        /// <summary>
+        /// Reads "uniqueId" and "uniqueId:..." back. A wall's layer reference "uniqueId:-9999:n" stands at its location line for n = 0, 1 and 4,
+        /// at its exterior face for even n and at its interior face for odd n; a wall's side face "uniqueId:5|6:SURFACE" is exterior|interior.
+        /// </summary>
+        public static Reference ParseFromStableRepresentation(Document document, string representation)
+        {
+            var parts = representation.Split(':');
+            var element = document.GetElement(parts[0]);
+            if (element == null) throw new Exceptions.ArgumentException("The representation names no element of the document.");
+            var reference = new Reference(element) { Stable = parts.Length > 1 ? representation : null };
+            if (element is Wall wall && parts.Length >= 3 && int.TryParse(parts[1] == "-9999" ? parts[2] : parts[1], out var n))
+            {
+                var start = ((LocationCurve)wall.Location).Curve.GetEndPoint(0);
+                var side = parts[1] == "-9999" ? (n == 0 || n == 1 || n == 4 ? 0 : n % 2 == 0 ? 1 : -1) : (n == 5 ? 1 : n == 6 ? -1 : 0);
+                reference.GlobalPoint = start + wall.Orientation * (side * wall.Width / 2);
+                reference.ElementReferenceType = ElementReferenceType.REFERENCE_TYPE_SURFACE;
+            }
+            return reference;
+        }
     }
 
     public enum ElementReferenceType { REFERENCE_TYPE_NONE, REFERENCE_TYPE_LINEAR, REFERENCE_TYPE_SURFACE, REFERENCE_TYPE_FOREIGN, REFERENCE_TYPE_INSTANCE, REFERENCE_TYPE_CUT_EDGE, REFERENCE_TYPE_MESH, REFERENCE_TYPE_SUBELEMENT }
@@ -794,6 +816,8 @@ namespace Autodesk.Revit.DB
         public bool IsEmpty => Items.Count == 0;
         public void Append(Reference r) => Items.Add(r);
         public Reference get_Item(int i) => Items[i];
+        [System.Runtime.CompilerServices.IndexerName("ItemAt")]
+        public Reference this[int i] => Items[i];
         public void Clear() => Items.Clear();
         public IEnumerator GetEnumerator() => Items.GetEnumerator();
     }

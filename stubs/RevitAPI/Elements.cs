@@ -255,7 +255,16 @@ namespace Autodesk.Revit.DB
             AddParameter(BuiltInParameter.WALL_ATTR_WIDTH_PARAM, "Width", StorageType.Double, () => Width, null);
         }
         protected override Element MemberwiseCloneForDuplicate() => Document.AddElement(new WallType(Name, Width, Kind));
+        /// <summary>One core layer, the whole width.</summary>
+        public CompoundStructure GetCompoundStructure() => new CompoundStructure();
     }
+
+    public class CompoundStructure
+    {
+        public int GetFirstCoreLayerIndex() => 0;
+    }
+
+    public enum WallCrossSection { Vertical, SingleSlanted, Tapered }
 
     public enum WallKind { Unknown, Basic, Curtain, Stacked }
 
@@ -317,6 +326,46 @@ namespace Autodesk.Revit.DB
         public XYZ FacingOrientation => XYZ.BasisY;
         public XYZ HandOrientation => XYZ.BasisX;
         public Transform GetTransform() => Transform.CreateTranslation((Location as LocationPoint)?.Point ?? XYZ.Zero);
+        public Transform GetTotalTransform() => GetTransform();
+
+        /// <summary>Stand-in size of an instance: a box this wide (hand direction), deep (facing direction) and high on its point.</summary>
+        internal double Width => Get("Width", 3.0);
+        internal double Depth => Get("Depth", 1.0);
+        internal double Height => Get("Height", 7.0);
+
+        /// <summary>The family's reference plane of that type, as a line in family coordinates: Left..Right across, Front..Back in depth, Bottom..Top in height.</summary>
+        private Line ReferenceLine(FamilyInstanceReferenceType type)
+        {
+            double w = Width / 2, d = Depth / 2, i = (int)type % 3 - 1;
+            if (type <= FamilyInstanceReferenceType.Right) return Line.CreateBound(new XYZ(i * w, -d, 0), new XYZ(i * w, d, 0));
+            if (type <= FamilyInstanceReferenceType.Back) return Line.CreateBound(new XYZ(-w, -i * d, 0), new XYZ(w, -i * d, 0));
+            return Line.CreateBound(new XYZ(-w, 0, (i + 1) * Height / 2), new XYZ(w, 0, (i + 1) * Height / 2));
+        }
+
+        private Reference PlaneReference(FamilyInstanceReferenceType type, string kind, Line line) =>
+            new Reference(this) { Stable = $"{UniqueId}:{(int)type}:{kind}", GlobalPoint = GetTransform().OfPoint(line.Origin), GeometryObject = line, ElementReferenceType = ElementReferenceType.REFERENCE_TYPE_SURFACE };
+
+        public IList<Reference> GetReferences(FamilyInstanceReferenceType referenceType) =>
+            referenceType > FamilyInstanceReferenceType.Top ? new List<Reference>() : new List<Reference> { PlaneReference(referenceType, "SURFACE", ReferenceLine(referenceType)) };
+
+        public Reference GetReferenceByName(string name) =>
+            Enum.TryParse(name, out FamilyInstanceReferenceType type) ? GetReferences(type).FirstOrDefault() : null;
+
+        protected override IEnumerable<GeometryObject> BuildGeometry()
+        {
+            var p = (Location as LocationPoint)?.Point ?? XYZ.Zero;
+            double w = Width / 2, d = Depth / 2;
+            var c = new[] { new XYZ(p.X - w, p.Y - d, p.Z), new XYZ(p.X + w, p.Y - d, p.Z), new XYZ(p.X + w, p.Y + d, p.Z), new XYZ(p.X - w, p.Y + d, p.Z) };
+            yield return GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { CurveLoop.Create(Enumerable.Range(0, 4).Select(k => (Curve)Line.CreateBound(c[k], c[(k + 1) % 4])).ToList()) }, XYZ.BasisZ, Height);
+            var lines = new List<GeometryObject>();
+            for (var type = FamilyInstanceReferenceType.Left; type <= FamilyInstanceReferenceType.Top; type++)
+            {
+                var line = ReferenceLine(type);
+                line.Reference = PlaneReference(type, "LINEAR", line);
+                lines.Add(line);
+            }
+            yield return new GeometryInstance(new GeometryElement(lines), GetTransform());
+        }
         public ICollection<ElementId> GetSubComponentIds() => new List<ElementId>();
         public Room Room => null;
     }
@@ -349,7 +398,10 @@ namespace Autodesk.Revit.DB
         }
         public Curve Curve => (Location as LocationCurve).Curve;
         public bool IsCurved => !(Curve is Line);
+        public IList<Curve> GetCurvesInView(DatumExtentType extentMode, View view) => new List<Curve> { Curve };
     }
+
+    public enum DatumExtentType { Model, ViewSpecific }
 
     public class HostObject : Element
     {
@@ -409,7 +461,11 @@ namespace Autodesk.Revit.DB
             var outward = side == ShellLayerType.Exterior ? wall.Orientation : -wall.Orientation;
             foreach (var solid in wall.get_Geometry(new Options { ComputeReferences = true }).OfType<Solid>())
                 foreach (Face f in solid.Faces)
-                    if (f.ComputeNormal(new UV(0, 0)).IsAlmostEqualTo(outward, 1e-6)) result.Add(f.Reference);
+                    if (f.ComputeNormal(new UV(0, 0)).IsAlmostEqualTo(outward, 1e-6))
+                    {
+                        f.Reference.Stable = $"{wall.UniqueId}:{(side == ShellLayerType.Exterior ? 5 : 6)}:SURFACE";
+                        result.Add(f.Reference);
+                    }
             return result;
         }
     }
@@ -519,6 +575,7 @@ namespace Autodesk.Revit.DB
         public double Width => WallType?.Width ?? 0;
         public ElementId StackedWallOwnerId => ElementId.InvalidElementId;
         public bool IsStackedWall => false;
+        public WallCrossSection CrossSection => WallCrossSection.Vertical;
         public bool IsStackedWallMember => false;
         public CurtainGrid CurtainGrid => WallType?.Kind == WallKind.Curtain ? new CurtainGrid() : null;
 
@@ -760,7 +817,10 @@ namespace Autodesk.Revit.DB.Architecture
         public Level Level => Document.GetElement(LevelId) as Level;
         internal List<Curve> Boundary { get => Get<List<Curve>>("Boundary"); set => Set("Boundary", value); }
         public IList<IList<BoundarySegment>> GetBoundarySegments(SpatialElementBoundaryOptions options) =>
-            Boundary == null ? new List<IList<BoundarySegment>>() : new List<IList<BoundarySegment>> { Boundary.Select(c => new BoundarySegment(c)).ToList() };
+            Boundary == null ? new List<IList<BoundarySegment>>() : new List<IList<BoundarySegment>> { Boundary.Select(c => new BoundarySegment(c, BoundingWall(c))).ToList() };
+        /// <summary>The wall the boundary runs along (on its location line or one of its faces).</summary>
+        private ElementId BoundingWall(Curve c) => Document.AllElements.OfType<Wall>()
+            .FirstOrDefault(w => ((LocationCurve)w.Location).Curve.Distance(c.Evaluate(0.5, true)) <= w.Width / 2 + 1e-6)?.Id ?? ElementId.InvalidElementId;
         public XYZ LocationPoint => (Location as LocationPoint)?.Point;
     }
 
@@ -830,9 +890,9 @@ namespace Autodesk.Revit.DB
     public class BoundarySegment
     {
         private readonly Curve _curve;
-        internal BoundarySegment(Curve curve) { _curve = curve; }
+        internal BoundarySegment(Curve curve, ElementId elementId) { _curve = curve; ElementId = elementId; }
         public Curve GetCurve() => _curve;
-        public ElementId ElementId => ElementId.InvalidElementId;
+        public ElementId ElementId { get; }
     }
 }
 

@@ -84,6 +84,7 @@ namespace Autodesk.Revit.DB
         public XYZ UpDirection { get => Get("UpDirection", XYZ.BasisY); internal set => Set("UpDirection", value); }
         public XYZ RightDirection { get => Get("RightDirection", XYZ.BasisX); internal set => Set("RightDirection", value); }
         public Level GenLevel => Document.GetElement(Get("GenLevel", ElementId.InvalidElementId)) as Level;
+        public ElementId AssociatedAssemblyInstanceId { get => Get("Assembly", ElementId.InvalidElementId); internal set => Set("Assembly", value); }
         internal ElementId GenLevelId { set => Set("GenLevel", value); }
         public SketchPlane SketchPlane { get => Document.GetElement(Get("SketchPlane", ElementId.InvalidElementId)) as SketchPlane; set => Set("SketchPlane", value?.Id ?? ElementId.InvalidElementId); }
 
@@ -340,6 +341,42 @@ namespace Autodesk.Revit.DB
             Origin = t.Origin; RightDirection = t.BasisX.Normalize(); UpDirection = t.BasisY.Normalize(); ViewDirection = t.BasisZ.Normalize();
             CropBoxActive = true;
             CropBox = new BoundingBoxXYZ { Min = box.Min, Max = box.Max, Transform = ViewTransform };
+        }
+    }
+
+    public enum AssemblyDetailViewOrientation { ElevationTop, ElevationBottom, ElevationLeft, ElevationRight, ElevationFront, ElevationBack, DetailSectionA, DetailSectionB, HorizontalDetail }
+
+    /// <summary>Views and sheets that belong to an assembly. The stand-in's detail sections look at the members' box from its front (from -Y).</summary>
+    public static class AssemblyViewUtils
+    {
+        public static ViewSection CreateDetailSection(Document document, ElementId assemblyInstanceId, AssemblyDetailViewOrientation viewOrientation)
+        {
+            var assembly = (AssemblyInstance)document.GetElement(assemblyInstanceId);
+            var boxes = assembly.GetMemberIds().Select(id => document.GetElement(id).get_BoundingBox(null)).Where(b => b != null).ToList();
+            if (!boxes.Any()) throw new Exceptions.ArgumentException("The assembly has no members with geometry.");
+            var min = new XYZ(boxes.Min(b => b.Min.X), boxes.Min(b => b.Min.Y), boxes.Min(b => b.Min.Z));
+            var max = new XYZ(boxes.Max(b => b.Max.X), boxes.Max(b => b.Max.Y), boxes.Max(b => b.Max.Z));
+            var half = (max - min) / 2;
+            var t = Transform.Identity;
+            t.Origin = (min + max) / 2; t.BasisX = XYZ.BasisX; t.BasisY = XYZ.BasisZ; t.BasisZ = -XYZ.BasisY;
+            var type = document.AllElements.OfType<ViewFamilyType>().First(v => v.ViewFamily == ViewFamily.Section);
+            var section = ViewSection.CreateSection(document, type.Id, new BoundingBoxXYZ { Min = new XYZ(-half.X, -half.Z, -half.Y), Max = new XYZ(half.X, half.Z, half.Y), Transform = t });
+            section.AssociatedAssemblyInstanceId = assemblyInstanceId;
+            return section;
+        }
+
+        public static View3D Create3DOrthographic(Document document, ElementId assemblyInstanceId)
+        {
+            var view = View3D.CreateIsometric(document, document.AllElements.OfType<ViewFamilyType>().First(v => v.ViewFamily == ViewFamily.ThreeDimensional).Id);
+            view.AssociatedAssemblyInstanceId = assemblyInstanceId;
+            return view;
+        }
+
+        public static ViewSheet CreateSheet(Document document, ElementId assemblyInstanceId, ElementId titleBlockId)
+        {
+            var sheet = ViewSheet.Create(document, titleBlockId);
+            sheet.AssociatedAssemblyInstanceId = assemblyInstanceId;
+            return sheet;
         }
     }
 

@@ -2,15 +2,19 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Newtonsoft.Json;
+using RalveZo.Glyph.Core.JSON;
 using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model.CommandSettings.Dimensions;
 using RalveZo.Glyph.Model.CommandSettings.Sheets;
 using RalveZo.Glyph.Model.CommandSettings.Views;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.JSON;
+using RalveZo.Glyph.Model.PremadeItems;
 using RalveZo.Glyph.Model.Selection;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
 using RalveZo.Glyph.Model.Task;
+using RalveZo.Glyph.Revit.Commands.Dimensions;
+using RalveZo.Glyph.Revit.Commands.Sheets;
 using RalveZo.Glyph.Revit.PremadeItems;
 using RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors;
 using Xunit;
@@ -20,7 +24,22 @@ namespace RalveZo.Glyph.Tests
     public class TaskModelTests
     {
         private static GlyphItemList ReadBack(string json) => JsonConvert.DeserializeObject<GlyphItemList>(json,
-            new GlyphTaskSettingsJsonConverter(), new NamingUnitJsonConverter(), new BaseDimensionCategorySettingJsonConverter());
+            new GlyphTaskSettingsJsonConverter(), new NamingUnitJsonConverter(), new GlyphTaskCommandJsonConverter(), new BaseDimensionCategorySettingJsonConverter());
+
+        [Fact]
+        public void DefaultItemListReadsBackFromJsonWithItsSettingsAndCommands()
+        {
+            var items = GlyphTaskDocumentBuilder.BuildDefaultDocumentItems();
+            var back = ReadBack(items.ToString());
+
+            Assert.Equal(items.Tasks.Select(t => (t.GlyphItemId, t.Name, t.Action, t.ActionObject)),
+                back.Tasks.Select(t => (t.GlyphItemId, t.Name, t.Action, t.ActionObject)));
+            var tasks = items.Tasks.Concat(items.Bundles.SelectMany(b => b.Tasks)).Where(t => t != null).ToList();
+            var tasksBack = back.Tasks.Concat(back.Bundles.SelectMany(b => b.Tasks)).Where(t => t != null).ToList();
+            Assert.Equal(tasks.Select(t => (t.Settings.GetType(), t.Command.GetType())), tasksBack.Select(t => (t.Settings.GetType(), t.Command.GetType())));
+            Assert.Equal(tasks.Select(t => JsonConvert.SerializeObject(t.Settings)), tasksBack.Select(t => JsonConvert.SerializeObject(t.Settings)));
+            Assert.Equal(items.Bundles.Select(b => b.Name), back.Bundles.Select(b => b.Name));
+        }
 
         [Fact]
         public void NamingUnitsAndDimensionGroupsKeepTheirKindsThroughJson()
@@ -34,10 +53,11 @@ namespace RalveZo.Glyph.Tests
             {
                 Tasks = new List<GlyphTask>
                 {
-                    new GlyphTask(ItemAction.Create, TaskObject.Sheet, TaskObject.Level) { Settings = new SheetCreationSettings { SheetNaming = naming } },
+                    new GlyphTask(ItemAction.Create, TaskObject.Sheet, TaskObject.Level) { Settings = new SheetCreationSettings { SheetNaming = naming }, Command = new SheetCreationCommand() },
                     new GlyphTask(ItemAction.Dimension, TaskObject.View, TaskObject.Category)
                     {
-                        Settings = new DimensionViewByCategorySettings { DimensionCategoryOrGroupSettings = new List<BaseDimensionCategorySetting> { single, group } }
+                        Settings = new DimensionViewByCategorySettings { DimensionCategoryOrGroupSettings = new List<BaseDimensionCategorySetting> { single, group } },
+                        Command = new DimensionViewsByCategoryCommand()
                     }
                 }
             };
@@ -92,7 +112,7 @@ namespace RalveZo.Glyph.Tests
 
             var plans = new FilteredElementCollector(doc).OfClass(typeof(ViewPlan)).Cast<ViewPlan>().ToList();
             Assert.Equal(new[] { "Level 1 - Floor Plan", "Level 2 - Floor Plan" }, plans.Select(p => p.Name).OrderBy(n => n));
-            Assert.Equal(plans.Select(p => p.UniqueId).OrderBy(i => i), output.SelectMany(u => u.InputUniqueIds).OrderBy(i => i));
+            Assert.Equal(new[] { model.Level.UniqueId, upper.UniqueId }, output.SelectMany(u => u.InputUniqueIds));
             var sheets = output.SelectMany(u => u.OutputUniqueIds).Select(doc.GetElement).Cast<ViewSheet>().ToList();
             Assert.Equal(2, sheets.Count);
             Assert.Equal(100, progress.Last());

@@ -47,6 +47,8 @@ namespace RalveZo.Revit.Elements
             => XYZMath.FindMidPoint((wall.Location as LocationCurve).Curve.GetEndPoint(0),
                                     (wall.Location as LocationCurve).Curve.GetEndPoint(1));
 
+        public static Curve GetCurve(this Wall wall) => (wall.Location as LocationCurve)?.Curve;
+
         public static void UpdateWallLocationCurve(Wall w, Curve c)
         {
             if (w.Location is LocationCurve lCurve)

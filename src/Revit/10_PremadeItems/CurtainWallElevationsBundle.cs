@@ -5,8 +5,8 @@ using RalveZo.Glyph.Model.CommandSettings.Views;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.Model.Settings.SheetSchema;
+using RalveZo.Glyph.Model.Settings.SheetSchema.Helper;
 using RalveZo.Glyph.Model.Task;
-using RalveZo.Glyph.UI.Controls.SheetSchema.Editor;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -58,7 +58,7 @@ namespace RalveZo.Glyph.Revit.PremadeItems
                         new GlyphFilter
                         {
                             CategoryId = -2000011, // walls
-                            Evaluator = Common.Enums.FilterSort.FilterEvaluator.Contains,
+                            Evaluator = FilterEvaluator.Contains,
                             ParameterName = "Type",
                             Input = "Curtain Wall",
                         }

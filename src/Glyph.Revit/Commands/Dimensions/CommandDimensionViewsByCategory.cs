@@ -31,6 +31,7 @@ using RalveZo.Glyph.Analytics.Helper;
 namespace RalveZo.Glyph.Revit.Commands.Dimensions
 {
     using AnnotationCollision = RalveZo.Glyph.Revit.Commands.AnnotationCollision.AnnotationCollision;
+    using ViewType = Autodesk.Revit.DB.ViewType;
 
     [Autodesk.Revit.Attributes.Transaction(TransactionMode.Manual)]
     public class DimensionViewsByCategoryCommand : Glyph.Revit.Core.Commands.GlyphExternalCommand
@@ -1331,7 +1332,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions
             {
                 if (modelElement.Element is Wall wall)
                 {
-                    if (wall.CrossSection != WallCrossSection.Vertical &&
+                    if (wall.CrossSection == WallCrossSection.Vertical &&
                         wall.Location is LocationCurve locationCurve &&
                         locationCurve.Curve != null &&
                         !(locationCurve.Curve is Arc))

@@ -1,7 +1,6 @@
 using Autodesk.Revit.UI;
 using RalveZo.Glyph.Model.Commands;
 using RalveZo.Glyph.Revit.Commands.Dimensions;
-using RalveZo.Glyph.Revit.Commands.Extensions;
 using RalveZo.Glyph.Revit.Commands.Sheets;
 using RalveZo.Glyph.Revit.Commands.Tags;
 using RalveZo.Glyph.Revit.Commands.Views;

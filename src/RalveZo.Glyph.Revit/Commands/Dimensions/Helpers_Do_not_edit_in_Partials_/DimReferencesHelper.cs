@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using RalveZo.Glyph.Revit.Commands.Dimensions.Enums;
 using RalveZo.Revit.Elements;
 using RalveZo.Revit.Geometry.Extensions;
 using System;
@@ -8,8 +7,9 @@ using System.Linq;
 using ThirdParty.Revit;
 using Autodesk.Revit.Attributes;
 using RalveZo.Revit.Geometry;
-using RalveZo.Glyph.Core.Logger;
-using RalveZo.Glyph.Core.Enums;
+using RalveZo.Glyph.Model.Logger;
+using RalveZo.Glyph.Model.Enums;
+using ViewType = Autodesk.Revit.DB.ViewType;
 using RalveZo.Glyph.Core;
 
 namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
@@ -118,14 +118,14 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
         {
             var refArray = new ReferenceArray();
             var planes = new List<double>();
-            var doc = elements[0].Element.Document;
+            var doc = elements[0].ModelElement.Element.Document;
             using (var t = new Transaction(doc, "Create sketchplane"))
             {
                 t.Start();
                 foreach (var element in elements)
                 {
                     
-                    if (element.Element is FamilyInstance familyInstance)
+                    if (element.ModelElement.Element is FamilyInstance familyInstance)
                     {
                         var botRef = familyInstance.GetReferences(FamilyInstanceReferenceType.Bottom).FirstOrDefault();
                         if (botRef != null)
@@ -215,9 +215,10 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
             {
                 if (references.Count.Equals(1))
                 {
-                    if (DoesReferencePlaneExistInFamily(dElement.Element as FamilyInstance, 1, out var type))
+                    if (DoesReferencePlaneExistInFamily(dElement.ModelElement.Element as FamilyInstance, 1, out var type))
                     {
-                        refArray.Append(GetSpecialFamilyReference(view, dElement.Element as FamilyInstance, type, out var line));
+                        var reference = GetSpecialFamilyReference(view, dElement.ModelElement.Element as FamilyInstance, type, out var line);
+                        if (reference != null) refArray.Append(reference);
                     }
                     continue;
                 }
@@ -235,7 +236,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
         public static ReferenceArray GetDoorOrWindowElevationReferences(View view, IList<DimElement> dimElements, Line dimensionLine)
         {
             var dimElement = dimElements.FirstOrDefault();
-            if (!(dimElement?.Element is FamilyInstance familyInstance))
+            if (!(dimElement?.ModelElement.Element is FamilyInstance familyInstance))
             {
                 return new ReferenceArray();
             }
@@ -278,7 +279,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
         }
         public static List<Reference> GetRoughOpeningsDoorOrWindowReference(View view, DimElement dimElement)
         {
-            if (!(dimElement.Element is FamilyInstance familyInstance) || !(familyInstance.Host is Wall wall))
+            if (!(dimElement.ModelElement.Element is FamilyInstance familyInstance) || !(familyInstance.Host is Wall wall))
             {
                 return new List<Reference>();
             }
@@ -333,7 +334,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
             var refArray = new ReferenceArray();
             foreach (var dimElement in dimElements)
             {
-                var reference = new Reference(dimElement.Element);
+                var reference = new Reference(dimElement.ModelElement.Element);
                 refArray.Append(reference);
             }
             return refArray;
@@ -414,7 +415,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
         }
         private static ReferenceArray AddWallReferencesToArray(ReferenceArray referenceArray, ReferenceArray referenceArrayToAdd)
         {
-            foreach (var reference in referenceArrayToAdd)
+            foreach (Reference reference in referenceArrayToAdd)
             {
                 if (reference != null)
                 {
@@ -428,10 +429,10 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
             var refArray = new ReferenceArray();
             foreach (var e in elements)
             {
-                if (e.Element != null)
+                if (e.ModelElement.Element != null)
                 {
                     var format = "{0}:{1}:{2}:{3}:{4}:{5}";
-                    var id = e.Element.UniqueId;
+                    var id = e.ModelElement.Element.UniqueId;
                     var instance = "INSTANCE";
                     var surface = "SURFACE";
                     var instId = 0;
@@ -457,7 +458,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
 
             foreach (var element in elements)
             {
-                if (element.Element is Autodesk.Revit.DB.CurtainGridLine curtainGridLine)
+                if (element.ModelElement.Element is Autodesk.Revit.DB.CurtainGridLine curtainGridLine)
                 {
                     foreach (var gObj in curtainGridLine.get_Geometry(opt))
                     {
@@ -469,7 +470,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
                                 if (!planes.Contains(ptV))
                                 {
                                     refArray.Append(line.Reference);
-                                    planes.Add(line.GetEndPoint(0).Z);
+                                    planes.Add(ptV);
                                 }
                                 continue;
                             }
@@ -494,7 +495,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
             var refArray = new ReferenceArray();
             foreach (var element in elements)
             {
-                if (element.Element == null) 
+                if (element.ModelElement?.Element == null) 
                 {
                     refArray.Append(element.Edge.Reference);
                 }
@@ -506,7 +507,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
             var refArray = new ReferenceArray();
             foreach (var element in elements)
             {
-                if (element.Element is Wall wall && !(wall.GetCurve() is Arc))
+                if (element.ModelElement.Element is Wall wall && !(wall.GetCurve() is Arc))
                 {
                     var format = "{0}:{1}:{2}";
                     var id = wall.UniqueId;
@@ -523,7 +524,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
             var refArray = new ReferenceArray();
             foreach (var element in elements)
             {
-                if (element.Element is Wall wall && !(wall.GetCurve() is Arc))
+                if (element.ModelElement.Element is Wall wall && !(wall.GetCurve() is Arc))
                 {
                     var format = "{0}:{1}:{2}";
                     var id = wall.UniqueId;
@@ -542,7 +543,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
             var zPosition = -9999;
             foreach (var element in elements)
             {
-                if (element.Element is Wall wall && !(wall.GetCurve() is Arc))
+                if (element.ModelElement.Element is Wall wall && !(wall.GetCurve() is Arc))
                 {
                     Reference reference = null;
                     var wallLC = wall.Location as LocationCurve;
@@ -569,7 +570,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
                     {
                         if ((refStringInt.Equals("7") && textRef.Equals("6")) || (refStringInt.Equals("6") && textRef.Equals("7")))
                         {
-                            value = FindOutCorrectCoreExteriorInteriorSpecialCase(element.Element as Wall);
+                            value = FindOutCorrectCoreExteriorInteriorSpecialCase(element.ModelElement.Element as Wall);
                         }
                         if (!overrideReferenceForGraphics)
                         {
@@ -641,7 +642,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
                         intersections = intersections.Any() ? intersections : FindIntersectionWithWallAndDimensionLine(element.ElementCurve, lineToMove);
                         if (intersections.Any())
                         {
-                            dimensionRefinery.PointsToReviseWallReferences.Add(intersections.FirstOrDefault());
+                            dimensionRefinery.Settings.PointsToReviseWallReferences.Add(intersections.FirstOrDefault());
                         }
                     }
                 }
@@ -655,7 +656,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
             var zPosition = -9999;
             foreach (var element in elements)
             {
-                if (element.Element is Wall wall && !(wall.GetCurve() is Arc))
+                if (element.ModelElement.Element is Wall wall && !(wall.GetCurve() is Arc))
                 {
                     Reference reference = null;
                     var wallLC = wall.Location as LocationCurve;
@@ -682,7 +683,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
                     {
                         if ((refStringInt.Equals("7") && textRef.Equals("6")) || (refStringInt.Equals("6") && textRef.Equals("7")))
                         {
-                            value = FindOutCorrectCoreExteriorInteriorSpecialCase(element.Element as Wall);
+                            value = FindOutCorrectCoreExteriorInteriorSpecialCase(element.ModelElement.Element as Wall);
                         }
                         if (!overrideReferenceForGraphics)
                         {
@@ -754,7 +755,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
                         intersections = intersections.Any() ? intersections : FindIntersectionWithWallAndDimensionLine(element.ElementCurve, dimensionRefinery.Line);
                         if (intersections.Any()) 
                         {
-                            dimensionRefinery.PointsToReviseWallReferences.Add(intersections.FirstOrDefault());
+                            dimensionRefinery.Settings.PointsToReviseWallReferences.Add(intersections.FirstOrDefault());
                         }
                     }
                 }
@@ -773,7 +774,9 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
             if (gridsToDimension.Count == 0 &&
                 tieCondition == DimStringTieCondition.ClosestGridEnd ||
                 gridsToDimension.Count == 0 &&
-                tieCondition == DimStringTieCondition.AllGrids)
+                tieCondition == DimStringTieCondition.AllGrids ||
+                gridsToDimension.Count == 0 &&
+                tieCondition == DimStringTieCondition.TieToNearestWallAndGrid)
             {
                 return refArray;
             }
@@ -813,7 +816,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
                 {
                     return referenceArray;
                 }
-                var refGrid = new Reference(gridToGet.Element);
+                var refGrid = new Reference(gridToGet.ModelElement.Element);
                 if (refGrid != null)
                 {
                     refArray.Append(refGrid);
@@ -843,14 +846,14 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
                     {
                         if (LineUtil.DoPlaneAndLineIntersect(plane, dimensionRefinery.Line))
                         {
-                            refArray.Append(new Reference(grid.Element));
+                            refArray.Append(new Reference(grid.ModelElement.Element));
                         }
                     }
                     else if (dimensionRefinery.Line.Intersect(gridCurve, out var intersectionResult) == SetComparisonResult.Overlap)
                     {
                         if (intersectionResult.Size > 0)
                         {
-                            refArray.Append(new Reference(grid.Element));
+                            refArray.Append(new Reference(grid.ModelElement.Element));
                         }
                     }
                 }
@@ -869,7 +872,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
                 }
                 foreach (var level in levels)
                 {
-                    var lvl = level.Element as Level;
+                    var lvl = level.ModelElement.Element as Level;
                     var plane = Plane.CreateByThreePoints(new XYZ(0, 0, lvl.Elevation), new XYZ(0, 1, lvl.Elevation), new XYZ(1, 0, lvl.Elevation));
                     if (LineUtil.DoPlaneAndLineIntersect(plane, dimensionRefinery.Line))
                     {
@@ -883,7 +886,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
         {
             var firstElement = dimensionRefinery.ElementsBeingDimensioned.FirstOrDefault();
             if (firstElement == null ||
-                !(firstElement.Element is FamilyInstance familyInstance) ||
+                !(firstElement.ModelElement.Element is FamilyInstance familyInstance) ||
                 !(familyInstance.Host is Wall wall))
             {
                 return null;
@@ -924,7 +927,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
             {
                 closestWall = perpendicularWalls.FirstOrDefault();
             }
-            return GetWallLayerDimensionReferences(view, dimensionRefinery, new List<DimElement> { new DimElement(closestWall) }, new List<int> { (int)wallLocationReference }, false)[0];
+            return GetWallLayerDimensionReferences(view, dimensionRefinery, new List<DimElement> { new DimElement(new ModelElement(closestWall)) }, new List<int> { (int)wallLocationReference }, false)[0];
         }
         public static ReferenceArray GetDimElementReferences(View view, DimensionRefinery dimensionRefinery, List<int> references, DimStringTieCondition dimStringTieCondition, WallLocationReference wallLocationReference, int categoryId) 
         {
@@ -941,10 +944,10 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
                 {
                     return null;
                 }
-                return new DimElement(grid, curve.CreateReversed());
+                return new DimElement(new ModelElement(grid), curve.CreateReversed());
             }).Where(crv => crv != null).ToList();
             var levelDimElements = RalveZo.Revit.Elements.ElementCollector.CollectLevelsInView(view)
-                .Select(x => new DimElement(x, false)).ToList();
+                .Select(x => new DimElement(new ModelElement(x), false)).ToList();
             refArray = AddGridOrLevelsReferences(view, categoryId, dimStringTieCondition, 
                 wallLocationReference, dimensionRefinery, refArray, gridDimElements, levelDimElements);
             return refArray;

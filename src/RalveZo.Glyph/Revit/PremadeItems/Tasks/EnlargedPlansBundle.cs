@@ -1,8 +1,8 @@
 using RalveZo.Common.Utils;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Settings.SheetSchema;
+using RalveZo.Glyph.Model.Settings.SheetSchema.Helper;
 using RalveZo.Glyph.Model.Task;
-using RalveZo.Glyph.UI.Controls.SheetSchema.Editor;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;

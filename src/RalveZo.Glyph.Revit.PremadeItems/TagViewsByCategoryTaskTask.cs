@@ -1,0 +1,30 @@
+using RalveZo.Common.DependencyInjection;
+using RalveZo.Common.Utils;
+using RalveZo.Glyph.Model.CommandSettings.Tags;
+using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.Model.Task;
+using RalveZo.Glyph.Revit.Commands.Tags;
+using System;
+using System.Reflection;
+
+namespace RalveZo.Glyph.Revit.PremadeItems
+{
+    public class TagViewsByCategoryTaskTask : GlyphTask
+    {
+        public TagViewsByCategoryTaskTask() : base(ItemAction.Tag, TaskObject.View, TaskObject.Category)
+        {
+            Name = $"Tag Views by Category";
+
+            base.Description = $"Tag all the elements in the views selected based on the tag categories selected." +
+                               $"{Environment.NewLine}{Environment.NewLine}" +
+                               $"Use the task settings to adjust the placement of the tag and the tag settings.";
+            IconPath = ResourceHelper.GetLocationUri($"Resources/TaskIcon_TagViewCategory_48px.png", Assembly.GetCallingAssembly()).AbsoluteUri;
+
+            // user selection settings
+            base.Settings = DependencyInjector.Instance.DynamicConstruct<TagCreationSettings>();
+
+            // command
+            base.Command = new TagViewsByCategoryCommand();
+        }
+    }
+}
