@@ -26,6 +26,9 @@ namespace Autodesk.Revit.ApplicationServices
         internal void AddDocument(Document d) => _documents.Add(d);
         internal void RemoveDocument(Document d) => _documents.Remove(d);
         public Document NewProjectDocument(string templateFileName) => new Document(this, "Project" + (_documents.Count + 1));
+        public event EventHandler<DB.Events.DocumentClosingEventArgs> DocumentClosing;
+        public event EventHandler<DB.Events.DocumentChangedEventArgs> DocumentChanged;
+        internal void RaiseDocumentClosing(Document d) => DocumentClosing?.Invoke(this, new DB.Events.DocumentClosingEventArgs(d));
     }
 
     public class ControlledApplication
@@ -34,6 +37,11 @@ namespace Autodesk.Revit.ApplicationServices
         internal ControlledApplication(Application application) { _application = application; }
         public string VersionNumber => _application.VersionNumber;
         public LanguageType Language => _application.Language;
+        public event EventHandler<DB.Events.DocumentClosingEventArgs> DocumentClosing
+        {
+            add => _application.DocumentClosing += value;
+            remove => _application.DocumentClosing -= value;
+        }
     }
 
     public class DocumentSet : IEnumerable
@@ -112,9 +120,25 @@ namespace Autodesk.Revit.UI
         public UIApplication(Application application) { Application = application; }
         public Application Application { get; }
         public UIDocument ActiveUIDocument { get; set; }
-        public UIDocument OpenAndActivateDocument(Document document) { ActiveUIDocument = new UIDocument(document); return ActiveUIDocument; }
+        public UIDocument OpenAndActivateDocument(Document document) { ActiveUIDocument = new UIDocument(document) { Owner = this }; return ActiveUIDocument; }
         public IntPtr MainWindowHandle => IntPtr.Zero;
         public AddInId ActiveAddInId { get; set; } = new AddInId(Guid.Empty);
+        public event EventHandler<Events.ViewActivatedEventArgs> ViewActivated;
+        public event EventHandler<Events.IdlingEventArgs> Idling;
+        internal void RaiseViewActivated(View previous, View current) => ViewActivated?.Invoke(this, new Events.ViewActivatedEventArgs(previous, current));
+
+        /// <summary>Stand-in only: Revit has nothing left to do. Raised external events run, then Idling is raised, as in Revit.</summary>
+        public void DoIdle()
+        {
+            ExternalEvent.RunRaised(this);
+            Idling?.Invoke(this, new Events.IdlingEventArgs());
+        }
+
+        public RibbonPanel CreateRibbonPanel(string tabName, string panelName) => RibbonPanel.Create(this, tabName, panelName);
+        public RibbonPanel CreateRibbonPanel(string panelName) => RibbonPanel.Create(this, "Add-Ins", panelName);
+        public void CreateRibbonTab(string tabName) => RibbonPanel.CreateTab(tabName);
+        public List<RibbonPanel> GetRibbonPanels(string tabName) => RibbonPanel.GetPanels(this, tabName);
+        public List<RibbonPanel> GetRibbonPanels() => RibbonPanel.GetPanels(this, "Add-Ins");
     }
 
     /// <summary>What Revit hands an add-in's OnStartup; the UI application sits in a private field, as in Revit.</summary>
@@ -124,14 +148,38 @@ namespace Autodesk.Revit.UI
         public UIControlledApplication(UIApplication application) { m_uiapplication = application; }
         public ControlledApplication ControlledApplication => new ControlledApplication(m_uiapplication.Application);
         public AddInId ActiveAddInId => m_uiapplication.ActiveAddInId;
+        public event EventHandler<Events.ViewActivatedEventArgs> ViewActivated
+        {
+            add => m_uiapplication.ViewActivated += value;
+            remove => m_uiapplication.ViewActivated -= value;
+        }
+        public RibbonPanel CreateRibbonPanel(string tabName, string panelName) => m_uiapplication.CreateRibbonPanel(tabName, panelName);
+        public RibbonPanel CreateRibbonPanel(string panelName) => m_uiapplication.CreateRibbonPanel(panelName);
+        public void CreateRibbonTab(string tabName) => m_uiapplication.CreateRibbonTab(tabName);
+        public List<RibbonPanel> GetRibbonPanels(string tabName) => m_uiapplication.GetRibbonPanels(tabName);
+        public List<RibbonPanel> GetRibbonPanels() => m_uiapplication.GetRibbonPanels();
+        public void RegisterDockablePane(DockablePaneId id, string title, IDockablePaneProvider provider) => DockablePanes[id.Guid] = (title, provider);
+        internal readonly Dictionary<Guid, (string, IDockablePaneProvider)> DockablePanes = new Dictionary<Guid, (string, IDockablePaneProvider)>();
     }
 
     public class UIDocument
     {
         public UIDocument(Document document) { Document = document; Selection = new Selection.Selection(document); }
+        internal UIApplication Owner;
         public Document Document { get; }
         public Selection.Selection Selection { get; }
-        public View ActiveView { get => Document.ActiveView; set => Document.ActiveView = value; }
+
+        /// <summary>Activating a view raises the application's ViewActivated, as in Revit.</summary>
+        public View ActiveView
+        {
+            get => Document.ActiveView;
+            set
+            {
+                var previous = Document.ActiveView;
+                Document.ActiveView = value;
+                if (previous != value) Owner?.RaiseViewActivated(previous, value);
+            }
+        }
         public View ActiveGraphicalView => Document.ActiveView;
         public void RefreshActiveView() { }
         public void ShowElements(ElementId id) { }

@@ -405,7 +405,7 @@ namespace Autodesk.Revit.DB
             _defaultTypes.TryGetValue(group, out var id) ? id : ElementId.InvalidElementId;
         public void SetDefaultElementTypeId(ElementTypeGroup group, ElementId id) => _defaultTypes[group] = id;
         private readonly Dictionary<ElementTypeGroup, ElementId> _defaultTypes = new Dictionary<ElementTypeGroup, ElementId>();
-        public bool Close(bool saveModified = false) { Application?.RemoveDocument(this); return true; }
+        public bool Close(bool saveModified = false) { Application?.RaiseDocumentClosing(this); Application?.RemoveDocument(this); return true; }
         public void Save() => IsModified = false;
         public void Dispose() { }
     }

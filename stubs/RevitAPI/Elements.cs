@@ -97,6 +97,10 @@ namespace Autodesk.Revit.DB
             };
         }
 
+        public static ChangeType GetChangeTypeElementAddition() => new ChangeType("Addition");
+        public static ChangeType GetChangeTypeElementDeletion() => new ChangeType("Deletion");
+        public static ChangeType GetChangeTypeAny() => new ChangeType("Any");
+
         protected virtual IEnumerable<GeometryObject> BuildGeometry() => Enumerable.Empty<GeometryObject>();
         private IEnumerable<Solid> GeometrySolids() => BuildGeometry().OfType<Solid>();
         public GeometryElement get_Geometry(Options options)

@@ -43,16 +43,53 @@ namespace Autodesk.Revit.UI
 
 namespace Autodesk.Windows
 {
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Windows.Input;
+
+    /// <summary>Revit's ribbon: its tabs, their panels and the panels' items.</summary>
     public class RibbonControl
     {
         /// <summary>The ribbon's UI thread; none here, where no WPF runs.</summary>
         public Dispatcher Dispatcher => null;
+        public List<RibbonTab> Tabs { get; } = new List<RibbonTab>();
+    }
+
+    public class RibbonTab
+    {
+        public string Id { get; set; }
+        public string Title { get; set; }
+        public List<RibbonPanel> Panels { get; } = new List<RibbonPanel>();
+    }
+
+    public class RibbonPanel
+    {
+        public RibbonPanelSource Source { get; set; } = new RibbonPanelSource();
+    }
+
+    public class RibbonPanelSource
+    {
+        public string Id { get; set; }
+        public string Title { get; set; }
+        public List<RibbonItem> Items { get; } = new List<RibbonItem>();
     }
 
     public class RibbonItem
     {
         public RibbonItem(string id) { Id = id; }
+        /// <summary>For a Revit push button: "CustomCtrl_%CustomCtrl_%{tab}%{panel}%{button name}".</summary>
         public string Id { get; }
+        public string Text { get; set; }
+        public object ToolTip { get; set; }
+        public bool IsVisible { get; set; } = true;
+        public bool IsEnabled { get; set; } = true;
+    }
+
+    public class RibbonButton : RibbonItem
+    {
+        public RibbonButton(string id) : base(id) { }
+        /// <summary>For a Revit push button, runs its external command.</summary>
+        public ICommand CommandHandler { get; set; }
     }
 
     public class UIElementActivatedEventArgs : EventArgs
@@ -65,7 +102,12 @@ namespace Autodesk.Windows
     {
         public static RibbonControl Ribbon { get; } = new RibbonControl();
         public static event EventHandler<UIElementActivatedEventArgs> UIElementActivated;
-        /// <summary>What a click on a ribbon item raises in Revit.</summary>
-        public static void RaiseUIElementActivated(RibbonItem item) => UIElementActivated?.Invoke(null, new UIElementActivatedEventArgs(item));
+
+        /// <summary>A click on a ribbon item, as Revit handles it: UIElementActivated is raised, then the item's command runs.</summary>
+        public static void Click(RibbonItem item)
+        {
+            UIElementActivated?.Invoke(null, new UIElementActivatedEventArgs(item));
+            (item as RibbonButton)?.CommandHandler?.Execute(item);
+        }
     }
 }

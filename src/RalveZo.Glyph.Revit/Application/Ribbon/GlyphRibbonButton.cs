@@ -1,6 +1,5 @@
 using Autodesk.Revit.UI;
 using RalveZo.Common.Utils;
-using RalveZo.Glyph.Core.Commands;
 using RalveZo.Glyph.Revit.Core.Commands;
 using System.Drawing;
 using System.IO;
