@@ -10,7 +10,6 @@ using Autodesk.Revit.UI;
 using RalveZo.Common.Utils;
 using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model.Converters;
-using RalveZo.Glyph.Model.Dimensions;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.LanguageConverter;
@@ -23,11 +22,16 @@ using RalveZo.Revit.Annotations;
 using RalveZo.Revit.Elements;
 using RalveZo.Revit.Extensions;
 using RalveZo.Revit.Views;
+using RalveZo.Glyph.Model.Dimensions;
+using RalveZo.Revit.Collection;
+using RalveZo.Common.Extensions;
 
 #endregion
 
 namespace RalveZo.Glyph.Revit.Convert.UI
 {
+	using ViewType = Autodesk.Revit.DB.ViewType;
+
 	public static class RevitViewModelBuilder
 	{
 		#region Constants
@@ -327,7 +331,7 @@ namespace RalveZo.Glyph.Revit.Convert.UI
 
 			//Add the main model
 			if (!elems.Any())
-				yield return new RevitModelViewModel(doc.Title + ".rvt", 0, doc.Title + ".rvt", string.Empty);
+				yield return new RevitModelViewModel(doc.Title + ".rvt", 0, doc.Title + ".rvt", string.Empty, null, null, null);
 
 			var index = 0;
 			foreach (var revitDocElement in elems)
@@ -341,7 +345,7 @@ namespace RalveZo.Glyph.Revit.Convert.UI
 				if (index == 0)
 				{
 					index++;
-					yield return new RevitModelViewModel(doc.Title + ".rvt", 0, doc.Title + ".rvt", string.Empty);
+					yield return new RevitModelViewModel(doc.Title + ".rvt", 0, doc.Title + ".rvt", string.Empty, null, null, null);
 				}
 
 				var linkType = revitDocElement as RevitLinkType;
@@ -372,7 +376,7 @@ namespace RalveZo.Glyph.Revit.Convert.UI
 				else
 				{
 					yield return new RevitModelViewModel(linkType.Name, revitDocElement.Id.GetElementIdInteger(),
-						linkType.Name, revitDocElement.UniqueId);
+						linkType.Name, revitDocElement.UniqueId, null, null, null);
 				}
 			}
 		}
@@ -460,10 +464,10 @@ namespace RalveZo.Glyph.Revit.Convert.UI
 			foreach (var room in rooms)
 				if (doc.IsLinked)
 					yield return new RoomViewModel(doc.Title, room.Id.GetElementIdInteger(),
-						room.Number + "@" + doc.Title, room.UniqueId);
+						$"{room.Number} - {room.get_Parameter(BuiltInParameter.ROOM_NAME).AsString()}@{doc.Title}", room.Number, room.UniqueId);
 				else
-					yield return new RoomViewModel(doc.Title, room.Id.GetElementIdInteger(), room.Number,
-						room.UniqueId);
+					yield return new RoomViewModel(doc.Title, room.Id.GetElementIdInteger(),
+						room.Number + " - " + room.get_Parameter(BuiltInParameter.ROOM_NAME).AsString(), room.Number, room.UniqueId);
 		}
 
 		private static IEnumerable<AssemblyViewModel> BuildAssemblyViewModels(Document doc)
@@ -830,11 +834,11 @@ namespace RalveZo.Glyph.Revit.Convert.UI
 		{
 			foreach (var model in elementsOfCategory)
 				if (doc.IsLinked)
-					yield return new ModelElementViewModel(doc.Title, model.Id.GetElementIdInteger(),
-						model.Name + "@" + doc.Title, model.UniqueId);
+					yield return new ElementViewModel(doc.Title, model.Id.GetElementIdInteger(), model.UniqueId,
+						model.Name + "@" + doc.Title);
 				else
-					yield return new ModelElementViewModel(doc.Title, model.Id.GetElementIdInteger(), model.Name,
-						model.UniqueId);
+					yield return new ElementViewModel(doc.Title, model.Id.GetElementIdInteger(), model.UniqueId,
+						model.Name);
 		}
 
 		private static IEnumerable<TagCategoryViewModel> BuildTagCategoryViewModels(Document doc)

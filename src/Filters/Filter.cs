@@ -176,7 +176,7 @@ public static class Filter
         return new List<FilterEvaluator>(evaluators);
     }
 
-    public static (List<Parameter>, List<Parameter>, List<string>) GetAllParameterValues(
+    public static (List<Parameter> parameters, List<Parameter> typeParameters, List<string> fieldNames) GetAllParameterValues(
     Document doc, int categoryId, string parameterName)
     {
         var elements = new List<Element>();

@@ -29,7 +29,6 @@ using RalveZo.Glyph.Model.PremadeItems;
 
 using RalveZo.Glyph.Model.Logger;
 
-using RalveZo.Glyph.Model.Settings.Dimension;
 
 using RalveZo.Glyph.Model.Settings.NamingScheme;
 
@@ -51,7 +50,6 @@ using RalveZo.Glyph.Revit.Commands;
 
 using RalveZo.Glyph.Revit.Convert.Units;
 
-using RalveZo.Glyph.Revit.Revit.RevitEventHandlers;
 
 using RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors;
 
@@ -61,7 +59,6 @@ using RalveZo.Glyph.UI;
 
 using RalveZo.Glyph.UI.Web2.Pages;
 
-using RalveZo.Glyph.UI.Web2.Models;
 
 using RalveZo.Glyph.UI.ViewModel;
 
@@ -86,6 +83,7 @@ using Autodesk.Revit.DB.ExtensibleStorage;
 using Newtonsoft.Json;
 
 using RibbonButton = RalveZo.Revit.Application.Ribbon.RibbonButton;
+using RalveZo.Glyph.UI.Web2.Models;
 
 namespace RalveZo.Glyph.Revit
 {

@@ -3,13 +3,10 @@ using RalveZo.Glyph.Analytics.Enum;
 using RalveZo.Glyph.Analytics.Helper;
 using RalveZo.Glyph.Model;
 using RalveZo.Glyph.Model.CommandSettings;
-using RalveZo.Glyph.Model.CommandSettings.Categories;
-using RalveZo.Glyph.Model.CommandSettings.ScopeBoxes;
 using RalveZo.Glyph.Model.CommandSettings.Sheets;
 using RalveZo.Glyph.Model.CommandSettings.Views;
 using RalveZo.Glyph.Model.Converters;
 using RalveZo.Glyph.Model.Enums;
-using RalveZo.Glyph.Model.Graphics;
 using RalveZo.Glyph.Model.JSON;
 using RalveZo.Glyph.Model.LanguageConverter;
 using RalveZo.Glyph.Model.Logger;
@@ -17,7 +14,6 @@ using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.Model.Resources;
 using RalveZo.Glyph.Model.Selection;
 using RalveZo.Glyph.Model.Settings;
-using RalveZo.Glyph.Model.Settings.Dimension;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
 using RalveZo.Glyph.Model.Settings.SheetSchema;
 using RalveZo.Glyph.Model.Task;
@@ -38,6 +34,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
+using RalveZo.Glyph.Revit.Convert.UI;
+using RalveZo.Common.Extensions;
 
 namespace RalveZo.Glyph.UI.ViewModel
 {

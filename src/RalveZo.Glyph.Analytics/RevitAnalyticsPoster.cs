@@ -75,7 +75,7 @@ namespace RalveZo.Glyph.Analytics
         /// background unless <paramref name="waitForResult"/>; failures to send are swallowed, as analytics must never break a task.
         /// </summary>
         public Task PostRevitAnalyticsEvent(string eventName, AnalyticsEventStatus status, IEnumerable<AnalyticsEventParam> eventParams,
-            bool capErrorLines, bool waitForResult = false)
+            bool capErrorLines = false, bool waitForResult = false)
         {
             if (!CanSend)
                 return Task.CompletedTask;

@@ -90,4 +90,18 @@ namespace RalveZo.Glyph.Model.Enums
         GroupByProximityMultiLeader,
         GroupByProximitySingleTag
     }
+
+    /// <summary>The reference planes of a family instance that a dimension can measure to (Revit's FamilyInstanceReferenceType, in its order).</summary>
+    public enum FamilyInstanceReferenceTypeGlyph
+    {
+        [System.ComponentModel.Description("Left")] Left,
+        [System.ComponentModel.Description("Center (Left/Right)")] CenterLeftRight,
+        [System.ComponentModel.Description("Right")] Right,
+        [System.ComponentModel.Description("Front")] Front,
+        [System.ComponentModel.Description("Center (Front/Back)")] CenterFrontBack,
+        [System.ComponentModel.Description("Back")] Back,
+        [System.ComponentModel.Description("Bottom")] Bottom,
+        [System.ComponentModel.Description("Center (Elevation)")] CenterElevation,
+        [System.ComponentModel.Description("Top")] Top
+    }
 }

@@ -139,7 +139,8 @@ namespace RalveZo.Glyph.Model.Enums
         Integer,
         Double,
         String,
-        ElementId
+        ElementId,
+        Invalid
     }
 
     public enum FilterEvaluator

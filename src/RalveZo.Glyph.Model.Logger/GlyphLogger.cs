@@ -107,6 +107,8 @@ namespace RalveZo.Glyph.Model.Logger
         public DateTime Time { get; set; } = DateTime.Now;
         public Status Status { get; set; }
         public AppAction AppAction { get; set; }
+        /// <summary>What the entry is about (an item, a count), as the log lists it.</summary>
+        public string Name { get; set; }
         public string Notes { get; set; }
     }
 

@@ -174,14 +174,26 @@ namespace RalveZo.Glyph.Model.Settings.NamingScheme
     /// <summary>
     /// A filter on the rooms a room schedule lists.
     /// </summary>
+    /// <summary>
+    /// The filters of a schedule, handed to the web page.
+    /// </summary>
+    public class RoomScheduleSetFilter
+    {
+        public List<RoomScheduleFilter> Filters { get; set; } = new List<RoomScheduleFilter>();
+    }
+
     public class RoomScheduleFilter
     {
         [JsonConstructor]
-        public RoomScheduleFilter(string parameterFilterSelectedName, string value, bool roomValuesChecked, Models.GlyphFilter filter = null)
+        private RoomScheduleFilter()
         {
-            ParameterFilterSelectedName = parameterFilterSelectedName;
+        }
+
+        public RoomScheduleFilter(string name, string value, bool includeRoomsWOvalues, Models.GlyphFilter filter = null)
+        {
+            ParameterFilterSelectedName = name;
             Value = value;
-            RoomValuesChecked = roomValuesChecked;
+            RoomValuesChecked = includeRoomsWOvalues;
             Filter = filter;
         }
 

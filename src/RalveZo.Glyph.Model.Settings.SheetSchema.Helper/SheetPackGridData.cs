@@ -10,15 +10,6 @@ namespace RalveZo.Glyph.Model.Settings.SheetSchema.Helper
     }
 
     /// <summary>
-    /// A line between two neighbouring zones that the editor lets the user drag.
-    /// </summary>
-    public class Resizer
-    {
-        public Orientation Orientation { get; set; }
-        public double Position { get; set; }
-    }
-
-    /// <summary>
     /// The zones of a layout as fractions of the drawing area: columns side by side for a vertical layout, rows one under the
     /// other for a horizontal one, each as wide (or high) as its panel's share; with equal shares when asked.
     /// </summary>
@@ -47,6 +38,15 @@ namespace RalveZo.Glyph.Model.Settings.SheetSchema.Helper
                 if (i < count - 1)
                     Resizers.Add(new Resizer { Orientation = layout.Orientation, Position = start });
             }
+        }
+
+        /// <summary>
+        /// A line between two neighbouring zones that the editor lets the user drag.
+        /// </summary>
+        public class Resizer
+        {
+            public Orientation Orientation { get; set; }
+            public double Position { get; set; }
         }
 
         public List<Zone> Zones { get; } = new List<Zone>();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 using RalveZo.Glyph.Model.Commands;
 using RalveZo.Glyph.Model.CommandSettings;
@@ -19,6 +20,8 @@ namespace RalveZo.Glyph.Model.Task
         public string Description { get; set; }
         public string IconPath { get; set; }
         public string IconPathBase64 { get; set; }
+        /// <summary>The UI tab the item is listed under.</summary>
+        public string TabHost { get; set; }
     }
 
     /// <summary>
@@ -48,6 +51,14 @@ namespace RalveZo.Glyph.Model.Task
         public List<ElementSelectionList> ElementSelectionLists { get; set; } = new List<ElementSelectionList>();
         public List<GroupedElementSelectionLists> GroupedElementSelectionLists { get; set; } = new List<GroupedElementSelectionLists>();
         public List<GlyphFilterSet> FilterSets { get; set; } = new List<GlyphFilterSet>();
+
+        /// <summary>The categories the task's selections take elements of.</summary>
+        [JsonIgnore]
+        public List<int> Categories => ElementSelectionLists.Select(l => l.CategoryId).Distinct().ToList();
+
+        /// <summary>The given icon, or the default icon of the action and object when none is given.</summary>
+        public void ChangeIconPath(string iconPathBase64, ItemAction action, TaskObject actionObject) =>
+            IconPathBase64 = string.IsNullOrEmpty(iconPathBase64) ? Resources.IconHelper.GetBase64IconBasedOnTask(action, actionObject) : iconPathBase64;
     }
 
     /// <summary>
@@ -55,6 +66,17 @@ namespace RalveZo.Glyph.Model.Task
     /// </summary>
     public class GlyphBundle : GlyphItem
     {
+        [JsonConstructor]
+        public GlyphBundle()
+        {
+        }
+
+        public GlyphBundle(string iconPathBase64, List<GlyphTask> tasks)
+        {
+            IconPathBase64 = iconPathBase64;
+            Tasks = tasks;
+        }
+
         public List<GlyphTask> Tasks { get; set; } = new List<GlyphTask>();
     }
 
@@ -68,6 +90,17 @@ namespace RalveZo.Glyph.Model.Task
             TypeNameHandling = TypeNameHandling.Auto,
             Formatting = Formatting.None
         };
+
+        [JsonConstructor]
+        public GlyphItemList()
+        {
+        }
+
+        public GlyphItemList(List<GlyphTask> tasks, List<GlyphBundle> bundles)
+        {
+            Tasks = tasks;
+            Bundles = bundles;
+        }
 
         public List<GlyphTask> Tasks { get; set; } = new List<GlyphTask>();
         public List<GlyphBundle> Bundles { get; set; } = new List<GlyphBundle>();

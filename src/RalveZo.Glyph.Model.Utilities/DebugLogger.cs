@@ -6,5 +6,8 @@ namespace RalveZo.Glyph.Model.Utilities
     {
         [Conditional("DEBUG")]
         public static void Log(string message) => Debug.WriteLine(message);
+
+        [Conditional("DEBUG")]
+        public static void Log(System.Exception exception) => Debug.WriteLine(exception);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Newtonsoft.Json;
 using RalveZo.Glyph.Analytics;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Enums.Licensing;
@@ -42,5 +43,63 @@ namespace RalveZo.Glyph.Model
         public bool IsRibbonUI { get; set; }
         public bool IsCopilotUI { get; set; }
         public bool IsCopilotDisabled { get; set; }
+
+        /// <summary>The version of the licence agreement this build ships with.</summary>
+        public const string EULAVersion = "1.0";
+
+        public bool AreAnalyticsValuesSet { get; set; }
+        /// <summary>The user has answered whether Glyph may send analytics.</summary>
+        public bool AreAnalyticsAccepted { get; set; }
+        /// <summary>The user lets Glyph send analytics.</summary>
+        public bool AreAnalyticsEnabled { get; set; }
+        /// <summary>The company turns analytics off for all its users (environment variable GLYPH_COMPANY_ANALYTICS_DISABLED=true).</summary>
+        public bool AreCompanyAnalyticsDisabled { get; set; } =
+            string.Equals(Environment.GetEnvironmentVariable("GLYPH_COMPANY_ANALYTICS_DISABLED"), "true", StringComparison.OrdinalIgnoreCase);
+        public bool IsTheEULAAccepted { get; set; }
+        public bool IsUpdateEULAAvailable { get; set; }
+
+        /// <summary>The user's saved answers, in Preferences.json of the data directory.</summary>
+        private class Preferences
+        {
+            public bool? AnalyticsEnabled { get; set; }
+            public string AcceptedEULAVersion { get; set; }
+        }
+
+        private static string PreferencesPath => Path.Combine(DataDirectory, "Preferences.json");
+
+        private static Preferences ReadPreferences() =>
+            File.Exists(PreferencesPath) ? JsonConvert.DeserializeObject<Preferences>(File.ReadAllText(PreferencesPath)) ?? new Preferences() : new Preferences();
+
+        private static void SavePreferences(Preferences preferences)
+        {
+            EnsureDirectoriesExist();
+            File.WriteAllText(PreferencesPath, JsonConvert.SerializeObject(preferences));
+        }
+
+        public static bool AreGlyphAnalyticsAccepted() => ReadPreferences().AnalyticsEnabled.HasValue;
+        public static bool AreGlyphAnalyticsEnabled() => ReadPreferences().AnalyticsEnabled == true;
+        public static bool HasEULABeenAcceptedOrSeen() => !string.IsNullOrEmpty(ReadPreferences().AcceptedEULAVersion);
+        public static bool HasTheEULABeenUpdated() => ReadPreferences().AcceptedEULAVersion != EULAVersion;
+
+        /// <summary>Saves the user's analytics answer ("true" or "false").</summary>
+        public void AcceptAnalytics(string analyticsEnabled)
+        {
+            var preferences = ReadPreferences();
+            preferences.AnalyticsEnabled = bool.TryParse(analyticsEnabled, out var enabled) && enabled;
+            SavePreferences(preferences);
+            AreAnalyticsAccepted = true;
+            AreAnalyticsEnabled = preferences.AnalyticsEnabled.Value && !AreCompanyAnalyticsDisabled;
+        }
+
+        /// <summary>Saves that the user accepted this version of the licence agreement, with their analytics answer.</summary>
+        public void AcceptAndSaveEULAVersionAndAnalytics(string analyticsEnabled)
+        {
+            AcceptAnalytics(analyticsEnabled);
+            var preferences = ReadPreferences();
+            preferences.AcceptedEULAVersion = EULAVersion;
+            SavePreferences(preferences);
+            IsTheEULAAccepted = true;
+            IsUpdateEULAAvailable = false;
+        }
     }
 }

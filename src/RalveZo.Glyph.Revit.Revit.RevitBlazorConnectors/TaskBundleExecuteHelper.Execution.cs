@@ -67,7 +67,10 @@ namespace RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors
             return previousOutput ?? new List<GlyphElementUnit>();
         }
 
-        private static List<GlyphElementUnit> GetTaskInputUnits(GlyphTask task, List<GlyphElementUnit> previousOutput)
+        /// <summary>
+        /// A task's input units: for each selection, the elements saved in it, or, where it asks for ElementsPreviousTask, the units given.
+        /// </summary>
+        public static List<GlyphElementUnit> GetTaskInputUnits(GlyphTask task, List<GlyphElementUnit> previousOutput)
         {
             var inputs = new List<GlyphElementUnit>();
             var count = Math.Max(task.ElementSelectionOptions.Count, task.ElementSelectionLists.Count);

@@ -9,6 +9,8 @@ namespace RalveZo.Revit.Elements
         /// </summary>
         public static int GetElementIdInteger(this ElementId id) => (int)id.Value;
 
+        public static int GetElementIdInteger(this ScheduleFieldId id) => id.IntegerValue;
+
         public static ElementId ToElementId(this BuiltInCategory category) => new ElementId(category);
     }
 }

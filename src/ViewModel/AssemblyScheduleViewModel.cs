@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
-using RalveZo.Glyph.UI.ViewModel.Revit.Category;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.ViewModels.Settings.NamingSettings;
 

@@ -6,7 +6,6 @@ using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
 using RalveZo.Glyph.Model.Utilities;
-using RalveZo.Glyph.UI.ViewModel.Revit.Category;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.State;
 using RalveZo.Glyph.UI.ViewModel.ViewModels.Settings.NamingSettings;
@@ -120,7 +119,7 @@ namespace RalveZo.Glyph.UI.ViewModel.AssemblyScheduler
                 {
                     var namingScheme = glyphSchedule.ViewNaming ?? NamingSchemeUtil.CreateDefaultNamingSchemeSetting(TaskObject.Assembly);
                     var viewTemplateSelected = RevitStateViewModel.Instance.ViewTemplates
-                        .FirstOrDefault(x => (x.IsScheduleViewTemplate && x.ElementName == glyphSchedule.ViewTemplate));
+                        .FirstOrDefault(x => (x.IsScheduleViewTemplate && x.UniqueId == glyphSchedule.ViewTemplate));
                     if (viewTemplateSelected == null) viewTemplateSelected = RevitStateViewModel.Instance.ViewTemplates
                         .FirstOrDefault(x => x.IsScheduleViewTemplate);
                     var assemblySchedule = new AssemblyScheduleViewModel(category.ElementId)

@@ -43,7 +43,10 @@ namespace Autodesk.Revit.ApplicationServices
             remove => _application.DocumentClosing -= value;
         }
     }
+}
 
+namespace Autodesk.Revit.DB
+{
     public class DocumentSet : IEnumerable
     {
         private readonly List<Document> _items;
@@ -52,10 +55,7 @@ namespace Autodesk.Revit.ApplicationServices
         public bool IsEmpty => _items.Count == 0;
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
-}
 
-namespace Autodesk.Revit.DB
-{
     public class Rectangle
     {
         public Rectangle(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }

@@ -36,6 +36,15 @@ namespace Autodesk.Revit.DB
         public string Name { get; }
         public ForgeTypeId GetDataType() => new ForgeTypeId("");
         public ForgeTypeId GetGroupTypeId() => new ForgeTypeId("");
+        public BuiltInParameterGroup ParameterGroup => BuiltInParameterGroup.INVALID;
+    }
+
+    public enum BuiltInParameterGroup { INVALID = -1, PG_IDENTITY_DATA = -5000100, PG_CONSTRAINTS = -5000000, PG_GEOMETRY = -5000101, PG_GRAPHICS = -5000102, PG_TEXT = -5000110 }
+
+    public static class LabelUtils
+    {
+        public static string GetLabelFor(BuiltInParameterGroup parameterGroup) =>
+            parameterGroup == BuiltInParameterGroup.INVALID ? "Other" : parameterGroup.ToString().Replace("PG_", "").Replace('_', ' ');
     }
 
     public class InternalDefinition : Definition
@@ -721,6 +730,7 @@ namespace Autodesk.Revit.DB
     public abstract class FilterNumericRuleEvaluator { internal abstract bool Test(double value, double rule, double epsilon); }
     public class FilterNumericEquals : FilterNumericRuleEvaluator { internal override bool Test(double v, double r, double e) => Math.Abs(v - r) <= e; }
     public class FilterNumericGreater : FilterNumericRuleEvaluator { internal override bool Test(double v, double r, double e) => v > r + e; }
+    public class FilterNumericGreaterOrEqual : FilterNumericRuleEvaluator { internal override bool Test(double v, double r, double e) => v >= r - e; }
     public class FilterNumericLess : FilterNumericRuleEvaluator { internal override bool Test(double v, double r, double e) => v < r - e; }
 
     public abstract class FilterRule

@@ -97,6 +97,10 @@ namespace Autodesk.Revit.DB
             };
         }
 
+        /// <summary>Copy/monitor: the stand-in's elements monitor nothing.</summary>
+        public bool IsMonitoringLinkElement() => false;
+        public ICollection<ElementId> GetMonitoredLinkElementIds() => new List<ElementId>();
+
         public static ChangeType GetChangeTypeElementAddition() => new ChangeType("Addition");
         public static ChangeType GetChangeTypeElementDeletion() => new ChangeType("Deletion");
         public static ChangeType GetChangeTypeAny() => new ChangeType("Any");
@@ -667,6 +671,9 @@ namespace Autodesk.Revit.DB
     public class RevitLinkType : ElementType
     {
         public RevitLinkType(string path) : base(BuiltInCategory.OST_RvtLinks) { Path = path; }
+        /// <summary>Whether the link's model is loaded: here, whether an instance of it holds a document.</summary>
+        public static bool IsLoaded(Document document, ElementId typeId) =>
+            document.AllElements.OfType<RevitLinkInstance>().Any(i => i.GetTypeId() == typeId && i.GetLinkDocument() != null);
         internal string Path;
         public override ExternalFileReference GetExternalFileReference() => new ExternalFileReference(new FilePath(Path));
     }

@@ -440,7 +440,7 @@ namespace Autodesk.Revit.DB
 
     public class ScheduleDefinition
     {
-        internal ElementId CategoryId = ElementId.InvalidElementId;
+        public ElementId CategoryId { get; internal set; } = ElementId.InvalidElementId;
         private readonly List<ScheduleField> _fields = new List<ScheduleField>();
         private readonly List<ScheduleFilter> _filters = new List<ScheduleFilter>();
         private readonly List<ScheduleSortGroupField> _sortFields = new List<ScheduleSortGroupField>();

@@ -44,6 +44,8 @@ using RalveZo.Revit.CommandQueue;
 
 namespace RalveZo.Glyph.Core.RibbonManagement
 {
+    using ViewType = Autodesk.Revit.DB.ViewType;
+
     [Transaction(TransactionMode.Manual)]
     public class RibbonButtonPassThroughCommand : EvolveRevitCommand
     {

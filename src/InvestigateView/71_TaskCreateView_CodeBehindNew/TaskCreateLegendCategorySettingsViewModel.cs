@@ -8,10 +8,8 @@ using RalveZo.Glyph.Model.Settings.NamingScheme;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.ParameterSetter;
 using RalveZo.Glyph.UI.ViewModel.Revit.Views;
-using RalveZo.Glyph.UI.ViewModel.ViewModels.Settings.NamingSettings;
 using RalveZo.Glyph.UI.ViewModel.State;
 using Parameter = RalveZo.Glyph.UI.ViewModel.Revit.ParameterViewModel;
-using Document = RalveZo.Glyph.UI.ViewModel.Revit.UIDocumentViewModel;
 using System.Linq;
 
 namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Views

@@ -52,6 +52,7 @@ namespace RalveZo.Glyph.Model.CommandSettings.Views
         public bool IsSortingOutputEnabled { get; set; }
         public ViewSortingOption SelectedViewSortingOption { get; set; }
         public string SelectedSortingParameterName { get; set; }
+        public GlyphAssemblyScheduleSet AssemblyScheduleSet { get; set; }
 
         /// <summary>
         /// The crop offsets clockwise from the top (north, east, south, west); a side left unset (-1) takes the single ViewCropOffset.

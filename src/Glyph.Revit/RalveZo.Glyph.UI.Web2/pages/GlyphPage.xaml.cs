@@ -9,22 +9,17 @@ using System.Windows.Controls;
 using RalveZo.Glyph.Analytics;
 using RalveZo.Glyph.Analytics.Enum;
 using RalveZo.Glyph.Analytics.Helper;
-using RalveZo.Glyph.Browser.WebView;
 using RalveZo.Glyph.Model;
-using RalveZo.Glyph.Model.AI;
-using RalveZo.Glyph.Model.HCDES.Thresholds;
 using RalveZo.Glyph.Model.JSON;
-using RalveZo.Glyph.Model.Parameter;
 using RalveZo.Glyph.Model.Selection;
-using RalveZo.Glyph.Model.Settings.Dimension;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
 using RalveZo.Glyph.Model.Task;
-using RalveZo.Glyph.UI.Web2.Models;
 using RalveZo.Glyph.UI.ViewModel;
 using RalveZo.Glyph.UI.ViewModel.State;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
+using RalveZo.Glyph.UI.Web2.Models;
 
 namespace RalveZo.Glyph.UI.Web2.Pages
 {

@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Linq;
-using RalveZo.Glyph.Model.ImportSheetsViewModels.IO;
+using RalveZo.Common.IO;
 
 namespace RalveZo.Glyph.UI.ViewModel.ImportSheetsViewModels
 {

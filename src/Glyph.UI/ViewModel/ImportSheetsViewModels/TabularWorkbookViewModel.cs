@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using RalveZo.Glyph.Model.ImportSheetsViewModels.IO;
 using RalveZo.Glyph.Model.LanguageConverter;
 using RalveZo.Glyph.Model.Utilities;
 using RalveZo.Glyph.UI.ViewModel.Revit;
+using RalveZo.Common.IO;
 
 namespace RalveZo.Glyph.UI.ViewModel.ImportSheetsViewModels
 {

@@ -6,10 +6,8 @@ using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model;
 using RalveZo.Glyph.Model.Task;
 using RalveZo.Glyph.Revit;
-using RalveZo.Glyph.UI.CoreUI.Generic.ObjectDetailView;
 using RalveZo.Glyph.UI.ViewModel;
 using RalveZo.Glyph.UI.Web2.Pages;
-using RalveZo.Glyph.UI.Web2.Views;
 using Grid = System.Windows.Controls.Grid;
 
 namespace RalveZo.Glyph.UI.RibbonTaskButtons

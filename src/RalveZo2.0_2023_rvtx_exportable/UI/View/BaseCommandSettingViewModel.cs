@@ -1,13 +1,9 @@
 using System.Runtime.CompilerServices;
 using System.Windows.Media.Imaging;
 using RalveZo.Glyph.Model;
-using RalveZo.Glyph.Model.Asset;
 using RalveZo.Glyph.Model.CommandSettings;
-using RalveZo.Glyph.Model.CommandSettings.Assemblies;
-using RalveZo.Glyph.Model.CommandSettings.RenumberViews;
 using RalveZo.Glyph.Model.CommandSettings.Sheets;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
-using RalveZo.Glyph.UI.View;
 using RalveZo.Glyph.UI.ViewModel;
 using RalveZo.Glyph.UI.ViewModel.AssemblyScheduler;
 using RalveZo.Glyph.UI.ViewModel.ParameterSetter;
@@ -17,14 +13,10 @@ using RalveZo.Glyph.UI.ViewModel.State;
 using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.UI.ViewModel.Tasks;
 using RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections;
-using RalveZo.Glyph.Model.Utility;
 using Parameter = RalveZo.Glyph.UI.ViewModel.Revit.ParameterViewModel;
-using Document = RalveZo.Glyph.UI.ViewModel.Revit.UIDocumentViewModel;
 using BitmapImage = System.Windows.Media.Imaging.BitmapImage;
 using RalveZo.Glyph.Model.Converters;
 using RalveZo.Glyph.Model.Enums;
-using RalveZo.Glyph.Model.Settings.ViewTemplates;
-using RalveZo.Glyph.Model.Utility.RvtxCore;
 using RalveZo.Glyph.Model.CommandSettings.Views;
 
 namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections

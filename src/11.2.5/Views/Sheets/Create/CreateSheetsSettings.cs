@@ -34,6 +34,9 @@ namespace RalveZo.Glyph.Model.CommandSettings.Sheets
         [JsonProperty]
         public bool UseAsGenericTask { get; set; }
 
+        [JsonProperty]
+        public bool AvoidDuplicateSheets { get; set; }
+
         [JsonIgnore]
         public string[] SourceElements { get; set; }
 

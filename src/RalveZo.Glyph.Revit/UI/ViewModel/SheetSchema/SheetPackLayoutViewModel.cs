@@ -16,6 +16,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using RalveZo.Glyph.Revit.Convert.UI;
 
 namespace RalveZo.Glyph.UI.ViewModel.SheetSchema
 {

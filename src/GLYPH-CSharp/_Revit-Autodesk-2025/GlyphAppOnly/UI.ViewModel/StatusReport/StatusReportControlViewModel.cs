@@ -5,7 +5,6 @@ using System.Linq;
 using RalveZo.Glyph.Analytics.Enum;
 using RalveZo.Glyph.Analytics.Helper;
 using RalveZo.Glyph.Model;
-using RalveZo.Glyph.Model.GlyphModel;
 using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.UI.ViewModel.Tasks;
 

@@ -5,14 +5,13 @@ using System.IO;
 using System.Linq;
 using RalveZo.Glyph.Model.CommandSettings;
 using RalveZo.Glyph.Model.CommandSettings.Sheets;
-using RalveZo.Glyph.Model.ImportSheetsViewModels.IO;
 using RalveZo.Glyph.Model.LanguageConverter;
 using RalveZo.Glyph.Model.Utilities;
-using RalveZo.Glyph.UI.Utilities;
 using RalveZo.Glyph.UI.ViewModel.ImportSheetsViewModels;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.State;
 using NPOI.XSSF.UserModel;
+using RalveZo.Common.IO;
 
 namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Sheets
 {

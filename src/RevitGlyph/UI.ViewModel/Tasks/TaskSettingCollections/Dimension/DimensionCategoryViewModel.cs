@@ -4,15 +4,16 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Autodesk.Revit.DB;
 using RalveZo.Glyph.Model.Converters;
-using RalveZo.Glyph.Model.Entities;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Utilities;
 using RalveZo.Glyph.UI.ViewModel.Helpers;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
+using RalveZo.Glyph.Revit.Convert.UI;
+using RalveZo.Common.Extensions;
 
 namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Dimension
 {
-    public class DimensionCategoryViewModel : BaseDimensionCategoryViewModel
+    public partial class DimensionCategoryViewModel : BaseDimensionCategoryViewModel
     {
         public IEnumerable<ReferenceViewModel> SelectedReferences
         {

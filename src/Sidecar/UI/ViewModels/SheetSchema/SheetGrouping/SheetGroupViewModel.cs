@@ -2,7 +2,7 @@ using RalveZo.Glyph.UI.ViewModel;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using System.Collections.ObjectModel;
 
-namespace RalveZo.Glyph.UI.ViewModels.SheetSchema.SheetGrouping;
+namespace RalveZo.Glyph.UI.ViewModel.SheetSchema.SheetGrouping;
 
 public partial class SheetGroupViewModel : BaseViewModel
 {

@@ -4,36 +4,25 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using RalveZo_Glyph.UI.Model.Revit.Elements;
-using RalveZo_Glyph.UI.Revit.View.Dialogues;
 using RalveZo.Glyph.Analytics;
 using RalveZo.Glyph.Analytics.Enum;
 using RalveZo.Glyph.Analytics.Helper;
 using RalveZo.Glyph.Model;
-using RalveZo.Glyph.Model.Command;
 using RalveZo.Glyph.Model.Converters;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
-using RalveZo.Glyph.Model.Gateway.Adapter;
 using RalveZo.Glyph.Model.Logger;
-using RalveZo.Glyph.Model.ParameterSetter;
-using RalveZo.Glyph.UI.ViewModel.CatalogueSetter;
-using RalveZo.Glyph.UI.ViewModel.CompositeSheets;
-using RalveZo.Glyph.UI.ViewModel.FamilyScheduler;
-using RalveZo.Glyph.UI.ViewModel.NamingSettings;
-using RalveZo.Glyph.UI.ViewModel.NamingSettings.Helper;
-using RalveZo.Glyph.UI.ViewModel.Replica;
-using RalveZo.Glyph.UI.ViewModel.Revealit;
 using RalveZo.Glyph.UI.ViewModel.Revit;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.State;
-using RalveZo.Glyph.UI.ViewModel.Utilities;
 using Application = Autodesk.Revit.ApplicationServices.Application;
 using StorageType = RalveZo.Glyph.Model.Enums.StorageType;
+using RalveZo.Glyph.Revit.Convert.UI;
+using RalveZo.Glyph.UI.ViewModel.NamingSettings.Helper;
 
 namespace RalveZo.Glyph.UI.ViewModel.ParameterSetter
 {
-    public class ParameterSetterViewModel : BaseViewModel
+    public partial class ParameterSetterViewModel : BaseViewModel
     {
 
         public void RefreshSelectableParameters()

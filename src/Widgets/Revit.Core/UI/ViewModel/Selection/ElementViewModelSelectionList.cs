@@ -6,22 +6,20 @@ using System.Runtime.CompilerServices;
 using System.Windows.Controls;
 using Autodesk.Revit.UI.Selection;
 using RalveZo.Glyph.Model.Converters;
-using RalveZo.Glyph.Model.Dimensions;
 using RalveZo.Glyph.Model.Enums;
-using RalveZo.Glyph.Model.Interfaces;
 using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.Model.Selection;
-using RalveZo.Glyph.UI.Core.Helpers;
-using RalveZo.Glyph.UI.View.Dialogues;
 using RalveZo.Glyph.UI.ViewModel.Filters;
-using RalveZo.Glyph.UI.ViewModel.NamingSettings.Helper;
 using RalveZo.Glyph.UI.ViewModel.Revit;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.State;
+using RalveZo.Glyph.Revit.Convert.UI;
+using RalveZo.Glyph.UI.ViewModel.NamingSettings.Helper;
+using RalveZo.Common.Extensions;
 
 namespace RalveZo.Glyph.UI.ViewModel.Selection
 {
-    public class ElementViewModelSelectionList : BaseViewModelSelectionList
+    public partial class ElementViewModelSelectionList : BaseViewModelSelectionList
     {
         public CategoryViewModel Category
         {

@@ -3,34 +3,27 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using RalveZo_Glyph.UI.Model.Revit.Elements;
 using RalveZo.Glyph.Analytics;
 using RalveZo.Glyph.Analytics.Enum;
 using RalveZo.Glyph.Analytics.Helper;
 using RalveZo.Glyph.Model;
 using RalveZo.Glyph.Model.Converters;
-using RalveZo.Glyph.Model.Dimensions;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
-using RalveZo.Glyph.Model.Interfaces;
 using RalveZo.Glyph.Model.Utilities;
 using RalveZo.Glyph.Model.Models;
-using RalveZo.Glyph.Model.NamingSettings;
 using RalveZo.Glyph.Model.Selection;
 using RalveZo.Glyph.UI.ViewModel;
-using RalveZo.Glyph.UI.ViewModel.CompositeSheets;
-using RalveZo.Glyph.UI.ViewModel.Dimensions;
-using RalveZo.Glyph.UI.ViewModel.NamingSettings;
 using RalveZo.Glyph.UI.ViewModel.Revit;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.Selection;
 using RalveZo.Glyph.UI.ViewModel.State;
-using RalveZo.Glyph.UI.ViewModel.Utilities;
 using System.Windows.Forms;
+using RalveZo.Glyph.Model.Dimensions;
 
 namespace RalveZo.Glyph.UI.ViewModel.Selection
 {
-    public class GroupElementViewModelSelectionList : BaseViewModelSelectionList
+    public partial class GroupElementViewModelSelectionList : BaseViewModelSelectionList
     {
         //for a given list, determine what categories are available to be selected. This is kind of backwards ordering, but all rules really are about whats
         //allowed for the category already selected... Its hardcoded, so dont mess with it without testing it.

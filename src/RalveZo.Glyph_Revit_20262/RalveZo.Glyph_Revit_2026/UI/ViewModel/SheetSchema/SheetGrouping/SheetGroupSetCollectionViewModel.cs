@@ -1,7 +1,6 @@
 using RalveZo.Glyph.Model.Converters;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.Selection;
-using RalveZo.Glyph.Model.Json;
 using RalveZo.Glyph.UI.ViewModel.State;
 using Newtonsoft.Json;
 using System;
@@ -10,6 +9,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB;
+using RalveZo.Common.Extensions;
 
 namespace RalveZo.Glyph.UI.ViewModel.SheetSchema.SheetGrouping
 {

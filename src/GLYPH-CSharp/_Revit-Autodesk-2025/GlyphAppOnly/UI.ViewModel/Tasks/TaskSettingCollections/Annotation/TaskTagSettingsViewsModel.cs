@@ -8,7 +8,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using RalveZo.Glyph.Model;
 using RalveZo.Glyph.Model.Converters;
-using RalveZo.Glyph.Model.GlyphModel;
 
 using RalveZo.Glyph.Model.Utilities;
 
