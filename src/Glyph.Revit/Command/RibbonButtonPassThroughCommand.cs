@@ -67,7 +67,7 @@ namespace RalveZo.Glyph.Core.RibbonManagement
                 }
 
                 document = uiapp.ActiveUIDocument.Document;
-                if ( MainWindow.IsOpen )
+                if ( IsMainWindowOpen() )
                 {
                     if ( RevitState.Document is { IsFamilyDocument: true } )
                     {
@@ -112,6 +112,9 @@ namespace RalveZo.Glyph.Core.RibbonManagement
                 return Result.Succeeded;
             }
         }
+
+        // Apart from Execute and RunTask, so that they load where WPF does not (the Revit stand-in).
+        private static bool IsMainWindowOpen() => MainWindow.IsOpen;
 
         private void OnVerified()
         {
@@ -251,7 +254,7 @@ namespace RalveZo.Glyph.Core.RibbonManagement
                 }
                 else
                 {
-                    if ( MainWindow.IsOpen )
+                    if ( IsMainWindowOpen() )
                     {
                         RevitBlazorRevitSide.OpenSnackBar( "Please close the main Glyph UI before running this task." ,
                             ReportType.Notification );
