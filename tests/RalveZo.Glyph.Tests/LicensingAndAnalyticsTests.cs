@@ -109,7 +109,7 @@ namespace RalveZo.Glyph.Tests
             Assert.True(placeholder.PostRevitAnalyticsEvent("ErrorGlyph", AnalyticsEventStatus.Failed, null, true).IsCompleted);
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

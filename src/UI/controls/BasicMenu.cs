@@ -17,11 +17,11 @@ namespace RalveZo.Glyph.UI.Controls
             try
             {
                 System.Diagnostics.Process.Start(request.Uri.AbsoluteUri);
-                Analytics.TriggerEvent(GlyphExtApp.Instance, "Join Forum", "Join Forum Link Clicked - Completed", true, null, 0);
+                Revit.Analytics.TriggerEvent(GlyphExtApp.Instance, "Join Forum", "Join Forum Link Clicked - Completed", true, null, 0);
             }
             catch (Exception ex)
             {
-                Analytics.TriggerEvent(GlyphExtApp.Instance, "Join Forum", $"Join Forum Link Clicked - Failed Miserably :: {ex.Message}", true, null, 0);
+                Revit.Analytics.TriggerEvent(GlyphExtApp.Instance, "Join Forum", $"Join Forum Link Clicked - Failed Miserably :: {ex.Message}", true, null, 0);
             }
         }
     }

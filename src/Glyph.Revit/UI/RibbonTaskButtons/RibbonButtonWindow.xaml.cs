@@ -41,7 +41,7 @@ namespace RalveZo.Glyph.UI.RibbonTaskButtons
 
                 instance.Show();
 
-                Analytics.TriggerEvent( GlyphExtApp.Instance, "Startup", "Glyph Ribbon Message Error Opening - Completed", true);
+                Revit.Analytics.TriggerEvent( GlyphExtApp.Instance, "Startup", "Glyph Ribbon Message Error Opening - Completed", true);
             }
         }
 
