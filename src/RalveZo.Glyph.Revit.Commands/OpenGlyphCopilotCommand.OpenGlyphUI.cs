@@ -1,9 +1,5 @@
-using System.Reflection;
 using RalveZo.Glyph.Core.State;
-using RalveZo.Glyph.Model;
-using RalveZo.Glyph.Revit.State;
 using RalveZo.Glyph.UI.GlyphCopilotUI;
-using RalveZo.Glyph.UI.ViewModel.State;
 
 namespace RalveZo.Glyph.Revit.Commands
 {
@@ -14,13 +10,7 @@ namespace RalveZo.Glyph.Revit.Commands
         /// </summary>
         private void OpenGlyphUI()
         {
-            GlyphState.Instance.AppVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            GlyphState.Instance.IsRibbonUI = false;
-            GlyphState.Instance.IsCopilotUI = true;
-            GlyphState.Instance.CloseButtonClicked = false;
-            RevitState.GlyphItemList ??= DocumentStateManager.CreateOrLoadGlyphItems(RevitState.Document);
-            DocumentStateManager.ChangeStateToNewDocument(RevitState.Document);
-            RevitStateViewModel.Instance.CurrentProjectName = RevitState.Document.Title;
+            OpenUICommand.PrepareGlyphUI(isCopilotUI: true);
             RevitState.UiApplication.ViewActivated += ViewActivated;
             RevitState.UiApplication.Application.DocumentClosing += OnDocumentClosing;
             RevitState.UiApplication.Application.DocumentChanged += RevitState.ApplicationOnDocumentChanged;

@@ -14,17 +14,25 @@ namespace RalveZo.Glyph.Revit.Commands
         /// </summary>
         private void OpenGlyphUI()
         {
-            GlyphState.Instance.AppVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            GlyphState.Instance.IsRibbonUI = false;
-            GlyphState.Instance.IsCopilotUI = false;
-            GlyphState.Instance.CloseButtonClicked = false;
-            RevitState.GlyphItemList ??= DocumentStateManager.CreateOrLoadGlyphItems(RevitState.Document);
-            DocumentStateManager.ChangeStateToNewDocument(RevitState.Document);
-            RevitStateViewModel.Instance.CurrentProjectName = RevitState.Document.Title;
+            PrepareGlyphUI(isCopilotUI: false);
             RevitState.UiApplication.ViewActivated += ViewActivated;
             RevitState.UiApplication.Application.DocumentClosing += OnDocumentClosing;
             RevitState.UiApplication.Application.DocumentChanged += RevitState.ApplicationOnDocumentChanged;
             MainWindow.OpenUI(RevitState.UiApplication.MainWindowHandle, OnGlyphUICloseButton);
+        }
+
+        /// <summary>
+        /// The state a Glyph window opens on (the main window or the AI assistant's): which window it is, and the document's items and lists.
+        /// </summary>
+        internal static void PrepareGlyphUI(bool isCopilotUI)
+        {
+            GlyphState.Instance.AppVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            GlyphState.Instance.IsRibbonUI = false;
+            GlyphState.Instance.IsCopilotUI = isCopilotUI;
+            GlyphState.Instance.CloseButtonClicked = false;
+            RevitState.GlyphItemList ??= DocumentStateManager.CreateOrLoadGlyphItems(RevitState.Document);
+            DocumentStateManager.ChangeStateToNewDocument(RevitState.Document);
+            RevitStateViewModel.Instance.CurrentProjectName = RevitState.Document.Title;
         }
     }
 }
