@@ -57,17 +57,18 @@ namespace RalveZo.Revit.Views
         }
 
         /// <summary>
-        ///     The candidate name without prohibited characters, incremented until no existing name has it.
+        ///     The candidate name without prohibited characters; where an existing view has it, numbered " (2)", " (3)", ... until none has it.
         /// </summary>
         public static string GetUniqueViewName(string candidate, List<string> existingNames, out bool hadProhibitedCharacters)
         {
             var name = SanitizeViewName(candidate, out hadProhibitedCharacters);
-            while (existingNames.Contains(name))
+            var unique = name;
+            for (var number = 2; existingNames.Contains(unique); number++)
             {
-                name = RalveZo.Common.Utils.StringUtil.IncrementAlphanumString(name);
+                unique = $"{name} ({number})";
             }
 
-            return name;
+            return unique;
         }
 
 

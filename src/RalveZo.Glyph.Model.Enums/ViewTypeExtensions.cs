@@ -15,8 +15,8 @@ namespace RalveZo.Glyph.Model.Enums
                 case ViewType.ReflectedCeilingPlan: return LanguageConverter.LanguageConverter.CeilingPlanString();
                 case ViewType.StructuralPlan: return LanguageConverter.LanguageConverter.StructuralPlanString();
                 case ViewType.AreaPlan: return LanguageConverter.LanguageConverter.AreaPlanString();
-                case ViewType.Elevation: return LanguageConverter.LanguageConverter.ElevationString();
-                case ViewType.Section: return LanguageConverter.LanguageConverter.SectionString();
+                case ViewType.Elevation: return "Elevation";
+                case ViewType.Section: return "Section";
                 case ViewType.Detail: return LanguageConverter.LanguageConverter.DetailViewString();
                 case ViewType.ThreeD: return LanguageConverter.LanguageConverter.ThreeDViewString();
                 case ViewType.Schedule: return LanguageConverter.LanguageConverter.ScheduleString();

@@ -1,7 +1,7 @@
 namespace RalveZo.Glyph.Model.LanguageConverter
 {
     /// <summary>
-    /// The words Glyph writes into the model and its UI (view family names, parameter names, labels).
+    /// The words Glyph writes into the model and its UI (the names of Revit's default view family types, parameter names, labels).
     /// </summary>
     public static class LanguageConverter
     {
@@ -9,8 +9,8 @@ namespace RalveZo.Glyph.Model.LanguageConverter
         public static string CeilingPlanString() => "Ceiling Plan";
         public static string StructuralPlanString() => "Structural Plan";
         public static string AreaPlanString() => "Area Plan";
-        public static string ElevationString() => "Elevation";
-        public static string SectionString() => "Section";
+        public static string ElevationString() => "Building Elevation";
+        public static string SectionString() => "Building Section";
         public static string DetailViewString() => "Detail View";
         public static string ThreeDViewString() => "3D View";
         public static string ScheduleString() => "Schedule";

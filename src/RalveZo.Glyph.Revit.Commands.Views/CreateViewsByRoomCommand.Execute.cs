@@ -3,13 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
+using RalveZo.Common.Enums.Revit;
 using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model.CommandSettings;
 using RalveZo.Glyph.Model.CommandSettings.Views;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.Logger;
+using RalveZo.Glyph.Model.LanguageConverter;
 using RalveZo.Glyph.Model.Models;
+using RalveZo.Glyph.Model.Settings.NamingScheme;
+using RalveZo.Glyph.Revit.Commands.Dimensions.Helpers;
 using RalveZo.Glyph.Revit.Commands.General.ParameterSetter;
 using RalveZo.Revit.Rooms;
 using RalveZo.Revit.Views;
@@ -79,7 +83,7 @@ namespace RalveZo.Glyph.Revit.Commands.Views
             return results;
         }
 
-        private static List<View> CreateRoomViews(Document doc, Room room, ViewCreationSetting setting, ref ViewPlan roomPlan, List<string> existingViewNames)
+        private List<View> CreateRoomViews(Document doc, Room room, ViewCreationSetting setting, ref ViewPlan roomPlan, List<string> existingViewNames)
         {
             var viewFamilyType = GetViewFamilyType(doc, setting);
             if (viewFamilyType == null)
@@ -88,22 +92,34 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                 return new List<View>();
             }
 
-            var name = UniqueName(setting.ViewNaming?.GetSettingString(room) ?? $"{room.Number} - {room.Name}", existingViewNames, room);
+            var candidate = setting.ViewNaming?.GetSettingString(room) ?? $"{room.Number} - {room.Name}";
+            if (setting.AvoidDuplicateViews)
+            {
+                var existing = new FilteredElementCollector(doc).OfClass(typeof(View)).Cast<View>()
+                    .Where(v => !v.IsTemplate && (v.Name == candidate || setting.ViewType == ViewType.Elevation && v.Name.StartsWith(candidate + " - "))).ToList();
+                if (existing.Any())
+                {
+                    Log(room, ElementAction.CreatePlanView, Status.SuccessSeeNotes, $"'{candidate}' exists already and was not made again.");
+                    return existing;
+                }
+            }
+
+            var name = UniqueName(candidate, existingViewNames, room);
             var template = doc.GetElement(setting.ViewTemplate ?? string.Empty) as View;
             var created = new List<View>();
 
             if (setting.ViewType == ViewType.Elevation)
             {
                 roomPlan = roomPlan ?? FindOrCreatePlanOnLevel(doc, room);
-                ViewCreation.CreateRoomElevationsCardinal(roomPlan, room, 0, setting.RoomElevationHeight, viewFamilyType.Id, out var elevations);
+                var elevations = CreateRoomElevations(doc, room, roomPlan, setting, viewFamilyType.Id);
                 using (var t = new Transaction(doc).SetFailureHandling())
                 {
                     t.Start("Name Room Elevations");
-                    for (var side = 0; side < elevations.Count; side++)
+                    foreach (var elevation in elevations)
                     {
-                        elevations[side].Name = UniqueName($"{name} - {ElevationSides[side]}", existingViewNames, room);
-                        Finish(elevations[side], template);
-                        created.Add(elevations[side]);
+                        elevation.Name = UniqueName($"{name} - {SideName(elevation)}", existingViewNames, room);
+                        Finish(elevation, template);
+                        created.Add(elevation);
                     }
                     t.Commit();
                 }
@@ -134,9 +150,11 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                         break;
                     case ViewType.Schedule:
                         var scheduleTemplate = doc.GetElement(setting.RevitScheduleTemplateSelectedUniqueId ?? string.Empty) as ViewSchedule;
-                        view = scheduleTemplate != null
-                            ? doc.GetElement(scheduleTemplate.Duplicate(ViewDuplicateOption.Duplicate)) as View
+                        var schedule = scheduleTemplate != null
+                            ? doc.GetElement(scheduleTemplate.Duplicate(ViewDuplicateOption.Duplicate)) as ViewSchedule
                             : ViewSchedule.CreateSchedule(doc, new ElementId(BuiltInCategory.OST_Rooms));
+                        SetScheduleFilters(schedule, setting.RoomScheduleFilters, room);
+                        view = schedule;
                         break;
                     default:
                         t.RollBack();
@@ -150,6 +168,93 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                 created.Add(view);
             }
             return created;
+        }
+
+        /// <summary>
+        /// The room's elevations, in the order the setting's direction gives from the north one: from one marker in the room
+        /// holding all four, or from a marker for each (ElevationMarkerOption). Each is cropped to the room, its offsets and the setting's height.
+        /// </summary>
+        private List<ViewSection> CreateRoomElevations(Document doc, Room room, ViewPlan roomPlan, ViewCreationSetting setting, ElementId viewFamilyTypeId)
+        {
+            var roomLoop = RoomUtil.GetRoomOuterBoundary(room);
+            var modelElement = new ModelElement(room);
+            List<ViewSection> elevations;
+            if (setting.ElevationMarkerOption == ElevationMarkerOption.SingleMarkerMultipleElevations)
+            {
+                ViewCreation.CreateRoomElevationsCardinal(roomPlan, room, 0, setting.RoomElevationHeight, viewFamilyTypeId, out var cardinal);
+                elevations = cardinal.ToList();
+                var marker = new FilteredElementCollector(doc).OfClass(typeof(ElevationMarker)).Cast<ElevationMarker>().First(m => m.GetViewId(0) == elevations[0].Id);
+                using (var t = new Transaction(doc).SetFailureHandling())
+                {
+                    t.Start("Rotate Elevation Marker");
+                    RotateElevationMarket(doc, marker, ((LocationPoint)marker.Location).Point, roomLoop);
+                    t.Commit();
+                }
+                var boundary = room.GetBoundarySegments(new SpatialElementBoundaryOptions()).First().ToList();
+                AdjustCropBoxToMatchRoomBoundaries(modelElement, roomLoop, elevations.Cast<View>().ToList(), boundary, new Transaction(doc), setting.GetCropOffsetTupleClockWise());
+            }
+            else
+            {
+                using (var t = new Transaction(doc).SetFailureHandling())
+                {
+                    t.Start("Create Elevation Markers");
+                    var corners = roomLoop.Select(c => c.GetEndPoint(0)).ToList();
+                    var centre = new XYZ(corners.Average(p => p.X), corners.Average(p => p.Y), room.Level.Elevation);
+                    var marker = ElevationMarker.CreateElevationMarker(doc, viewFamilyTypeId, centre, 48);
+                    var north = marker.CreateElevation(doc, roomPlan.Id, 1);
+                    RotateElevationMarket(doc, marker, centre, roomLoop);
+                    elevations = marker.MaximumViewCount > 1
+                        ? CreateElevationsWithMultipleElevationMarkersAndMultipleElevationsAllowed(doc, roomPlan, marker, north, setting.ElevationMarkerOffset, setting.DirectionSelected)
+                        : CreateElevationsWithMultipleElevationMarkersAndSingleElevationsAllowed(doc, roomPlan, marker, north, setting.ElevationMarkerOffset, setting.DirectionSelected, roomLoop);
+                    elevations = elevations.Where(e => e != null).Prepend(north).ToList();
+                    foreach (var elevation in elevations)
+                    {
+                        AdjustCropBoxToMatchRoomCurveLoop(elevation.Origin, elevation, roomLoop);
+                        AdjustElevationCropBoundaryLeftAndRightOnly(elevation, room, setting.ViewCropOffset);
+                    }
+                    t.Commit();
+                }
+                foreach (var elevation in elevations)
+                    CropToRoomHeight(elevation, room, setting.RoomElevationHeight);
+            }
+
+            var sign = setting.DirectionSelected == ElevationDirection.Clockwise ? -1 : 1;
+            return elevations.OrderBy(e => ((sign * (Math.Atan2(-e.ViewDirection.Y, -e.ViewDirection.X) - Math.PI / 2)) % (2 * Math.PI) + 2 * Math.PI) % (2 * Math.PI)).ToList();
+        }
+
+        private static void CropToRoomHeight(ViewSection elevation, Room room, RoomElevationHeight height)
+        {
+            if (height == RoomElevationHeight.TopOfWall) ViewCropUtil.AdjustElevationCropBoundaryToTopOfWall(elevation, room);
+            else if (height == RoomElevationHeight.BottomOfFloorOrRoof) ViewCropUtil.AdjustElevationCropBoundaryToFloorRoofAbove(elevation, room);
+            else ViewCropUtil.AdjustElevationCropBoundaryToRoomHeight(elevation, room);
+        }
+
+        /// <summary>The side of the room the elevation looks at.</summary>
+        private static string SideName(View elevation)
+        {
+            var look = elevation.ViewDirection.Negate();
+            return Math.Abs(look.Y) >= Math.Abs(look.X) ? ElevationSides[look.Y > 0 ? 0 : 2] : ElevationSides[look.X < 0 ? 1 : 3];
+        }
+
+        /// <summary>
+        /// Sets the schedule's filter on each field the task's filters name: to the room's own value where the filter takes the room's
+        /// values, else to the value given; a field with no filter yet gets an equal-to filter.
+        /// </summary>
+        private static void SetScheduleFilters(ViewSchedule schedule, List<RoomScheduleFilter> filters, Room room)
+        {
+            var definition = schedule.Definition;
+            foreach (var filter in filters ?? new List<RoomScheduleFilter>())
+            {
+                var field = ViewUtil.GetScheduleFields(definition).FirstOrDefault(f => f.GetName() == filter.ParameterFilterSelectedName);
+                if (field == null) continue;
+                var parameterName = filter.ParameterFilterSelectedName.Replace(LanguageConverter.RoomString() + ": ", string.Empty);
+                var value = filter.RoomValuesChecked ? room.LookupParameter(parameterName)?.AsValueString() ?? room.LookupParameter(parameterName)?.AsString() : filter.Value;
+                var index = definition.GetFilters().ToList().FindIndex(f => f.FieldId.IntegerValue == field.FieldId.IntegerValue);
+                if (index < 0)
+                    definition.AddFilter(new ScheduleFilter(field.FieldId, ScheduleFilterType.Equal, value ?? string.Empty));
+                else
+                    ViewUtil.SetScheduleFilterValue(definition, index, definition.GetFilter(index), value ?? string.Empty);
+            }
         }
 
         private static ViewFamilyType GetViewFamilyType(Document doc, ViewCreationSetting setting)

@@ -72,16 +72,25 @@ namespace RalveZo.Revit.Views
             return hit == null ? AdjustElevationCropBoundaryToRoomHeight(section, room) : SetVerticalCrop(section, bottom, hit.GetReference().GlobalPoint.Z);
         }
 
+        /// <summary>
+        /// Sets the elevation's crop from bottom to top (model heights), in a transaction of its own where none is open,
+        /// as the room elevation callbacks run after theirs has committed.
+        /// </summary>
         private static ViewSection SetVerticalCrop(ViewSection section, double bottom, double top)
         {
-            var crop = section.CropBox;
-            var originHeight = crop.Transform.Origin.DotProduct(section.UpDirection);
-            section.CropBox = new BoundingBoxXYZ
+            using (var t = new Transaction(section.Document, "Crop Elevation"))
             {
-                Min = new XYZ(crop.Min.X, bottom - originHeight, crop.Min.Z),
-                Max = new XYZ(crop.Max.X, top - originHeight, crop.Max.Z),
-                Transform = crop.Transform
-            };
+                if (!section.Document.IsModifiable) t.Start();
+                var crop = section.CropBox;
+                var originHeight = crop.Transform.Origin.DotProduct(section.UpDirection);
+                section.CropBox = new BoundingBoxXYZ
+                {
+                    Min = new XYZ(crop.Min.X, bottom - originHeight, crop.Min.Z),
+                    Max = new XYZ(crop.Max.X, top - originHeight, crop.Max.Z),
+                    Transform = crop.Transform
+                };
+                if (t.HasStarted()) t.Commit();
+            }
             return section;
         }
     }

@@ -24,8 +24,10 @@ namespace Autodesk.Revit.DB
             UniqueId = Guid.NewGuid().ToString() + "-" + id.Value.ToString("x8");
             if (_category != BuiltInCategory.INVALID) Category = document.Settings.Categories.get_Item(_category);
             if (PendingName != null) _bag["Name"] = PendingName;
-            AddParameter(BuiltInParameter.ID_PARAM, "Id", StorageType.ElementId, () => Id, null);
+            AddParameter(BuiltInParameter.ID_PARAM, "Id", StorageType.ElementId, () => IdParameterValue, null);
             AddParameter(BuiltInParameter.OWNER_VIEW_ID, "Owner View", StorageType.ElementId, () => OwnerViewId, null);
+            AddParameter(BuiltInParameter.PHASE_CREATED, "Phase Created", StorageType.ElementId, () => CreatedPhaseId, v => CreatedPhaseId = (ElementId)v);
+            AddParameter(BuiltInParameter.PHASE_DEMOLISHED, "Phase Demolished", StorageType.ElementId, () => DemolishedPhaseId, v => DemolishedPhaseId = (ElementId)v);
             OnAttached();
         }
 
@@ -69,6 +71,8 @@ namespace Autodesk.Revit.DB
         public ElementId GroupId => ElementId.InvalidElementId;
         public ElementId AssemblyInstanceId { get => Get("AssemblyInstanceId", ElementId.InvalidElementId); internal set => Set("AssemblyInstanceId", value); }
         public virtual Location Location { get => Get<Location>("Location"); internal set { if (value != null) value.Owner = this; Set("Location", value); } }
+        /// <summary>What ID_PARAM reads: the element's own id (a view's crop region reads its view's id, as in Revit).</summary>
+        internal virtual ElementId IdParameterValue => Id;
         public ElementId CreatedPhaseId { get => Get("CreatedPhaseId", ElementId.InvalidElementId); set => Set("CreatedPhaseId", value); }
         public ElementId DemolishedPhaseId { get => Get("DemolishedPhaseId", ElementId.InvalidElementId); set => Set("DemolishedPhaseId", value); }
         public ParameterSet Parameters => new ParameterSet(_parameters);
@@ -331,9 +335,16 @@ namespace Autodesk.Revit.DB
         public Element Host => Document.GetElement(HostElementId);
         public bool FacingFlipped => false;
         public bool HandFlipped => false;
-        public XYZ FacingOrientation => XYZ.BasisY;
-        public XYZ HandOrientation => XYZ.BasisX;
-        public Transform GetTransform() => Transform.CreateTranslation((Location as LocationPoint)?.Point ?? XYZ.Zero);
+        public XYZ FacingOrientation => GetTransform().BasisY;
+        public XYZ HandOrientation => GetTransform().BasisX;
+        /// <summary>The instance's placement: its point, turned by its rotation about Z.</summary>
+        public Transform GetTransform()
+        {
+            var point = Location as LocationPoint;
+            var t = Transform.CreateRotation(XYZ.BasisZ, point?.Rotation ?? 0);
+            t.Origin = point?.Point ?? XYZ.Zero;
+            return t;
+        }
         public Transform GetTotalTransform() => GetTransform();
 
         /// <summary>Stand-in size of an instance: a box this wide (hand direction), deep (facing direction) and high on its point.</summary>
@@ -609,8 +620,36 @@ namespace Autodesk.Revit.DB
             var dir = (p1 - p0).Normalize();
             var n = new XYZ(-dir.Y, dir.X, 0) * half;
             var b0 = new XYZ(p0.X, p0.Y, z); var b1 = new XYZ(p1.X, p1.Y, z);
+            var openings = Document.AllElements.OfType<FamilyInstance>().Where(fi => fi.HostElementId == Id && fi.Location is LocationPoint).ToList();
+            if (openings.Any())
+            {
+                yield return GeometryWithOpenings(openings, b0 - n, dir, p0.DistanceTo(p1), z, n);
+                yield break;
+            }
             var loop = CurveLoop.Create(new List<Curve> { Line.CreateBound(b0 - n, b1 - n), Line.CreateBound(b1 - n, b1 + n), Line.CreateBound(b1 + n, b0 + n), Line.CreateBound(b0 + n, b0 - n) });
             yield return GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { loop }, XYZ.BasisZ, UnconnectedHeight);
+        }
+
+        /// <summary>
+        /// A wall that hosts doors or windows: its elevation outline, with a notch for each opening that starts at its base and a hole
+        /// for each other (each instance's width and height), pushed through the wall's thickness.
+        /// </summary>
+        private Solid GeometryWithOpenings(List<FamilyInstance> openings, XYZ corner, XYZ dir, double length, double z, XYZ halfNormal)
+        {
+            XYZ At(double along, double up) => corner + dir * along + XYZ.BasisZ * up;
+            CurveLoop Loop(IList<XYZ> points) => CurveLoop.Create(points.Select((q, i) => (Curve)Line.CreateBound(q, points[(i + 1) % points.Count])).ToList());
+            var outline = new List<XYZ> { At(0, 0) };
+            var holes = new List<CurveLoop>();
+            foreach (var opening in openings.OrderBy(o => (((LocationPoint)o.Location).Point - corner).DotProduct(dir)))
+            {
+                var point = ((LocationPoint)opening.Location).Point;
+                var middle = (point - corner).DotProduct(dir);
+                double left = middle - opening.Width / 2, right = middle + opening.Width / 2, bottom = Math.Max(0, point.Z - z), top = Math.Min(UnconnectedHeight, bottom + opening.Height);
+                if (bottom < 1e-6) outline.AddRange(new[] { At(left, 0), At(left, top), At(right, top), At(right, 0) });
+                else holes.Add(Loop(new[] { At(left, bottom), At(right, bottom), At(right, top), At(left, top) }));
+            }
+            outline.AddRange(new[] { At(length, 0), At(length, UnconnectedHeight), At(0, UnconnectedHeight) });
+            return GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { Loop(outline) }.Concat(holes).ToList(), halfNormal, 2 * halfNormal.GetLength());
         }
     }
 

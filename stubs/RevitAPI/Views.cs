@@ -37,7 +37,8 @@ namespace Autodesk.Revit.DB
             AddParameter(BuiltInParameter.VIEW_PHASE, "Phase", StorageType.ElementId, () => Get("Phase", ElementId.InvalidElementId), v => Set("Phase", v));
             AddParameter(BuiltInParameter.VIEWER_CROP_REGION_VISIBLE, "Crop Region Visible", StorageType.Integer, () => CropBoxVisible ? 1 : 0, v => CropBoxVisible = (int)v != 0);
             AddParameter(BuiltInParameter.VIEWER_ANNOTATION_CROP_ACTIVE, "Annotation Crop", StorageType.Integer, () => Get("AnnotationCrop", 0), v => Set("AnnotationCrop", v));
-            AddParameter(BuiltInParameter.VIEWER_VOLUME_OF_INTEREST_CROP, "Scope Box", StorageType.ElementId, () => Get("ScopeBox", ElementId.InvalidElementId), v => Set("ScopeBox", v));
+            AddParameter(BuiltInParameter.VIEWER_VOLUME_OF_INTEREST_CROP, "Scope Box", StorageType.ElementId, () => Get("ScopeBox", ElementId.InvalidElementId), v => CropToScopeBox((ElementId)v));
+            AddParameter(BuiltInParameter.VIEWER_BOUND_OFFSET_FAR, "Far Clip Offset", StorageType.Double, () => -CropBox.Min.Z, v => CropBox = new BoundingBoxXYZ { Min = new XYZ(CropBox.Min.X, CropBox.Min.Y, -(double)v), Max = CropBox.Max, Transform = CropBox.Transform });
             AddParameter(BuiltInParameter.VIEWER_COLOR_FILL_SCHEMA_ID, "Color Scheme", StorageType.ElementId, () => Get("ColorScheme", ElementId.InvalidElementId), v => Set("ColorScheme", v));
             AddParameter(BuiltInParameter.VIEWER_SHEET_NUMBER, "Sheet Number", StorageType.String, () => SheetNumberOfView(), null);
             AddParameter(BuiltInParameter.VIEWPORT_SHEET_NUMBER, "Sheet Number", StorageType.String, () => SheetNumberOfView(), null);
@@ -67,6 +68,18 @@ namespace Autodesk.Revit.DB
         {
             get => Get<BoundingBoxXYZ>("CropBox") ?? new BoundingBoxXYZ { Min = new XYZ(-50, -50, -50), Max = new XYZ(50, 50, 50), Transform = ViewTransform };
             set => Set("CropBox", new BoundingBoxXYZ { Min = value.Min, Max = value.Max, Transform = value.Transform ?? ViewTransform, Enabled = value.Enabled });
+        }
+
+        /// <summary>A view given a scope box takes its crop from the box, as in Revit.</summary>
+        private void CropToScopeBox(ElementId scopeBoxId)
+        {
+            Set("ScopeBox", scopeBoxId);
+            if (!(Document.GetElement(scopeBoxId) is ScopeBox box)) return;
+            var inverse = ViewTransform.Inverse;
+            var corners = new[] { box.Min, box.Max, new XYZ(box.Min.X, box.Max.Y, box.Min.Z), new XYZ(box.Max.X, box.Min.Y, box.Max.Z) }.Select(inverse.OfPoint).ToList();
+            var crop = CropBox;
+            CropBox = new BoundingBoxXYZ { Min = new XYZ(corners.Min(p => p.X), corners.Min(p => p.Y), crop.Min.Z), Max = new XYZ(corners.Max(p => p.X), corners.Max(p => p.Y), crop.Max.Z), Transform = ViewTransform };
+            CropBoxActive = true;
         }
 
         internal Transform ViewTransform
@@ -187,6 +200,7 @@ namespace Autodesk.Revit.DB
         private readonly View _view;
         internal ViewCropRegion(View view) : base(BuiltInCategory.OST_Viewers) { _view = view; }
         protected override void OnAttached() => OwnerViewId = _view.Id;
+        internal override ElementId IdParameterValue => _view.Id;
         internal override void ApplyTransform(Transform t)
         {
             var crop = _view.CropBox;
@@ -434,6 +448,13 @@ namespace Autodesk.Revit.DB
             s.Name = ViewPlan.UniqueName(document, "Schedule");
             return s;
         }
+        /// <summary>A duplicate schedule has the same category, fields, filters and sorting.</summary>
+        protected override View CreateEmptyCopy()
+        {
+            var copy = new ViewSchedule();
+            copy.Definition.CopyFrom(Definition);
+            return copy;
+        }
         public bool IsTitleblockRevisionSchedule => false;
         public bool IsInternalKeynoteSchedule => false;
     }
@@ -445,6 +466,13 @@ namespace Autodesk.Revit.DB
         private readonly List<ScheduleFilter> _filters = new List<ScheduleFilter>();
         private readonly List<ScheduleSortGroupField> _sortFields = new List<ScheduleSortGroupField>();
         public ElementId CategoryIdValue => CategoryId;
+        internal void CopyFrom(ScheduleDefinition other)
+        {
+            CategoryId = other.CategoryId;
+            _fields.AddRange(other._fields.Select(f => f.Clone()));
+            _filters.AddRange(other._filters.Select(f => f.Clone()));
+            _sortFields.AddRange(other._sortFields);
+        }
         public int GetFieldCount() => _fields.Count;
         public ScheduleField GetField(int index) => _fields[index];
         public ScheduleField GetField(ScheduleFieldId id) => _fields.FirstOrDefault(f => f.FieldId.IntegerValue == id.IntegerValue);
@@ -482,6 +510,7 @@ namespace Autodesk.Revit.DB
         public bool IsHidden { get; set; }
         public ScheduleFieldType FieldType => ScheduleFieldType.Instance;
         public string GetName() => ColumnHeading;
+        internal ScheduleField Clone() => (ScheduleField)MemberwiseClone();
         public bool CanFilter() => true;
     }
 
@@ -510,6 +539,7 @@ namespace Autodesk.Revit.DB
         public void SetValue(double value) => _value = value;
         public void SetValue(ElementId value) => _value = value;
         public void SetNullValue() => _value = null;
+        internal ScheduleFilter Clone() => (ScheduleFilter)MemberwiseClone();
     }
 
     public class ScheduleSortGroupField
@@ -667,14 +697,14 @@ namespace Autodesk.Revit.DB
             return copy;
         }
 
-        /// <summary>Index 0 looks at the north (+Y), 1 west (-X), 2 south (-Y), 3 east (+X): counter-clockwise from north.</summary>
+        /// <summary>As in Revit, index 0 looks west (-X), 1 north (+Y), 2 east (+X), 3 south (-Y): clockwise from west.</summary>
         public ViewSection CreateElevation(Document document, ElementId viewPlanId, int index)
         {
             if (!IsAvailableIndex(index)) throw new Exceptions.ArgumentException("The index is already used.");
             var plan = document.GetElement(viewPlanId) as ViewPlan;
             var origin = ((LocationPoint)Location).Point;
             var z = plan?.GenLevel?.Elevation ?? origin.Z;
-            var looks = new[] { XYZ.BasisY, -XYZ.BasisX, -XYZ.BasisY, XYZ.BasisX };
+            var looks = new[] { -XYZ.BasisX, XYZ.BasisY, XYZ.BasisX, -XYZ.BasisY };
             var look = looks[index];
             var section = document.AddElement(new ViewSection(ViewType.Elevation));
             section.ChangeTypeId(GetTypeId());
@@ -684,8 +714,8 @@ namespace Autodesk.Revit.DB
             section.UpDirection = XYZ.BasisZ;
             section.RightDirection = section.UpDirection.CrossProduct(section.ViewDirection);
             section.CropBoxActive = true;
-            section.CropBox = new BoundingBoxXYZ { Min = new XYZ(-10, 0, 0), Max = new XYZ(10, 10, 30), Transform = section.ViewTransform };
-            section.Name = ViewPlan.UniqueName(document, "Elevation " + (document.AllElements.OfType<ViewSection>().Count(v => v.ViewType == ViewType.Elevation)) + " - " + new[] { "North", "West", "South", "East" }[index]);
+            section.CropBox = new BoundingBoxXYZ { Min = new XYZ(-10, 0, -30), Max = new XYZ(10, 10, 0), Transform = section.ViewTransform };
+            section.Name = ViewPlan.UniqueName(document, "Elevation " + (document.AllElements.OfType<ViewSection>().Count(v => v.ViewType == ViewType.Elevation)) + " - " + new[] { "West", "North", "East", "South" }[index]);
             section.Set("Marker", Id);
             Set("View" + index, section.Id);
             Set("Plan" + index, viewPlanId);
@@ -911,6 +941,8 @@ namespace Autodesk.Revit.Creation
         {
             var fi = _doc.AddElement(new FamilyInstance(symbol, location));
             fi.HostElementId = host.Id;
+            if ((host.Location as LocationCurve)?.Curve is Line wallLine)
+                fi.Location = new LocationPoint(location, Math.Atan2(wallLine.Direction.Y, wallLine.Direction.X));
             return fi;
         }
 
@@ -988,7 +1020,6 @@ namespace Autodesk.Revit.DB
         }
         public ElementId ScheduleId => Get("Schedule", ElementId.InvalidElementId);
         public XYZ Point { get => Get("Point", XYZ.Zero); set => Set("Point", value); }
-        public bool IsTitleblockRevisionSchedule => false;
         /// <summary>A schedule's box on the sheet: half a foot wide, a tenth of a foot per row, hanging down from its point.</summary>
         public override BoundingBoxXYZ get_BoundingBox(View view) => new BoundingBoxXYZ { Min = Point - new XYZ(0, 0.3, 0), Max = Point + new XYZ(0.5, 0, 0) };
         internal override bool DependsOn(Element other) => base.DependsOn(other) || ScheduleId == other.Id;
@@ -1035,5 +1066,35 @@ namespace Autodesk.Revit.DB
         public FillPattern GetFillPattern() => _pattern;
         public static FillPatternElement GetFillPatternElementByName(Document doc, FillPatternTarget target, string name) =>
             doc.AllElements.OfType<FillPatternElement>().FirstOrDefault(f => f.Name == name);
+    }
+}
+
+namespace Autodesk.Revit.DB
+{
+    /// <summary>
+    /// Stand-in only: a scope box. Revit's API cannot make one (the user draws it in a plan); a test or the host adds one
+    /// here by name and box. It is an element of category OST_VolumeOfInterest whose geometry is the box's bottom and top outlines.
+    /// </summary>
+    public class ScopeBox : Element
+    {
+        private ScopeBox() : base(BuiltInCategory.OST_VolumeOfInterest) { }
+        public static Element Create(Document document, string name, XYZ min, XYZ max)
+        {
+            var box = document.AddElement(new ScopeBox());
+            box.Name = name; box.Set("Min", min); box.Set("Max", max);
+            return box;
+        }
+        protected override void OnAttached() => AddParameter(BuiltInParameter.VOLUME_OF_INTEREST_NAME, "Name", StorageType.String, () => Name, v => Name = (string)v);
+        internal XYZ Min => Get<XYZ>("Min");
+        internal XYZ Max => Get<XYZ>("Max");
+        public override BoundingBoxXYZ get_BoundingBox(View view) => new BoundingBoxXYZ { Min = Min, Max = Max };
+        protected override IEnumerable<GeometryObject> BuildGeometry()
+        {
+            foreach (var z in new[] { Min.Z, Max.Z })
+            {
+                var corners = new[] { new XYZ(Min.X, Min.Y, z), new XYZ(Max.X, Min.Y, z), new XYZ(Max.X, Max.Y, z), new XYZ(Min.X, Max.Y, z) };
+                for (var i = 0; i < 4; i++) yield return Line.CreateBound(corners[i], corners[(i + 1) % 4]);
+            }
+        }
     }
 }
