@@ -11,6 +11,7 @@ namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Sheets
         private IList<XSSFSheet> worksheets;
         private TabularWorkbookViewModel workbookViewModel;
         private CreateSheetsFromExcelToolViewModel createSheetsViewModel;
+        private string startingCell;
 
         /// <summary>The task the import belongs to, whose selection lists get the sheets to make.</summary>
         public GlyphTaskViewModel AssociatedGlyphTaskViewModel { get; set; }

@@ -561,6 +561,8 @@ namespace Autodesk.Revit.DB
         }
         public static ViewSheet Create(Document document, ElementId titleBlockTypeId)
         {
+            if (titleBlockTypeId != ElementId.InvalidElementId && (document.GetElement(titleBlockTypeId) as FamilySymbol)?.Category?.Id.Value != (long)BuiltInCategory.OST_TitleBlocks)
+                throw new Exceptions.ArgumentException("titleBlockTypeId is not a valid title block type.");
             var sheet = document.AddElement(new ViewSheet());
             var number = document.AllElements.OfType<ViewSheet>().Count();
             while (document.AllElements.OfType<ViewSheet>().Any(s => s.SheetNumber == "A" + number)) number++;

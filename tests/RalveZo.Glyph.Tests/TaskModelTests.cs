@@ -23,7 +23,7 @@ namespace RalveZo.Glyph.Tests
 {
     public class TaskModelTests
     {
-        private static GlyphItemList ReadBack(string json) => JsonConvert.DeserializeObject<GlyphItemList>(json,
+        internal static GlyphItemList ReadBack(string json) => JsonConvert.DeserializeObject<GlyphItemList>(json,
             new GlyphTaskSettingsJsonConverter(), new NamingUnitJsonConverter(), new GlyphTaskCommandJsonConverter(), new BaseDimensionCategorySettingJsonConverter());
 
         [Fact]

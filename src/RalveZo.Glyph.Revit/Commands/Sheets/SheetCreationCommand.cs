@@ -106,7 +106,8 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets
                 throw new GlyphException(Status.Failed, "Title Block selected is invalid.");
             }
 
-            return SheetCreationExecute(RevitState.Document, sheetCreationSettings, glyphElementUnits, updateProgressBar)
+            var checkedUnits = glyphElementUnits.Select(u => new GlyphElementUnit { InputUniqueIds = u.InputUniqueIds.Where(inputElements.Contains).ToList(), OutputUniqueIds = u.OutputUniqueIds }).ToList();
+            return SheetCreationExecute(RevitState.Document, sheetCreationSettings, checkedUnits, updateProgressBar)
                    .Select(e => new GlyphElementUnit
                    {
                        InputUniqueIds = e.Item1.ToList(),

@@ -239,7 +239,7 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets
             return false;
 
           case StorageType.Integer:
-            return p.Set((int)o);
+            return p.Set(System.Convert.ToInt32(o));
 
           case StorageType.Double:
             return p.Set((double)o);

@@ -8,6 +8,7 @@ using RalveZo.Glyph.Model.CommandSettings.Sheets;
 using RalveZo.Glyph.Model.LanguageConverter;
 using RalveZo.Glyph.Model.Utilities;
 using RalveZo.Glyph.UI.ViewModel.ImportSheetsViewModels;
+using RalveZo.Glyph.UI.ViewModel.Revit;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.State;
 using NPOI.XSSF.UserModel;
@@ -130,17 +131,33 @@ namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Sheets
                         selectedSheets,
                         selectedStartRows);
 
+            var sheetParameters = RevitStateViewModel.Instance.CategoryAndParameters.FirstOrDefault(c => c.CategoryId == (int)Autodesk.Revit.DB.BuiltInCategory.OST_Sheets).Parameters;
+            workbookViewModel = TabularWorkbookViewModel.CreateTabularWorkbookViewModelFromData(data, sheetParameters);
+            createSheetsViewModel = new CreateSheetsFromExcelToolViewModel(workbookViewModel, new System.Collections.ObjectModel.ObservableCollection<ParameterViewModel>(sheetParameters ?? new List<ParameterViewModel>()));
+            startingCell = selectedStartRows.FirstOrDefault();
             return data;
         }
         #endregion
 
+        /// <summary>
+        /// The settings with the user's choice saved in them (worksheet, starting cell, each column's parameter), so that the task
+        /// reads its workbook again when it runs from the page.
+        /// </summary>
         protected override IGlyphTaskSettings GetCommandSettings()
-            => new SheetImportSettings
+        {
+            var worksheet = workbookViewModel?.Worksheets.FirstOrDefault(x => x.WorksheetName == WorkSheet.SelectedSheet?.FirstOrDefault()?.WorksheetName);
+            return new SheetImportSettings
             {
                 FilePath = this.FilePathForImport,
                 CreationData = this.CreateFromUserInputs(this.workbookViewModel),
-                TitleBlockTypeUniqueId = this.TitleBlockType == null ? null : this.TitleBlockType.UniqueId
+                TitleBlockTypeUniqueId = this.TitleBlockType == null ? null : this.TitleBlockType.UniqueId,
+                WorksheetName = worksheet?.WorksheetName,
+                StartingCell = startingCell ?? "A2",
+                ColumnParameterIds = (worksheet?.Columns ?? new System.Collections.ObjectModel.ObservableCollection<TabularColumnViewModel>())
+                    .Select((c, i) => (i, c.Parameter)).Where(c => c.Parameter != null && c.Parameter.ParameterName != "<None>")
+                    .ToDictionary(c => c.i, c => c.Parameter.ParameterId)
             };
+        }
 
         #region Saving to SheetData
         public SheetImportData CreateFromUserInputs(TabularWorkbookViewModel wbViewModel)

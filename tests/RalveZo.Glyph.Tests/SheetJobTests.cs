@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Autodesk.Revit.DB;
+using NPOI.XSSF.UserModel;
+using RalveZo.Glyph.Model.CommandSettings.Sheets;
+using RalveZo.Glyph.Model.Task;
+using RalveZo.Glyph.Revit.PremadeItems;
+using Xunit;
+
+namespace RalveZo.Glyph.Tests
+{
+    public class SheetJobTests
+    {
+        private static string TitleBlock(Document doc) =>
+            new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol)).OfCategory(BuiltInCategory.OST_TitleBlocks).First().UniqueId;
+
+        private static List<ViewSheet> Sheets(Document doc) => new FilteredElementCollector(doc).OfClass(typeof(ViewSheet)).Cast<ViewSheet>().ToList();
+
+        [Fact]
+        public void ExcelImportRunsFromTheSavedTask()
+        {
+            var model = new RevitModel();
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            var book = new XSSFWorkbook();
+            book.CreateSheet("Notes");
+            var sheet = book.CreateSheet("Sheets");
+            var rows = new[] { ("Number", "Name", (object)"Scale"), ("A101", "Plans", 48.0), ("A102", "Sections", 96.0), ("A103", "Details", 12.0) };
+            for (var i = 0; i < rows.Length; i++)
+            {
+                var row = sheet.CreateRow(i);
+                row.CreateCell(0).SetCellValue(rows[i].Item1);
+                row.CreateCell(1).SetCellValue(rows[i].Item2);
+                if (rows[i].Item3 is double scale) row.CreateCell(2).SetCellValue(scale); else row.CreateCell(2).SetCellValue((string)rows[i].Item3);
+            }
+            using (var file = File.Create(path)) book.Write(file);
+
+            var task = new ImportSheetsByExcelTask();
+            var settings = (SheetImportSettings)task.Settings;
+            settings.FilePath = path;
+            settings.WorksheetName = "Sheets";
+            settings.TitleBlockTypeUniqueId = TitleBlock(model.Document);
+            settings.ColumnParameterIds = new Dictionary<int, int>
+            {
+                [0] = (int)BuiltInParameter.SHEET_NUMBER, [1] = (int)BuiltInParameter.SHEET_NAME, [2] = (int)BuiltInParameter.VIEW_SCALE
+            };
+            var saved = TaskModelTests.ReadBack(new GlyphItemList { Tasks = new List<GlyphTask> { task } }.ToString()).Tasks.Single();
+            try
+            {
+                // the page hands the rows picked (the first and the third) as the task's selection
+                ViewJobTests.Run(model.Document, saved, new[] { "0", "2" });
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+
+            Assert.Equal(new[] { ("A101", "Plans", 48), ("A103", "Details", 12) }, Sheets(model.Document).Select(s => (s.SheetNumber, s.Name, s.Scale)));
+        }
+
+        [Fact]
+        public void ALevelDeletedAfterItWasPickedIsLeftOut()
+        {
+            var model = new RevitModel();
+            Level upper;
+            using (var t = new Transaction(model.Document, "Levels"))
+            {
+                t.Start();
+                upper = Level.Create(model.Document, 12);
+                t.Commit();
+            }
+            var task = new CreateSheetsByLevelTask();
+            ((SheetCreationSettings)task.Settings).TitleBlockTypeUniqueId = TitleBlock(model.Document);
+            var ids = new[] { model.Level.UniqueId, upper.UniqueId };
+            using (var t = new Transaction(model.Document, "Delete"))
+            {
+                t.Start();
+                model.Document.Delete(upper.Id);
+                t.Commit();
+            }
+
+            var units = ViewJobTests.Run(model.Document, task, ids);
+
+            Assert.Equal(new[] { model.Level.UniqueId }, units.SelectMany(u => u.InputUniqueIds));
+            Assert.Single(Sheets(model.Document));
+        }
+    }
+}
