@@ -272,6 +272,9 @@ namespace Autodesk.Revit.DB
             Family.Load(this, "Room Tag", "Room Tag", BuiltInCategory.OST_RoomTags);
             Family.Load(this, "Wall Tag", "Wall Tag", BuiltInCategory.OST_WallTags);
             Family.Load(this, "Single-Flush", "36\" x 84\"", BuiltInCategory.OST_Doors);
+            var viewTitle = Family.Load(this, "View Title", "View Title", BuiltInCategory.OST_GenericAnnotation);
+            AddElement(new ViewportType("Title w Line", true, viewTitle.Id));
+            AddElement(new ViewportType("No Title", false, viewTitle.Id));
             AddElement(new FillPatternElement(new FillPattern("<Solid fill>", true)));
             AddElement(new FillPatternElement(new FillPattern("Diagonal crosshatch", false)));
             Phase.Create(this, "Existing");
@@ -333,12 +336,24 @@ namespace Autodesk.Revit.DB
 
         internal void EnsureModifiable()
         {
-            if (!IsModifiable)
+            if (!IsModifiable && !Undoing)
                 throw new Exceptions.ModificationOutsideTransactionException("Attempt to modify the model outside of transaction.");
+        }
+
+        /// <summary>True while a rollback puts values back: what it writes is neither checked nor recorded again.</summary>
+        internal bool Undoing { get; private set; }
+
+        /// <summary>Runs the recorded undo actions, last first, from the given one on.</summary>
+        internal void RunUndo(List<Action> undo, int from = 0)
+        {
+            Undoing = true;
+            try { for (var i = undo.Count - 1; i >= from; i--) { undo[i](); undo.RemoveAt(i); } }
+            finally { Undoing = false; }
         }
 
         internal void Record(Action undo)
         {
+            if (Undoing) return;
             IsModified = true;
             OpenTransaction?.Undo.Add(undo);
         }
@@ -518,15 +533,14 @@ namespace Autodesk.Revit.DB
         {
             if (_status != TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The transaction has not been started.");
             Document.OpenTransaction = null;
-            Document.OpenGroup?.Committed.Add(this);
+            Document.OpenGroup?.Committed.Add(Undo.ToList()); // a transaction may be started again: the group keeps what this run did
             return _status = TransactionStatus.Committed;
         }
         public TransactionStatus RollBack()
         {
             if (_status != TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The transaction has not been started.");
             Document.OpenTransaction = null;
-            for (var i = Undo.Count - 1; i >= 0; i--) Undo[i]();
-            Undo.Clear();
+            Document.RunUndo(Undo);
             return _status = TransactionStatus.RolledBack;
         }
         public void Dispose() { if (_status == TransactionStatus.Started) RollBack(); }
@@ -535,7 +549,7 @@ namespace Autodesk.Revit.DB
     /// <summary>A group of transactions: RollBack undoes every transaction committed inside it.</summary>
     public class TransactionGroup : IDisposable
     {
-        internal readonly List<Transaction> Committed = new List<Transaction>();
+        internal readonly List<List<Action>> Committed = new List<List<Action>>();
         private TransactionStatus _status = TransactionStatus.Uninitialized;
         private TransactionGroup _outer;
         public TransactionGroup(Document document) : this(document, string.Empty) { }
@@ -559,7 +573,7 @@ namespace Autodesk.Revit.DB
         {
             Document.OpenGroup = _outer;
             for (var t = Committed.Count - 1; t >= 0; t--)
-                for (var i = Committed[t].Undo.Count - 1; i >= 0; i--) Committed[t].Undo[i]();
+                Document.RunUndo(Committed[t]);
             Committed.Clear();
             return _status = TransactionStatus.RolledBack;
         }
@@ -575,8 +589,7 @@ namespace Autodesk.Revit.DB
         public TransactionStatus Commit() => TransactionStatus.Committed;
         public TransactionStatus RollBack()
         {
-            var undo = _doc.OpenTransaction.Undo;
-            for (var i = undo.Count - 1; i >= _mark; i--) { undo[i](); undo.RemoveAt(i); }
+            _doc.RunUndo(_doc.OpenTransaction.Undo, _mark);
             return TransactionStatus.RolledBack;
         }
         public void Dispose() { }

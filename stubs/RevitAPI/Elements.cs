@@ -92,8 +92,14 @@ namespace Autodesk.Revit.DB
         public virtual BoundingBoxXYZ get_BoundingBox(View view)
         {
             var solids = GeometrySolids().ToList();
-            if (solids.Count == 0) return null;
             var boxes = solids.Select(s => s.GetBoundingBox()).ToList();
+            // lines (a detail or model curve) have a box too
+            foreach (var curve in BuildGeometry().OfType<Curve>())
+            {
+                var points = curve.Tessellate();
+                boxes.Add(new BoundingBoxXYZ { Min = new XYZ(points.Min(q => q.X), points.Min(q => q.Y), points.Min(q => q.Z)), Max = new XYZ(points.Max(q => q.X), points.Max(q => q.Y), points.Max(q => q.Z)) });
+            }
+            if (boxes.Count == 0) return null;
             return new BoundingBoxXYZ
             {
                 Min = new XYZ(boxes.Min(b => b.Min.X), boxes.Min(b => b.Min.Y), boxes.Min(b => b.Min.Z)),
@@ -374,7 +380,13 @@ namespace Autodesk.Revit.DB
         {
             var p = (Location as LocationPoint)?.Point ?? XYZ.Zero;
             double w = Width / 2, d = Depth / 2;
-            var c = new[] { new XYZ(p.X - w, p.Y - d, p.Z), new XYZ(p.X + w, p.Y - d, p.Z), new XYZ(p.X + w, p.Y + d, p.Z), new XYZ(p.X - w, p.Y + d, p.Z) };
+            var c = new[] { new XYZ(-w, -d, 0), new XYZ(w, -d, 0), new XYZ(w, d, 0), new XYZ(-w, d, 0) }.Select(GetTransform().OfPoint).ToArray();
+            if (Category?.Id.Value == (long)BuiltInCategory.OST_TitleBlocks)
+            {
+                // a title block is the sheet it draws, from its point up and to the right
+                double sheetWidth = Symbol?.LookupParameter("Sheet Width")?.AsDouble() ?? 2.75, sheetHeight = Symbol?.LookupParameter("Sheet Height")?.AsDouble() ?? 1.7;
+                c = new[] { p, p + new XYZ(sheetWidth, 0, 0), p + new XYZ(sheetWidth, sheetHeight, 0), p + new XYZ(0, sheetHeight, 0) };
+            }
             yield return GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { CurveLoop.Create(Enumerable.Range(0, 4).Select(k => (Curve)Line.CreateBound(c[k], c[(k + 1) % 4])).ToList()) }, XYZ.BasisZ, Height);
             var lines = new List<GeometryObject>();
             for (var type = FamilyInstanceReferenceType.Left; type <= FamilyInstanceReferenceType.Top; type++)

@@ -595,6 +595,20 @@ namespace Autodesk.Revit.DB
         }
     }
 
+    /// <summary>A viewport type (Revit gives it as a plain ElementType of the family "Viewport"): whether it shows a title, and the title's family.</summary>
+    internal class ViewportType : ElementType
+    {
+        internal ViewportType(string name, bool showTitle, ElementId titleId) : base(BuiltInCategory.OST_Viewports) { PendingName = name; Set("ShowLabel", showTitle ? 1 : 0); Set("LabelTag", titleId); }
+        protected override void OnAttached()
+        {
+            base.OnAttached();
+            FamilyName = "Viewport";
+            AddParameter(BuiltInParameter.VIEWPORT_ATTR_SHOW_LABEL, "Show Title", StorageType.Integer, () => Get("ShowLabel", 1), v => Set("ShowLabel", v));
+            AddParameter(BuiltInParameter.VIEWPORT_ATTR_LABEL_TAG, "Title", StorageType.ElementId, () => Get("LabelTag", ElementId.InvalidElementId), v => Set("LabelTag", v));
+        }
+        protected override Element MemberwiseCloneForDuplicate() => Document.AddElement(new ViewportType(Name, Get("ShowLabel", 1) == 1, Get("LabelTag", ElementId.InvalidElementId)));
+    }
+
     public class Viewport : Element
     {
         private Viewport() : base(BuiltInCategory.OST_Viewports) { }
@@ -618,6 +632,7 @@ namespace Autodesk.Revit.DB
             vp.Set("SheetId", viewSheetId); vp.Set("ViewId", viewId);
             vp.OwnerViewId = viewSheetId;
             vp.Set("Center", point);
+            vp.ChangeTypeId(document.AllElements.OfType<ViewportType>().FirstOrDefault()?.Id ?? ElementId.InvalidElementId);
             var number = document.AllElements.OfType<Viewport>().Count(v => v.SheetId == viewSheetId);
             vp.get_Parameter(BuiltInParameter.VIEWPORT_DETAIL_NUMBER).Set(number.ToString());
             return vp;

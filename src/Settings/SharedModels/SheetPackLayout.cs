@@ -63,8 +63,8 @@ namespace RalveZo.Glyph.Model.Settings.SheetSchema
                     Zone = new Zone()
                     {
                         Index = i,
-                        Left = i == 0 ? 0 : (SheetPackEditorWidth / (value * i)),  // Start from 0 for the first item
-                        Right = i == value-1 ? (SheetPackEditorWidth) : (SheetPackEditorWidth / (value * i + 1)),
+                        Left = i == 0 ? 0 : (SheetPackEditorWidth * i / value),  // Start from 0 for the first item
+                        Right = i == value-1 ? (SheetPackEditorWidth) : (SheetPackEditorWidth * (i + 1) / value),
                         Top = 0, // Set Top to 0
                         Bottom = (SheetPackEditorHeight)
                     },
@@ -91,8 +91,8 @@ namespace RalveZo.Glyph.Model.Settings.SheetSchema
                         Index = i,
                         Left = 0,
                         Right = (SheetPackEditorWidth),
-                        Top = i == 0 ? 0 : (SheetPackEditorWidth / (value * i)),
-                        Bottom = i == value - 1 ? (SheetPackEditorHeight) : (SheetPackEditorWidth / (value * i + 1))
+                        Top = i == 0 ? 0 : (SheetPackEditorHeight * i / value),
+                        Bottom = i == value - 1 ? (SheetPackEditorHeight) : (SheetPackEditorHeight * (i + 1) / value)
                     },
                     HeightPercentageDouble = Math.Round((100.0 / (double)value)), 
                     WidthPercentageDouble = 100
@@ -217,7 +217,7 @@ namespace RalveZo.Glyph.Model.Settings.SheetSchema
                         Zone = new Zone()
                         {
                             Index = i,
-                            Left = i == 0 ? 0 : (SheetPackEditorWidth / (numberOfColumns * i)),  // Start from 0 for the first item
+                            Left = i == 0 ? 0 : (SheetPackEditorWidth * i / numberOfColumns),  // Start from 0 for the first item
                             Right = i == numberOfColumns - 1 ? (SheetPackEditorWidth) : width,
                             Top = 0, // Set Top to 0
                             Bottom = (SheetPackEditorHeight)
