@@ -23,9 +23,11 @@ namespace RalveZo.Glyph.Model.PremadeItems
                 new CreateSheetsByScopeBoxTask(),
                 new CreateSheetsByCategoryTask(),
                 new ImportSheetsByExcelTask(),
+                new PlaceSheetsViewsBySheetTask(),
                 new DimensionViewsByCategoryTask(),
                 new DimensionViewsBySheetTask(),
-                new TagSheetsByCategoryTaskTask()
+                new TagSheetsByCategoryTaskTask(),
+                new TagViewsByCategoryTaskTask()
             },
             Bundles = new List<GlyphBundle>
             {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Models;
 
@@ -71,5 +72,19 @@ namespace RalveZo.Glyph.Model.Settings.SheetSchema
         }
 
         public double Spacing { get; set; }
+
+        private List<(ZonePanel zonePanel, ZoneSettings zoneSettings)> _newZonesAndSettings;
+
+        /// <summary>A layout made the older way (zones in ZonesAndSettings) as zone panels, so that it packs.</summary>
+        private List<(ZonePanel zonePanel, ZoneSettings zoneSettings)> ZonePanelsOfOlderZones()
+        {
+#pragma warning disable CS0612 // the older zones are read only to join them to the panels
+            return ZonesAndSettings?.Select(z => (new ZonePanel
+            {
+                Index = z.zone.Index, Zone = z.zone, AnchorPoint = z.zoneSettings.AnchorPoint,
+                WidthPercentageDouble = z.zone.WidthPercentage * 100, HeightPercentageDouble = z.zone.HeightPercentage * 100
+            }, z.zoneSettings)).ToList();
+#pragma warning restore CS0612
+        }
     }
 }

@@ -11,13 +11,15 @@ namespace RalveZo.Glyph.Revit.Commands
     {
         /// <summary>
         /// The views among the units' input elements (for a sheet, the views placed on it), and the other input elements:
-        /// where there are any, the annotation commands annotate only those.
+        /// where there are any, the annotation commands annotate only those. A unit whose inputs hold no view is a task's output
+        /// (rooms and the views made of them, in a bundle): its views are its outputs.
         /// </summary>
         public static (List<View> Views, List<string> OnlyUniqueIds) GetViewsAndElements(Document doc, IEnumerable<GlyphElementUnit> units)
         {
-            var inputs = (units ?? Enumerable.Empty<GlyphElementUnit>()).SelectMany(u => u.InputUniqueIds).Distinct()
-                .Select(doc.GetElement).Where(e => e != null).ToList();
-            var views = inputs.OfType<View>()
+            List<Element> Elements(IEnumerable<string> ids) => ids.Distinct().Select(doc.GetElement).Where(e => e != null).ToList();
+            units = (units ?? Enumerable.Empty<GlyphElementUnit>()).ToList();
+            var inputs = Elements(units.Where(u => Elements(u.InputUniqueIds).OfType<View>().Any()).SelectMany(u => u.InputUniqueIds));
+            var views = inputs.Concat(Elements(units.Where(u => !Elements(u.InputUniqueIds).OfType<View>().Any()).SelectMany(u => u.OutputUniqueIds))).OfType<View>()
                 .SelectMany(v => v is ViewSheet sheet ? sheet.GetAllPlacedViews().Select(doc.GetElement).OfType<View>() : new[] { v })
                 .Where(v => !v.IsTemplate).Distinct().ToList();
             return (views, inputs.Where(e => !(e is View)).Select(e => e.UniqueId).ToList());

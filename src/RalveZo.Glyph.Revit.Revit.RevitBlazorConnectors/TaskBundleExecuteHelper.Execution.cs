@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Architecture;
+using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model.CommandSettings;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
@@ -49,28 +52,31 @@ namespace RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors
         }
 
         /// <summary>
-        /// Runs the bundle's tasks in order. A selection that asks for ElementsPreviousTask takes the units the task before gave back
-        /// (each its source elements and what was made from them);
+        /// Runs the bundle's tasks in order. A selection that asks for ElementsPreviousTask takes the units of an earlier task
+        /// (each its source elements and what was made from them; see <see cref="GetTaskInputUnits"/>);
         /// the others take the elements saved in the task's selection lists.
         /// </summary>
         public static List<GlyphElementUnit> ExecuteBundle(GlyphBundle glyphBundle, Action<int> updateProgressBar)
         {
-            List<GlyphElementUnit> previousOutput = null;
+            var earlierOutputs = new List<List<GlyphElementUnit>>();
             for (var i = 0; i < glyphBundle.Tasks.Count; i++)
             {
                 var task = glyphBundle.Tasks[i];
-                var inputs = GetTaskInputUnits(task, previousOutput);
+                var inputs = GetTaskInputUnits(task, earlierOutputs);
                 var done = i;
-                previousOutput = ExecuteCommandBasedOnGlyphTask(task, task.Settings, inputs, GetGlyphElementUnitsFromDimensionGroupLists(task),
-                    p => updateProgressBar?.Invoke((done * 100 + p) / glyphBundle.Tasks.Count));
+                earlierOutputs.Add(ExecuteCommandBasedOnGlyphTask(task, task.Settings, inputs, GetGlyphElementUnitsFromDimensionGroupLists(task),
+                    p => updateProgressBar?.Invoke((done * 100 + p) / glyphBundle.Tasks.Count)));
             }
-            return previousOutput ?? new List<GlyphElementUnit>();
+            return earlierOutputs.LastOrDefault() ?? new List<GlyphElementUnit>();
         }
 
         /// <summary>
-        /// A task's input units: for each selection, the elements saved in it, or, where it asks for ElementsPreviousTask, the units given.
+        /// A task's input units: for each selection, the elements saved in it, or, where it asks for ElementsPreviousTask, the units of
+        /// the latest earlier task that made elements of the kind the selection takes (else that took them; else the task just before).
+        /// A task that creates takes its project element (rooms for sheets by room); the others take what they act on, and a second
+        /// selection the project element (views, then the sheets to place them on).
         /// </summary>
-        public static List<GlyphElementUnit> GetTaskInputUnits(GlyphTask task, List<GlyphElementUnit> previousOutput)
+        public static List<GlyphElementUnit> GetTaskInputUnits(GlyphTask task, List<List<GlyphElementUnit>> earlierOutputs)
         {
             var inputs = new List<GlyphElementUnit>();
             var count = Math.Max(task.ElementSelectionOptions.Count, task.ElementSelectionLists.Count);
@@ -79,8 +85,8 @@ namespace RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors
                 var option = i < task.ElementSelectionOptions.Count ? task.ElementSelectionOptions[i] : ElementSelectionOption.ExistingElements;
                 if (option == ElementSelectionOption.ElementsPreviousTask)
                 {
-                    if (previousOutput != null)
-                        inputs.AddRange(previousOutput);
+                    if (earlierOutputs != null && earlierOutputs.Any())
+                        inputs.AddRange(UnitsOfKind(earlierOutputs, task.Action == ItemAction.Create || i > 0 ? task.ProjectElement : task.ActionObject));
                 }
                 else if (i < task.ElementSelectionLists.Count)
                 {
@@ -88,6 +94,29 @@ namespace RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors
                 }
             }
             return inputs;
+        }
+
+        private static List<GlyphElementUnit> UnitsOfKind(List<List<GlyphElementUnit>> earlierOutputs, TaskObject kind)
+        {
+            bool Has(List<GlyphElementUnit> units, Func<GlyphElementUnit, List<string>> ids) =>
+                units.SelectMany(ids).Select(RevitState.Document.GetElement).Any(e => e != null && IsOfKind(e, kind));
+            var latestFirst = Enumerable.Reverse(earlierOutputs).ToList();
+            return latestFirst.FirstOrDefault(units => Has(units, u => u.OutputUniqueIds))
+                   ?? latestFirst.FirstOrDefault(units => Has(units, u => u.InputUniqueIds))
+                   ?? latestFirst.First();
+        }
+
+        private static bool IsOfKind(Element element, TaskObject kind)
+        {
+            switch (kind)
+            {
+                case TaskObject.View: return element is View && !(element is ViewSheet);
+                case TaskObject.Sheet: return element is ViewSheet;
+                case TaskObject.Level: return element is Level;
+                case TaskObject.Room: return element is Room;
+                case TaskObject.ScopeBox: return element.Category?.Id.Value == (long)BuiltInCategory.OST_VolumeOfInterest;
+                default: return !(element is View) && !(element is ElementType) && element.Category != null;
+            }
         }
 
         private static GlyphElementUnit ToElementUnit(ElementSelectionList list) => new GlyphElementUnit

@@ -232,5 +232,6 @@ namespace Autodesk.Revit.DB
         WALL_HEIGHT_TYPE = -1001056,
         WALL_TOP_OFFSET = -1001057,
         WALL_USER_HEIGHT_PARAM = -1001058,
+        ELEM_TYPE_PARAM = -1001059,
     }
 }

@@ -263,7 +263,7 @@ namespace Autodesk.Revit.DB
                 (ViewFamily.Legend, "Legend"), (ViewFamily.Drafting, "Drafting View"), (ViewFamily.Sheet, "Sheet"), (ViewFamily.Schedule, "Schedule") };
             foreach (var (family, name) in views) AddElement(new ViewFamilyType(family, name));
             AddElement(new WallType("Generic - 8\"", 8.0 / 12));
-            AddElement(new WallType("Curtain Wall", 0.0, WallKind.Curtain));
+            AddElement(new WallType("Curtain Wall", 0.25, WallKind.Curtain));
             AddElement(new DimensionType("Linear - 3/32\" Arial"));
             var titleBlock = Family.Load(this, "E1 30 x 42 Horizontal", "E1 30x42 Horizontal", BuiltInCategory.OST_TitleBlocks);
             titleBlock.AddParameter("Sheet Width", StorageType.Double, 42.0 / 12);

@@ -28,6 +28,12 @@ namespace Autodesk.Revit.DB
             AddParameter(BuiltInParameter.OWNER_VIEW_ID, "Owner View", StorageType.ElementId, () => OwnerViewId, null);
             AddParameter(BuiltInParameter.PHASE_CREATED, "Phase Created", StorageType.ElementId, () => CreatedPhaseId, v => CreatedPhaseId = (ElementId)v);
             AddParameter(BuiltInParameter.PHASE_DEMOLISHED, "Phase Demolished", StorageType.ElementId, () => DemolishedPhaseId, v => DemolishedPhaseId = (ElementId)v);
+            if (!(this is ElementType))
+            {
+                // an instance's type, as Revit gives it: "Type" (its value string the type's name) and "Type Id"
+                AddParameter(BuiltInParameter.ELEM_TYPE_PARAM, "Type", StorageType.ElementId, () => GetTypeId(), v => ChangeTypeId((ElementId)v));
+                AddParameter(BuiltInParameter.SYMBOL_ID_PARAM, "Type Id", StorageType.ElementId, () => GetTypeId(), null);
+            }
             OnAttached();
         }
 
@@ -270,6 +276,7 @@ namespace Autodesk.Revit.DB
         protected override void OnAttached()
         {
             base.OnAttached();
+            FamilyName = Kind == WallKind.Curtain ? "Curtain Wall" : Kind == WallKind.Stacked ? "Stacked Wall" : "Basic Wall";
             AddParameter(BuiltInParameter.WALL_ATTR_WIDTH_PARAM, "Width", StorageType.Double, () => Width, null);
         }
         protected override Element MemberwiseCloneForDuplicate() => Document.AddElement(new WallType(Name, Width, Kind));

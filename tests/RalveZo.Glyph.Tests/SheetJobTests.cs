@@ -4,10 +4,14 @@ using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
 using NPOI.XSSF.UserModel;
+using RalveZo.Glyph.Model.CommandSettings.Dimensions;
 using RalveZo.Glyph.Model.CommandSettings.Sheets;
+using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Settings.SheetSchema;
 using RalveZo.Glyph.Model.Task;
+using RalveZo.Glyph.Model.Selection;
 using RalveZo.Glyph.Revit.PremadeItems;
+using RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors;
 using Xunit;
 
 namespace RalveZo.Glyph.Tests
@@ -129,6 +133,34 @@ namespace RalveZo.Glyph.Tests
                 Assert.DoesNotContain(boxes[sheet.Id], other => other != box && other.MinimumPoint.X < box.MaximumPoint.X - 1e-9 && box.MinimumPoint.X < other.MaximumPoint.X - 1e-9
                     && other.MinimumPoint.Y < box.MaximumPoint.Y - 1e-9 && box.MinimumPoint.Y < other.MaximumPoint.Y - 1e-9);
             }
+        }
+
+        [Fact]
+        public void EnlargedPlansBundleRunsEndToEnd()
+        {
+            var model = new RevitModel();
+            var doc = model.Document;
+            var bundle = new EnlargedPlansBundle();
+            ViewJobTests.WithViewTypes(doc, bundle.Tasks[0]);
+            bundle.Tasks[0].ElementSelectionLists = new List<ElementSelectionList> { new ElementSelectionList { SelectedFilteredElements = new List<string> { model.Room.UniqueId } } };
+            ((DimensionViewByCategorySettings)bundle.Tasks[1].Settings).DimensionCategoryOrGroupSettings = new List<BaseDimensionCategorySetting>
+            {
+                new DimensionCategorySetting((int)BuiltInCategory.OST_Walls, new List<int> { (int)WallLocationReference.PlanCenterline }, DimStringTieCondition.NoTie, 2)
+            };
+            ((SheetCreationSettings)bundle.Tasks[2].Settings).TitleBlockTypeUniqueId = TitleBlock(doc);
+            RalveZo.Glyph.Core.State.RevitState.Document = doc;
+
+            TaskBundleExecuteHelper.ExecuteBundle(bundle, null);
+
+            var sheet = Sheets(doc).Single();
+            Assert.Equal(model.Room.Name, sheet.Name);
+            var placed = new FilteredElementCollector(doc).OfClass(typeof(Viewport)).Cast<Viewport>().Where(v => v.SheetId == sheet.Id)
+                .ToDictionary(v => (View)doc.GetElement(v.ViewId), v => v.GetBoxOutline());
+            // the plan in the layout's first column, the four elevations in its second
+            Assert.Equal(5, placed.Count);
+            Assert.All(placed, p => Assert.Equal(p.Key.ViewType == Autodesk.Revit.DB.ViewType.FloorPlan, p.Value.MaximumPoint.X < 3.5 / 2));
+            var plan = placed.Keys.Single(v => v.ViewType == Autodesk.Revit.DB.ViewType.FloorPlan);
+            Assert.Equal(2, new FilteredElementCollector(doc).OfClass(typeof(Dimension)).Count(d => d.OwnerViewId == plan.Id));
         }
     }
 }

@@ -17,7 +17,7 @@ namespace RalveZo.Glyph.Model.Settings.SheetSchema
         public static int SheetPackEditorWidth { get; set; }
         public static int SheetPackEditorHeight { get; set; }
 
-        public List<(ZonePanel zonePanel, ZoneSettings zoneSettings)> NewZonesAndSettings { get; set; }
+        public List<(ZonePanel zonePanel, ZoneSettings zoneSettings)> NewZonesAndSettings { get => _newZonesAndSettings ?? ZonePanelsOfOlderZones(); set => _newZonesAndSettings = value; }
         public Orientation Orientation
         {
             get => _orientation;
