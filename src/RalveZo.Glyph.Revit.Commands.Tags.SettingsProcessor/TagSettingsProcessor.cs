@@ -46,7 +46,8 @@ namespace RalveZo.Glyph.Revit.Commands.Tags.SettingsProcessor
                     }
                     var inView = new FilteredElementCollector(doc, view.Id).OfCategory(categoryBeingTagged).WhereElementIsNotElementType().ToElements()
                         .Where(e => onlyIds == null || onlyIds.Contains(e.UniqueId)).ToList();
-                    var untagged = ElementCollector.CollectElementsNotTaggedInView(view, categoryBeingTagged, inView);
+                    // the collector compares the tags' category with the one given: the tag category (door tags for doors)
+                    var untagged = ElementCollector.CollectElementsNotTaggedInView(view, tagCategory, inView);
                     viewData.TagData.Add(new TagElementData
                     {
                         Category = category,

@@ -272,6 +272,8 @@ namespace Autodesk.Revit.DB
             Family.Load(this, "Room Tag", "Room Tag", BuiltInCategory.OST_RoomTags);
             Family.Load(this, "Wall Tag", "Wall Tag", BuiltInCategory.OST_WallTags);
             Family.Load(this, "Single-Flush", "36\" x 84\"", BuiltInCategory.OST_Doors);
+            Family.Load(this, "Fixed", "36\" x 48\"", BuiltInCategory.OST_Windows);
+            Family.Load(this, "Window Tag", "Window Tag", BuiltInCategory.OST_WindowTags);
             var viewTitle = Family.Load(this, "View Title", "View Title", BuiltInCategory.OST_GenericAnnotation);
             AddElement(new ViewportType("Title w Line", true, viewTitle.Id));
             AddElement(new ViewportType("No Title", false, viewTitle.Id));
@@ -419,11 +421,34 @@ namespace Autodesk.Revit.DB
                     System.IO.Path.GetFileNameWithoutExtension(options.FilePath) + " - " + view.Title.Replace(": ", " - ") + ".jpg");
                 using (var bitmap = new System.Drawing.Bitmap(width, height))
                 {
-                    using (var g = System.Drawing.Graphics.FromImage(bitmap)) g.Clear(System.Drawing.Color.White);
+                    using (var g = System.Drawing.Graphics.FromImage(bitmap))
+                    {
+                        g.Clear(System.Drawing.Color.White);
+                        DrawModelElements(view, g, width, height);
+                    }
                     bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Jpeg);
                 }
             }
         }
+        /// <summary>The view's model elements (not rooms, not hidden ones) drawn in black: each face of their solids as the view sees it, the crop box filling the image.</summary>
+        private void DrawModelElements(View view, System.Drawing.Graphics g, int width, int height)
+        {
+            var crop = view.CropBox;
+            var toView = crop.Transform.Inverse;
+            System.Drawing.PointF Pixel(XYZ p)
+            {
+                var local = toView.OfPoint(p);
+                return new System.Drawing.PointF((float)((local.X - crop.Min.X) / (crop.Max.X - crop.Min.X) * width), (float)((crop.Max.Y - local.Y) / (crop.Max.Y - crop.Min.Y) * height));
+            }
+            var elements = new FilteredElementCollector(this, view.Id).Where(e => e.Category?.CategoryType == CategoryType.Model && !(e is Architecture.Room) && !view.IsHidden(e.Id));
+            foreach (var solid in elements.SelectMany(e => e.get_Geometry(new Options()) ?? Enumerable.Empty<GeometryObject>()).OfType<Solid>())
+                foreach (Face face in solid.Faces)
+                {
+                    var points = face.GetEdgesAsCurveLoops().SelectMany(loop => loop.Select(c => c.GetEndPoint(0))).Select(Pixel).ToArray();
+                    if (points.Length > 2) g.FillPolygon(System.Drawing.Brushes.Black, points);
+                }
+        }
+
         public Units GetUnits() => new Units(DisplayUnitSystem);
         public ElementId GetDefaultElementTypeId(ElementTypeGroup group) =>
             _defaultTypes.TryGetValue(group, out var id) ? id : ElementId.InvalidElementId;

@@ -363,7 +363,7 @@ namespace Autodesk.Revit.DB
         /// <summary>Stand-in size of an instance: a box this wide (hand direction), deep (facing direction) and high on its point.</summary>
         internal double Width => Get("Width", 3.0);
         internal double Depth => Get("Depth", 1.0);
-        internal double Height => Get("Height", 7.0);
+        internal double Height => Get("Height", Category?.Id.Value == (long)BuiltInCategory.OST_Windows ? 4.0 : 7.0);
 
         /// <summary>The family's reference plane of that type, as a line in family coordinates: Left..Right across, Front..Back in depth, Bottom..Top in height.</summary>
         private Line ReferenceLine(FamilyInstanceReferenceType type)
@@ -938,6 +938,13 @@ namespace Autodesk.Revit.DB.Architecture
         public TagOrientation TagOrientation { get => Get("Orientation", TagOrientation.Horizontal); set => Set("Orientation", value); }
         public XYZ LeaderElbow { get => Get<XYZ>("Elbow"); set => Set("Elbow", value); }
         public XYZ TagHeadPosition => (Location as LocationPoint)?.Point;
+        /// <summary>A room tag's extent, as an independent tag's: a small box about its head, grown with the view scale.</summary>
+        public override BoundingBoxXYZ get_BoundingBox(View view)
+        {
+            var head = TagHeadPosition ?? XYZ.Zero;
+            var half = new XYZ(0.02, 0.01, 0) * ((Document.GetElement(OwnerViewId) as View)?.Scale ?? 96);
+            return new BoundingBoxXYZ { Min = head - half, Max = head + half };
+        }
     }
 }
 

@@ -82,6 +82,13 @@ namespace Autodesk.Revit.DB
             CropBoxActive = true;
         }
 
+        /// <summary>A view's box is its crop box, as in Revit.</summary>
+        public override BoundingBoxXYZ get_BoundingBox(View view)
+        {
+            var crop = CropBox;
+            return new BoundingBoxXYZ { Min = crop.Min, Max = crop.Max, Transform = crop.Transform, Enabled = CropBoxActive };
+        }
+
         internal Transform ViewTransform
         {
             get

@@ -3,9 +3,11 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model.CommandSettings.Dimensions;
+using RalveZo.Glyph.Model.CommandSettings.Tags;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.Revit.Commands.Dimensions;
+using RalveZo.Glyph.Revit.PremadeItems;
 using Xunit;
 
 namespace RalveZo.Glyph.Tests
@@ -64,5 +66,38 @@ namespace RalveZo.Glyph.Tests
 
             Assert.Equal(new double?[] { 5, 7 }, dimension.Segments.Cast<DimensionSegment>().Select(s => s.Value));
         }
+
+        [Fact]
+        public void TagsAvoidTheWallsAndEachOtherAndASecondRunAddsNone()
+        {
+            var model = new RevitModel();
+            var doc = model.Document;
+            var plan = Plan(model);
+            using (var t = new Transaction(doc, "Door, window and crop"))
+            {
+                t.Start();
+                plan.CropBoxActive = true;
+                plan.CropBox = new BoundingBoxXYZ { Min = new XYZ(-5, -5, -10), Max = new XYZ(25, 15, 10) };
+                var door = Symbol(doc, BuiltInCategory.OST_Doors);
+                doc.Create.NewFamilyInstance(new XYZ(5, 0, 0), (FamilySymbol)door, model.Walls[0], model.Level, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                doc.Create.NewFamilyInstance(new XYZ(20, 5, 3), (FamilySymbol)Symbol(doc, BuiltInCategory.OST_Windows), model.Walls[1], model.Level, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                t.Commit();
+            }
+            var task = new TagViewsByCategoryTaskTask();
+            foreach (var (category, tagCategory) in new[] { (BuiltInCategory.OST_Doors, BuiltInCategory.OST_DoorTags), (BuiltInCategory.OST_Windows, BuiltInCategory.OST_WindowTags) })
+                ((TagCreationSettings)task.Settings).TagCategorySettings.Add(new TagCreationSetting((int)category, Symbol(doc, tagCategory).UniqueId, false, true, 1, 4));
+
+            ViewJobTests.Run(doc, task, plan);
+            ViewJobTests.Run(doc, task, plan);
+
+            var tags = new FilteredElementCollector(doc).OfClass(typeof(IndependentTag)).Select(tag => tag.get_BoundingBox(plan)).ToList();
+            Assert.Equal(2, tags.Count);
+            bool Overlap(BoundingBoxXYZ a, BoundingBoxXYZ b) => a.Min.X < b.Max.X && b.Min.X < a.Max.X && a.Min.Y < b.Max.Y && b.Min.Y < a.Max.Y;
+            Assert.False(Overlap(tags[0], tags[1]));
+            Assert.DoesNotContain(tags, tag => model.Walls.Any(wall => Overlap(tag, wall.get_BoundingBox(null))));
+        }
+
+        private static Element Symbol(Document doc, BuiltInCategory category) =>
+            new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol)).OfCategory(category).First();
     }
 }
