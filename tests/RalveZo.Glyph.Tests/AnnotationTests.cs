@@ -68,6 +68,28 @@ namespace RalveZo.Glyph.Tests
         }
 
         [Fact]
+        public void AStringTiedToAllGridsReachesEveryGrid()
+        {
+            var model = new RevitModel();
+            var plan = Plan(model);
+            using (var t = new Transaction(model.Document, "Doors and grids"))
+            {
+                t.Start();
+                Grid.Create(model.Document, Line.CreateBound(new XYZ(-3, -5, 0), new XYZ(-3, 15, 0)));
+                Grid.Create(model.Document, Line.CreateBound(new XYZ(25, -5, 0), new XYZ(25, 15, 0)));
+                foreach (var x in new[] { 5.0, 12.0 })
+                    model.Document.Create.NewFamilyInstance(new XYZ(x, 0, 0), (FamilySymbol)Symbol(model.Document, BuiltInCategory.OST_Doors), model.Walls[0], model.Level, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                t.Commit();
+            }
+            var doors = new DimensionCategorySetting((int)BuiltInCategory.OST_Doors, new List<int> { (int)FamilyInstanceReferenceType.CenterLeftRight },
+                DimStringTieCondition.AllGrids, WallLocationReference.PlanCenterline, DimensionGroupOption.None, null, 0, 0, 2, null, false, false, true, null, false, null);
+
+            var dimension = Run(model, plan, doors).Single();
+
+            Assert.Equal(new double?[] { 8, 7, 13 }, dimension.Segments.Cast<DimensionSegment>().Select(s => s.Value));
+        }
+
+        [Fact]
         public void TagsAvoidTheWallsAndEachOtherAndASecondRunAddsNone()
         {
             var model = new RevitModel();
