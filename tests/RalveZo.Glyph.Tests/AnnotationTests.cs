@@ -90,6 +90,22 @@ namespace RalveZo.Glyph.Tests
         }
 
         [Fact]
+        public void ADoorTiesToTheNearestWall()
+        {
+            var model = new RevitModel();
+            var plan = Plan(model);
+            using (var t = new Transaction(model.Document, "Door"))
+            {
+                t.Start();
+                model.Document.Create.NewFamilyInstance(new XYZ(7, 0, 0), (FamilySymbol)Symbol(model.Document, BuiltInCategory.OST_Doors), model.Walls[0], model.Level, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                t.Commit();
+            }
+            var doors = new DimensionCategorySetting((int)BuiltInCategory.OST_Doors, new List<int> { (int)FamilyInstanceReferenceType.CenterLeftRight },
+                DimStringTieCondition.TieToNearestWall, WallLocationReference.PlanCenterline, DimensionGroupOption.None, null, 0, 0, 2, null, false, false, true, null, false, null);
+            Assert.Equal(7, Run(model, plan, doors).Single().Value);
+        }
+
+        [Fact]
         public void TagsAvoidTheWallsAndEachOtherAndASecondRunAddsNone()
         {
             var model = new RevitModel();

@@ -904,7 +904,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
                 });
                 return null;
             }
-            var perpendicularWalls = walls.Where(x => x.Equals(perpendicularWall)).ToList();
+            var perpendicularWalls = walls.Where(x => x.Equals(parallelWall) || x.Equals(perpendicularWall)).ToList();
             if (!perpendicularWalls.Any())
             {
                 GlyphLogger.Log(new TaskLog()
@@ -925,7 +925,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
             }
             else 
             {
-                closestWall = perpendicularWalls.FirstOrDefault();
+                closestWall = perpendicularWalls.OrderBy(x => ((LocationCurve)x.Location).Curve.Distance(((LocationPoint)familyInstance.Location).Point)).FirstOrDefault();
             }
             return GetWallLayerDimensionReferences(view, dimensionRefinery, new List<DimElement> { new DimElement(new ModelElement(closestWall)) }, new List<int> { (int)wallLocationReference }, false)[0];
         }
