@@ -37,19 +37,24 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.ElevationSection
             return new List<DimensionRefinery> { new DimensionRefinery(line, levels) };
         }
 
-        /// <summary>The height of each wall the section cuts: its top and bottom edges running into the view, in a string beside the wall.</summary>
+        /// <summary>
+        /// The height of each wall the section cuts (its location line crosses the section's plane): its top and bottom edges running
+        /// into the view, in a string beside the wall in the cut plane.
+        /// </summary>
         public static IList<DimensionRefinery> CreateWallSectionDimensionRefineries(View view, List<ModelElement> elements, double offset)
         {
+            double Depth(XYZ p) => (p - view.Origin).DotProduct(view.ViewDirection);
+            XYZ OnCutPlane(XYZ p) => p - view.ViewDirection * Depth(p);
             var refineries = new List<DimensionRefinery>();
             foreach (var modelElement in elements)
             {
-                if (!(modelElement.Element is Wall wall)) continue;
+                if (!(modelElement.Element is Wall wall) || !(wall.GetCurve() is Line location) || Depth(location.GetEndPoint(0)) * Depth(location.GetEndPoint(1)) > 0) continue;
                 var edges = wall.get_Geometry(new Options { ComputeReferences = true })?.OfType<Solid>().SelectMany(s => s.Edges.OfType<Edge>())
                     .Where(e => e.AsCurve() is Line l && l.Direction.IsParallel(view.ViewDirection)).OrderBy(e => e.AsCurve().GetEndPoint(0).Z).ToList();
                 if (edges == null || edges.Count < 2) continue;
                 var ends = new List<Edge> { edges.First(), edges.Last() };
-                var points = ends.Select(e => e.AsCurve().GetEndPoint(0)).ToList();
-                var line = DimensionRefineryUtilities.CreateLine(points, DimensionRefineryUtilities.Corners(wall, view), XYZ.BasisZ, view.RightDirection, offset);
+                var points = ends.Select(e => OnCutPlane(e.AsCurve().GetEndPoint(0))).ToList();
+                var line = DimensionRefineryUtilities.CreateLine(points, DimensionRefineryUtilities.Corners(wall, view).Select(OnCutPlane), XYZ.BasisZ, view.RightDirection, offset);
                 refineries.Add(new DimensionRefinery(line, ends.Select(e => new DimElement(null, e)).ToList()));
             }
             return refineries;

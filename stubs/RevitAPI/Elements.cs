@@ -436,7 +436,21 @@ namespace Autodesk.Revit.DB
         }
         public Curve Curve => (Location as LocationCurve).Curve;
         public bool IsCurved => !(Curve is Line);
-        public IList<Curve> GetCurvesInView(DatumExtentType extentMode, View view) => new List<Curve> { Curve };
+        /// <summary>
+        /// The grid as the view draws it: in a plan its line; in a section or elevation a vertical line up the crop where the grid
+        /// crosses the view's plane (none where it runs parallel to it).
+        /// </summary>
+        public IList<Curve> GetCurvesInView(DatumExtentType extentMode, View view)
+        {
+            if (view == null || view.ViewDirection.IsAlmostEqualTo(XYZ.BasisZ)) return new List<Curve> { Curve };
+            var line = (Line)Curve;
+            var across = line.Direction.DotProduct(view.ViewDirection);
+            if (Math.Abs(across) < 1e-9) return new List<Curve>();
+            var point = line.GetEndPoint(0) + line.Direction * ((view.Origin - line.GetEndPoint(0)).DotProduct(view.ViewDirection) / across);
+            var crop = view.CropBox;
+            double bottom = crop.Transform.OfPoint(crop.Min).Z, top = crop.Transform.OfPoint(crop.Max).Z;
+            return new List<Curve> { Line.CreateBound(new XYZ(point.X, point.Y, Math.Min(bottom, top)), new XYZ(point.X, point.Y, Math.Max(bottom, top))) };
+        }
     }
 
     public enum DatumExtentType { Model, ViewSpecific }

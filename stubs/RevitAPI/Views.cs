@@ -170,11 +170,13 @@ namespace Autodesk.Revit.DB
             if (e is View || e is ElementType || e.Category == null || e.Category.CategoryType != CategoryType.Model && !(e is Level) && !(e is Grid)) return false;
             if (ViewType == ViewType.Schedule || ViewType == ViewType.Legend || ViewType == ViewType.DraftingView) return false;
             if (!CropBoxActive) return true;
-            var bb = e.get_BoundingBox(this);
-            if (bb == null) return true;
             var cb = CropBox; var t = cb.Transform;
             var corners = new[] { cb.Min, cb.Max, new XYZ(cb.Min.X, cb.Max.Y, cb.Min.Z), new XYZ(cb.Max.X, cb.Min.Y, cb.Max.Z) }.Select(t.OfPoint).ToList();
             var outline = new Outline(new XYZ(corners.Min(p => p.X), corners.Min(p => p.Y), corners.Min(p => p.Z)), new XYZ(corners.Max(p => p.X), corners.Max(p => p.Y), corners.Max(p => p.Z)));
+            // a level shows in a section or elevation only where its height is inside the crop
+            if (e is Level level && !ViewDirection.IsAlmostEqualTo(XYZ.BasisZ)) return level.Elevation >= outline.MinimumPoint.Z - 1e-6 && level.Elevation <= outline.MaximumPoint.Z + 1e-6;
+            var bb = e.get_BoundingBox(this);
+            if (bb == null) return true;
             return outline.Intersects(new Outline(bb.Min, bb.Max), 1e-6);
         }
 

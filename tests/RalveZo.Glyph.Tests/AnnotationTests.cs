@@ -106,6 +106,29 @@ namespace RalveZo.Glyph.Tests
         }
 
         [Fact]
+        public void ASectionDimensionsTheHeightOfTheWallsItCutsInItsPlane()
+        {
+            var model = new RevitModel();
+            ViewSection section;
+            using (var t = new Transaction(model.Document, "Section across the room"))
+            {
+                t.Start();
+                var box = new BoundingBoxXYZ { Min = new XYZ(-8, -1, -5), Max = new XYZ(8, 12, 5), Transform = Transform.Identity };
+                box.Transform.Origin = new XYZ(10, 5, 0);
+                box.Transform.BasisX = XYZ.BasisY; box.Transform.BasisY = XYZ.BasisZ; box.Transform.BasisZ = XYZ.BasisX;
+                section = ViewSection.CreateSection(model.Document, model.TypeOf(ViewFamily.Section), box);
+                t.Commit();
+            }
+            RevitState.Document = model.Document;
+            var walls = new DimensionCategorySetting((int)BuiltInCategory.OST_Walls, new List<int> { (int)WallLocationReference.SectionHeightAndOpenings }, DimStringTieCondition.NoTie, 2);
+
+            var dimensions = Run(model, section, walls);
+
+            Assert.Equal(new double?[] { 10, 10 }, dimensions.Select(d => d.Value));
+            Assert.All(dimensions, d => Assert.Equal(10, ((Line)d.Curve).Origin.X, 6));
+        }
+
+        [Fact]
         public void TagsAvoidTheWallsAndEachOtherAndASecondRunAddsNone()
         {
             var model = new RevitModel();
