@@ -251,6 +251,8 @@ namespace Autodesk.Revit.UI.Selection
         private List<ElementId> _ids = new List<ElementId>();
         internal Selection(Document doc) { _doc = doc; }
         public Queue<Reference> PickQueue { get; } = new Queue<Reference>();
+        /// <summary>Stand-in only: the next pick of a point answers this point, as a click there would.</summary>
+        public void QueuePoint(XYZ point) => PickQueue.Enqueue(new Reference(ElementId.InvalidElementId, ElementId.InvalidElementId) { GlobalPoint = point });
         public ICollection<ElementId> GetElementIds() => _ids.ToList();
         public void SetElementIds(ICollection<ElementId> ids) => _ids = ids.ToList();
         public Reference PickObject(ObjectType type) => PickObject(type, null, null);
@@ -275,6 +277,30 @@ namespace Autodesk.Revit.UI.Selection
         public IList<Reference> PickObjects(ObjectType type) => PickObjects(type, null, null);
         public IList<Reference> PickObjects(ObjectType type, string statusPrompt) => PickObjects(type, null, statusPrompt);
         public IList<Reference> PickObjects(ObjectType type, ISelectionFilter filter) => PickObjects(type, filter, null);
-        public XYZ PickPoint(string statusPrompt) => PickObject(ObjectType.PointOnElement).GlobalPoint ?? XYZ.Zero;
+        public XYZ PickPoint(string statusPrompt)
+        {
+            var point = PickObject(ObjectType.PointOnElement).GlobalPoint ?? XYZ.Zero;
+            PointerTo(point);
+            return point;
+        }
+
+        /// <summary>A click leaves the pointer where it picked: the point's pixel in the active view's window (where there is a screen).</summary>
+        private void PointerTo(XYZ point)
+        {
+            if (_doc.ActiveView == null) return;
+            var view = new UIView(_doc.ActiveView);
+            var window = view.GetWindowRectangle();
+            var corners = view.GetZoomCorners();
+            var x = window.Left + (point.X - corners[0].X) / (corners[1].X - corners[0].X) * (window.Right - window.Left);
+            var y = window.Bottom + (point.Y - corners[0].Y) / (corners[1].Y - corners[0].Y) * (window.Top - window.Bottom);
+            try
+            {
+                System.Windows.Forms.Cursor.Position = new System.Drawing.Point((int)Math.Round(x), (int)Math.Round(y));
+            }
+            catch (Exception)
+            {
+                // no screen (no X display): the pointer stays where it was
+            }
+        }
     }
 }

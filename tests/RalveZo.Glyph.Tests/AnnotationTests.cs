@@ -129,6 +129,25 @@ namespace RalveZo.Glyph.Tests
         }
 
         [Fact]
+        public void ADrawnLineDimensionsTheWallsItCrosses()
+        {
+            var model = new RevitModel();
+            var plan = Plan(model);
+            var application = new Autodesk.Revit.UI.UIApplication(model.Application);
+            RevitState.UiApplication = application;
+            var selection = application.OpenAndActivateDocument(model.Document).Selection;
+            model.Document.ActiveView = plan;
+            selection.QueuePoint(new XYZ(10, -3, 0));
+            selection.QueuePoint(new XYZ(10, 13, 0));
+            var settings = new DimensionViewByCategorySettings { SelectionMode = SelectionModeEnum.ByLine, DimensionCategoryOrGroupSettings = new List<BaseDimensionCategorySetting> { Walls(WallLocationReference.PlanCenterline) } };
+
+            var units = new DimensionViewsByCategoryCommand().Execute(settings, new List<GlyphElementUnit> { new GlyphElementUnit { InputUniqueIds = new List<string> { plan.UniqueId } } }, null);
+
+            var dimensions = units.SelectMany(u => u.OutputUniqueIds).Select(model.Document.GetElement).Cast<Dimension>().ToList();
+            Assert.Equal(new double?[] { 10 }, dimensions.Select(d => d.Value));
+        }
+
+        [Fact]
         public void TagsAvoidTheWallsAndEachOtherAndASecondRunAddsNone()
         {
             var model = new RevitModel();
