@@ -128,7 +128,7 @@ public static class Filter
                             if (result)
                             {
                                 possibleParameter = possibleParameters.FirstOrDefault(p => GetParameterValueAsString(p) == input);
-                                input = UnitUtil.GetCorrectUnitsBasedOnProjectUnits(RevitDisplayUnit.Metric, asDouble).ToString();
+                                input = UnitUtil.GetCorrectUnitsBasedOnProjectUnits(RevitDisplayUnit.Imperial, asDouble).ToString();
                                 convertedSuccessful = true;
                             }
 

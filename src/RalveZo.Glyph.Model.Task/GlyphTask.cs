@@ -45,6 +45,8 @@ namespace RalveZo.Glyph.Model.Task
         public TaskObject ActionObject { get; set; }
         public TaskObject ProjectElement { get; set; }
         public IGlyphTaskSettings Settings { get; set; }
+        /// <summary>The command that runs the task, read from the "$type" it was written with (the page's JSON reads it without a command converter).</summary>
+        [JsonConverter(typeof(RalveZo.Glyph.Core.JSON.GlyphTaskCommandJsonConverter))]
         public IGlyphExternalCommand Command { get; set; }
         public bool IsTaskInRibbon { get; set; }
         public List<ElementSelectionOption> ElementSelectionOptions { get; set; } = new List<ElementSelectionOption>();

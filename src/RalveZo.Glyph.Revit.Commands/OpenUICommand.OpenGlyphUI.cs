@@ -22,7 +22,8 @@ namespace RalveZo.Glyph.Revit.Commands
         }
 
         /// <summary>
-        /// The state a Glyph window opens on (the main window or the AI assistant's): which window it is, and the document's items and lists.
+        /// The state a Glyph window opens on (the main window or the AI assistant's): which window it is, the document's items and lists
+        /// (kept current while it is open), and whether the analytics and the EULA were accepted.
         /// </summary>
         internal static void PrepareGlyphUI(bool isCopilotUI)
         {
@@ -33,6 +34,8 @@ namespace RalveZo.Glyph.Revit.Commands
             RevitState.GlyphItemList ??= DocumentStateManager.CreateOrLoadGlyphItems(RevitState.Document);
             DocumentStateManager.ChangeStateToNewDocument(RevitState.Document);
             RevitStateViewModel.Instance.CurrentProjectName = RevitState.Document.Title;
+            OpenUICommand.CheckAnalyticsAndEULAAccepted();
+            GlyphRegistry.Instance.SubscribeToEventsAndUpdater();
         }
     }
 }

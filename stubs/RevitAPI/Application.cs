@@ -29,6 +29,7 @@ namespace Autodesk.Revit.ApplicationServices
         public event EventHandler<DB.Events.DocumentClosingEventArgs> DocumentClosing;
         public event EventHandler<DB.Events.DocumentChangedEventArgs> DocumentChanged;
         internal void RaiseDocumentClosing(Document d) => DocumentClosing?.Invoke(this, new DB.Events.DocumentClosingEventArgs(d));
+        internal void RaiseDocumentChanged(DB.Events.DocumentChangedEventArgs args) => DocumentChanged?.Invoke(this, args);
     }
 
     public class ControlledApplication

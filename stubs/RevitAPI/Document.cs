@@ -115,6 +115,7 @@ namespace Autodesk.Revit.DB
         {
             if (IsReadOnly) throw new Exceptions.InvalidOperationException($"The parameter '{Definition.Name}' is read-only.");
             Element.Document.EnsureModifiable();
+            Element.Document.Touch(Element, 1);
             var old = Raw; var hadValue = HasValue;
             Write(value); HasValue = true;
             Element.Document.Record(() => { Write(old); HasValue = hadValue; });
@@ -353,6 +354,12 @@ namespace Autodesk.Revit.DB
             finally { Undoing = false; }
         }
 
+        /// <summary>Notes an element the open transaction added (0), changed (1) or deleted (2).</summary>
+        internal void Touch(Element element, int kind)
+        {
+            if (!Undoing) OpenTransaction?.Changes.Touch(element, kind);
+        }
+
         internal void Record(Action undo)
         {
             if (Undoing) return;
@@ -367,6 +374,7 @@ namespace Autodesk.Revit.DB
             element.Attach(this, new ElementId(_nextId++));
             _elements.Add(element);
             _byId[element.Id] = element;
+            Touch(element, 0);
             Record(() => { _elements.Remove(element); _byId.Remove(element.Id); element.IsValidObject = false; });
             return element;
         }
@@ -390,6 +398,7 @@ namespace Autodesk.Revit.DB
                 var index = _elements.IndexOf(e);
                 _elements.Remove(e); _byId.Remove(e.Id); e.IsValidObject = false;
                 deleted.Add(e.Id);
+                Touch(e, 2);
                 Record(() => { _elements.Insert(Math.Min(index, _elements.Count), e); _byId[e.Id] = e; e.IsValidObject = true; });
                 foreach (var dependent in _elements.Where(d => d.DependsOn(e)).ToList()) queue.Enqueue(dependent);
             }
@@ -543,7 +552,7 @@ namespace Autodesk.Revit.DB
         {
             if (Document.OpenTransaction != null)
                 throw new Exceptions.InvalidOperationException("Another transaction is already open in the document.");
-            Document.OpenTransaction = this; Undo.Clear();
+            Document.OpenTransaction = this; Undo.Clear(); Changes = new Events.DocumentChanges();
             return _status = TransactionStatus.Started;
         }
         public TransactionStatus Start(string name) { Name = name; return Start(); }
@@ -554,12 +563,20 @@ namespace Autodesk.Revit.DB
         public void SetName(string name) => Name = name;
         public FailureHandlingOptions GetFailureHandlingOptions() => _options;
         public void SetFailureHandlingOptions(FailureHandlingOptions options) => _options = options;
+        /// <summary>What this run of the transaction added, changed and deleted.</summary>
+        internal Events.DocumentChanges Changes = new Events.DocumentChanges();
+
+        /// <summary>Runs the enabled updaters on the changes (inside the transaction, as Revit does), then raises DocumentChanged.</summary>
         public TransactionStatus Commit()
         {
             if (_status != TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The transaction has not been started.");
+            var changes = Changes;
+            if (changes.Any) UpdaterRegistry.Run(Document, changes);
             Document.OpenTransaction = null;
             Document.OpenGroup?.Committed.Add(Undo.ToList()); // a transaction may be started again: the group keeps what this run did
-            return _status = TransactionStatus.Committed;
+            _status = TransactionStatus.Committed;
+            if (changes.Any) Document.Application?.RaiseDocumentChanged(new Events.DocumentChangedEventArgs(Document, changes));
+            return _status;
         }
         public TransactionStatus RollBack()
         {

@@ -47,6 +47,7 @@ namespace Autodesk.Revit.DB
             if (Document != null)
             {
                 Document.EnsureModifiable();
+                Document.Touch(this, 1);
                 Document.Record(() => { if (had) _bag[key] = old; else _bag.Remove(key); });
             }
             _bag[key] = value;

@@ -31,11 +31,25 @@ namespace Autodesk.Revit.DB.Events
     public class DocumentChangedEventArgs : EventArgs
     {
         private readonly Document _document;
-        internal DocumentChangedEventArgs(Document document) { _document = document; }
+        private readonly DocumentChanges _changes;
+        internal DocumentChangedEventArgs(Document document, DocumentChanges changes) { _document = document; _changes = changes; }
         public Document GetDocument() => _document;
-        public ICollection<ElementId> GetAddedElementIds() => new List<ElementId>();
-        public ICollection<ElementId> GetModifiedElementIds() => new List<ElementId>();
-        public ICollection<ElementId> GetDeletedElementIds() => new List<ElementId>();
+        public ICollection<ElementId> GetAddedElementIds() => _changes.Added.Select(e => e.Id).ToList();
+        public ICollection<ElementId> GetModifiedElementIds() => _changes.Modified.Select(e => e.Id).ToList();
+        public ICollection<ElementId> GetDeletedElementIds() => _changes.Deleted.Select(e => e.Id).ToList();
+    }
+
+    /// <summary>The elements a transaction added, changed (not added or deleted) and deleted.</summary>
+    internal class DocumentChanges
+    {
+        public readonly List<Element> Added = new List<Element>(), Modified = new List<Element>(), Deleted = new List<Element>();
+        public bool Any => Added.Count + Modified.Count + Deleted.Count > 0;
+        public void Touch(Element element, int kind)
+        {
+            if (kind == 0) Added.Add(element);
+            else if (kind == 2) { Deleted.Add(element); Added.Remove(element); Modified.Remove(element); }
+            else if (!Added.Contains(element) && !Modified.Contains(element) && !Deleted.Contains(element)) Modified.Add(element);
+        }
     }
 }
 
@@ -85,7 +99,14 @@ namespace Autodesk.Revit.UI
                     next = Raised[0];
                     Raised.RemoveAt(0);
                 }
-                next._handler.Execute(app);
+                try
+                {
+                    next._handler.Execute(app);
+                }
+                catch (Exception)
+                {
+                    // Revit catches what a handler throws and goes on with the next raised event
+                }
             }
         }
 
@@ -271,11 +292,15 @@ namespace Autodesk.Revit.DB
     public class UpdaterData
     {
         private readonly Document _document;
-        internal UpdaterData(Document document) { _document = document; }
+        private readonly List<ElementId> _added, _modified, _deleted;
+        internal UpdaterData(Document document, List<ElementId> added, List<ElementId> modified, List<ElementId> deleted)
+        {
+            _document = document; _added = added; _modified = modified; _deleted = deleted;
+        }
         public Document GetDocument() => _document;
-        public ICollection<ElementId> GetAddedElementIds() => new List<ElementId>();
-        public ICollection<ElementId> GetModifiedElementIds() => new List<ElementId>();
-        public ICollection<ElementId> GetDeletedElementIds() => new List<ElementId>();
+        public ICollection<ElementId> GetAddedElementIds() => _added.ToList();
+        public ICollection<ElementId> GetModifiedElementIds() => _modified.ToList();
+        public ICollection<ElementId> GetDeletedElementIds() => _deleted.ToList();
     }
 
     public interface IUpdater
@@ -287,7 +312,7 @@ namespace Autodesk.Revit.DB
         string GetAdditionalInformation();
     }
 
-    /// <summary>The registered updaters, their triggers and whether each is enabled. The stand-in keeps them; it does not run them.</summary>
+    /// <summary>The registered updaters, their triggers and whether each is enabled; a commit runs each enabled one on the changes its triggers take.</summary>
     public static class UpdaterRegistry
     {
         private static readonly Dictionary<Guid, (IUpdater Updater, bool Enabled, List<(ElementFilter, ChangeType)> Triggers)> Updaters =
@@ -309,6 +334,19 @@ namespace Autodesk.Revit.DB
         {
             var u = Get(id);
             Updaters[id.Guid] = (u.Updater, enabled, u.Triggers);
+        }
+
+        /// <summary>Runs each enabled updater on the elements of the changes that one of its triggers (filter and kind of change) takes.</summary>
+        internal static void Run(Document document, Events.DocumentChanges changes)
+        {
+            foreach (var (updater, enabled, triggers) in Updaters.Values.ToList())
+            {
+                if (!enabled) continue;
+                List<ElementId> Taken(List<Element> elements, string kind) =>
+                    elements.Where(e => triggers.Any(t => (t.Item2.Kind == kind || t.Item2.Kind == "Any") && t.Item1.PassesFilter(e))).Select(e => e.Id).ToList();
+                var data = new UpdaterData(document, Taken(changes.Added, "Addition"), Taken(changes.Modified, "Modification"), Taken(changes.Deleted, "Deletion"));
+                if (data.GetAddedElementIds().Count + data.GetModifiedElementIds().Count + data.GetDeletedElementIds().Count > 0) updater.Execute(data);
+            }
         }
 
         private static (IUpdater Updater, bool Enabled, List<(ElementFilter, ChangeType)> Triggers) Get(UpdaterId id) =>

@@ -96,6 +96,7 @@ namespace RalveZo.Glyph.Tests
             }
             finally
             {
+                Environment.SetEnvironmentVariable("GLYPH_ANALYTICS_URL", null);
                 listener.Stop();
             }
         }

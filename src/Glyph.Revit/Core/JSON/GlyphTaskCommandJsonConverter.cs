@@ -87,6 +87,8 @@ namespace RalveZo.Glyph.Core.JSON
             return null;
         }
 
+        public override bool CanWrite => false;
+
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             throw new NotSupportedException();

@@ -19,7 +19,7 @@ namespace RalveZo.Glyph.UI.ViewModel.Revit.Elements
         public override bool Equals(object obj)
         {
             if (obj is ElementViewModel m)
-                return m.ElementName.Equals(ElementName);
+                return m.ElementId == ElementId && m.UniqueId == UniqueId;
             return false;
         }
 
