@@ -30,6 +30,8 @@ namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Sheets
         public int NumberOfSheets { get; set; }
         public int NumberOfSheetsPerElement { get; set; }
         public bool UseAsGenericTask { get; set; }
+        /// <summary>The settings make generic sheets (not one per element); the older settings page shows their template.</summary>
+        public bool IsGenericCreation { get; set; }
         public bool AvoidDuplicateSheets { get; set; }
         public ElementViewModel TitleBlockType { get; set; }
         public ParameterSetterViewModel ParameterSetterViewModel { get; set; }

@@ -46,6 +46,8 @@ namespace RalveZo.Glyph.UI.ViewModel
         public SelectionModeEnum SelectionModeSelected { get; set; }
         /// <summary>Whether every visible selection list has what the task needs to run.</summary>
         public bool EnableTaskExecution { get; set; }
+        /// <summary>The page the older task window shows for the task.</summary>
+        public RalveZo.Glyph.UI.State.TaskPage DisplayedTaskPage { get; set; }
 
         /// <summary>Writes the view model's name, selections and settings back into the task.</summary>
         public void SyncTask()

@@ -1,5 +1,6 @@
 using System;
-using RalveZo.Glyph.UI.ViewModels.Revit;
+using RalveZo.Glyph.UI.ViewModel.Revit;
+using RalveZo.Glyph.UI.ViewModel.ViewModels.Settings.NamingSettings;
 
 namespace RalveZo.Glyph.UI.ViewModels.Settings.NamingSettings.NamingUnits
 {

@@ -1,3 +1,5 @@
+using RalveZo.Glyph.UI.ViewModel.ViewModels.Settings.NamingSettings;
+
 namespace RalveZo.Glyph.UI.ViewModels.Settings.NamingSettings.NamingUnits
 {
     public class SeparatorNamingUnitViewModel : NamingUnitViewModel

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using RalveZo.Glyph.Revit.Convert.UI;
-using RalveZo.Glyph.UI.Tasks.TaskSettingCollections.Dimension;
+using RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Dimension;
 
 namespace RalveZo.Glyph.UI.Helpers.TemplateSelectors
 {

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using RalveZo.Glyph.UI.Tasks;
+using RalveZo.Glyph.UI.ViewModel;
 
 namespace RalveZo.Glyph.UI.Helpers.TemplateSelectors
 {

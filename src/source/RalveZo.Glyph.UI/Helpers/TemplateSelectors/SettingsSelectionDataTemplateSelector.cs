@@ -1,9 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
-using RalveZo.Glyph.UI.Tasks.TaskSettingCollections.Annotation;
-using RalveZo.Glyph.UI.Tasks.TaskSettingCollections.Dimension;
-using RalveZo.Glyph.UI.Tasks.TaskSettingCollections.Sheets;
-using RalveZo.Glyph.UI.Tasks.TaskSettingCollections.Views;
+using RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Annotation;
+using RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Dimension;
+using RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Sheets;
+using RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Views;
 
 namespace RalveZo.Glyph.UI.Helpers.TemplateSelectors
 {

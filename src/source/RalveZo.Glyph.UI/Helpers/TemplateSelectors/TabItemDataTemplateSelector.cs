@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using RalveZo.Glyph.UI.State;
-using RalveZo.Glyph.UI.Tasks;
+using RalveZo.Glyph.UI.ViewModel;
 
 namespace RalveZo.Glyph.UI.Helpers.TemplateSelectors
 {

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using RalveZo.Glyph.Core.Enums;
-using RalveZo.Glyph.UI.ViewModels.SheetSchema.Zones;
+using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.UI.ViewModel.SheetSchema.Zones;
 
 namespace RalveZo.Glyph.UI.Helpers.TemplateSelectors
 {

@@ -1,7 +1,5 @@
-using RalveZo.Glyph.Core.Settings.NamingScheme;
-using RalveZo.Glyph.Revit.Object.Text;
-using RalveZo.Glyph.UI.ViewModels.Base;
-using RalveZo.Glyph.UI.ViewModels.Revit;
+using RalveZo.Glyph.UI.ViewModel;
+using RalveZo.Glyph.UI.ViewModel.ViewModels.Settings.NamingSettings;
 using System;
 
 namespace RalveZo.Glyph.UI.ViewModels.Settings.NamingSettings.NamingUnits
