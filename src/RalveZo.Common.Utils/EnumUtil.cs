@@ -15,5 +15,8 @@ namespace RalveZo.Common.Utils
             var attribute = field?.GetCustomAttributes(typeof(DescriptionAttribute), false).Cast<DescriptionAttribute>().FirstOrDefault();
             return attribute?.Description ?? value.ToString();
         }
+
+        /// <summary>The same, called with the enum's type named.</summary>
+        public static string GetDescription<T>(this T value) where T : Enum => GetDescription((Enum)value);
     }
 }

@@ -1,8 +1,8 @@
 using System;
 using RalveZo.Common.Utils;
 using RalveZo.Glyph.Core;
-using RalveZo.Glyph.Core.Logger;
-using RalveZo.Glyph.UI.ViewModels.Base;
+using RalveZo.Glyph.Model.Logger;
+using RalveZo.Glyph.UI.ViewModel;
 
 namespace RalveZo.Glyph.UI.Controls.Selection
 {
@@ -108,7 +108,7 @@ namespace RalveZo.Glyph.UI.Controls.Selection
         }
 
         public GlyphLogViewModel(string logId, string id, string taskName, string name, Status logStatus,
-            Status status, Core.Logger.ElementAction elementAction, string notes, string dateTime)
+            Status status, ElementAction elementAction, string notes, string dateTime)
         {
             LogId = logId;
             ElementId = id;

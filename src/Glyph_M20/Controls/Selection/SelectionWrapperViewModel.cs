@@ -1,5 +1,5 @@
-using RalveZo.Glyph.UI.ViewModels.Base;
-using RalveZo.Glyph.UI.ViewModels.Revit.Elements;
+using RalveZo.Glyph.UI.ViewModel;
+using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 
 namespace RalveZo.Glyph.UI.Controls.Selection
 {

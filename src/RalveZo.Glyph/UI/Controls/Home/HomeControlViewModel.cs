@@ -1,5 +1,5 @@
 #nullable enable
-using RalveZo.Glyph.UI.ViewModels.Base;
+using RalveZo.Glyph.UI.ViewModel;
 
 namespace RalveZo.Glyph.UI.Controls
 {

@@ -6,11 +6,11 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using RalveZo.Common.UI.Commands;
-using RalveZo.Glyph.Core.Enums;
-using RalveZo.Glyph.Core.Logger;
+using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.UI.Controls.Selection;
 using RalveZo.Glyph.UI.State;
-using RalveZo.Glyph.UI.ViewModels.Base;
+using RalveZo.Glyph.UI.ViewModel;
 
 namespace RalveZo.Glyph.UI.Controls
 {

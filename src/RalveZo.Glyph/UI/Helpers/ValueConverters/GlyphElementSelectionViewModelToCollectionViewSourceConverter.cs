@@ -3,9 +3,9 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
-using RalveZo.Glyph.Core.Enums;
-using RalveZo.Glyph.Core.LanguageConverter;
-using RalveZo.Glyph.UI.ViewModels.Revit.Elements;
+using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.Model.LanguageConverter;
+using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 
 namespace RalveZo.Glyph.UI.Helpers.ValueConverters
 {

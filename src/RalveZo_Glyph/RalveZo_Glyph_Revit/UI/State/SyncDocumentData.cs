@@ -1,11 +1,11 @@
-using RalveZo.Glyph.UI.ViewModels.Base;
+using RalveZo.Glyph.UI.ViewModel;
 using System;
 using System.Windows.Input;
 using RalveZo.Common.UI.Commands;
 using System.Linq;
 using RalveZo.Glyph.UI.Controls;
 using RalveZo.Revit.CommandQueue;
-using RalveZo.Glyph.Core.Enums;
+using RalveZo.Glyph.Model.Enums;
 
 namespace RalveZo.Glyph.UI.State
 {

@@ -1,5 +1,5 @@
-using RalveZo.Glyph.Core.Enums;
-using RalveZo.Glyph.UI.ViewModels.Base;
+using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.UI.ViewModel;
 using RalveZo.Common.Utils;
 
 namespace RalveZo.Glyph.UI.Tasks.TaskSettingCollections.Dimension
