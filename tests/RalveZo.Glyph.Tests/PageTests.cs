@@ -59,7 +59,11 @@ namespace RalveZo.Glyph.Tests
             var saved = DocumentStateManager.CreateOrLoadGlyphItems(model.Document);
             Assert.Equal(items.Tasks.Select(t => t.Name), saved.Tasks.Select(t => t.Name));
             Assert.Equal(new[] { model.Level.UniqueId }, saved.Tasks.Single(t => t.GlyphItemId == levels.GlyphItemId).ElementSelectionLists.Single().SelectedFilteredElements);
-            Assert.Contains(ComponentManager.Ribbon.Tabs.SelectMany(t => t.Panels).SelectMany(p => p.Source.Items), i => i.IsVisible && i.Text == RibbonHelper.SplitButtonNameIntoTwoSentences(levels.Name));
+            var buttons = ComponentManager.Ribbon.Tabs.SelectMany(t => t.Panels).SelectMany(p => p.Source.Items).ToList();
+            Assert.Contains(buttons, i => i.IsVisible && i.Text == RibbonHelper.SplitButtonNameIntoTwoSentences(levels.Name));
+            pinned.IsTaskInRibbon = false;
+            _revit.AddOrDeleteTaskToRibbon(pinned);
+            Assert.DoesNotContain(buttons, i => i.IsVisible && i.Text == RibbonHelper.SplitButtonNameIntoTwoSentences(levels.Name));
         }
 
         [Fact]
