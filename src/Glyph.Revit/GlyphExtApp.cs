@@ -96,6 +96,9 @@ namespace RalveZo.Glyph.Revit
     // ReSharper disable once InconsistentNaming
     public class GlyphExtApp : EvolveExternalApplication
     {
+        /// <summary>The analytics the older UI's events go to (Analytics.TriggerEvent).</summary>
+        public RalveZo.Glyph.Analytics.RevitAnalyticsPoster AppAnalytics => GlyphState.Instance.AppAnalytics;
+
         private static GlyphExtApp app;
         public static GlyphExtApp Instance => app;
 

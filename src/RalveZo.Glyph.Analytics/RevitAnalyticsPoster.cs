@@ -94,6 +94,18 @@ namespace RalveZo.Glyph.Analytics
             return send;
         }
 
+        /// <summary>
+        /// An event as the older UI reports it: its category (the event's name), what happened, whether a button did it, and the
+        /// kind and number of elements processed.
+        /// </summary>
+        public Task TriggerAnalyticsEvent(string category, string description, bool isButton, string elemProcessedType = null, int elemProcessedCount = 0) =>
+            PostRevitAnalyticsEvent(category.Replace(" ", string.Empty), AnalyticsEventStatus.Success, new[]
+            {
+                new AnalyticsEventParam(EventProperty.details.ToString(), description),
+                new AnalyticsEventParam("button", isButton.ToString()),
+                new AnalyticsEventParam("elements", $"{elemProcessedCount} {elemProcessedType}".Trim())
+            }, true);
+
         private async Task Send(string body)
         {
             try
