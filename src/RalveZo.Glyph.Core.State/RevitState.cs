@@ -21,6 +21,10 @@ namespace RalveZo.Glyph.Core.State
         public static UIApplication UiApplication { get; set; }
         public static Document Document { get; set; }
         public static Document PreviousDocument { get; set; }
+        /// <summary>The add-in's version, as the windows show it.</summary>
+        public static string AppVersion => RalveZo.Glyph.Model.GlyphState.Instance.AppVersion;
+        /// <summary>A newer version of the add-in is out (the older task list shows it).</summary>
+        public static bool IsUpdateAvailable { get; set; }
         public static GlyphItemList GlyphItemList { get; set; }
         public static DisplayUnit DisplayUnitSystem => Document?.DisplayUnitSystem ?? DisplayUnit.IMPERIAL;
         public static LicenseStateManager LicenseManager { get; set; }

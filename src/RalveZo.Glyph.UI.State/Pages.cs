@@ -8,6 +8,14 @@ namespace RalveZo.Glyph.UI.State
         Selection
     }
 
+    /// <summary>The page the older main window shows.</summary>
+    public enum AppPage
+    {
+        Home,
+        Tasks,
+        StatusReport
+    }
+
     /// <summary>The log the older status report shows: the tasks' or the app's.</summary>
     public enum StatusReportPage
     {

@@ -39,5 +39,7 @@ namespace RalveZo.Glyph.UI.ViewModel.ParameterSetter
         public ParameterSetterViewModel ParentSet { get; set; }
         public ParameterViewModel CurrentParameter { get; set; }
         public string CurrentUserInput { get; set; }
+        /// <summary>Takes this set out of its parent's sets.</summary>
+        public System.Windows.Input.ICommand DeleteParameterSetFactoryCommand => new RalveZo.Common.UI.Commands.RelayCommand(_ => ParentSet?.ParameterSets.Remove(this));
     }
 }

@@ -25,5 +25,7 @@ namespace RalveZo.Glyph.UI.ViewModel
         /// <summary>The names given to a bundle or task the user creates.</summary>
         public string NewBundleName { get; set; } = "New Bundle";
         public string NewTaskName { get; set; } = "New Task";
+        /// <summary>The task or bundle whose properties the older task list shows.</summary>
+        public GlyphItemViewModel ActiveGlyphItemViewModel { get; set; }
     }
 }

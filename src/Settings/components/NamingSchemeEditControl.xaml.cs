@@ -1,7 +1,5 @@
 using RalveZo.Glyph.Core;
-using RalveZo.Glyph.Core.Models;
-using RalveZo.Glyph.State;
-using RalveZo.Glyph.UI.Controls.Settings.SubViews;
+using RalveZo.Glyph.Model.Models;
 using System.Windows;
 using System.Windows.Controls;
 

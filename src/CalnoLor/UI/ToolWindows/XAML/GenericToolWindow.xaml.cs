@@ -1,6 +1,5 @@
 using System.Windows;
-using RalveZo.Glyph.UI.ViewModels.Base;
-using RalveZo.Glyph.UI.Views.Main;
+using RalveZo.Glyph.UI.ViewModel;
 
 namespace RalveZo.Glyph.UI.ToolWindows.XAML
 {

@@ -1,4 +1,4 @@
-using RalveZo.Glyph.UI.ParameterSetter;
+using RalveZo.Glyph.UI.ViewModel.ParameterSetter;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -6,7 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Markup;
 using MaterialDesignThemes.Wpf;
-using RalveZo.Glyph.Core.Enums;
+using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.UI.State;
 
 namespace RalveZo.Glyph.UI.Controls

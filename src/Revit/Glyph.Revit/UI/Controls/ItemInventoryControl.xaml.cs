@@ -10,10 +10,11 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using RalveZo.Common.UI.Animation;
 using RalveZo.Glyph.Core.State;
+using RalveZo.Common.UI.Animation;
 using RalveZo.Glyph.UI.Tasks;
-using RalveZo.Glyph.UI.Tasks.TaskSettingCollections.Sheets;
+using RalveZo.Glyph.UI.ViewModel;
+using RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Sheets;
 using MaterialDesignThemes.Wpf;
 
 namespace RalveZo.Glyph.UI.Controls

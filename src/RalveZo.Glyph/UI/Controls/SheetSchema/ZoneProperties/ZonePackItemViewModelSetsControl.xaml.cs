@@ -1,7 +1,8 @@
-using RalveZo.Glyph.Core.Enums;
-using RalveZo.Glyph.UI.ViewModels.Revit.Elements;
-using RalveZo.Glyph.UI.ViewModels.Revit.Elements.Sheets;
-using RalveZo.Glyph.UI.ViewModels.Revit.Elements.Views;
+using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
+using RalveZo.Glyph.UI.ViewModel.State;
+using RalveZo.Glyph.UI.ViewModel.SheetSchema.Zones;
+using RalveZo.Glyph.UI.ViewModel.Revit.Views;
 using System;
 using System.Windows;
 using System.Windows.Controls;
