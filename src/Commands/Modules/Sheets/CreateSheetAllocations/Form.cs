@@ -1,5 +1,5 @@
 using Autodesk.Revit.DB;
-using RalveZo.Glyph.Core.Settings.SheetSchema;
+using RalveZo.Glyph.Model.Settings.SheetSchema;
 using System.Collections.Generic;
 
 namespace RalveZo.Glyph.Revit.Commands.Sheets
