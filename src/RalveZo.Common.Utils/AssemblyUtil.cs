@@ -15,6 +15,20 @@ namespace RalveZo.Common.Utils
             return name == null ? null : assembly.GetManifestResourceStream(name);
         }
 
+        /// <summary>
+        /// Writes the assembly's embedded resource to a temporary file and returns its path, or null when there is no such resource.
+        /// </summary>
+        public static string DownloadTemporaryResourceFromDLL(Assembly assembly, string resourceName)
+        {
+            using (var stream = StreamResourceFromDLL(assembly, resourceName))
+            {
+                if (stream == null) return null;
+                var path = Path.Combine(Path.GetTempPath(), resourceName);
+                using (var file = File.Create(path)) stream.CopyTo(file);
+                return path;
+            }
+        }
+
         public static string GetAssemblyVersionStr(Assembly assembly) => assembly.GetName().Version.ToString();
     }
 }

@@ -122,7 +122,7 @@ namespace RalveZo.Glyph.Model.Logger
         public static Dictionary<(string TaskId, DateTime Started), List<TaskLog>> TaskLogs { get; } =
             new Dictionary<(string TaskId, DateTime Started), List<TaskLog>>();
 
-        public static List<AppLog> AppLogs { get; } = new List<AppLog>();
+        public static List<(DateTime DateTime, AppLog AppLog)> AppLogs { get; } = new List<(DateTime DateTime, AppLog AppLog)>();
 
         /// <summary>
         /// The task run that <see cref="Log(TaskLog)"/> writes to.
@@ -144,7 +144,7 @@ namespace RalveZo.Glyph.Model.Logger
 
         public static void Log(AppLog log)
         {
-            lock (Sync) AppLogs.Add(log);
+            lock (Sync) AppLogs.Add((log.Time, log));
         }
     }
 }

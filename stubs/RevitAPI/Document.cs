@@ -59,6 +59,18 @@ namespace Autodesk.Revit.DB
         public ForgeTypeId(string typeId) { TypeId = typeId; }
         public string TypeId { get; }
         public bool Empty() => string.IsNullOrEmpty(TypeId);
+        public override bool Equals(object obj) => obj is ForgeTypeId o && o.TypeId == TypeId;
+        public override int GetHashCode() => (TypeId ?? "").GetHashCode();
+        public static bool operator ==(ForgeTypeId a, ForgeTypeId b) => a is null ? b is null : a.Equals(b);
+        public static bool operator !=(ForgeTypeId a, ForgeTypeId b) => !(a == b);
+    }
+
+    public static class SpecTypeId
+    {
+        public static class Boolean
+        {
+            public static ForgeTypeId YesNo { get; } = new ForgeTypeId("autodesk.spec:spec.bool-1.0.0");
+        }
     }
 
     public class Parameter

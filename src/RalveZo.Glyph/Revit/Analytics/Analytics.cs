@@ -4,7 +4,7 @@ namespace RalveZo.Glyph.Revit
 {
     internal static class Analytics
     {
-        internal static void TriggerEvent(GlyphExtApp app, string category, string description, bool isButton, string elemProcessedType = null, int elemProcessedCount = 0)
+        internal static void TriggerEvent(GlyphExtApp app, string category, string description, bool isButton = false, string elemProcessedType = null, int elemProcessedCount = 0)
         {
             try
             {

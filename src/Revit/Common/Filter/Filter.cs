@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
-using RalveZo.Common.Enums.FilterSort;
+using RalveZo.Glyph.Model.Enums;
 using RalveZo.Revit.Elements;
 using RalveZo.Revit.Parameters;
 using Newtonsoft.Json;

@@ -1,6 +1,6 @@
 using Autodesk.Revit.DB;
 using RalveZo.Common.Enums;
-using RalveZo.Common.Enums.FilterSort;
+using FilterEvaluator = RalveZo.Glyph.Model.Enums.FilterEvaluator;
 using RalveZo.Common.Structs;
 
 namespace RalveZo.Revit.Filter

@@ -1,5 +1,5 @@
 using Autodesk.Revit.DB;
-using RalveZo.Common.Enums.FilterSort;
+using RalveZo.Glyph.Model.Enums;
 using RalveZo.Revit.Parameters;
 using Newtonsoft.Json;
 using System.Collections;

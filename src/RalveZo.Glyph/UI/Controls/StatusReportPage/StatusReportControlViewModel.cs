@@ -8,6 +8,7 @@ using System.Windows.Input;
 using RalveZo.Common.UI.Commands;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Logger;
+using RalveZo.Glyph.Revit;
 using RalveZo.Glyph.UI.Controls.Selection;
 using RalveZo.Glyph.UI.State;
 using RalveZo.Glyph.UI.ViewModel;
@@ -84,7 +85,7 @@ namespace RalveZo.Glyph.UI.Controls
             }
             catch (Exception )
             {
-                MainWindow.OpenSnackBar("Unable to open the status report", ReportType.Fail);
+                RevitBlazorRevitSide.OpenSnackBar("Unable to open the status report", ReportType.Fail);
             }
         }
 
@@ -112,15 +113,15 @@ namespace RalveZo.Glyph.UI.Controls
                     loggedElements.Add(log.ElementId);
 
                     taskLoggerViewModels.Add(new GlyphLogViewModel(
-                        elementId: campaign.Key + campaign.DateTime,
-                        elementIdSecondary: log.ElementId,
-                        title: log.Name,
-                        subtitle: elementNameToDisplay,
-                        globalStatus: glyphStatus,
-                        status: log.Status,
-                        elementAction: log.ElementAction,
-                        notes: log.Notes,
-                        dateTimeTitle: campaign.DateTime.ToString())
+                        campaign.Key + campaign.DateTime,
+                        log.ElementId,
+                        log.Name,
+                        elementNameToDisplay,
+                        glyphStatus,
+                        log.Status,
+                        log.ElementAction,
+                        log.Notes,
+                        campaign.DateTime.ToString())
                         );
                 }
 
@@ -142,11 +143,11 @@ namespace RalveZo.Glyph.UI.Controls
                 var log = appLog.appLog;
 
                 appLoggerViewModels.Add(new GlyphLogViewModel(
-                    appAction: log.AppAction,
-                    name: log.Name,
-                    notes: log.Notes,
-                    status: log.Status,
-                    dateTimeTitle: appLog.DateTime.ToString()
+                    log.AppAction,
+                    log.Name,
+                    log.Notes,
+                    log.Status,
+                    appLog.DateTime.ToString()
                 ));
             }
 

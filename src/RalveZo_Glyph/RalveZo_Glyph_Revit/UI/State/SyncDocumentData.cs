@@ -1,4 +1,5 @@
 using RalveZo.Glyph.UI.ViewModel;
+using RalveZo.Glyph.UI.ViewModel.State;
 using System;
 using System.Windows.Input;
 using RalveZo.Common.UI.Commands;
@@ -32,14 +33,14 @@ namespace RalveZo.Glyph.UI.State
                     try
                     {
                         var items = ItemInventoryControlViewModel.Instance.GetAllItemsForExport();
-                        var tasks = items.Where(vm => vm is Core.Task.GlyphTask).Cast<Core.Task.GlyphTask>().ToList();
-                        var bundles = items.Where(vm => vm is Core.Task.GlyphBundle).Cast<Core.Task.GlyphBundle>().ToList();
+                        var tasks = items.Where(vm => vm is Model.Task.GlyphTask).Cast<Model.Task.GlyphTask>().ToList();
+                        var bundles = items.Where(vm => vm is Model.Task.GlyphBundle).Cast<Model.Task.GlyphBundle>().ToList();
 
-                        Revit.State.DocumentStateManager.SaveItems(Core.State.RevitState.Document, new Core.Task.GlyphItemList(tasks, bundles));
+                        Revit.State.DocumentStateManager.SaveItems(Core.State.RevitState.Document, new Model.Task.GlyphItemList(tasks, bundles));
                         Revit.State.DocumentStateManager.ChangeStateToNewDocument(Core.State.RevitState.Document);
                         if (obj != null)
                         {
-                            MainWindow.OpenSnackBar("Sync Completed.", ReportType.Success);
+                            Revit.RevitBlazorRevitSide.OpenSnackBar("Sync Completed.", ReportType.Success);
                         }
                         Revit.Analytics.TriggerEvent(Revit.GlyphExtApp.Instance, "Sync Data", "Sync Data - Completed");
                     }
