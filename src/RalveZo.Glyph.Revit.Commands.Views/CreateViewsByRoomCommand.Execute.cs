@@ -248,7 +248,8 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                 var field = ViewUtil.GetScheduleFields(definition).FirstOrDefault(f => f.GetName() == filter.ParameterFilterSelectedName);
                 if (field == null) continue;
                 var parameterName = filter.ParameterFilterSelectedName.Replace(LanguageConverter.RoomString() + ": ", string.Empty);
-                var value = filter.RoomValuesChecked ? room.LookupParameter(parameterName)?.AsValueString() ?? room.LookupParameter(parameterName)?.AsString() : filter.Value;
+                var roomParameter = room.LookupParameter(parameterName);
+                var value = filter.RoomValuesChecked ? roomParameter?.AsValueString() ?? roomParameter?.AsString() : filter.Value;
                 var index = definition.GetFilters().ToList().FindIndex(f => f.FieldId.IntegerValue == field.FieldId.IntegerValue);
                 if (index < 0)
                     definition.AddFilter(new ScheduleFilter(field.FieldId, ScheduleFilterType.Equal, value ?? string.Empty));

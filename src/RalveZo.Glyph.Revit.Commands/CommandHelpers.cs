@@ -17,9 +17,9 @@ namespace RalveZo.Glyph.Revit.Commands
         public static (List<View> Views, List<string> OnlyUniqueIds) GetViewsAndElements(Document doc, IEnumerable<GlyphElementUnit> units)
         {
             List<Element> Elements(IEnumerable<string> ids) => ids.Distinct().Select(doc.GetElement).Where(e => e != null).ToList();
-            units = (units ?? Enumerable.Empty<GlyphElementUnit>()).ToList();
-            var inputs = Elements(units.Where(u => Elements(u.InputUniqueIds).OfType<View>().Any()).SelectMany(u => u.InputUniqueIds));
-            var views = inputs.Concat(Elements(units.Where(u => !Elements(u.InputUniqueIds).OfType<View>().Any()).SelectMany(u => u.OutputUniqueIds))).OfType<View>()
+            var holdsViews = (units ?? Enumerable.Empty<GlyphElementUnit>()).ToLookup(u => Elements(u.InputUniqueIds).OfType<View>().Any());
+            var inputs = Elements(holdsViews[true].SelectMany(u => u.InputUniqueIds));
+            var views = inputs.Concat(Elements(holdsViews[false].SelectMany(u => u.OutputUniqueIds))).OfType<View>()
                 .SelectMany(v => v is ViewSheet sheet ? sheet.GetAllPlacedViews().Select(doc.GetElement).OfType<View>() : new[] { v })
                 .Where(v => !v.IsTemplate).Distinct().ToList();
             return (views, inputs.Where(e => !(e is View)).Select(e => e.UniqueId).ToList());
