@@ -34,8 +34,9 @@ namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Views
             var unit = GlyphState.Instance.RevitGlyphUnit;
             ViewType = setting.ViewType;
             MakeView = setting.MakeView;
-            ViewFamilyTypeSelected = state.ViewFamilyTypes.FirstOrDefault(x => x.UniqueId.Equals(setting.ViewFamilyTypeId));
-            ViewTemplateSelected = state.ViewTemplates.FirstOrDefault(x => x.UniqueId.Equals(setting.ViewTemplate));
+            ViewFamilyTypeSelected = state.ViewFamilyTypes.FirstOrDefault(x => x.UniqueId.Equals(setting.ViewFamilyTypeId))
+                                     ?? state.ViewFamilyTypes.FirstOrDefault(x => x.ElementName.StartsWith($"{ViewType.ViewTypeToRevitViewFamilyName()}:"));
+            ViewTemplateSelected = state.ViewTemplates.FirstOrDefault(x => x.UniqueId.Equals(setting.ViewTemplate)) ?? state.ViewTemplates.FirstOrDefault();
             ParentViewSelected = state.Views.FirstOrDefault(x => x.UniqueId.Equals(setting.ParentViewIdSelected));
             RevitScheduleSelected = state.Schedules.FirstOrDefault(x => x.UniqueId.Equals(setting.RevitScheduleTemplateSelectedUniqueId));
             NamingScheme = new NamingSchemeViewModel(setting.ViewNaming);

@@ -60,17 +60,18 @@ namespace RalveZo.Glyph.Tests
         {
             var model = new RevitModel();
             RalveZo.Glyph.Core.State.RevitState.Document = model.Document;
+            RalveZo.Glyph.Revit.State.DocumentStateManager.ChangeStateToNewDocument(model.Document);
             using (var service = new AIService.TaskAssistantService())
             {
                 Environment.SetEnvironmentVariable("GLYPH_AI_URL", service.CompletionsUrl);
                 try
                 {
                     GlyphCopilot.ClearHistory();
-                    var items = await GlyphCopilot.AskAsync("Create views for every room, please", CancellationToken.None);
+                    var items = await GlyphCopilot.AskAsync("Create views by level, please", CancellationToken.None);
                     GlyphCopilot.RunItems(items);
 
-                    Assert.Equal(new[] { "Create Views by Room" }, items.Tasks.Select(t => t.Name));
-                    Assert.Equal(new[] { "Room - Floor Plan" }, new Autodesk.Revit.DB.FilteredElementCollector(model.Document).OfClass(typeof(Autodesk.Revit.DB.ViewPlan)).Select(v => v.Name));
+                    Assert.Equal(new[] { "Create Views by Level" }, items.Tasks.Select(t => t.Name));
+                    Assert.Equal(new[] { "Level 1 - Floor Plan" }, new Autodesk.Revit.DB.FilteredElementCollector(model.Document).OfClass(typeof(Autodesk.Revit.DB.ViewPlan)).Select(v => v.Name));
                 }
                 finally
                 {

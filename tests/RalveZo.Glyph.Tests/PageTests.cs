@@ -67,6 +67,27 @@ namespace RalveZo.Glyph.Tests
         }
 
         [Fact]
+        public void ThePremadePlaceViewsTaskPlacesTheSelectedViewsOnTheSelectedSheet()
+        {
+            var model = new RevitModel();
+            var plan = StartupTests.OpenAndActivatePlan(model);
+            ViewSheet sheet;
+            using (var t = new Transaction(model.Document, "Sheet"))
+            {
+                t.Start();
+                sheet = ViewSheet.Create(model.Document, new FilteredElementCollector(model.Document).OfCategory(BuiltInCategory.OST_TitleBlocks).WhereElementIsElementType().FirstElementId());
+                t.Commit();
+            }
+            var task = RevitState.GlyphItemList.Tasks.Single(t => t.Name == "Place Views on Sheets");
+            task.ElementSelectionLists = new[] { sheet, (View)plan }.Select(v => new ElementSelectionList { SelectedFilteredElements = new List<string> { v.UniqueId } }).ToList();
+
+            _revit.RunTask(ReadAsThePage<GlyphTask>(JsonConvert.SerializeObject(task, SentToPage)));
+            StartupTests.UiApplication.DoIdle();
+
+            Assert.Equal(new[] { sheet.Id }, new FilteredElementCollector(model.Document).OfClass(typeof(Viewport)).Cast<Viewport>().Select(v => v.SheetId));
+        }
+
+        [Fact]
         public void APickEndedWithEscAnswersNoElementsInTheFiltersShape()
         {
             StartupTests.OpenAndActivatePlan(new RevitModel());

@@ -91,7 +91,7 @@ namespace RalveZo.Glyph.Revit.PremadeItems
             };
         }
 
-        private static PlaceSheetsViewsBySheetTask PlaceViewsByRoomBundleTaskCreation()
+        internal static PlaceSheetsViewsBySheetTask PlaceViewsByRoomBundleTaskCreation()
         {
             var task = new PlaceSheetsViewsBySheetTask();
             if (!(task.Settings is Model.CommandSettings.Sheets.SheetPackSettings sheetPackSettings))
