@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using RalveZo.Glyph.Analytics.Enum;
+using RalveZo.Glyph.Model;
 
 namespace RalveZo.Glyph.Analytics
 {
@@ -36,7 +37,8 @@ namespace RalveZo.Glyph.Analytics
 
     /// <summary>
     /// Posts app events as JSON (the measurement-protocol shape: client id, user id and named events with parameters) to the
-    /// endpoint in the setting GLYPH_ANALYTICS_URL. A poster without a real measurement id sends nothing.
+    /// endpoint in the setting GLYPH_ANALYTICS_URL. A poster without a real measurement id sends nothing, and nothing is sent
+    /// unless analytics are enabled (the user accepted them and the company did not turn them off).
     /// </summary>
     public class RevitAnalyticsPoster
     {
@@ -77,7 +79,7 @@ namespace RalveZo.Glyph.Analytics
         public Task PostRevitAnalyticsEvent(string eventName, AnalyticsEventStatus status, IEnumerable<AnalyticsEventParam> eventParams,
             bool capErrorLines = false, bool waitForResult = false)
         {
-            if (!CanSend)
+            if (!CanSend || !GlyphState.Instance.AreAnalyticsEnabled)
                 return Task.CompletedTask;
             var parameters = AnalyticsPoster.CommonParams.Where(p => p.Value != null).ToDictionary(p => p.Key, p => p.Value);
             parameters["status"] = status.ToString();

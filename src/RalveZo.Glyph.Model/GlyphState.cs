@@ -30,11 +30,8 @@ namespace RalveZo.Glyph.Model
             Directory.CreateDirectory(AnnotationCollisionDirectory);
         }
 
-        /// <summary>
-        /// The poster every error path reports through. Until a command sets it up with the session's details it has no
-        /// measurement id and sends nothing, so reporting an error at startup never raises a second one.
-        /// </summary>
-        public RevitAnalyticsPoster AppAnalytics { get; set; } = new RevitAnalyticsPoster(null, null, "Glyph", null, null, null, null, null, null, null);
+        /// <summary>The poster every error path reports through; the commands set it up with the session's details.</summary>
+        public RevitAnalyticsPoster AppAnalytics { get; set; }
         public LicenseGlyphStatus LicenseStatus { get; set; }
         public RevitDisplayUnit RevitGlyphUnit { get; set; } = RevitDisplayUnit.Imperial;
         public string Language { get; set; } = "English_USA";
@@ -67,8 +64,18 @@ namespace RalveZo.Glyph.Model
 
         private static string PreferencesPath => Path.Combine(DataDirectory, "Preferences.json");
 
-        private static Preferences ReadPreferences() =>
-            File.Exists(PreferencesPath) ? JsonConvert.DeserializeObject<Preferences>(File.ReadAllText(PreferencesPath)) ?? new Preferences() : new Preferences();
+        /// <summary>The saved answers; a file that cannot be read is read as no file.</summary>
+        private static Preferences ReadPreferences()
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<Preferences>(File.ReadAllText(PreferencesPath)) ?? new Preferences();
+            }
+            catch (Exception)
+            {
+                return new Preferences();
+            }
+        }
 
         private static void SavePreferences(Preferences preferences)
         {

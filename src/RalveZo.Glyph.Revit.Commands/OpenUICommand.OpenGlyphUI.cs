@@ -33,6 +33,7 @@ namespace RalveZo.Glyph.Revit.Commands
             GlyphState.Instance.CloseButtonClicked = false;
             RevitState.GlyphItemList ??= DocumentStateManager.CreateOrLoadGlyphItems(RevitState.Document);
             DocumentStateManager.ChangeStateToNewDocument(RevitState.Document);
+            DocumentStateManager.PageDocument = RevitState.Document;
             RevitStateViewModel.Instance.CurrentProjectName = RevitState.Document.Title;
             OpenUICommand.CheckAnalyticsAndEULAAccepted();
             GlyphRegistry.Instance.SubscribeToEventsAndUpdater();

@@ -39,7 +39,7 @@ namespace RalveZo.Glyph.Revit
             try
             {
                 var items = await AskAsync(prompt, cancellation.Token);
-                RevitExecutionQueue.Enqueue(() => RunItems(items), ThreadRouter.Main);
+                RevitExecutionQueue.Enqueue(() => RevitBlazorRevitSide.RunAndReport("Glyph AI Assistant", nameof(GlyphCopilot), () => RunItems(items)), ThreadRouter.Main);
                 RevitBlazorRevitSide.SendToPage(new PostMessage(RevitToBlazorFunctions.ReceiveCopilotAnswer.ToString(), items.ToString()));
             }
             catch (Exception e)

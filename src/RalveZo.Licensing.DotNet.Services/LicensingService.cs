@@ -10,21 +10,18 @@ using RalveZo.Licensing.DotNet.Models;
 namespace RalveZo.Licensing.DotNet.Services
 {
     /// <summary>
-    /// The calls to the vendor's identity and licence server. The server's addresses come from settings: each URL type
-    /// has a base address, and the local one (GLYPH_LICENSING_LOCALHOST_URL, http://localhost:5137 by default) is what tests point at.
+    /// The calls to the vendor's identity and licence server. Each URL type has a base address: the production and live-test
+    /// servers' are fixed; only the local one (GLYPH_LICENSING_LOCALHOST_URL, http://localhost:5137 by default) is a setting, which tests point at.
     /// </summary>
     public static class LicensingService
     {
         public const string ClientId = "YOUR_CLIENT_ID";
         public const string RedirectUri = "http://localhost:8080";
 
-        private static string Setting(string name, string fallback) =>
-            Environment.GetEnvironmentVariable(name) is string value && value.Length > 0 ? value.TrimEnd('/') : fallback;
-
         public static LicensingUrl ServerBaseUrl => new LicensingUrl(
-            Setting("GLYPH_LICENSING_PRODUCTION_URL", "https://licensing.vendor.example"),
-            Setting("GLYPH_LICENSING_LIVETEST_URL", "https://licensing-test.vendor.example"),
-            Setting("GLYPH_LICENSING_LOCALHOST_URL", "http://localhost:5137"));
+            "https://licensing.vendor.example",
+            "https://licensing-test.vendor.example",
+            Environment.GetEnvironmentVariable("GLYPH_LICENSING_LOCALHOST_URL") is string local && local.Length > 0 ? local.TrimEnd('/') : "http://localhost:5137");
 
         private static LicensingUrl WithPath(string path) => new LicensingUrl(
             ServerBaseUrl.GetUrl(LicensingUrlType.ProductionUrls) + path,

@@ -77,12 +77,14 @@ namespace RalveZo.Licensing.DotNet
             License = null;
         }
 
+        /// <summary>Keeps the session alive; a heartbeat or refresh the server refuses leaves no valid licence.</summary>
         public void StartHeartbeatAndRefreshServices()
         {
             EndHeartbeatAndRefreshServices();
             if (CurrentUser?.token == null || CurrentUser.session == null)
                 return;
             _refreshService = new RefreshService(LicensingService.ChaosApiBaseUrl.GetUrl(UrlType), CurrentUser);
+            _refreshService.Refused += () => License = null;
             _refreshService.Start();
             _heartbeat = new Timer(_ => SendHeartbeat(), null, HeartbeatPeriod, HeartbeatPeriod);
         }
@@ -101,6 +103,7 @@ namespace RalveZo.Licensing.DotNet
             if (user?.session == null) return;
             var result = await LicensingService.SendHeartbeat(user.session, user.token?.access_token, UrlType).ConfigureAwait(false);
             if (result.Success) user.session.last_heartbeat = DateTime.UtcNow;
+            else License = null; // the server no longer holds the session valid
         }
 
         // The window is made in a method of its own: where WPF cannot load, the failure surfaces at this call.

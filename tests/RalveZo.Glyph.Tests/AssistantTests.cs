@@ -58,6 +58,7 @@ namespace RalveZo.Glyph.Tests
         [Fact]
         public async Task TheAssistantServiceTurnsARequestIntoTasksThatRun()
         {
+            StartupTests.OnRevitThread();
             var model = new RevitModel();
             RalveZo.Glyph.Core.State.RevitState.Document = model.Document;
             RalveZo.Glyph.Revit.State.DocumentStateManager.ChangeStateToNewDocument(model.Document);

@@ -7,9 +7,12 @@ using Newtonsoft.Json;
 using RalveZo.Glyph.Core.JSON;
 using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model.JSON;
+using RalveZo.Glyph.Model.Logger;
+using RalveZo.Glyph.Model.PremadeItems;
 using RalveZo.Glyph.Model.Selection;
 using RalveZo.Glyph.Model.Task;
 using RalveZo.Glyph.Revit;
+using RalveZo.Glyph.Revit.Commands;
 using RalveZo.Glyph.Revit.PremadeItems;
 using RalveZo.Glyph.Revit.State;
 using RalveZo.Glyph.UI.ViewModel.State;
@@ -85,6 +88,57 @@ namespace RalveZo.Glyph.Tests
             StartupTests.UiApplication.DoIdle();
 
             Assert.Equal(new[] { sheet.Id }, new FilteredElementCollector(model.Document).OfClass(typeof(Viewport)).Cast<Viewport>().Select(v => v.SheetId));
+        }
+
+        [Fact]
+        public void AFailedTaskIsLoggedAndToldToThePageAndTheTaskQueuedAfterItRuns()
+        {
+            var model = new RevitModel();
+            StartupTests.OpenAndActivatePlan(model);
+            var items = GlyphTaskDocumentBuilder.BuildDefaultDocumentItems();
+            var levels = ViewJobTests.WithViewTypes(model.Document, items.Tasks.OfType<CreateViewsByLevelsTask>().Single());
+            levels.ElementSelectionLists = new List<ElementSelectionList> { new ElementSelectionList { SelectedFilteredElements = new List<string> { model.Level.UniqueId } } };
+            GlyphLogger.TaskLogs.Clear();
+
+            _revit.RunTask(items.Tasks.OfType<DimensionViewsByCategoryTask>().First());
+            _revit.RunTask(levels);
+            StartupTests.UiApplication.DoIdle();
+
+            Assert.Contains(GlyphLogger.TaskLogs.Values.SelectMany(l => l), l => l.Status == Status.Failed && l.Notes == "No categories to dimension were set.");
+            Assert.Contains(_sent, m => m.Name == RevitToBlazorFunctions.OpenSnackBar.ToString() && m.Payload.Contains("Task failed, see report for more details."));
+            Assert.Contains("Level 1 - Floor Plan", new FilteredElementCollector(model.Document).OfClass(typeof(ViewPlan)).Select(v => v.Name));
+        }
+
+        [Fact]
+        public void AfterADocumentSwitchThePagesStateListsOnlyTheActiveDocument()
+        {
+            var first = new RevitModel();
+            StartupTests.OpenAndActivatePlan(first);
+            OpenUICommand.PrepareGlyphUI(isCopilotUI: false);
+            void Follow(object sender, Autodesk.Revit.UI.Events.ViewActivatedEventArgs e) => DocumentStateManager.HandleRevitViewChangeEvent(e);
+            StartupTests.UiApplication.ViewActivated += Follow;
+            try
+            {
+                var second = new RevitModel();
+                second.Document.Title = "Second Project";
+                StartupTests.OpenAndActivatePlan(second);
+                using (var t = new Transaction(second.Document, "Roof"))
+                {
+                    t.Start();
+                    Level.Create(second.Document, 12).Name = "Roof";
+                    t.Commit();
+                }
+
+                var state = JsonConvert.DeserializeObject<RevitStateViewModel>(_sent.Last(m => m.Name == RevitToBlazorFunctions.SetRevitState.ToString()).Payload);
+                Assert.Equal("Second Project", state.CurrentProjectName);
+                Assert.Equal(new[] { second.Level.UniqueId, new FilteredElementCollector(second.Document).OfClass(typeof(Level)).Cast<Level>().Single(l => l.Name == "Roof").UniqueId },
+                    state.Levels.Select(l => l.UniqueId));
+            }
+            finally
+            {
+                StartupTests.UiApplication.ViewActivated -= Follow;
+                GlyphRegistry.Instance.UnsubscribeFromEventsAndUpdater();
+            }
         }
 
         [Fact]

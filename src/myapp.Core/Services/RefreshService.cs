@@ -13,6 +13,9 @@ namespace RalveZo.Licensing.DotNet.Services
         private ChaosUser currentUser;
         private Timer timer;
 
+        /// <summary>Raised when the server refuses the refresh: the session is no longer valid.</summary>
+        public event System.Action Refused;
+
         public RefreshService(string baseUri, ChaosUser user)
         {
             this.baseUri = baseUri;
@@ -63,6 +66,10 @@ namespace RalveZo.Licensing.DotNet.Services
                         currentUser.token = responseData;
                         return true;
                     }
+                }
+                else
+                {
+                    Refused?.Invoke();
                 }
             }
             catch (System.Exception)

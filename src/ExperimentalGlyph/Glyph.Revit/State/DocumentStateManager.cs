@@ -33,6 +33,7 @@ using Autodesk.Windows;
 using Autodesk.Revit.UI.Events;
 using RalveZo.Glyph.Model.Dimensions;
 using RalveZo.Common.Extensions;
+using RalveZo.Glyph.UI.Web2.Models;
 
 namespace RalveZo.Glyph.Revit.State;
 
@@ -484,11 +485,19 @@ public static class DocumentStateManager
         return glyphItemList;
     }
 
+    /// <summary>The document whose lists and items the open Glyph window shows.</summary>
+    public static Document PageDocument { get; set; }
+
     public static void HandleRevitViewChangeEvent(ViewActivatedEventArgs e)
     {
-
-
-
-
+        // Another document became active: the window's lists and items follow it (the page has saved its items into the previous one).
+        var doc = e.CurrentActiveView?.Document;
+        if (doc == null || doc.IsFamilyDocument || doc.Equals(PageDocument)) return;
+        PageDocument = RevitState.Document = doc;
+        RevitState.GlyphItemList = CreateOrLoadGlyphItems(doc);
+        ChangeStateToNewDocument(doc);
+        RevitBlazorRevitSide.SendToPage(new PostMessage(RevitToBlazorFunctions.SetRevitState.ToString(), JsonConvert.SerializeObject(RevitStateViewModel.Instance)));
+        RevitBlazorRevitSide.SendToPage(new PostMessage(RevitToBlazorFunctions.SetGlyphItemList.ToString(), JsonConvert.SerializeObject(RevitState.GlyphItemList,
+            new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Objects, TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple })));
     }
 }
