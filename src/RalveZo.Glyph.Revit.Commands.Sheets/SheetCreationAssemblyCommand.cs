@@ -10,6 +10,7 @@ using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.Models;
+using RalveZo.Glyph.Revit.Commands.General.ParameterSetter;
 using RalveZo.Glyph.Revit.Core.Commands;
 
 namespace RalveZo.Glyph.Revit.Commands.Sheets
@@ -19,7 +20,8 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets
     {
         /// <summary>
         /// One assembly sheet with the chosen title block for each assembly among the inputs, named by the sheet naming scheme
-        /// (or the assembly's name) and numbered from the settings' sheet number upward, past the numbers already used.
+        /// (or the assembly's name) and numbered from the settings' sheet number upward, past the numbers already used; the
+        /// settings' parameter setter sets its parameters, as on the other sheets.
         /// </summary>
         public override List<GlyphElementUnit> Execute(IGlyphTaskSettings taskSettings, List<GlyphElementUnit> glyphElementUnits, Action<int> updateProgressBar)
         {
@@ -44,6 +46,12 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets
                     var name = settings.SheetNaming?.GetSettingString(assembly);
                     sheet.Name = string.IsNullOrEmpty(name) ? assembly.Name : name;
                     GlyphLogger.Log(new TaskLog { ElementId = sheet.Id.ToString(), ElementName = sheet.Title, ElementAction = ElementAction.CreateSheet, Status = Status.Success });
+                    foreach (var filter in settings.ParameterSetter?.Filters ?? new List<GlyphFilter>())
+                    {
+                        var successful = ParameterSetterUtil.SetParameter(sheet, filter.ParameterName, filter.Input, out var log);
+                        GlyphLogger.Log(new TaskLog { ElementId = sheet.Id.ToString(), ElementName = sheet.Title, ElementAction = ElementAction.SetParameter,
+                            Status = successful ? Status.Success : Status.Failed, Notes = log });
+                    }
                     results.Add(new GlyphElementUnit { InputUniqueIds = new List<string> { assembly.UniqueId }, OutputUniqueIds = new List<string> { sheet.UniqueId } });
                     updateProgressBar?.Invoke(results.Count * 100 / assemblies.Count);
                 }

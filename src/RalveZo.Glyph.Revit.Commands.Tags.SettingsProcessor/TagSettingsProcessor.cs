@@ -46,8 +46,9 @@ namespace RalveZo.Glyph.Revit.Commands.Tags.SettingsProcessor
                     }
                     var inView = new FilteredElementCollector(doc, view.Id).OfCategory(categoryBeingTagged).WhereElementIsNotElementType().ToElements()
                         .Where(e => onlyIds == null || onlyIds.Contains(e.UniqueId)).ToList();
-                    // the collector compares the tags' category with the one given: the tag category (door tags for doors)
-                    var untagged = ElementCollector.CollectElementsNotTaggedInView(view, tagCategory, inView);
+                    // the collector compares the tags' category with the one given: the tag category (door tags for doors); rooms, whose
+                    // tags are spatial element tags, it looks up by the rooms' own category
+                    var untagged = ElementCollector.CollectElementsNotTaggedInView(view, categoryBeingTagged == BuiltInCategory.OST_Rooms ? categoryBeingTagged : tagCategory, inView);
                     viewData.TagData.Add(new TagElementData
                     {
                         Category = category,

@@ -197,8 +197,9 @@ namespace Autodesk.Revit.DB
         public int IntegerValue { get; }
     }
 
-    public abstract class Location
+    public class Location
     {
+        internal Location() { }
         internal Element Owner;
     }
 
@@ -431,11 +432,13 @@ namespace Autodesk.Revit.DB
         public static Grid Create(Document document, Line line)
         {
             var grid = document.AddElement(new Grid());
-            grid.Location = new LocationCurve(line);
+            grid.Location = new Location();
+            grid.Curve = line;
             grid.Name = (document.AllElements.OfType<Grid>().Count()).ToString();
             return grid;
         }
-        public Curve Curve => (Location as LocationCurve).Curve;
+        /// <summary>The grid's line; as in Revit, a grid's Location is no curve location.</summary>
+        public Curve Curve { get => Get<Curve>("Curve"); private set => Set("Curve", value); }
         public bool IsCurved => !(Curve is Line);
         /// <summary>
         /// The grid as the view draws it: in a plan its line; in a section or elevation a vertical line up the crop where the grid

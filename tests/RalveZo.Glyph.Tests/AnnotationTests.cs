@@ -164,7 +164,7 @@ namespace RalveZo.Glyph.Tests
                 t.Commit();
             }
             var task = new TagViewsByCategoryTaskTask();
-            foreach (var (category, tagCategory) in new[] { (BuiltInCategory.OST_Doors, BuiltInCategory.OST_DoorTags), (BuiltInCategory.OST_Windows, BuiltInCategory.OST_WindowTags) })
+            foreach (var (category, tagCategory) in new[] { (BuiltInCategory.OST_Doors, BuiltInCategory.OST_DoorTags), (BuiltInCategory.OST_Windows, BuiltInCategory.OST_WindowTags), (BuiltInCategory.OST_Rooms, BuiltInCategory.OST_RoomTags) })
                 ((TagCreationSettings)task.Settings).TagCategorySettings.Add(new TagCreationSetting((int)category, Symbol(doc, tagCategory).UniqueId, false, true, 1, 4));
 
             ViewJobTests.Run(doc, task, plan);
@@ -172,6 +172,7 @@ namespace RalveZo.Glyph.Tests
 
             var tags = new FilteredElementCollector(doc).OfClass(typeof(IndependentTag)).Select(tag => tag.get_BoundingBox(plan)).ToList();
             Assert.Equal(2, tags.Count);
+            Assert.Single(new FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.Architecture.RoomTag)).ToElements());
             bool Overlap(BoundingBoxXYZ a, BoundingBoxXYZ b) => a.Min.X < b.Max.X && b.Min.X < a.Max.X && a.Min.Y < b.Max.Y && b.Min.Y < a.Max.Y;
             Assert.False(Overlap(tags[0], tags[1]));
             Assert.DoesNotContain(tags, tag => model.Walls.Any(wall => Overlap(tag, wall.get_BoundingBox(null))));

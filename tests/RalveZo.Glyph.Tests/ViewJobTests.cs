@@ -152,6 +152,20 @@ namespace RalveZo.Glyph.Tests
             var placed = (FamilyInstance)model.Document.GetElement(unit.InputUniqueIds.Single());
             Assert.Equal(door.Symbol.Id, placed.Symbol.Id);
             Assert.NotEqual(door.Id, placed.Id);
+
+            // a window's legend is dimensioned on the window's two front edges
+            FamilyInstance window;
+            using (var t = new Transaction(model.Document, "Window"))
+            {
+                t.Start();
+                window = model.Document.Create.NewFamilyInstance(new XYZ(10, 10, 3), new FilteredElementCollector(model.Document).OfClass(typeof(FamilySymbol))
+                    .OfCategory(BuiltInCategory.OST_Windows).Cast<FamilySymbol>().First(), model.Walls[2], model.Level, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                t.Commit();
+            }
+            ((LegendCreationSettings)task.Settings).DimensionTypeUniqueId = new FilteredElementCollector(model.Document).OfClass(typeof(DimensionType)).First().UniqueId;
+            var windowLegend = model.Document.GetElement(Run(model.Document, task, window).Single().OutputUniqueIds.Single());
+            Assert.Equal("LEGEND - ELEVATION - WINDOWS", windowLegend.Name);
+            Assert.NotEmpty(new FilteredElementCollector(model.Document, windowLegend.Id).OfClass(typeof(Dimension)).ToElements());
         }
 
         [Fact]

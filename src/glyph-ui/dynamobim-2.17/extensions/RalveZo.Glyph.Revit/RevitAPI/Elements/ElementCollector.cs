@@ -197,7 +197,8 @@ namespace RalveZo.Revit.Elements
                         Element dep = view.Document.GetElement(id);
                         if (dep != null && dep.Category != null)
                         {
-                            if (dep.Category.Id.GetElementIdInteger().Equals((int)eCategory))
+                            // a room's dependents that pass the filter are its room tags
+                            if (dep.Category.Id.GetElementIdInteger().Equals((int)eCategory) || eCategory == BuiltInCategory.OST_Rooms)
                             {
                                 depViewList.Add(dep.OwnerViewId.GetElementIdInteger());
                             }
