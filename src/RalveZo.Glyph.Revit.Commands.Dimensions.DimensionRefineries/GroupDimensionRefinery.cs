@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Autodesk.Revit.DB;
 using RalveZo.Glyph.Revit.Commands.Dimensions.Helpers;
 
@@ -11,8 +12,10 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.DimensionRefineries
 
         public GroupDimensionRefinery(Line line) : base(line, new List<DimElement>()) { }
 
+        /// <summary>Adds the element once: an element that several of the grouped strings measure gives the group its references once.</summary>
         public void AddElement(DimElement dimElement, ElementRefinerySettings settings)
         {
+            if (ElementsBeingDimensioned.Any(d => d.ModelElement?.Element?.Id == dimElement.ModelElement?.Element?.Id && d.ModelElement?.Element != null)) return;
             ElementsBeingDimensioned.Add(dimElement);
             _elementSettings[dimElement] = settings;
         }

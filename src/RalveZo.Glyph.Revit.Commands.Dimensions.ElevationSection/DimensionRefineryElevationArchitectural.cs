@@ -38,8 +38,9 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.ElevationSection
         }
 
         /// <summary>
-        /// The height of each wall the section cuts (its location line crosses the section's plane): its top and bottom edges running
-        /// into the view, in a string beside the wall in the cut plane.
+        /// The height and openings of each wall the section cuts (its location line crosses the section's plane): its bottom and top edges
+        /// running into the view and, between them, the edges of the openings the cut plane passes through (a door's head, a window's sill
+        /// and head), in a string beside the wall in the cut plane.
         /// </summary>
         public static IList<DimensionRefinery> CreateWallSectionDimensionRefineries(View view, List<ModelElement> elements, double offset)
         {
@@ -52,7 +53,8 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.ElevationSection
                 var edges = wall.get_Geometry(new Options { ComputeReferences = true })?.OfType<Solid>().SelectMany(s => s.Edges.OfType<Edge>())
                     .Where(e => e.AsCurve() is Line l && l.Direction.IsParallel(view.ViewDirection)).OrderBy(e => e.AsCurve().GetEndPoint(0).Z).ToList();
                 if (edges == null || edges.Count < 2) continue;
-                var ends = new List<Edge> { edges.First(), edges.Last() };
+                var ends = edges.Where(e => Depth(e.AsCurve().GetEndPoint(0)) * Depth(e.AsCurve().GetEndPoint(1)) <= 0).Prepend(edges.First()).Append(edges.Last())
+                    .GroupBy(e => System.Math.Round(e.AsCurve().GetEndPoint(0).Z, 6)).Select(g => g.First()).OrderBy(e => e.AsCurve().GetEndPoint(0).Z).ToList();
                 var points = ends.Select(e => OnCutPlane(e.AsCurve().GetEndPoint(0))).ToList();
                 var line = DimensionRefineryUtilities.CreateLine(points, DimensionRefineryUtilities.Corners(wall, view).Select(OnCutPlane), XYZ.BasisZ, view.RightDirection, offset);
                 refineries.Add(new DimensionRefinery(line, ends.Select(e => new DimElement(null, e)).ToList()));

@@ -5,6 +5,7 @@ using Autodesk.Revit.DB.Architecture;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Revit.Commands.Dimensions.Helpers;
 using RalveZo.Glyph.Revit.Commands.Dimensions.Shared;
+using RalveZo.Revit.Elements;
 using RalveZo.Revit.Geometry.Extensions;
 
 namespace RalveZo.Glyph.Revit.Commands.Dimensions.Plan
@@ -95,19 +96,26 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Plan
             return refineries;
         }
 
+        /// <summary>
+        /// Along each wall that hosts doors or windows seen in the view, a string outside its exterior face over the face's vertical
+        /// edges: the wall's ends and each opening's jambs (the rough opening widths).
+        /// </summary>
         private static IEnumerable<DimensionRefinery> CreateOpeningRefineries(View view, List<DimElement> walls, double offset)
         {
             foreach (var wallElement in walls)
             {
                 var wall = (Wall)wallElement.ModelElement.Element;
-                var openings = new FilteredElementCollector(view.Document, view.Id).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>()
-                    .Where(f => f.Host?.Id == wall.Id)
-                    .Select(f => new DimElement(new ModelElement(f), DimensionRefineryUtilities.ElementPoint(new ModelElement(f)))).ToList();
-                if (!openings.Any()) continue;
+                if (!new FilteredElementCollector(view.Document, view.Id).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Any(f => f.Host?.Id == wall.Id)) continue;
                 var curve = wallElement.ElementCurve;
-                var line = DimensionRefineryUtilities.CreateLine(new List<XYZ> { curve.GetEndPoint(0), curve.GetEndPoint(1) },
-                    DimensionRefineryUtilities.Corners(wall, view), curve.Direction(), wall.Orientation, offset);
-                yield return new DimensionRefinery(line, openings);
+                var direction = curve.Direction();
+                wall.GetWallEdges(out _, out var verticalEdges);
+                double Out(Edge e) => (e.AsCurve().GetEndPoint(0) - curve.GetEndPoint(0)).DotProduct(wall.Orientation);
+                var exterior = verticalEdges.Where(e => System.Math.Abs(Out(e) - verticalEdges.Max(Out)) < 1e-6)
+                    .GroupBy(e => System.Math.Round(e.AsCurve().GetEndPoint(0).DotProduct(direction), 6)).Select(g => g.First()).ToList();
+                if (exterior.Count < 2) continue;
+                var line = DimensionRefineryUtilities.CreateLine(exterior.Select(e => e.AsCurve().GetEndPoint(0)).ToList(),
+                    DimensionRefineryUtilities.Corners(wall, view), direction, wall.Orientation, offset);
+                yield return new DimensionRefinery(line, exterior.Select(e => (DimElement)new WallDimElement(wall) { Edge = e, UseEdgeReference = true }).ToList());
             }
         }
 

@@ -66,7 +66,12 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Shared
                 var direction = group[0].ElementCurve.Direction();
                 var points = group.Select(d => d.ElementCurve.Evaluate(0.5, true)).ToList();
                 var ends = group.SelectMany(d => new[] { d.ElementCurve.GetEndPoint(0), d.ElementCurve.GetEndPoint(1) });
-                refineries.Add(new DimensionRefinery(CreateLine(points, ends, GetPerpendicularDirection(direction), direction, offset), group));
+                // vertical curves (grids in an elevation or section) have no square direction in plan: the string runs from one to the next
+                var across = direction.IsParallel(XYZ.BasisZ)
+                    ? (points.Last() - points.First() - direction * (points.Last() - points.First()).DotProduct(direction)).Normalize()
+                    : GetPerpendicularDirection(direction);
+                if (across.IsZeroLength()) continue;
+                refineries.Add(new DimensionRefinery(CreateLine(points, ends, across, direction, offset), group));
             }
             return refineries;
         }

@@ -45,6 +45,69 @@ namespace RalveZo.Glyph.Tests
             Assert.Equal(new double?[] { 10, 20 }, dimensions.Select(d => d.Value).OrderBy(v => v));
         }
 
+        private static string Segments(Dimension d) => d.Segments.Size > 0 ? string.Join(" ", d.Segments.Cast<DimensionSegment>().Select(g => g.Value)) : $"{d.Value}";
+
+        [Fact]
+        public void RoughOpeningsMeasureEachOpeningAndTheWallEnds()
+        {
+            var model = new RevitModel();
+            var plan = Plan(model);
+            using (var t = new Transaction(model.Document, "Door and window"))
+            {
+                t.Start();
+                model.Document.Create.NewFamilyInstance(new XYZ(4, 0, 0), (FamilySymbol)Symbol(model.Document, BuiltInCategory.OST_Doors), model.Walls[0], model.Level, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                model.Document.Create.NewFamilyInstance(new XYZ(18, 0, 3), (FamilySymbol)Symbol(model.Document, BuiltInCategory.OST_Windows), model.Walls[0], model.Level, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                t.Commit();
+            }
+
+            var dimension = Run(model, plan, Walls(WallLocationReference.PlanCenterline, DimensionOption.ExteriorRoughOpeningsDimensions)).Single();
+
+            Assert.Equal("2.5 3 11 3 0.5", Segments(dimension));
+        }
+
+        [Fact]
+        public void CombinedStringsOfAllAndOverallTakeEachWallOnce()
+        {
+            var model = new RevitModel();
+            using (var t = new Transaction(model.Document, "Inner walls"))
+            {
+                t.Start();
+                foreach (var x in new[] { 8.0, 15.0 })
+                    Wall.Create(model.Document, Line.CreateBound(new XYZ(x, 0, 0), new XYZ(x, 10, 0)), model.Level.Id, false);
+                t.Commit();
+            }
+            var walls = Walls(WallLocationReference.PlanCenterline, DimensionOption.AllElements, DimensionOption.OverallBuildingDimension);
+
+            var dimensions = Run(model, Plan(model), new GroupDimensionCategorySetting { GroupName = "Walls", CombineStrategy = DimensionGroupingStrategy.Combine,
+                DimensionCategorySettingsInsideGroup = new List<DimensionCategorySetting> { walls } });
+
+            Assert.Equal(new[] { "10", "5 7 8" }, dimensions.Select(Segments).OrderBy(v => v));
+        }
+
+        [Fact]
+        public void GridsAreDimensionedWithTheirOverallInPlansAndBesideTheLevelsInElevations()
+        {
+            var model = new RevitModel();
+            var doc = model.Document;
+            var plan = Plan(model);
+            ViewSection elevation;
+            using (var t = new Transaction(doc, "Grids, a level and an elevation"))
+            {
+                t.Start();
+                foreach (var x in new[] { 0.0, 8, 20 })
+                    Grid.Create(doc, Line.CreateBound(new XYZ(x, -5, 0), new XYZ(x, 15, 0)));
+                Level.Create(doc, 8);
+                elevation = ElevationMarker.CreateElevationMarker(doc, model.TypeOf(ViewFamily.Elevation), new XYZ(10, -10, 0), 48).CreateElevation(doc, plan.Id, 1);
+                t.Commit();
+            }
+            DimensionCategorySetting Datum(BuiltInCategory category, params DimensionOption[] options) => new DimensionCategorySetting((int)category, new List<int>(),
+                DimStringTieCondition.NoTie, WallLocationReference.PlanCenterline, DimensionGroupOption.None, options.ToList(), 0, 0, 2, null, false, false, false, null, false, null);
+
+            Assert.Equal(new[] { "12 8", "20" }, Run(model, plan, Datum(BuiltInCategory.OST_Grids, DimensionOption.OverallBuildingDimension)).Select(Segments).OrderBy(v => v));
+            Assert.Equal(new[] { "20", "8", "8 12" }, Run(model, elevation, Datum(BuiltInCategory.OST_Grids, DimensionOption.OverallBuildingDimension), Datum(BuiltInCategory.OST_Levels))
+                .Select(Segments).OrderBy(v => v));
+        }
+
         [Fact]
         public void DoorsAreDimensionedOnTheirCentresFromTheClosestGrid()
         {
@@ -117,6 +180,8 @@ namespace RalveZo.Glyph.Tests
                 box.Transform.Origin = new XYZ(10, 5, 0);
                 box.Transform.BasisX = XYZ.BasisY; box.Transform.BasisY = XYZ.BasisZ; box.Transform.BasisZ = XYZ.BasisX;
                 section = ViewSection.CreateSection(model.Document, model.TypeOf(ViewFamily.Section), box);
+                // the section passes through a 7 ft door in the south wall
+                model.Document.Create.NewFamilyInstance(new XYZ(10, 0, 0), (FamilySymbol)Symbol(model.Document, BuiltInCategory.OST_Doors), model.Walls[0], model.Level, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
                 t.Commit();
             }
             RevitState.Document = model.Document;
@@ -124,7 +189,7 @@ namespace RalveZo.Glyph.Tests
 
             var dimensions = Run(model, section, walls);
 
-            Assert.Equal(new double?[] { 10, 10 }, dimensions.Select(d => d.Value));
+            Assert.Equal(new[] { "10", "7 3" }, dimensions.Select(Segments).OrderBy(v => v));
             Assert.All(dimensions, d => Assert.Equal(10, ((Line)d.Curve).Origin.X, 6));
         }
 
