@@ -15,6 +15,7 @@ using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
 using RalveZo.Glyph.Revit.Commands.Dimensions.Helpers;
 using RalveZo.Glyph.Revit.Commands.General.ParameterSetter;
+using RalveZo.Glyph.Revit.Commands.Views.Helpers;
 using RalveZo.Revit.Rooms;
 using RalveZo.Revit.Views;
 using ViewType = RalveZo.Glyph.Model.Enums.ViewType;
@@ -141,11 +142,14 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                         view = setting.CreationModeSelected == ViewCreationMode.Callout && parent != null
                             ? ViewCreation.CreateRoomPlanAsCallout(doc, room, parent, viewFamilyType.Id, setting.ViewCropOffset)
                             : ViewCreation.CreateRoomPlan(doc, room, viewFamilyType.Id, setting.ViewCropOffset, false);
+                        if (HasSideOffsets(setting))
+                            view.GetCropRegionShapeManager().SetCropShape(ElementRefined.MakePlanCrop(room, setting.GetCropOffsetTupleClockWise()));
                         if (setting.ViewType == ViewType.Plan && view is ViewPlan plan) roomPlan = plan;
                         Log(room, setting.ViewType == ViewType.ReflectedCeilingPlan ? ElementAction.CreateRCPView : ElementAction.CreatePlanView, Status.Success, null);
                         break;
                     case ViewType.ThreeD:
                         view = ViewCreation.CreateRoom3DView(room, viewFamilyType.Id, setting.ViewCropOffset);
+                        if (HasSideOffsets(setting)) ((View3D)view).SetSectionBox(BoxWithSideOffsets(room, setting));
                         Log(room, ElementAction.Create3DView, Status.Success, null);
                         break;
                     case ViewType.Schedule:
@@ -172,7 +176,8 @@ namespace RalveZo.Glyph.Revit.Commands.Views
 
         /// <summary>
         /// The room's elevations, in the order the setting's direction gives from the north one: from one marker in the room
-        /// holding all four, or from a marker for each (ElevationMarkerOption). Each is cropped to the room, its offsets and the setting's height.
+        /// holding all four, or from a marker for each (ElevationMarkerOption). Each is cropped to the room, its offsets and the setting's height;
+        /// the top and bottom offsets, where the setting gives them, move the crop's top and bottom.
         /// </summary>
         private List<ViewSection> CreateRoomElevations(Document doc, Room room, ViewPlan roomPlan, ViewCreationSetting setting, ElementId viewFamilyTypeId)
         {
@@ -218,8 +223,40 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                     CropToRoomHeight(elevation, room, setting.RoomElevationHeight);
             }
 
+            if (HasSideOffsets(setting))
+            {
+                // the top and bottom offsets (north and south) raise the crop's top and lower its bottom
+                var (top, _, bottom, _) = setting.GetCropOffsetTupleClockWise();
+                using (var t = new Transaction(doc).SetFailureHandling())
+                {
+                    t.Start("Crop Elevations Above And Below");
+                    foreach (var elevation in elevations)
+                    {
+                        var box = elevation.CropBox;
+                        box.Max += XYZ.BasisY * top;
+                        box.Min -= XYZ.BasisY * bottom;
+                        elevation.CropBox = box;
+                    }
+                    t.Commit();
+                }
+            }
+
             var sign = setting.DirectionSelected == ElevationDirection.Clockwise ? -1 : 1;
             return elevations.OrderBy(e => ((sign * (Math.Atan2(-e.ViewDirection.Y, -e.ViewDirection.X) - Math.PI / 2)) % (2 * Math.PI) + 2 * Math.PI) % (2 * Math.PI)).ToList();
+        }
+
+        /// <summary>The setting gives an offset for one side or more (north, east, south, west), over its single crop offset.</summary>
+        private static bool HasSideOffsets(ViewCreationSetting setting) =>
+            new[] { setting.ViewCropOffsetNorth, setting.ViewCropOffsetEast, setting.ViewCropOffsetSouth, setting.ViewCropOffsetWest }.Any(o => o >= 0);
+
+        /// <summary>The room's box, past each side by its offset, and above and below by the single offset.</summary>
+        private static BoundingBoxXYZ BoxWithSideOffsets(Room room, ViewCreationSetting setting)
+        {
+            var box = room.get_BoundingBox(null);
+            var (north, east, south, west) = setting.GetCropOffsetTupleClockWise();
+            box.Max = box.Max + box.Transform.BasisY * north + box.Transform.BasisX * east + box.Transform.BasisZ * setting.ViewCropOffset;
+            box.Min = box.Min - box.Transform.BasisY * south - box.Transform.BasisX * west - box.Transform.BasisZ * setting.ViewCropOffset;
+            return box;
         }
 
         private static void CropToRoomHeight(ViewSection elevation, Room room, RoomElevationHeight height)

@@ -252,6 +252,8 @@ namespace Autodesk.Revit.DB
             var cb = _view.CropBox; var t = cb.Transform;
             var z = cb.Max.Z;
             var p = new[] { new XYZ(cb.Min.X, cb.Min.Y, z), new XYZ(cb.Max.X, cb.Min.Y, z), new XYZ(cb.Max.X, cb.Max.Y, z), new XYZ(cb.Min.X, cb.Max.Y, z) }.Select(t.OfPoint).ToList();
+            // in a section or elevation the loop runs as Revit's does: up the left side, along the top, down the right and back along the bottom
+            if (Math.Abs(_view.ViewDirection.Z) < 1 - 1e-9) p = new List<XYZ> { p[0], p[3], p[2], p[1] };
             var loop = CurveLoop.Create(new List<Curve> { Line.CreateBound(p[0], p[1]), Line.CreateBound(p[1], p[2]), Line.CreateBound(p[2], p[3]), Line.CreateBound(p[3], p[0]) });
             return new List<CurveLoop> { loop };
         }

@@ -89,6 +89,33 @@ namespace RalveZo.Glyph.Tests
         }
 
         [Fact]
+        public void RoomViewsAreCroppedByTheOffsetOfEachSide()
+        {
+            var model = new RevitModel();
+            var task = WithViewTypes(model.Document, new CreateViewsByRoomsTask());
+            foreach (var setting in ((ViewCreationSettings)task.Settings).AllViewCreationSettings.Where(s => s.ViewType == ViewType.Plan || s.ViewType == ViewType.ThreeD || s.ViewType == ViewType.Elevation))
+            {
+                setting.MakeView = true;
+                setting.ViewCropOffset = 1;
+                (setting.ViewCropOffsetNorth, setting.ViewCropOffsetEast, setting.ViewCropOffsetSouth, setting.ViewCropOffsetWest) = (1, 2, 3, 4);
+                setting.ElevationMarkerOption = ElevationMarkerOption.MultipleMarkersSingleElevation;
+            }
+
+            var views = Outputs(model.Document, Run(model.Document, task, model.Room));
+
+            // the room's inside runs from 1/3 to 19 2/3 east and to 9 2/3 north: 4 west, 3 south, 2 east and 1 north of it
+            double[] Rounded(params double[] values) => values.Select(v => System.Math.Round(v, 6)).ToArray();
+            var plan = views.OfType<ViewPlan>().Single().CropBox;
+            var box = views.OfType<View3D>().Single().GetSectionBox();
+            Assert.Equal(Rounded(-11.0 / 3, -8.0 / 3, 65.0 / 3, 32.0 / 3), Rounded(plan.Min.X, plan.Min.Y, plan.Max.X, plan.Max.Y));
+            Assert.Equal(Rounded(-11.0 / 3, -8.0 / 3, 65.0 / 3, 32.0 / 3), Rounded(box.Min.X, box.Min.Y, box.Max.X, box.Max.Y));
+            // each elevation across the room's inside and the single offset each way, from 3 ft below the floor to 1 ft above the room's top
+            var elevations = views.OfType<ViewSection>().ToList();
+            Assert.Equal(Rounded(64.0 / 3, 64.0 / 3, 34.0 / 3, 34.0 / 3), Rounded(elevations.Select(e => e.CropBox.Max.X - e.CropBox.Min.X).OrderByDescending(w => w).ToArray()));
+            Assert.All(elevations, e => Assert.Equal(Rounded(-3, 11), Rounded(e.CropBox.Min.Y, e.CropBox.Max.Y)));
+        }
+
+        [Fact]
         public void ScopeBoxPlansAreCroppedToEachBox()
         {
             var model = new RevitModel();
