@@ -12,6 +12,9 @@ using RalveZo.Glyph.Model.Task;
 using RalveZo.Glyph.Model.Selection;
 using RalveZo.Glyph.Revit.PremadeItems;
 using RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors;
+using RalveZo.Glyph.Model.Models;
+using RalveZo.Glyph.Revit.Commands.Sheets;
+using RalveZo.Glyph.Core.State;
 using Xunit;
 
 namespace RalveZo.Glyph.Tests
@@ -133,6 +136,26 @@ namespace RalveZo.Glyph.Tests
                 Assert.DoesNotContain(boxes[sheet.Id], other => other != box && other.MinimumPoint.X < box.MaximumPoint.X - 1e-9 && box.MinimumPoint.X < other.MaximumPoint.X - 1e-9
                     && other.MinimumPoint.Y < box.MaximumPoint.Y - 1e-9 && box.MinimumPoint.Y < other.MaximumPoint.Y - 1e-9);
             }
+        }
+
+        [Fact]
+        public void AssemblySheetsTakeTheParameterSetter()
+        {
+            var model = new RevitModel();
+            AssemblyInstance assembly;
+            using (var t = new Transaction(model.Document, "Assembly"))
+            {
+                t.Start();
+                assembly = AssemblyInstance.Create(model.Document, new List<ElementId> { model.Walls[0].Id }, new ElementId(BuiltInCategory.OST_Walls));
+                t.Commit();
+            }
+            var settings = new SheetCreationSettings { TitleBlockTypeUniqueId = TitleBlock(model.Document),
+                ParameterSetter = new GlyphFilterSet { Filters = new List<GlyphFilter> { new GlyphFilter { ParameterName = "Title on Sheet", Input = "South wall" } } } };
+            RevitState.Document = model.Document;
+
+            var unit = new SheetCreationAssemblyCommand().Execute(settings, new List<GlyphElementUnit> { new GlyphElementUnit { InputUniqueIds = new List<string> { assembly.UniqueId } } }, null).Single();
+
+            Assert.Equal("South wall", model.Document.GetElement(unit.OutputUniqueIds.Single()).LookupParameter("Title on Sheet").AsString());
         }
 
         [Fact]
