@@ -10,6 +10,7 @@ using Autodesk.Revit.UI;
 using RalveZo.Common.Utils;
 using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model.Converters;
+using RalveZo.Glyph.Model.Dimensions;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.LanguageConverter;
@@ -22,7 +23,6 @@ using RalveZo.Revit.Annotations;
 using RalveZo.Revit.Elements;
 using RalveZo.Revit.Extensions;
 using RalveZo.Revit.Views;
-using RalveZo.Glyph.Model.Dimensions;
 using RalveZo.Revit.Collection;
 using RalveZo.Common.Extensions;
 

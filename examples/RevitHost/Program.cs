@@ -23,7 +23,7 @@ namespace RevitHost
             var assembly = Assembly.LoadFrom(Path.Combine(folder, addIn.Element("Assembly").Value));
             var application = (IExternalApplication)assembly.CreateInstance(addIn.Element("FullClassName").Value);
 
-            var uiApplication = new UIApplication(new Application()) { ActiveAddInId = new AddInId(new Guid(addIn.Element("AddInId").Value)) };
+            var uiApplication = new UIApplication(new Application()) { ActiveAddInId = new AddInId(new Guid(addIn.Element("AddInId").Value), addIn.Element("Name").Value) };
             Console.WriteLine($"{addIn.Element("Name").Value}: OnStartup {application.OnStartup(new UIControlledApplication(uiApplication))}");
             uiApplication.DoIdle();
 

@@ -60,6 +60,8 @@ using RalveZo.Glyph.UI;
 using RalveZo.Glyph.UI.Web2.Pages;
 
 
+using RalveZo.Glyph.UI.Web2.Models;
+
 using RalveZo.Glyph.UI.ViewModel;
 
 using RalveZo.Revit.Application;
@@ -81,9 +83,7 @@ using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.DB.ExtensibleStorage;
 
 using Newtonsoft.Json;
-
 using RibbonButton = RalveZo.Revit.Application.Ribbon.RibbonButton;
-using RalveZo.Glyph.UI.Web2.Models;
 
 namespace RalveZo.Glyph.Revit
 {

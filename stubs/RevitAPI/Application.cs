@@ -16,16 +16,11 @@ namespace Autodesk.Revit.ApplicationServices
         public string VersionNumber { get; }
         /// <summary>Revit's shortest allowed curve, in feet.</summary>
         public double ShortCurveTolerance => 0.00256;
-        public double VertexTolerance => 0.0005;
-        public string VersionName => "Autodesk Revit " + VersionNumber;
         public string VersionBuild => VersionNumber + ".0.0.0";
-        public string SubVersionNumber => VersionNumber + ".0";
         public LanguageType Language { get; set; } = LanguageType.English_USA;
-        public string Username { get; set; } = "user";
         public DocumentSet Documents => new DocumentSet(_documents);
         internal void AddDocument(Document d) => _documents.Add(d);
         internal void RemoveDocument(Document d) => _documents.Remove(d);
-        public Document NewProjectDocument(string templateFileName) => new Document(this, "Project" + (_documents.Count + 1));
         public event EventHandler<DB.Events.DocumentClosingEventArgs> DocumentClosing;
         public event EventHandler<DB.Events.DocumentChangedEventArgs> DocumentChanged;
         internal void RaiseDocumentClosing(Document d) => DocumentClosing?.Invoke(this, new DB.Events.DocumentClosingEventArgs(d));
@@ -73,8 +68,11 @@ namespace Autodesk.Revit.DB
     {
         private readonly Guid _guid;
         public AddInId(Guid guid) { _guid = guid; }
+        /// <summary>Stand-in only: the add-in's id with the name its manifest gives, as Revit knows it once it has read the manifest.</summary>
+        public AddInId(Guid guid, string addInName) : this(guid) { _name = addInName; }
+        private readonly string _name;
         public Guid GetGUID() => _guid;
-        public string GetAddInName() => "Glyph";
+        public string GetAddInName() => _name;
     }
 }
 
@@ -113,7 +111,6 @@ namespace Autodesk.Revit.UI
         public ExternalCommandData(UIApplication application) { Application = application; }
         public UIApplication Application { get; }
         public View View => Application.ActiveUIDocument?.Document.ActiveView;
-        public IDictionary<string, string> JournalData { get; } = new Dictionary<string, string>();
     }
 
     public class UIApplication
@@ -181,10 +178,6 @@ namespace Autodesk.Revit.UI
                 if (previous != value) Owner?.RaiseViewActivated(previous, value);
             }
         }
-        public View ActiveGraphicalView => Document.ActiveView;
-        public void RefreshActiveView() { }
-        public void ShowElements(ElementId id) { }
-        public void ShowElements(ICollection<ElementId> ids) { }
         public IList<UIView> GetOpenUIViews() => Document.ActiveView == null ? new List<UIView>() : new List<UIView> { new UIView(Document.ActiveView) };
     }
 
@@ -199,8 +192,6 @@ namespace Autodesk.Revit.UI
             var cb = _view.CropBox;
             return new List<XYZ> { cb.Transform.OfPoint(cb.Min), cb.Transform.OfPoint(cb.Max) };
         }
-        public void ZoomAndCenterRectangle(XYZ viewCorner1, XYZ viewCorner2) { }
-        public void ZoomToFit() { }
         public void Close() { }
     }
 
@@ -208,7 +199,6 @@ namespace Autodesk.Revit.UI
     public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8, CommandLink1 = 1001, CommandLink2 = 1002, CommandLink3 = 1003, CommandLink4 = 1004 }
     [Flags] public enum TaskDialogCommonButtons { None = 0, Ok = 1, Yes = 2, No = 4, Cancel = 8, Retry = 16, Close = 32 }
     public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2, CommandLink3, CommandLink4 }
-    public enum TaskDialogIcon { TaskDialogIconNone, TaskDialogIconWarning, TaskDialogIconError, TaskDialogIconInformation, TaskDialogIconShield }
 
     /// <summary>A dialog that nobody sees: it records what it showed and answers with <see cref="NextResult"/>.</summary>
     public class TaskDialog
@@ -220,10 +210,7 @@ namespace Autodesk.Revit.UI
         public string MainInstruction { get; set; }
         public string MainContent { get; set; }
         public string ExpandedContent { get; set; }
-        public string FooterText { get; set; }
-        public string VerificationText { get; set; }
         public bool AllowCancellation { get; set; }
-        public TaskDialogIcon MainIcon { get; set; }
         public TaskDialogCommonButtons CommonButtons { get; set; }
         public TaskDialogResult DefaultButton { get; set; }
         public bool TitleAutoPrefix { get; set; }
@@ -255,7 +242,6 @@ namespace Autodesk.Revit.UI.Selection
         /// <summary>Stand-in only: the next pick of a point answers this point, as a click there would.</summary>
         public void QueuePoint(XYZ point) => PickQueue.Enqueue(new Reference(ElementId.InvalidElementId, ElementId.InvalidElementId) { GlobalPoint = point });
         public ICollection<ElementId> GetElementIds() => _ids.ToList();
-        public void SetElementIds(ICollection<ElementId> ids) => _ids = ids.ToList();
         public Reference PickObject(ObjectType type) => PickObject(type, null, null);
         public Reference PickObject(ObjectType type, string statusPrompt) => PickObject(type, null, statusPrompt);
         public Reference PickObject(ObjectType type, ISelectionFilter filter) => PickObject(type, filter, null);

@@ -35,7 +35,6 @@ namespace Autodesk.Revit.DB
         internal Definition(string name) { Name = name; }
         public string Name { get; }
         public ForgeTypeId GetDataType() => new ForgeTypeId("");
-        public ForgeTypeId GetGroupTypeId() => new ForgeTypeId("");
         public BuiltInParameterGroup ParameterGroup => BuiltInParameterGroup.INVALID;
     }
 
@@ -122,7 +121,6 @@ namespace Autodesk.Revit.DB
         public bool Set(int value) => (StorageType == StorageType.Integer && Store(value)) || (StorageType == StorageType.Double && Store((double)value));
         public bool Set(double value) => StorageType == StorageType.Double && Store(value);
         public bool Set(ElementId value) => StorageType == StorageType.ElementId && Store(value);
-        public bool SetValueString(string value) => Set(value);
         private bool Store(object value)
         {
             if (IsReadOnly) throw new Exceptions.InvalidOperationException($"The parameter '{Definition.Name}' is read-only.");
@@ -168,15 +166,10 @@ namespace Autodesk.Revit.DB
         public CategoryType CategoryType { get; }
         public Category Parent { get; }
         public BuiltInCategory BuiltInCategory => Enum.IsDefined(typeof(BuiltInCategory), (int)Id.Value) ? (BuiltInCategory)(int)Id.Value : BuiltInCategory.INVALID;
-        public bool AllowsBoundParameters => CategoryType == CategoryType.Model;
         public bool IsTagCategory => Name.EndsWith("Tags");
         public bool CanAddSubcategory => Parent == null;
-        public bool IsCuttable => CategoryType == CategoryType.Model;
-        public bool HasMaterialQuantities => CategoryType == CategoryType.Model;
         public CategoryNameMap SubCategories { get; } = new CategoryNameMap();
         public Color LineColor { get; set; } = new Color(0, 0, 0);
-        public ElementId GetGraphicsStyle(GraphicsStyleType type) => ElementId.InvalidElementId;
-        public int? GetLineWeight(GraphicsStyleType type) => 1;
         public void SetLineWeight(int weight, GraphicsStyleType type) { }
         public void SetLinePatternId(ElementId id, GraphicsStyleType type) { }
         public static Category GetCategory(Document doc, BuiltInCategory category) => doc.Settings.Categories.get_Item(category);
@@ -191,7 +184,6 @@ namespace Autodesk.Revit.DB
         public byte Red { get; }
         public byte Green { get; }
         public byte Blue { get; }
-        public bool IsValid => true;
     }
 
     public class CategoryNameMap : IEnumerable
@@ -303,7 +295,6 @@ namespace Autodesk.Revit.DB
         public bool IsFamilyDocument { get; set; }
         public bool IsLinked { get; set; }
         public bool IsReadOnly => false;
-        public bool IsWorkshared => false;
         public bool IsModified { get; private set; }
         public DisplayUnit DisplayUnitSystem { get; set; } = DisplayUnit.IMPERIAL;
         public View ActiveView { get; set; }
@@ -470,7 +461,6 @@ namespace Autodesk.Revit.DB
                 }
         }
 
-        public Units GetUnits() => new Units(DisplayUnitSystem);
         public ElementId GetDefaultElementTypeId(ElementTypeGroup group) =>
             _defaultTypes.TryGetValue(group, out var id) ? id : ElementId.InvalidElementId;
         public void SetDefaultElementTypeId(ElementTypeGroup group, ElementId id) => _defaultTypes[group] = id;
@@ -544,9 +534,6 @@ namespace Autodesk.Revit.DB
     {
         internal IFailuresPreprocessor Preprocessor;
         public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) { Preprocessor = preprocessor; return this; }
-        public FailureHandlingOptions SetClearAfterRollback(bool clear) => this;
-        public FailureHandlingOptions SetForcedModalHandling(bool forced) => this;
-        public FailureHandlingOptions SetDelayedMiniWarnings(bool delayed) => this;
     }
 
     /// <summary>A transaction: changes made while it is open are undone by RollBack (or by disposing it uncommitted).</summary>
@@ -569,10 +556,8 @@ namespace Autodesk.Revit.DB
         }
         public TransactionStatus Start(string name) { Name = name; return Start(); }
         public bool HasStarted() => _status == TransactionStatus.Started;
-        public bool HasEnded() => _status == TransactionStatus.Committed || _status == TransactionStatus.RolledBack;
         public TransactionStatus GetStatus() => _status;
         public string GetName() => Name;
-        public void SetName(string name) => Name = name;
         public FailureHandlingOptions GetFailureHandlingOptions() => _options;
         public void SetFailureHandlingOptions(FailureHandlingOptions options) => _options = options;
         /// <summary>What this run of the transaction added, changed and deleted.</summary>
@@ -614,7 +599,6 @@ namespace Autodesk.Revit.DB
         public TransactionStatus Start() { _outer = Document.OpenGroup; Document.OpenGroup = this; return _status = TransactionStatus.Started; }
         public TransactionStatus Start(string name) => Start();
         public bool HasStarted() => _status == TransactionStatus.Started;
-        public bool HasEnded() => _status == TransactionStatus.Committed || _status == TransactionStatus.RolledBack;
         public TransactionStatus GetStatus() => _status;
         public TransactionStatus Commit()
         {
@@ -673,14 +657,10 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector WhereElementIsViewIndependent() => Where(e => e.OwnerViewId == ElementId.InvalidElementId);
         public FilteredElementCollector WherePasses(ElementFilter filter) => Where(filter.PassesFilter);
         public FilteredElementCollector OwnedByView(ElementId viewId) => Where(e => e.OwnerViewId == viewId);
-        public FilteredElementCollector Excluding(ICollection<ElementId> ids) { var set = new HashSet<ElementId>(ids); return Where(e => !set.Contains(e.Id)); }
-        public FilteredElementCollector UnionWith(FilteredElementCollector other) { _query = _query.Union(other._query).ToList(); return this; }
-        public FilteredElementCollector IntersectWith(FilteredElementCollector other) { _query = _query.Intersect(other._query).ToList(); return this; }
         public IList<Element> ToElements() => _query.ToList();
         public ICollection<ElementId> ToElementIds() => _query.Select(e => e.Id).ToList();
         public Element FirstElement() => _query.FirstOrDefault();
         public ElementId FirstElementId() => _query.FirstOrDefault()?.Id ?? ElementId.InvalidElementId;
-        public int GetElementCount() => _query.Count();
         public IEnumerator<Element> GetEnumerator() => _query.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -792,13 +772,11 @@ namespace Autodesk.Revit.DB
     public class FilterStringEquals : FilterStringRuleEvaluator { internal override bool Test(string v, string r, bool cs) => string.Equals(v, r, cs ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase); }
     public class FilterStringContains : FilterStringRuleEvaluator { internal override bool Test(string v, string r, bool cs) => v.IndexOf(r, cs ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase) >= 0; }
     public class FilterStringBeginsWith : FilterStringRuleEvaluator { internal override bool Test(string v, string r, bool cs) => v.StartsWith(r, cs ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase); }
-    public class FilterStringEndsWith : FilterStringRuleEvaluator { internal override bool Test(string v, string r, bool cs) => v.EndsWith(r, cs ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase); }
 
     public abstract class FilterNumericRuleEvaluator { internal abstract bool Test(double value, double rule, double epsilon); }
     public class FilterNumericEquals : FilterNumericRuleEvaluator { internal override bool Test(double v, double r, double e) => Math.Abs(v - r) <= e; }
     public class FilterNumericGreater : FilterNumericRuleEvaluator { internal override bool Test(double v, double r, double e) => v > r + e; }
     public class FilterNumericGreaterOrEqual : FilterNumericRuleEvaluator { internal override bool Test(double v, double r, double e) => v >= r - e; }
-    public class FilterNumericLess : FilterNumericRuleEvaluator { internal override bool Test(double v, double r, double e) => v < r - e; }
 
     public abstract class FilterRule
     {
@@ -832,20 +810,6 @@ namespace Autodesk.Revit.DB
         private readonly FilterableValueProvider _provider; private readonly FilterNumericRuleEvaluator _evaluator; private readonly ElementId _value;
         public FilterElementIdRule(FilterableValueProvider valueProvider, FilterNumericRuleEvaluator evaluator, ElementId ruleValue) { _provider = valueProvider; _evaluator = evaluator; _value = ruleValue; }
         internal override bool Passes(Element e) { var p = _provider.Find(e); return p != null && _evaluator.Test(p.AsElementId().Value, _value.Value, 0); }
-    }
-
-    public static class ParameterFilterRuleFactory
-    {
-        private static ParameterValueProvider P(ElementId id) => new ParameterValueProvider(id);
-        public static FilterRule CreateEqualsRule(ElementId parameter, ElementId value) => new FilterElementIdRule(P(parameter), new FilterNumericEquals(), value);
-        public static FilterRule CreateEqualsRule(ElementId parameter, int value) => new FilterIntegerRule(P(parameter), new FilterNumericEquals(), value);
-        public static FilterRule CreateEqualsRule(ElementId parameter, string value) => new FilterStringRule(P(parameter), new FilterStringEquals(), value);
-        public static FilterRule CreateEqualsRule(ElementId parameter, string value, bool caseSensitive) => new FilterStringRule(P(parameter), new FilterStringEquals(), value, caseSensitive);
-        public static FilterRule CreateContainsRule(ElementId parameter, string value) => new FilterStringRule(P(parameter), new FilterStringContains(), value);
-        public static FilterRule CreateContainsRule(ElementId parameter, string value, bool caseSensitive) => new FilterStringRule(P(parameter), new FilterStringContains(), value, caseSensitive);
-        public static FilterRule CreateBeginsWithRule(ElementId parameter, string value, bool caseSensitive) => new FilterStringRule(P(parameter), new FilterStringBeginsWith(), value, caseSensitive);
-        public static FilterRule CreateGreaterRule(ElementId parameter, double value, double epsilon) => new FilterDoubleRule(P(parameter), new FilterNumericGreater(), value, epsilon);
-        public static FilterRule CreateLessRule(ElementId parameter, double value, double epsilon) => new FilterDoubleRule(P(parameter), new FilterNumericLess(), value, epsilon);
     }
 
     public class Reference

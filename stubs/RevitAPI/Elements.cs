@@ -75,7 +75,6 @@ namespace Autodesk.Revit.DB
         public virtual ElementId LevelId { get => Get("LevelId", ElementId.InvalidElementId); set => Set("LevelId", value); }
         public ElementId OwnerViewId { get => Get("OwnerViewId", ElementId.InvalidElementId); internal set => Set("OwnerViewId", value); }
         public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
-        public ElementId GroupId => ElementId.InvalidElementId;
         public ElementId AssemblyInstanceId { get => Get("AssemblyInstanceId", ElementId.InvalidElementId); internal set => Set("AssemblyInstanceId", value); }
         public virtual Location Location { get => Get<Location>("Location"); internal set { if (value != null) value.Owner = this; Set("Location", value); } }
         /// <summary>What ID_PARAM reads: the element's own id (a view's crop region reads its view's id, as in Revit).</summary>
@@ -93,7 +92,6 @@ namespace Autodesk.Revit.DB
         public Parameter GetParameter(ForgeTypeId id) => null;
         public virtual ElementId GetTypeId() => Get("TypeId", ElementId.InvalidElementId);
         public virtual void ChangeTypeId(ElementId typeId) => Set("TypeId", typeId);
-        public virtual bool IsValidType(ElementId typeId) => Document.GetElement(typeId) is ElementType;
 
         /// <summary>The model bounding box of the element's geometry, or null where it has none.</summary>
         public virtual BoundingBoxXYZ get_BoundingBox(View view)
@@ -137,7 +135,6 @@ namespace Autodesk.Revit.DB
         }
         public GeometryObject GetGeometryObjectFromReference(Reference reference) => reference?.GeometryObject;
         public virtual ExternalFileReference GetExternalFileReference() => null;
-        public bool IsExternalFileReference() => GetExternalFileReference() != null;
 
         /// <summary>True where this element goes when <paramref name="other"/> is deleted (its view, host or owner).</summary>
         internal virtual bool DependsOn(Element other) => OwnerViewId == other.Id || HostElementId == other.Id;
@@ -146,7 +143,6 @@ namespace Autodesk.Revit.DB
         public IList<Subelement> GetSubelements() => new List<Subelement>();
         public IList<ElementId> GetDependentElements(ElementFilter filter) =>
             Document.AllElements.Where(e => e.DependsOn(this) && (filter == null || filter.PassesFilter(e))).Select(e => e.Id).ToList();
-        public ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) => new List<ElementId>();
         public WorksetId WorksetId => WorksetId.InvalidWorksetId;
 
         /// <summary>The element's entity of the schema, or an entity without a schema where it has none.</summary>
@@ -158,14 +154,6 @@ namespace Autodesk.Revit.DB
             entities[entity.Schema.GUID] = new ExtensibleStorage.Entity(entity);
             Set("Entities", entities);
         }
-        public bool DeleteEntity(ExtensibleStorage.Schema schema)
-        {
-            var entities = new Dictionary<Guid, ExtensibleStorage.Entity>(Get<Dictionary<Guid, ExtensibleStorage.Entity>>("Entities") ?? new Dictionary<Guid, ExtensibleStorage.Entity>());
-            var removed = entities.Remove(schema.GUID);
-            Set("Entities", entities);
-            return removed;
-        }
-        public IList<Guid> GetEntitySchemaGuids() => (Get<Dictionary<Guid, ExtensibleStorage.Entity>>("Entities") ?? new Dictionary<Guid, ExtensibleStorage.Entity>()).Keys.ToList();
         public void Dispose() { }
 
         /// <summary>Moves the element's location by the transform; subclasses move what else they own.</summary>
@@ -233,7 +221,6 @@ namespace Autodesk.Revit.DB
     {
         protected ElementType(BuiltInCategory category) : base(category) { }
         public string FamilyName { get => Get<string>("FamilyName", string.Empty); set => Set("FamilyName", value); }
-        public virtual bool CanBeDeleted => true;
         public virtual ElementType Duplicate(string name)
         {
             var copy = (ElementType)MemberwiseCloneForDuplicate();
@@ -300,7 +287,6 @@ namespace Autodesk.Revit.DB
         public DimensionType(string name, DimensionStyleType styleType = DimensionStyleType.Linear) : base(BuiltInCategory.INVALID) { PendingName = name; StyleType = styleType; }
         public DimensionStyleType StyleType { get; }
         public FormatOptions GetAlternateUnitsFormatOptions() => new FormatOptions();
-        public FormatOptions GetUnitsFormatOptions() => new FormatOptions();
         protected override Element MemberwiseCloneForDuplicate() => Document.AddElement(new DimensionType(Name, StyleType));
     }
 
@@ -318,7 +304,6 @@ namespace Autodesk.Revit.DB
             return symbol;
         }
         public ElementId FamilyCategoryId { get; }
-        public Category FamilyCategory => Category.GetCategory(Document, FamilyCategoryId);
         public ISet<ElementId> GetFamilySymbolIds() => new HashSet<ElementId>(Document.AllElements.OfType<FamilySymbol>().Where(s => s.FamilyId == Id).Select(s => s.Id));
     }
 
@@ -348,8 +333,6 @@ namespace Autodesk.Revit.DB
         }
         public FamilySymbol Symbol => Document.GetElement(GetTypeId()) as FamilySymbol;
         public Element Host => Document.GetElement(HostElementId);
-        public bool FacingFlipped => false;
-        public bool HandFlipped => false;
         public XYZ FacingOrientation => GetTransform().BasisY;
         public XYZ HandOrientation => GetTransform().BasisX;
         /// <summary>The instance's placement: its point, turned by its rotation about Z.</summary>
@@ -406,7 +389,6 @@ namespace Autodesk.Revit.DB
             }
             yield return new GeometryInstance(new GeometryElement(lines), GetTransform());
         }
-        public ICollection<ElementId> GetSubComponentIds() => new List<ElementId>();
         public Room Room => null;
     }
 
@@ -439,7 +421,6 @@ namespace Autodesk.Revit.DB
         }
         /// <summary>The grid's line; as in Revit, a grid's Location is no curve location.</summary>
         public Curve Curve { get => Get<Curve>("Curve"); private set => Set("Curve", value); }
-        public bool IsCurved => !(Curve is Line);
         /// <summary>
         /// The grid as the view draws it: in a plan its line; in a section or elevation a vertical line up the crop where the grid
         /// crosses the view's plane (none where it runs parallel to it).
@@ -534,7 +515,6 @@ namespace Autodesk.Revit.DB
         internal ReferenceWithContext(Reference reference, double proximity) { _reference = reference; Proximity = proximity; }
         public double Proximity { get; }
         public Reference GetReference() => _reference;
-        public Transform GetInstanceTransform() => Transform.Identity;
     }
 
     /// <summary>Casts rays against the planar faces of the elements that pass the filter (levels count as their planes).</summary>
@@ -543,7 +523,6 @@ namespace Autodesk.Revit.DB
         private readonly ElementFilter _filter;
         private readonly View3D _view;
         public ReferenceIntersector(ElementFilter filter, FindReferenceTarget targetType, View3D view3d) { _filter = filter; _view = view3d; }
-        public bool FindReferencesInRevitLinks { get; set; }
         public IList<ReferenceWithContext> Find(XYZ origin, XYZ direction)
         {
             var dir = direction.Normalize();
@@ -630,9 +609,7 @@ namespace Autodesk.Revit.DB
         public WallType WallType { get => Document.GetElement(GetTypeId()) as WallType; set => ChangeTypeId(value.Id); }
         public double Width => WallType?.Width ?? 0;
         public ElementId StackedWallOwnerId => ElementId.InvalidElementId;
-        public bool IsStackedWall => false;
         public WallCrossSection CrossSection => WallCrossSection.Vertical;
-        public bool IsStackedWallMember => false;
         public CurtainGrid CurtainGrid => WallType?.Kind == WallKind.Curtain ? new CurtainGrid() : null;
 
         /// <summary>The wall's exterior direction: left of its location line, reversed when flipped.</summary>
@@ -696,8 +673,6 @@ namespace Autodesk.Revit.DB
         public ICollection<ElementId> GetMullionIds() => new List<ElementId>();
         public ICollection<ElementId> GetUGridLineIds() => new List<ElementId>();
         public ICollection<ElementId> GetVGridLineIds() => new List<ElementId>();
-        public int NumULines => 0;
-        public int NumVLines => 0;
     }
 
     public class CurveElement : Element
@@ -780,7 +755,6 @@ namespace Autodesk.Revit.DB
     public static class ModelPathUtils
     {
         public static string ConvertModelPathToUserVisiblePath(ModelPath path) => path.Path;
-        public static ModelPath ConvertUserVisiblePathToModelPath(string path) => new ModelPath(path);
     }
 
     public class ExternalFileReference
@@ -797,7 +771,6 @@ namespace Autodesk.Revit.DB
     public class AssemblyInstance : Element
     {
         internal AssemblyInstance() : base(BuiltInCategory.OST_Assemblies) { }
-        public string AssemblyTypeName { get => Name; set => Name = value; }
         protected override void OnAttached() => AddParameter(BuiltInParameter.ASSEMBLY_NAME, "Assembly Name", StorageType.String, () => Name, v => Name = (string)v);
         public ICollection<ElementId> GetMemberIds() => Document.AllElements.Where(e => e.AssemblyInstanceId == Id).Select(e => e.Id).ToList();
         public static AssemblyInstance Create(Document document, ICollection<ElementId> memberIds, ElementId namingCategoryId)
@@ -824,12 +797,6 @@ namespace Autodesk.Revit.DB
     public class ParameterElement : Element
     {
         internal ParameterElement() : base(BuiltInCategory.INVALID) { }
-        public Definition GetDefinition() => new Definition(Name);
-    }
-
-    public class SharedParameterElement : ParameterElement
-    {
-        public Guid GuidValue { get; internal set; }
     }
 
     public class TextNote : Element
@@ -856,7 +823,6 @@ namespace Autodesk.Revit.DB
         private readonly string _description;
         public FailureSeverity GetSeverity() => _severity;
         public string GetDescriptionText() => _description;
-        public ICollection<ElementId> GetFailingElementIds() => new List<ElementId>();
     }
 
     public class FailuresAccessor
@@ -865,7 +831,6 @@ namespace Autodesk.Revit.DB
         public FailuresAccessor(IEnumerable<FailureMessageAccessor> messages) { _messages = messages.ToList(); }
         public IList<FailureMessageAccessor> GetFailureMessages() => _messages.ToList();
         public void DeleteWarning(FailureMessageAccessor message) { if (message.GetSeverity() == FailureSeverity.Warning) _messages.Remove(message); }
-        public void DeleteAllWarnings() => _messages.RemoveAll(m => m.GetSeverity() == FailureSeverity.Warning);
         public void ResolveFailure(FailureMessageAccessor message) => _messages.Remove(message);
         public FailureSeverity GetSeverity() => _messages.Count == 0 ? FailureSeverity.None : _messages.Max(m => m.GetSeverity());
     }
@@ -879,18 +844,11 @@ namespace Autodesk.Revit.DB
 
     public class DuplicateTypeNamesHandlerArgs
     {
-        public ICollection<ElementId> GetTypeIds() => new List<ElementId>();
     }
 
     public interface IDuplicateTypeNamesHandler
     {
         DuplicateTypeAction OnDuplicateTypeNamesFound(DuplicateTypeNamesHandlerArgs args);
-    }
-
-    public class CopyPasteOptions
-    {
-        internal IDuplicateTypeNamesHandler Handler;
-        public void SetDuplicateTypeNamesHandler(IDuplicateTypeNamesHandler handler) => Handler = handler;
     }
 }
 
@@ -923,17 +881,6 @@ namespace Autodesk.Revit.DB.Architecture
         }
         public double UnboundedHeight { get => Get("UnboundedHeight", 10.0); set => Set("UnboundedHeight", value); }
         public GeometryElement ClosedShell => get_Geometry(new Options()) ?? new GeometryElement(new List<GeometryObject>());
-        public bool IsPointInRoom(XYZ point)
-        {
-            if (Boundary == null) return false;
-            var inside = false;
-            foreach (var c in Boundary)
-            {
-                var a = c.GetEndPoint(0); var b = c.GetEndPoint(1);
-                if ((a.Y > point.Y) != (b.Y > point.Y) && point.X < (b.X - a.X) * (point.Y - a.Y) / (b.Y - a.Y) + a.X) inside = !inside;
-            }
-            return inside;
-        }
         protected override IEnumerable<GeometryObject> BuildGeometry()
         {
             if (Boundary == null) yield break;
@@ -1015,7 +962,6 @@ namespace Autodesk.Revit.DB
     public class CurtainGridLine : Element
     {
         internal CurtainGridLine() : base(BuiltInCategory.OST_CurtainGrids) { }
-        public bool IsUGridLine { get => Get<bool>("IsU"); internal set => Set("IsU", value); }
         public Curve FullCurve { get => Get<Curve>("Curve"); internal set => Set("Curve", value); }
         public CurveArray AllSegmentCurves { get { var a = new CurveArray(); if (FullCurve != null) a.Append(FullCurve); return a; } }
     }
@@ -1032,7 +978,6 @@ namespace Autodesk.Revit.DB.Architecture
     {
         internal Stairs() : base(BuiltInCategory.OST_Stairs) { }
         public double Height => 10;
-        public ElementId BaseLevelId => LevelId;
     }
 
     public class Railing : Element
@@ -1053,10 +998,8 @@ namespace Autodesk.Revit.DB
     public static class ElementTransformUtils
     {
         public static void MoveElement(Document document, ElementId elementId, XYZ translation) => TransformElement(document.GetElement(elementId), Transform.CreateTranslation(translation));
-        public static void MoveElements(Document document, ICollection<ElementId> ids, XYZ translation) { foreach (var id in ids) MoveElement(document, id, translation); }
         public static void RotateElement(Document document, ElementId elementId, Line axis, double angle) =>
             TransformElement(document.GetElement(elementId), Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin));
-        public static void RotateElements(Document document, ICollection<ElementId> ids, Line axis, double angle) { foreach (var id in ids) RotateElement(document, id, axis, angle); }
         public static ICollection<ElementId> CopyElement(Document document, ElementId elementId, XYZ translation)
         {
             document.EnsureModifiable();
@@ -1094,7 +1037,6 @@ namespace Autodesk.Revit.DB
         internal FabricationPart(BuiltInCategory category) : base(category) { }
         public ConnectorManager ConnectorManager => new ConnectorManager();
         public FabricationHostedInfo GetHostedInfo() => new FabricationHostedInfo(HostElementId);
-        public double CenterlineLength => ((Location as LocationCurve)?.Curve?.Length) ?? 0;
     }
 
     public class FabricationHostedInfo
@@ -1105,13 +1047,6 @@ namespace Autodesk.Revit.DB
 
     public class ConnectorManager
     {
-        public ConnectorSet Connectors => new ConnectorSet();
-    }
-
-    public class ConnectorSet : IEnumerable
-    {
-        public int Size => 0;
-        public IEnumerator GetEnumerator() { yield break; }
     }
 }
 
@@ -1120,6 +1055,5 @@ namespace Autodesk.Revit.DB.Structure
     public class Rebar : Element
     {
         internal Rebar() : base(BuiltInCategory.OST_Rebar) { }
-        public int NumberOfBarPositions => 1;
     }
 }

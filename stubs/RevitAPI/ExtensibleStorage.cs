@@ -23,10 +23,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public string SchemaName { get; }
         public string Documentation { get; internal set; }
         public static Schema Lookup(Guid guid) { lock (Session) return Session.TryGetValue(guid, out var s) ? s : null; }
-        public static IList<Schema> ListSchemas() { lock (Session) return Session.Values.ToList(); }
         internal static Schema Register(Schema schema) { lock (Session) { if (Session.TryGetValue(schema.GUID, out var existing)) return existing; Session[schema.GUID] = schema; return schema; } }
         public Field GetField(string name) => _fields.FirstOrDefault(f => f.FieldName == name);
-        public IList<Field> ListFields() => _fields.ToList();
     }
 
     public class SchemaBuilder
@@ -37,7 +35,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public SchemaBuilder(Guid guid) { _guid = guid; }
         public SchemaBuilder SetReadAccessLevel(AccessLevel level) => this;
         public SchemaBuilder SetWriteAccessLevel(AccessLevel level) => this;
-        public SchemaBuilder SetVendorId(string vendorId) => this;
         public SchemaBuilder SetSchemaName(string name) { _name = name; return this; }
         public SchemaBuilder SetDocumentation(string documentation) { _documentation = documentation; return this; }
         public FieldBuilder AddSimpleField(string name, Type valueType) { _fields.Add(new Field(name, valueType)); return new FieldBuilder(); }
@@ -57,7 +54,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public Entity(Schema schema) { Schema = schema; }
         internal Entity(Entity other) { Schema = other.Schema; foreach (var kv in other._values) _values[kv.Key] = kv.Value; }
         public Schema Schema { get; }
-        public bool IsValid() => Schema != null;
         public T Get<T>(Field field) => _values.TryGetValue(field.FieldName, out var v) ? (T)v : default;
         public T Get<T>(string fieldName) => _values.TryGetValue(fieldName, out var v) ? (T)v : default;
         public void Set<T>(Field field, T value)

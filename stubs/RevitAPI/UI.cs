@@ -76,7 +76,6 @@ namespace Autodesk.Revit.UI
         private readonly IExternalEventHandler _handler;
         private ExternalEvent(IExternalEventHandler handler) { _handler = handler; }
         public static ExternalEvent Create(IExternalEventHandler handler) => new ExternalEvent(handler);
-        public bool IsPending { get { lock (Raised) return Raised.Contains(this); } }
 
         public ExternalEventRequest Raise()
         {
@@ -166,7 +165,6 @@ namespace Autodesk.Revit.UI
         public string ToolTip { get => Item.ToolTip as string; set => Item.ToolTip = value; }
         public bool Visible { get => Item.IsVisible; set => Item.IsVisible = value; }
         public bool Enabled { get => Item.IsEnabled; set => Item.IsEnabled = value; }
-        public ContextualHelp GetContextualHelp() => Help;
         internal ContextualHelp Help;
     }
 

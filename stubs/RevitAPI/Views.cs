@@ -60,7 +60,6 @@ namespace Autodesk.Revit.DB
         public ElementId ViewTemplateId { get => Get("ViewTemplateId", ElementId.InvalidElementId); set => Set("ViewTemplateId", value); }
         public bool CropBoxActive { get => Get<bool>("CropBoxActive"); set => Set("CropBoxActive", value); }
         public bool CropBoxVisible { get => Get<bool>("CropBoxVisible", true); set => Set("CropBoxVisible", value); }
-        public bool CanBePrinted => ViewType != ViewType.Schedule;
         public string Title => ViewType == ViewType.DrawingSheet ? Name : $"{ViewType}: {Name}";
 
         /// <summary>The crop box in view coordinates (Transform maps them to the model).</summary>
@@ -151,7 +150,6 @@ namespace Autodesk.Revit.DB
 
         protected virtual View CreateEmptyCopy() => new View(ViewType);
         public ElementId GetPrimaryViewId() => Get("PrimaryView", ElementId.InvalidElementId);
-        public ICollection<ElementId> GetDependentViewIds() => Document.AllElements.OfType<View>().Where(v => v.GetPrimaryViewId() == Id).Select(v => v.Id).ToList();
         internal override bool DependsOn(Element other) => base.DependsOn(other) || GetPrimaryViewId() == other.Id || Get("Marker", ElementId.InvalidElementId) == other.Id;
 
         /// <summary>Moves the view with its marker: its origin, directions and crop.</summary>
@@ -184,21 +182,12 @@ namespace Autodesk.Revit.DB
         private HashSet<ElementId> _isolated;
         public void HideElements(ICollection<ElementId> ids) { foreach (var id in ids) _hidden.Add(id); }
         public void UnhideElements(ICollection<ElementId> ids) { foreach (var id in ids) _hidden.Remove(id); }
-        public void HideElementTemporary(ElementId id) => _hidden.Add(id);
         public void IsolateElementTemporary(ElementId id) => _isolated = new HashSet<ElementId> { id };
         public void IsolateElementsTemporary(ICollection<ElementId> ids) => _isolated = new HashSet<ElementId>(ids);
         public void DisableTemporaryViewMode(TemporaryViewMode mode) => _isolated = null;
-        public bool IsInTemporaryViewMode(TemporaryViewMode mode) => _isolated != null;
-        public bool IsElementVisibleInTemporaryViewMode(TemporaryViewMode mode, ElementId id) => _isolated == null || _isolated.Contains(id);
         public bool IsHidden(ElementId id) => _hidden.Contains(id);
-        public void SetCategoryHidden(ElementId categoryId, bool hide) { }
-        public bool GetCategoryHidden(ElementId categoryId) => false;
         public OverrideGraphicSettings GetCategoryOverrides(ElementId categoryId) => new OverrideGraphicSettings();
         public void SetCategoryOverrides(ElementId categoryId, OverrideGraphicSettings settings) { }
-        public OverrideGraphicSettings GetElementOverrides(ElementId elementId) => new OverrideGraphicSettings();
-        public void SetElementOverrides(ElementId elementId, OverrideGraphicSettings settings) { }
-        public void ApplyViewTemplateParameters(View template) { }
-        public static bool IsValidViewTemplate(ElementId templateId) => templateId != ElementId.InvalidElementId;
         public bool CanHaveAnnotationCrop => ViewType != ViewType.ThreeD && ViewType != ViewType.DrawingSheet;
         public bool AreGraphicsOverridesAllowed() => !(this is ViewSchedule) && ViewType != ViewType.DrawingSheet;
     }
@@ -226,25 +215,12 @@ namespace Autodesk.Revit.DB
         public OverrideGraphicSettings(OverrideGraphicSettings other) { }
         public OverrideGraphicSettings SetCutForegroundPatternColor(Color color) => this;
         public OverrideGraphicSettings SetCutForegroundPatternId(ElementId id) => this;
-        public OverrideGraphicSettings SetCutBackgroundPatternColor(Color color) => this;
-        public OverrideGraphicSettings SetCutBackgroundPatternId(ElementId id) => this;
-        public OverrideGraphicSettings SetCutLineColor(Color color) => this;
-        public OverrideGraphicSettings SetCutForegroundPatternVisible(bool visible) => this;
-        public OverrideGraphicSettings SetSurfaceForegroundPatternVisible(bool visible) => this;
-        public OverrideGraphicSettings SetProjectionLineColor(Color color) => this;
-        public OverrideGraphicSettings SetProjectionLineWeight(int weight) => this;
-        public OverrideGraphicSettings SetHalftone(bool halftone) => this;
-        public OverrideGraphicSettings SetSurfaceTransparency(int transparency) => this;
-        public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color color) => this;
-        public OverrideGraphicSettings SetSurfaceForegroundPatternId(ElementId id) => this;
     }
 
     public class ViewCropRegionShapeManager
     {
         private readonly View _view;
         internal ViewCropRegionShapeManager(View view) { _view = view; }
-        public bool CanHaveShape => _view.ViewType != ViewType.ThreeD;
-        public bool ShapeSet => _view.CropBoxActive && _shape != null;
         public bool CanHaveAnnotationCrop => _view.CanHaveAnnotationCrop;
         private CurveLoop _shape;
         public IList<CurveLoop> GetCropShape()
@@ -272,7 +248,6 @@ namespace Autodesk.Revit.DB
         public double RightAnnotationCropOffset { get; set; }
         public double TopAnnotationCropOffset { get; set; }
         public double BottomAnnotationCropOffset { get; set; }
-        public IList<CurveLoop> GetAnnotationCropShape() => GetCropShape();
     }
 
     public class ViewPlan : View
@@ -301,7 +276,6 @@ namespace Autodesk.Revit.DB
             return candidate;
         }
         public PlanViewRange GetViewRange() => Get<PlanViewRange>("ViewRange") ?? new PlanViewRange(GenLevel?.Id);
-        public void SetViewRange(PlanViewRange range) => Set("ViewRange", range);
         internal override bool Shows(Element e)
         {
             if (!base.Shows(e)) return false;
@@ -320,9 +294,6 @@ namespace Autodesk.Revit.DB
         private readonly ElementId _level;
         internal PlanViewRange(ElementId level) { _level = level ?? ElementId.InvalidElementId; }
         public double GetOffset(PlanViewPlane plane) => _offsets.TryGetValue(plane, out var v) ? v : 0;
-        public void SetOffset(PlanViewPlane plane, double offset) => _offsets[plane] = offset;
-        public ElementId GetLevelId(PlanViewPlane plane) => _level;
-        public void SetLevelId(PlanViewPlane plane, ElementId id) { }
     }
 
     public class ViewSection : View
@@ -342,7 +313,6 @@ namespace Autodesk.Revit.DB
             return section;
         }
 
-        public static ViewSection CreateDetail(Document document, ElementId viewFamilyTypeId, BoundingBoxXYZ sectionBox) => CreateSection(document, viewFamilyTypeId, sectionBox);
 
         public static View CreateCallout(Document document, ElementId parentViewId, ElementId viewFamilyTypeId, XYZ point1, XYZ point2)
         {
@@ -422,10 +392,7 @@ namespace Autodesk.Revit.DB
         public bool IsSectionBoxActive { get => Get<bool>("SectionBoxActive"); set => Set("SectionBoxActive", value); }
         public void SetSectionBox(BoundingBoxXYZ box) { Set("SectionBox", box); IsSectionBoxActive = true; }
         public BoundingBoxXYZ GetSectionBox() => Get<BoundingBoxXYZ>("SectionBox");
-        public bool IsPerspective => false;
         public void SetOrientation(ViewOrientation3D orientation) { ViewDirection = -orientation.ForwardDirection; UpDirection = orientation.UpDirection; RightDirection = UpDirection.CrossProduct(ViewDirection); Set("Eye", orientation.EyePosition); }
-        public ViewOrientation3D GetOrientation() => new ViewOrientation3D(Get("Eye", XYZ.Zero), UpDirection, -ViewDirection);
-        public bool IsLocked => false;
     }
 
     public class ViewOrientation3D
@@ -467,7 +434,6 @@ namespace Autodesk.Revit.DB
             return copy;
         }
         public bool IsTitleblockRevisionSchedule => false;
-        public bool IsInternalKeynoteSchedule => false;
     }
 
     public class ScheduleDefinition
@@ -476,7 +442,6 @@ namespace Autodesk.Revit.DB
         private readonly List<ScheduleField> _fields = new List<ScheduleField>();
         private readonly List<ScheduleFilter> _filters = new List<ScheduleFilter>();
         private readonly List<ScheduleSortGroupField> _sortFields = new List<ScheduleSortGroupField>();
-        public ElementId CategoryIdValue => CategoryId;
         internal void CopyFrom(ScheduleDefinition other)
         {
             CategoryId = other.CategoryId;
@@ -487,19 +452,12 @@ namespace Autodesk.Revit.DB
         public int GetFieldCount() => _fields.Count;
         public ScheduleField GetField(int index) => _fields[index];
         public ScheduleField GetField(ScheduleFieldId id) => _fields.FirstOrDefault(f => f.FieldId.IntegerValue == id.IntegerValue);
-        public IList<ScheduleFieldId> GetFieldOrder() => _fields.Select(f => f.FieldId).ToList();
         public ScheduleField AddField(ScheduleFieldType type, ElementId parameterId) { var f = new ScheduleField(new ScheduleFieldId(_fields.Count), parameterId); _fields.Add(f); return f; }
         public IList<ScheduleFilter> GetFilters() => _filters.ToList();
-        public int GetFilterCount() => _filters.Count;
         public ScheduleFilter GetFilter(int index) => _filters[index];
         public void AddFilter(ScheduleFilter filter) => _filters.Add(filter);
         public void SetFilter(int index, ScheduleFilter filter) => _filters[index] = filter;
         public void RemoveFilter(int index) => _filters.RemoveAt(index);
-        public void ClearFilters() => _filters.Clear();
-        public int GetSortGroupFieldCount() => _sortFields.Count;
-        public void AddSortGroupField(ScheduleSortGroupField field) => _sortFields.Add(field);
-        public bool IsItemized { get; set; } = true;
-        public bool ShowGrandTotal { get; set; }
     }
 
     public enum ScheduleFieldType { Instance, ElementType, Count, ViewBased, Formula, Percentage, Room, FromRoom, ToRoom, ProjectInfo, Material, MaterialQuantity, RevitLinkInstance, RevitLinkType, StructuralMaterial, Space, Analytical }
@@ -522,7 +480,6 @@ namespace Autodesk.Revit.DB
         public ScheduleFieldType FieldType => ScheduleFieldType.Instance;
         public string GetName() => ColumnHeading;
         internal ScheduleField Clone() => (ScheduleField)MemberwiseClone();
-        public bool CanFilter() => true;
     }
 
     public class ScheduleFilter
@@ -549,7 +506,6 @@ namespace Autodesk.Revit.DB
         public void SetValue(int value) => _value = value;
         public void SetValue(double value) => _value = value;
         public void SetValue(ElementId value) => _value = value;
-        public void SetNullValue() => _value = null;
         internal ScheduleFilter Clone() => (ScheduleFilter)MemberwiseClone();
     }
 
@@ -586,12 +542,10 @@ namespace Autodesk.Revit.DB
             }
             return sheet;
         }
-        public static ViewSheet CreatePlaceholder(Document document) => Create(document, ElementId.InvalidElementId);
         public string SheetNumber { get => Get<string>("SheetNumber", string.Empty); set { if (Document.AllElements.OfType<ViewSheet>().Any(s => s != this && s.SheetNumber == value)) throw new Exceptions.ArgumentException("Sheet number is already in use."); Set("SheetNumber", value); } }
         public bool IsPlaceholder => false;
         public ISet<ElementId> GetAllPlacedViews() => new HashSet<ElementId>(Document.AllElements.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.ViewId));
         public ICollection<ElementId> GetAllViewports() => Document.AllElements.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.Id).ToList();
-        public IList<ElementId> GetAllRevisionIds() => new List<ElementId>();
         internal override bool Shows(Element e) => e.OwnerViewId == Id;
         public override BoundingBoxXYZ get_BoundingBox(View view) => null;
         public new BoundingBoxUV Outline
@@ -651,7 +605,6 @@ namespace Autodesk.Revit.DB
         public ElementId SheetId => Get("SheetId", ElementId.InvalidElementId);
         public ElementId ViewId => Get("ViewId", ElementId.InvalidElementId);
         public XYZ GetBoxCenter() => Get("Center", XYZ.Zero);
-        public void SetBoxCenter(XYZ center) => Set("Center", center);
         public XYZ LabelOffset { get => Get("LabelOffset", XYZ.Zero); set => Set("LabelOffset", value); }
         public double LabelLineLength { get => Get("LabelLineLength", 0.1); set => Set("LabelLineLength", value); }
         public ViewportRotation Rotation { get => Get("Rotation", ViewportRotation.None); set => Set("Rotation", value); }
@@ -698,9 +651,7 @@ namespace Autodesk.Revit.DB
             var half = new XYZ(1, 1, 0) * (Get("Scale", 96) / 96.0);
             return new BoundingBoxXYZ { Min = p - half, Max = p + half };
         }
-        public int CurrentViewCount => Enumerable.Range(0, 4).Count(i => !IsAvailableIndex(i));
         public bool IsAvailableIndex(int index) => Get("View" + index, ElementId.InvalidElementId) == ElementId.InvalidElementId;
-        public bool HasElevations() => CurrentViewCount > 0;
         public ElementId GetViewId(int index) => Get("View" + index, ElementId.InvalidElementId);
 
         /// <summary>Moves the marker and the elevations it carries.</summary>
@@ -770,8 +721,6 @@ namespace Autodesk.Revit.DB
         public bool HasLeader { get; set; }
         public DimensionShape DimensionShape => DimensionShape.Linear;
         public string ValueOverride { get => Get<string>("ValueOverride"); set => Set("ValueOverride", value); }
-        public string Prefix { get; set; }
-        public string Suffix { get; set; }
         public string Above { get; set; }
         public string Below { get; set; }
         protected override IEnumerable<GeometryObject> BuildGeometry() { if (Curve != null) yield return Curve; }
@@ -780,10 +729,6 @@ namespace Autodesk.Revit.DB
     public class FormatOptions
     {
         public FormatOptions() { }
-        public bool UseDefault { get; set; } = true;
-        public double Accuracy { get; set; } = 1.0 / 256;
-        public ForgeTypeId GetUnitTypeId() => new ForgeTypeId("autodesk.unit.unit:feetFractionalInches-1.0.1");
-        public ForgeTypeId GetSymbolTypeId() => new ForgeTypeId(string.Empty);
     }
 
     public class DimensionSegment
@@ -794,10 +739,7 @@ namespace Autodesk.Revit.DB
         public XYZ Origin { get; }
         public XYZ TextPosition { get; set; }
         public XYZ LeaderEndPosition { get; set; }
-        public bool IsTextPositionAdjustable() => true;
         public string ValueOverride { get; set; }
-        public string Prefix { get; set; }
-        public string Suffix { get; set; }
     }
 
     public class DimensionSegmentArray : System.Collections.IEnumerable
@@ -852,19 +794,14 @@ namespace Autodesk.Revit.DB
         public TagOrientation TagOrientation { get => Get("Orientation", TagOrientation.Horizontal); set => Set("Orientation", value); }
         public XYZ TagHeadPosition { get => Get<XYZ>("Head"); set => Set("Head", value); }
         public LeaderEndCondition LeaderEndCondition { get => Get("LeaderEnd", LeaderEndCondition.Attached); set => Set("LeaderEnd", value); }
-        public bool IsOrphaned => GetTaggedLocalElementIds().All(id => Document.GetElement(id) == null);
         public ICollection<ElementId> GetTaggedLocalElementIds() => Get("Tagged", new List<ElementId>()).ToList();
         public ISet<LinkElementId> GetTaggedElementIds() => new HashSet<LinkElementId>(GetTaggedLocalElementIds().Select(id => new LinkElementId(id)));
         public void AddReferences(IList<Reference> references) => Set("Tagged", GetTaggedLocalElementIds().Concat(references.Select(r => r.ElementId)).Distinct().ToList());
         public bool CanLeaderEndConditionBeAssigned(LeaderEndCondition condition) => HasLeader;
         public IList<Reference> GetTaggedReferences() => GetTaggedLocalElementIds().Select(id => Document.GetElement(id)).Where(e => e != null).Select(e => new Reference(e)).ToList();
-        public ICollection<Element> GetTaggedLocalElements() => GetTaggedLocalElementIds().Select(Document.GetElement).Where(e => e != null).ToList();
         public void SetLeaderEnd(Reference reference, XYZ point) => Set("LeaderEndPoint", point);
         public XYZ GetLeaderEnd(Reference reference) => Get<XYZ>("LeaderEndPoint") ?? TagHeadPosition;
         public void SetLeaderElbow(Reference reference, XYZ point) => Set("Elbow", point);
-        public XYZ GetLeaderElbow(Reference reference) => Get<XYZ>("Elbow") ?? TagHeadPosition;
-        public bool HasLeaderElbow(Reference reference) => Get<XYZ>("Elbow") != null;
-        public string TagText => string.Join(", ", GetTaggedLocalElements().Select(e => e.Name));
         internal override bool DependsOn(Element other) => base.DependsOn(other) || GetTaggedLocalElementIds().Contains(other.Id);
         /// <summary>A tag's extent in the model: a small box about its head, grown with the view scale.</summary>
         public override BoundingBoxXYZ get_BoundingBox(View view)
@@ -1016,7 +953,6 @@ namespace Autodesk.Revit.Creation
             return tag;
         }
 
-        public TextNote NewTextNote(View view, XYZ origin, string text) => TextNote.Create(_doc, view.Id, origin, text, ElementId.InvalidElementId);
     }
 
     public class ModelCurveArray : System.Collections.IEnumerable
@@ -1071,7 +1007,6 @@ namespace Autodesk.Revit.DB
         public string ViewName { get; set; }
         public ImageResolution ImageResolution { get; set; }
         public ImageFileType ShadowViewsFileType { get; set; }
-        public ImageFileType HLRandWFViewsFileType { get; set; }
         public ExportRange ExportRange { get; set; }
         public FitDirectionType FitDirection { get; set; }
         public void SetViewsAndSheets(IList<ElementId> views) => Views = views.ToList();
@@ -1092,8 +1027,6 @@ namespace Autodesk.Revit.DB
         private readonly FillPattern _pattern;
         internal FillPatternElement(FillPattern pattern) : base(BuiltInCategory.INVALID) { _pattern = pattern; PendingName = pattern.Name; }
         public FillPattern GetFillPattern() => _pattern;
-        public static FillPatternElement GetFillPatternElementByName(Document doc, FillPatternTarget target, string name) =>
-            doc.AllElements.OfType<FillPatternElement>().FirstOrDefault(f => f.Name == name);
     }
 }
 

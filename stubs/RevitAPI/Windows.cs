@@ -31,7 +31,6 @@ namespace Autodesk.Revit.UI
         public FrameworkElement FrameworkElement { get; set; }
         public EditorInteraction EditorInteraction { get; set; } = new EditorInteraction();
         public DockablePaneState InitialState { get; set; }
-        public bool VisibleByDefault { get; set; } = true;
     }
 
     public class DockablePaneId

@@ -12,9 +12,9 @@ using RalveZo.Glyph.UI.ViewModel.AssemblyScheduler;
 using RalveZo.Glyph.UI.ViewModel.ParameterSetter;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.Revit.Views;
+using RalveZo.Glyph.UI.ViewModel.ViewModels.Settings.NamingSettings;
 using Parameter = RalveZo.Glyph.UI.ViewModel.Revit.ParameterViewModel;
 using RalveZo.Glyph.Revit.Convert.UI;
-using RalveZo.Glyph.UI.ViewModel.ViewModels.Settings.NamingSettings;
 
 namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Views
 {

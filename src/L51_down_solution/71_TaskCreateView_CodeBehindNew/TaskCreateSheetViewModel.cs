@@ -9,10 +9,10 @@ using RalveZo.Glyph.UI.ViewModel.ParameterSetter;
 using RalveZo.Glyph.UI.ViewModel.Revit;
 using RalveZo.Glyph.UI.ViewModel.Revit.Views;
 using RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections;
+using RalveZo.Glyph.UI.ViewModel.ViewModels.Settings.NamingSettings;
 using RalveZo.Glyph.UI.ViewModel.State;
 using Parameter = RalveZo.Glyph.UI.ViewModel.Revit.ParameterViewModel;
 using RalveZo.Glyph.Revit.Convert.UI;
-using RalveZo.Glyph.UI.ViewModel.ViewModels.Settings.NamingSettings;
 
 namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Sheets
 {

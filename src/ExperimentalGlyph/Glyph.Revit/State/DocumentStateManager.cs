@@ -27,11 +27,11 @@ using System.Collections.ObjectModel;
 using RalveZo.Glyph.Revit.Convert.Units;
 using RalveZo.Glyph.Revit.Convert.UI;
 using RalveZo.Glyph.Core.State;
+using RalveZo.Glyph.Model.Dimensions;
 using RalveZo.Revit.Extensions;
 using RalveZo.Revit.CommandQueue;
 using Autodesk.Windows;
 using Autodesk.Revit.UI.Events;
-using RalveZo.Glyph.Model.Dimensions;
 using RalveZo.Common.Extensions;
 using RalveZo.Glyph.UI.Web2.Models;
 

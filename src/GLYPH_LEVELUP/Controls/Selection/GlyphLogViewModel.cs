@@ -107,27 +107,27 @@ namespace RalveZo.Glyph.UI.Controls.Selection
             }
         }
 
-        public GlyphLogViewModel(string logId, string id, string taskName, string name, Status logStatus,
-            Status status, ElementAction elementAction, string notes, string dateTime)
+        public GlyphLogViewModel(string elementId, string elementIdSecondary, string title, string subtitle, Status globalStatus,
+            Status status, ElementAction elementAction, string notes, string dateTimeTitle)
         {
-            LogId = logId;
-            ElementId = id;
-            TaskName = taskName ?? string.Empty;
-            Name = name;
-            Status = logStatus;
+            LogId = elementId;
+            ElementId = elementIdSecondary;
+            TaskName = title ?? string.Empty;
+            Name = subtitle;
+            Status = globalStatus;
             PropertyStatus = status;
             ElementAction = EnumUtil.GetDescription(elementAction);
             Notes = notes;
-            DateTime = dateTime;
+            DateTime = dateTimeTitle;
         }
 
-        public GlyphLogViewModel(AppAction appAction, string name, string notes, Status appStatus, string dateTime)
+        public GlyphLogViewModel(AppAction appAction, string name, string notes, Status status, string dateTimeTitle)
         {
             TaskName = EnumUtil.GetDescription(appAction);
             Name = name;
-            Status = appStatus;
+            Status = status;
             Notes = notes;
-            DateTime = dateTime;
+            DateTime = dateTimeTitle;
         }
 
         #region Objects

@@ -14,12 +14,12 @@ using RalveZo.Glyph.Model.JSON;
 using RalveZo.Glyph.Model.Selection;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
 using RalveZo.Glyph.Model.Task;
+using RalveZo.Glyph.UI.Web2.Models;
 using RalveZo.Glyph.UI.ViewModel;
 using RalveZo.Glyph.UI.ViewModel.State;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
-using RalveZo.Glyph.UI.Web2.Models;
 
 namespace RalveZo.Glyph.UI.Web2.Pages
 {

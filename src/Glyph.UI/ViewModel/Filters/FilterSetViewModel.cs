@@ -9,8 +9,8 @@ using RalveZo.Glyph.Model;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.Logger;
-using RalveZo.Glyph.UI.ViewModel.Revit;
 using RalveZo.Glyph.UI.ViewModel.NamingSettings.Helper;
+using RalveZo.Glyph.UI.ViewModel.Revit;
 
 namespace RalveZo.Glyph.UI.ViewModel.Filters
 {

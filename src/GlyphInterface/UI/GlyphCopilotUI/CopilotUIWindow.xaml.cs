@@ -1,13 +1,13 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using MaterialDesignThemes.Wpf;
 using RalveZo.Common.DependencyInjection;
 using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model;
 using RalveZo.Glyph.UI.Web2.Pages;
 using RalveZo.Glyph.Revit;
 using Grid = System.Windows.Controls.Grid;
-using MaterialDesignThemes.Wpf;
 
 namespace RalveZo.Glyph.UI.GlyphCopilotUI
 {

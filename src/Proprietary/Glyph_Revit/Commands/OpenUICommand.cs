@@ -35,10 +35,10 @@ using Newtonsoft.Json;
 using Task = System.Threading.Tasks.Task;
 using RalveZo.Glyph.UI.ViewModel.Revit;
 using RalveZo.Glyph.Model.Selection;
+using RalveZo.Glyph.UI.Web2.Models;
 using RalveZo.Licensing.DotNet;
 using RalveZo.Licensing.DotNet.Models;
 using Result = Autodesk.Revit.UI.Result;
-using RalveZo.Glyph.UI.Web2.Models;
 
 namespace RalveZo.Glyph.Revit.Commands;
 

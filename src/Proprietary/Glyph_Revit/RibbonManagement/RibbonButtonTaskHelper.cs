@@ -12,8 +12,8 @@ using RalveZo.Glyph.Model.Selection;
 using RalveZo.Glyph.Revit.Commands;
 using RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors;
 using RalveZo.Glyph.UI.ViewModel.Filters;
-using RalveZo.Glyph.UI.Web2.Pages;
 using RalveZo.Glyph.UI.Web2.Models;
+using RalveZo.Glyph.UI.Web2.Pages;
 
 namespace RalveZo.Glyph.Revit.RibbonManagement;
 

@@ -1,7 +1,7 @@
+using RalveZo.Glyph.Model.Dimensions;
 using RalveZo.Glyph.Model.Task;
 using System;
 using System.Linq;
-using RalveZo.Glyph.Model.Dimensions;
 
 namespace RalveZo.Glyph.UI.ViewModel.State
 {

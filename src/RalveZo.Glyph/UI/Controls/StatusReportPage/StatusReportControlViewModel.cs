@@ -113,15 +113,15 @@ namespace RalveZo.Glyph.UI.Controls
                     loggedElements.Add(log.ElementId);
 
                     taskLoggerViewModels.Add(new GlyphLogViewModel(
-                        campaign.Key + campaign.DateTime,
-                        log.ElementId,
-                        log.Name,
-                        elementNameToDisplay,
-                        glyphStatus,
-                        log.Status,
-                        log.ElementAction,
-                        log.Notes,
-                        campaign.DateTime.ToString())
+                        elementId: campaign.Key + campaign.DateTime,
+                        elementIdSecondary: log.ElementId,
+                        title: log.Name,
+                        subtitle: elementNameToDisplay,
+                        globalStatus: glyphStatus,
+                        status: log.Status,
+                        elementAction: log.ElementAction,
+                        notes: log.Notes,
+                        dateTimeTitle: campaign.DateTime.ToString())
                         );
                 }
 
@@ -143,11 +143,11 @@ namespace RalveZo.Glyph.UI.Controls
                 var log = appLog.appLog;
 
                 appLoggerViewModels.Add(new GlyphLogViewModel(
-                    log.AppAction,
-                    log.Name,
-                    log.Notes,
-                    log.Status,
-                    appLog.DateTime.ToString()
+                    appAction: log.AppAction,
+                    name: log.Name,
+                    notes: log.Notes,
+                    status: log.Status,
+                    dateTimeTitle: appLog.DateTime.ToString()
                 ));
             }
 

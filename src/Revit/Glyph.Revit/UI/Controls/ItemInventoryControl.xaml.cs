@@ -10,12 +10,12 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using RalveZo.Glyph.Core.State;
 using RalveZo.Common.UI.Animation;
+using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.UI.Tasks;
+using MaterialDesignThemes.Wpf;
 using RalveZo.Glyph.UI.ViewModel;
 using RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Sheets;
-using MaterialDesignThemes.Wpf;
 
 namespace RalveZo.Glyph.UI.Controls
 {

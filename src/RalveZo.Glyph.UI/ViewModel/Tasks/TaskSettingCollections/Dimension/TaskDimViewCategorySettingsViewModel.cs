@@ -7,13 +7,13 @@ using RalveZo.Glyph.Model;
 using RalveZo.Glyph.Model.CommandSettings;
 using RalveZo.Glyph.Model.CommandSettings.Dimensions;
 using RalveZo.Glyph.Model.Converters;
+using RalveZo.Glyph.Model.Dimensions;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Utilities;
 using RalveZo.Glyph.UI.ViewModel.Helpers;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.Selection;
 using RalveZo.Glyph.UI.ViewModel.State;
-using RalveZo.Glyph.Model.Dimensions;
 
 namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Dimension;
 

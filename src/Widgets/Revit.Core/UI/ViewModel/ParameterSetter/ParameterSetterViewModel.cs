@@ -12,13 +12,13 @@ using RalveZo.Glyph.Model.Converters;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.Logger;
+using RalveZo.Glyph.UI.ViewModel.NamingSettings.Helper;
 using RalveZo.Glyph.UI.ViewModel.Revit;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.State;
 using Application = Autodesk.Revit.ApplicationServices.Application;
 using StorageType = RalveZo.Glyph.Model.Enums.StorageType;
 using RalveZo.Glyph.Revit.Convert.UI;
-using RalveZo.Glyph.UI.ViewModel.NamingSettings.Helper;
 
 namespace RalveZo.Glyph.UI.ViewModel.ParameterSetter
 {

@@ -10,11 +10,11 @@ using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.Model.Selection;
 using RalveZo.Glyph.UI.ViewModel.Filters;
+using RalveZo.Glyph.UI.ViewModel.NamingSettings.Helper;
 using RalveZo.Glyph.UI.ViewModel.Revit;
 using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.State;
 using RalveZo.Glyph.Revit.Convert.UI;
-using RalveZo.Glyph.UI.ViewModel.NamingSettings.Helper;
 using RalveZo.Common.Extensions;
 
 namespace RalveZo.Glyph.UI.ViewModel.Selection

@@ -8,6 +8,7 @@ using RalveZo.Glyph.Analytics.Enum;
 using RalveZo.Glyph.Analytics.Helper;
 using RalveZo.Glyph.Model;
 using RalveZo.Glyph.Model.Converters;
+using RalveZo.Glyph.Model.Dimensions;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.Utilities;
@@ -19,7 +20,6 @@ using RalveZo.Glyph.UI.ViewModel.Revit.Elements;
 using RalveZo.Glyph.UI.ViewModel.Selection;
 using RalveZo.Glyph.UI.ViewModel.State;
 using System.Windows.Forms;
-using RalveZo.Glyph.Model.Dimensions;
 
 namespace RalveZo.Glyph.UI.ViewModel.Selection
 {

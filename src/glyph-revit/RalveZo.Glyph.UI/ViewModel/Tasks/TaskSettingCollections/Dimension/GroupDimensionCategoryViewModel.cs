@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using RalveZo.Glyph.Model.Dimensions;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Utilities;
 using RalveZo.Glyph.UI.ViewModel.Helpers;
-using RalveZo.Glyph.Model.Dimensions;
 
 namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Dimension
 {
