@@ -12,12 +12,28 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.DimensionRefineries
 
         public GroupDimensionRefinery(Line line) : base(line, new List<DimElement>()) { }
 
-        /// <summary>Adds the element once: an element that several of the grouped strings measure gives the group its references once.</summary>
+        /// <summary>
+        /// Adds each reference of an element once: an element that several of the grouped strings measure gives the group its references once,
+        /// while the edges of one element (a wall's ends and its openings' jambs) each stay.
+        /// </summary>
         public void AddElement(DimElement dimElement, ElementRefinerySettings settings)
         {
-            if (ElementsBeingDimensioned.Any(d => d.ModelElement?.Element?.Id == dimElement.ModelElement?.Element?.Id && d.ModelElement?.Element != null)) return;
+            if (ElementsBeingDimensioned.Any(d => d.ModelElement?.Element != null && d.ModelElement.Element.Id == dimElement.ModelElement?.Element?.Id &&
+                                                  (d.Edge == null ? dimElement.Edge == null : dimElement.Edge != null &&
+                                                   d.Edge.AsCurve().GetEndPoint(0).IsAlmostEqualTo(dimElement.Edge.AsCurve().GetEndPoint(0)))))
+                return;
             ElementsBeingDimensioned.Add(dimElement);
             _elementSettings[dimElement] = settings;
+            // with a wall's edges in the string, the wall references are taken element by element (each its edge or its own reference)
+            if (!ElementsBeingDimensioned.Any(d => d is WallDimElement)) return;
+            for (var i = 0; i < ElementsBeingDimensioned.Count; i++)
+            {
+                var wall = ElementsBeingDimensioned[i];
+                if (!(wall.ModelElement?.Element is Wall) || wall is WallDimElement) continue;
+                ElementsBeingDimensioned[i] = new WallDimElement(wall.ModelElement);
+                _elementSettings[ElementsBeingDimensioned[i]] = _elementSettings[wall];
+                _elementSettings.Remove(wall);
+            }
         }
 
         public ElementRefinerySettings GetElementSettings(DimElement dimElement) =>

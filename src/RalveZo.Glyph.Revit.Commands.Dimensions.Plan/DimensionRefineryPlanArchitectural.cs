@@ -33,14 +33,18 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Plan
             return refineries;
         }
 
-        /// <summary>One string over each set of parallel grids; with the overall option, a second string over the outermost two, past the first.</summary>
+        /// <summary>
+        /// One string over each set of parallel grids (all elements, or no option chosen); with the overall option, a string over
+        /// the outermost two, past the first.
+        /// </summary>
         public static IList<DimensionRefinery> CreateGridDimensionRefineries(View view, IList<ModelElement> elements, List<DimensionOption> dimensionOptions, double offset)
         {
             var grids = elements.Where(e => e.Element is Grid)
                 .Select(e => new DimElement(e, ((Grid)e.Element).GetCurvesInView(DatumExtentType.ViewSpecific, view).FirstOrDefault())).ToList();
-            var refineries = DimensionRefineryUtilities.CreateRefineriesAcrossCurves(grids, offset, false);
+            var allElements = dimensionOptions == null || !dimensionOptions.Any() || dimensionOptions.Contains(DimensionOption.AllElements);
+            var refineries = allElements ? DimensionRefineryUtilities.CreateRefineriesAcrossCurves(grids, offset, false) : new List<DimensionRefinery>();
             if (dimensionOptions?.Contains(DimensionOption.OverallBuildingDimension) == true)
-                refineries.AddRange(DimensionRefineryUtilities.KeepOutermost(DimensionRefineryUtilities.CreateRefineriesAcrossCurves(grids, offset * 2, false)));
+                refineries.AddRange(DimensionRefineryUtilities.KeepOutermost(DimensionRefineryUtilities.CreateRefineriesAcrossCurves(grids, offset * 2, false), allElements));
             return refineries;
         }
 
@@ -61,7 +65,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Plan
         }
 
         /// <summary>
-        /// Walls in plan, a set of strings for each option: all parallel walls; the outermost two (overall); the walls with the grids parallel
+        /// Walls in plan, a set of strings for each option: all parallel walls; the outermost two (overall, past the first); the walls with the grids parallel
         /// to them (to datum grid); or, along each wall that hosts doors or windows, its openings.
         /// </summary>
         public static IList<DimensionRefinery> CreateWallDimensionRefineries(View view, BuiltInCategory categoryId, IList<ModelElement> elements,
@@ -77,7 +81,8 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Plan
                 {
                     case DimensionOption.OverallExteriorWallDimension:
                     case DimensionOption.OverallBuildingDimension:
-                        refineries.AddRange(DimensionRefineryUtilities.KeepOutermost(DimensionRefineryUtilities.CreateRefineriesAcrossCurves(walls, offset)));
+                        refineries.AddRange(DimensionRefineryUtilities.KeepOutermost(DimensionRefineryUtilities.CreateRefineriesAcrossCurves(walls, offset * 2),
+                            options.Contains(DimensionOption.AllElements)));
                         break;
                     case DimensionOption.WallToDatumGrid:
                         var grids = DimensionRefineryUtilities.GetDatumGrids(view, datumGridStringLabels, useCustomDatumGrids);

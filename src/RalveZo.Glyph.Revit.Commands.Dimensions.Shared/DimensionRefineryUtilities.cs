@@ -76,9 +76,12 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Shared
             return refineries;
         }
 
-        /// <summary>The two curves farthest apart in each refinery, for overall dimensions.</summary>
-        public static List<DimensionRefinery> KeepOutermost(IEnumerable<DimensionRefinery> refineries) =>
-            refineries.Where(r => r.ElementsBeingDimensioned.Count >= 2).Select(r =>
+        /// <summary>
+        /// The two curves farthest apart in each refinery, for overall dimensions; beside the strings over all the curves
+        /// (<paramref name="besideAllElements"/>) none of a refinery that holds only those two, which that string already measures.
+        /// </summary>
+        public static List<DimensionRefinery> KeepOutermost(IEnumerable<DimensionRefinery> refineries, bool besideAllElements = false) =>
+            refineries.Where(r => r.ElementsBeingDimensioned.Count >= (besideAllElements ? 3 : 2)).Select(r =>
             {
                 var ordered = r.ElementsBeingDimensioned.OrderBy(d => d.ElementCurve.Evaluate(0.5, true).DotProduct(r.Line.Direction)).ToList();
                 return new DimensionRefinery(r.Line, new List<DimElement> { ordered.First(), ordered.Last() });

@@ -11,6 +11,7 @@ using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.Revit.Commands.General.ParameterSetter;
+using RalveZo.Glyph.Revit.Commands.Views;
 using RalveZo.Glyph.Revit.Core.Commands;
 
 namespace RalveZo.Glyph.Revit.Commands.Sheets
@@ -27,9 +28,11 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets
         {
             var doc = RevitState.Document;
             if (!(taskSettings is SheetCreationSettings settings) || !(doc.GetElement(settings.TitleBlockTypeUniqueId ?? string.Empty) is FamilySymbol titleBlock))
+            {
+                GlyphLogger.Log(new TaskLog { Status = Status.Failed, Notes = "Title Block selected is invalid." });
                 throw new GlyphException(Status.Failed, "Title Block selected is invalid.");
-            var assemblies = (glyphElementUnits ?? new List<GlyphElementUnit>()).SelectMany(u => u.InputUniqueIds).Distinct()
-                .Select(doc.GetElement).OfType<AssemblyInstance>().ToList();
+            }
+            var assemblies = CreateViewsByAssemblyCommand.GetSelectedAssemblies(doc, glyphElementUnits);
             var usedNumbers = new FilteredElementCollector(doc).OfClass(typeof(ViewSheet)).Cast<ViewSheet>().Select(s => s.SheetNumber).ToList();
             var number = string.IsNullOrEmpty(settings.SheetNumber) ? "A0" : settings.SheetNumber;
 

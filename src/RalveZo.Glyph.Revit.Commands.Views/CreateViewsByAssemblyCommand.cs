@@ -10,6 +10,7 @@ using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.Models;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
+using RalveZo.Glyph.Revit.Commands.General.ParameterSetter;
 using RalveZo.Glyph.Revit.Core.Commands;
 using RalveZo.Revit.Views;
 using ViewType = RalveZo.Glyph.Model.Enums.ViewType;
@@ -29,9 +30,11 @@ namespace RalveZo.Glyph.Revit.Commands.Views
             var settings = (taskSettings as ViewCreationSettings)?.AllViewCreationSettings
                 .Where(s => s.MakeView && (s.ViewType == ViewType.AssemblyView || s.ViewType == ViewType.Assembly3DView)).ToList();
             if (settings == null || !settings.Any())
-                throw new GlyphException(Status.Failed, "No assembly views were chosen.");
-            var assemblies = (glyphElementUnits ?? new List<GlyphElementUnit>()).SelectMany(u => u.InputUniqueIds).Distinct()
-                .Select(doc.GetElement).OfType<AssemblyInstance>().ToList();
+            {
+                GlyphLogger.Log(new TaskLog { Status = Status.SuccessSeeNotes, Notes = "No assembly views were chosen." });
+                throw new GlyphException(Status.SuccessSeeNotes, "No assembly views were chosen.");
+            }
+            var assemblies = GetSelectedAssemblies(doc, glyphElementUnits);
             var existingNames = new FilteredElementCollector(doc).OfClass(typeof(View)).Select(v => v.Name).ToList();
 
             var results = new List<GlyphElementUnit>();
@@ -59,6 +62,14 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                             ElementAction = setting.ViewType == ViewType.Assembly3DView ? ElementAction.Create3DView : ElementAction.CreateSectionView,
                             Status = Status.Success
                         });
+                        if (doc.GetElement(setting.ViewTemplate ?? string.Empty) is View template && template.IsTemplate)
+                            view.ViewTemplateId = template.Id;
+                        foreach (var filter in setting.ParameterSetter?.Filters ?? new List<GlyphFilter>())
+                        {
+                            var successful = ParameterSetterUtil.SetParameter(view, filter.ParameterName, filter.Input, out var log);
+                            GlyphLogger.Log(new TaskLog { ElementId = view.Id.ToString(), ElementName = view.Name, ElementAction = ElementAction.SetParameter,
+                                Status = successful ? Status.Success : Status.Failed, Notes = log });
+                        }
                     }
                     results.Add(new GlyphElementUnit { InputUniqueIds = new List<string> { assembly.UniqueId }, OutputUniqueIds = views.Select(v => v.UniqueId).ToList() });
                     updateProgressBar?.Invoke(results.Count * 100 / assemblies.Count);
@@ -66,6 +77,27 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                 transaction.Commit();
             }
             return results;
+        }
+
+        /// <summary>
+        /// The assemblies among the inputs; an input that is no assembly of the document is logged as invalid. With no input at all
+        /// the task stops, as the other commands do.
+        /// </summary>
+        internal static List<AssemblyInstance> GetSelectedAssemblies(Document doc, List<GlyphElementUnit> glyphElementUnits)
+        {
+            var inputIds = (glyphElementUnits ?? new List<GlyphElementUnit>()).SelectMany(u => u.InputUniqueIds).Distinct().ToList();
+            if (!inputIds.Any())
+            {
+                GlyphLogger.Log(new TaskLog { Status = Status.SuccessSeeNotes, Notes = "No elements were selected." });
+                throw new GlyphException(Status.SuccessSeeNotes, "No elements were selected.");
+            }
+            var assemblies = new List<AssemblyInstance>();
+            foreach (var inputId in inputIds)
+            {
+                if (doc.GetElement(inputId) is AssemblyInstance assembly) assemblies.Add(assembly);
+                else GlyphLogger.Log(new TaskLog { ElementId = inputId, ElementName = "", Status = Status.Failed, Notes = "Element Invalid." });
+            }
+            return assemblies;
         }
     }
 }

@@ -177,7 +177,7 @@ namespace RalveZo.Glyph.Revit.Commands.Views
         /// <summary>
         /// The room's elevations, in the order the setting's direction gives from the north one: from one marker in the room
         /// holding all four, or from a marker for each (ElevationMarkerOption). Each is cropped to the room, its offsets and the setting's height;
-        /// the top and bottom offsets, where the setting gives them, move the crop's top and bottom.
+        /// the side offsets, where the setting gives them, move the crop's top and bottom and its left and right.
         /// </summary>
         private List<ViewSection> CreateRoomElevations(Document doc, Room room, ViewPlan roomPlan, ViewCreationSetting setting, ElementId viewFamilyTypeId)
         {
@@ -215,7 +215,7 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                     foreach (var elevation in elevations)
                     {
                         AdjustCropBoxToMatchRoomCurveLoop(elevation.Origin, elevation, roomLoop);
-                        AdjustElevationCropBoundaryLeftAndRightOnly(elevation, room, setting.ViewCropOffset);
+                        AdjustElevationCropBoundaryLeftAndRightOnly(elevation, room, HasSideOffsets(setting) ? 0 : setting.ViewCropOffset);
                     }
                     t.Commit();
                 }
@@ -225,16 +225,18 @@ namespace RalveZo.Glyph.Revit.Commands.Views
 
             if (HasSideOffsets(setting))
             {
-                // the top and bottom offsets (north and south) raise the crop's top and lower its bottom
-                var (top, _, bottom, _) = setting.GetCropOffsetTupleClockWise();
+                // the top and bottom offsets (north and south) raise the crop's top and lower its bottom; with a marker for each
+                // elevation the right and left offsets (east and west) widen it, as the single marker's crop to the room does
+                var (top, right, bottom, left) = setting.GetCropOffsetTupleClockWise();
+                if (setting.ElevationMarkerOption == ElevationMarkerOption.SingleMarkerMultipleElevations) right = left = 0;
                 using (var t = new Transaction(doc).SetFailureHandling())
                 {
                     t.Start("Crop Elevations Above And Below");
                     foreach (var elevation in elevations)
                     {
                         var box = elevation.CropBox;
-                        box.Max += XYZ.BasisY * top;
-                        box.Min -= XYZ.BasisY * bottom;
+                        box.Max += XYZ.BasisY * top + XYZ.BasisX * right;
+                        box.Min -= XYZ.BasisY * bottom + XYZ.BasisX * left;
                         elevation.CropBox = box;
                     }
                     t.Commit();

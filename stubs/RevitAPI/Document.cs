@@ -90,7 +90,7 @@ namespace Autodesk.Revit.DB
 
         /// <summary>A parameter that reads and writes a property of its element.</summary>
         internal Parameter(Element element, BuiltInParameter builtIn, string name, StorageType storageType, Func<object> get, Action<object> set)
-            : this(element, name, storageType, null, builtIn, set == null) { _get = get; _set = set; HasValue = true; }
+            : this(element, name, storageType, null, builtIn, set == null) { _get = get; _set = set; }
 
         public Element Element { get; }
         public Definition Definition { get; }
@@ -100,7 +100,9 @@ namespace Autodesk.Revit.DB
         public bool IsShared { get; }
         public Guid GUID { get; }
         public bool UserModifiable => !IsReadOnly;
-        public bool HasValue { get; private set; }
+        private bool _hasValue;
+        /// <summary>Whether the parameter holds a value; a property-backed one holds one while its property is set.</summary>
+        public bool HasValue { get => _get != null ? _get() != null : _hasValue; private set => _hasValue = value; }
         private object Raw => _get != null ? _get() : _value;
         public string AsString() => StorageType == StorageType.String ? Raw as string : null;
         public int AsInteger() => Raw is int i ? i : Raw is bool b ? (b ? 1 : 0) : 0;
@@ -269,6 +271,7 @@ namespace Autodesk.Revit.DB
             foreach (var (family, name) in views) AddElement(new ViewFamilyType(family, name));
             AddElement(new WallType("Generic - 8\"", 8.0 / 12));
             AddElement(new WallType("Curtain Wall", 0.25, WallKind.Curtain));
+            AddElement(new MullionType(AddElement(new Family("Rectangular Mullion", BuiltInCategory.OST_CurtainWallMullions)), "2.5\" x 5\" rectangular") { FamilyName = "Rectangular Mullion" });
             AddElement(new DimensionType("Linear - 3/32\" Arial"));
             var titleBlock = Family.Load(this, "E1 30 x 42 Horizontal", "E1 30x42 Horizontal", BuiltInCategory.OST_TitleBlocks);
             titleBlock.AddParameter("Sheet Width", StorageType.Double, 42.0 / 12);
@@ -418,7 +421,7 @@ namespace Autodesk.Revit.DB
         public void Regenerate() { }
 
         /// <summary>
-        /// Writes each view as a plain white image (nothing renders here), named as Revit names them:
+        /// Writes each view as an image of its model elements (see DrawModelElements), named as Revit names them:
         /// the file path without its extension, then " - " and the view's title.
         /// </summary>
         public void ExportImage(ImageExportOptions options)
@@ -442,7 +445,10 @@ namespace Autodesk.Revit.DB
                 }
             }
         }
-        /// <summary>The view's model elements (not rooms, not hidden ones) drawn in black: each face of their solids as the view sees it, the crop box filling the image.</summary>
+        /// <summary>
+        /// The view's model elements (not rooms, not hidden ones) drawn in black, the crop box filling the image: the faces of a solid the view
+        /// cuts (a plan at its cut plane, other views at their own plane) filled, those of a solid seen beyond it outlined.
+        /// </summary>
         private void DrawModelElements(View view, System.Drawing.Graphics g, int width, int height)
         {
             var crop = view.CropBox;
@@ -453,12 +459,18 @@ namespace Autodesk.Revit.DB
                 return new System.Drawing.PointF((float)((local.X - crop.Min.X) / (crop.Max.X - crop.Min.X) * width), (float)((crop.Max.Y - local.Y) / (crop.Max.Y - crop.Min.Y) * height));
             }
             var elements = new FilteredElementCollector(this, view.Id).Where(e => e.Category?.CategoryType == CategoryType.Model && !(e is Architecture.Room) && !view.IsHidden(e.Id));
+            var plan = view as ViewPlan;
+            var cutHeight = plan == null ? 0 : (plan.GenLevel?.Elevation ?? 0) + plan.GetViewRange().GetOffset(PlanViewPlane.CutPlane);
+            double Depth(XYZ p) => plan != null ? p.Z - cutHeight : toView.OfPoint(p).Z - crop.Max.Z;
             foreach (var solid in elements.SelectMany(e => e.get_Geometry(new Options()) ?? Enumerable.Empty<GeometryObject>()).OfType<Solid>())
-                foreach (Face face in solid.Faces)
-                {
-                    var points = face.GetEdgesAsCurveLoops().SelectMany(loop => loop.Select(c => c.GetEndPoint(0))).Select(Pixel).ToArray();
-                    if (points.Length > 2) g.FillPolygon(System.Drawing.Brushes.Black, points);
-                }
+            {
+                var faces = solid.Faces.Cast<Face>().Select(face => face.GetEdgesAsCurveLoops().SelectMany(loop => loop.Select(c => c.GetEndPoint(0))).ToList()).ToList();
+                var depths = faces.SelectMany(f => f).Select(Depth).ToList();
+                var cut = depths.Any() && depths.Min() < -1e-9 && depths.Max() > 1e-9;
+                foreach (var points in faces.Select(f => f.Select(Pixel).ToArray()).Where(f => f.Length > 2))
+                    if (cut) g.FillPolygon(System.Drawing.Brushes.Black, points);
+                    else g.DrawPolygon(System.Drawing.Pens.Black, points);
+            }
         }
 
         public ElementId GetDefaultElementTypeId(ElementTypeGroup group) =>
@@ -842,6 +854,12 @@ namespace Autodesk.Revit.DB
                 var start = ((LocationCurve)wall.Location).Curve.GetEndPoint(0);
                 var side = parts[1] == "-9999" ? (n == 0 || n == 1 || n == 4 ? 0 : n % 2 == 0 ? 1 : -1) : (n == 5 ? 1 : n == 6 ? -1 : 0);
                 reference.GlobalPoint = start + wall.Orientation * (side * wall.Width / 2);
+                reference.ElementReferenceType = ElementReferenceType.REFERENCE_TYPE_SURFACE;
+            }
+            // a mullion's side faces "uniqueId:0:INSTANCE:uniqueId:13|5:SURFACE", half its width to either side
+            if (element is Mullion mullion && parts.Length >= 6 && mullion.Across != null)
+            {
+                reference.GlobalPoint = ((LocationPoint)mullion.Location).Point + mullion.Across * ((parts[4] == "13" ? 1 : -1) * mullion.MullionType.Width / 2);
                 reference.ElementReferenceType = ElementReferenceType.REFERENCE_TYPE_SURFACE;
             }
             return reference;

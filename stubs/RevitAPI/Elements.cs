@@ -326,10 +326,15 @@ namespace Autodesk.Revit.DB
         }
         internal FamilySymbol InitialSymbol;
         internal XYZ InitialPoint;
+        /// <summary>Placed, a door or window takes the next number of its category as its Mark, as Revit numbers them; other instances have none.</summary>
         protected override void OnAttached()
         {
             Location = new LocationPoint(InitialPoint);
             ChangeTypeId(InitialSymbol.Id);
+            if (Category?.BuiltInCategory == BuiltInCategory.OST_Doors || Category?.BuiltInCategory == BuiltInCategory.OST_Windows)
+                Set("Mark", (Document.AllElements.OfType<FamilyInstance>().Where(f => f != this && f.Category?.BuiltInCategory == Category.BuiltInCategory)
+                    .Select(f => int.TryParse(f.Get<string>("Mark"), out var n) ? n : 0).DefaultIfEmpty(0).Max() + 1).ToString());
+            AddParameter(BuiltInParameter.ALL_MODEL_MARK, "Mark", StorageType.String, () => Get<string>("Mark"), v => Set("Mark", v));
         }
         public FamilySymbol Symbol => Document.GetElement(GetTypeId()) as FamilySymbol;
         public Element Host => Document.GetElement(HostElementId);
@@ -610,7 +615,7 @@ namespace Autodesk.Revit.DB
         public double Width => WallType?.Width ?? 0;
         public ElementId StackedWallOwnerId => ElementId.InvalidElementId;
         public WallCrossSection CrossSection => WallCrossSection.Vertical;
-        public CurtainGrid CurtainGrid => WallType?.Kind == WallKind.Curtain ? new CurtainGrid() : null;
+        public CurtainGrid CurtainGrid => WallType?.Kind == WallKind.Curtain ? new CurtainGrid(this) : null;
 
         /// <summary>The wall's exterior direction: left of its location line, reversed when flipped.</summary>
         public XYZ Orientation
@@ -667,12 +672,32 @@ namespace Autodesk.Revit.DB
         }
     }
 
+    /// <summary>A curtain wall's grid: the grid lines added to it, each with the mullions added along it (no panels).</summary>
     public class CurtainGrid
     {
+        private readonly Wall _wall;
+        internal CurtainGrid(Wall wall) { _wall = wall; }
+        private List<ElementId> Ids(string key) => _wall.Get(key, new List<ElementId>()).Where(id => _wall.Document.GetElement(id) != null).ToList();
+        internal void Add(string key, ElementId id) => _wall.Set(key, Ids(key).Append(id).ToList());
         public ICollection<ElementId> GetPanelIds() => new List<ElementId>();
-        public ICollection<ElementId> GetMullionIds() => new List<ElementId>();
-        public ICollection<ElementId> GetUGridLineIds() => new List<ElementId>();
-        public ICollection<ElementId> GetVGridLineIds() => new List<ElementId>();
+        public ICollection<ElementId> GetMullionIds() => Ids("Mullions");
+        public ICollection<ElementId> GetUGridLineIds() => Ids("UGridLines");
+        public ICollection<ElementId> GetVGridLineIds() => Ids("VGridLines");
+
+        /// <summary>A U grid line (horizontal) at the point's height or a V grid line (vertical) through it, across the whole wall.</summary>
+        public CurtainGridLine AddGridLine(bool isUGridLine, XYZ position, bool oneSegmentOnly)
+        {
+            var curve = ((LocationCurve)_wall.Location).Curve;
+            var bottom = curve.GetEndPoint(0).Z + _wall.BaseOffset;
+            var along = curve.Project(position).XYZPoint;
+            var line = isUGridLine
+                ? Line.CreateBound(new XYZ(curve.GetEndPoint(0).X, curve.GetEndPoint(0).Y, position.Z), new XYZ(curve.GetEndPoint(1).X, curve.GetEndPoint(1).Y, position.Z))
+                : Line.CreateBound(new XYZ(along.X, along.Y, bottom), new XYZ(along.X, along.Y, bottom + _wall.UnconnectedHeight));
+            var gridLine = _wall.Document.AddElement(new CurtainGridLine { Grid = this, Across = isUGridLine ? XYZ.BasisZ : (curve.GetEndPoint(1) - curve.GetEndPoint(0)).Normalize() });
+            gridLine.FullCurve = line;
+            Add(isUGridLine ? "UGridLines" : "VGridLines", gridLine.Id);
+            return gridLine;
+        }
     }
 
     public class CurveElement : Element
@@ -904,12 +929,7 @@ namespace Autodesk.Revit.DB.Architecture
         public XYZ LeaderElbow { get => Get<XYZ>("Elbow"); set => Set("Elbow", value); }
         public XYZ TagHeadPosition => (Location as LocationPoint)?.Point;
         /// <summary>A room tag's extent, as an independent tag's: a small box about its head, grown with the view scale.</summary>
-        public override BoundingBoxXYZ get_BoundingBox(View view)
-        {
-            var head = TagHeadPosition ?? XYZ.Zero;
-            var half = new XYZ(0.02, 0.01, 0) * ((Document.GetElement(OwnerViewId) as View)?.Scale ?? 96);
-            return new BoundingBoxXYZ { Min = head - half, Max = head + half };
-        }
+        public override BoundingBoxXYZ get_BoundingBox(View view) => IndependentTag.BoxAbout(Document.GetElement(OwnerViewId) as View, TagHeadPosition ?? XYZ.Zero);
     }
 }
 
@@ -942,11 +962,14 @@ namespace Autodesk.Revit.DB
     public class MullionType : FamilySymbol
     {
         public MullionType(Family family, string name) : base(family, name, BuiltInCategory.OST_CurtainWallMullions) { }
+        internal double Width = 2.5 / 12;
     }
 
     public class Mullion : FamilyInstance
     {
         internal Mullion(MullionType type, XYZ point) : base(type, point) { }
+        /// <summary>The direction across the mullion, along which its two sides stand apart by its type's width.</summary>
+        internal XYZ Across;
         public MullionType MullionType => Symbol as MullionType;
         public bool Invisible => false;
         public Curve LocationCurve => Get<Curve>("Curve");
@@ -962,8 +985,21 @@ namespace Autodesk.Revit.DB
     public class CurtainGridLine : Element
     {
         internal CurtainGridLine() : base(BuiltInCategory.OST_CurtainGrids) { }
+        internal CurtainGrid Grid;
+        internal XYZ Across;
         public Curve FullCurve { get => Get<Curve>("Curve"); internal set => Set("Curve", value); }
         public CurveArray AllSegmentCurves { get { var a = new CurveArray(); if (FullCurve != null) a.Append(FullCurve); return a; } }
+
+        /// <summary>One mullion along the whole grid line, standing at its middle.</summary>
+        public ElementSet AddMullions(Curve curve, MullionType mullionType, bool oneSegmentOnly)
+        {
+            var mullion = Document.AddElement(new Mullion(mullionType, FullCurve.Evaluate(0.5, true)) { Across = Across });
+            mullion.Set("Curve", FullCurve);
+            Grid.Add("Mullions", mullion.Id);
+            var set = new ElementSet();
+            set.Insert(mullion);
+            return set;
+        }
     }
 }
 

@@ -737,7 +737,9 @@ namespace Autodesk.Revit.DB
         public double? Value { get; }
         public string ValueString => Value?.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
         public XYZ Origin { get; }
-        public XYZ TextPosition { get; set; }
+        private XYZ _textPosition;
+        /// <summary>Where the segment's value is written: at its origin until moved, as the whole dimension's text.</summary>
+        public XYZ TextPosition { get => _textPosition ?? Origin; set => _textPosition = value; }
         public XYZ LeaderEndPosition { get; set; }
         public string ValueOverride { get; set; }
     }
@@ -803,12 +805,14 @@ namespace Autodesk.Revit.DB
         public XYZ GetLeaderEnd(Reference reference) => Get<XYZ>("LeaderEndPoint") ?? TagHeadPosition;
         public void SetLeaderElbow(Reference reference, XYZ point) => Set("Elbow", point);
         internal override bool DependsOn(Element other) => base.DependsOn(other) || GetTaggedLocalElementIds().Contains(other.Id);
-        /// <summary>A tag's extent in the model: a small box about its head, grown with the view scale.</summary>
-        public override BoundingBoxXYZ get_BoundingBox(View view)
+        /// <summary>A tag's extent in the model: a small box about its head, wide along its view's right and high along its up, grown with the view scale.</summary>
+        public override BoundingBoxXYZ get_BoundingBox(View view) => BoxAbout(Document.GetElement(OwnerViewId) as View, TagHeadPosition ?? XYZ.Zero);
+
+        internal static BoundingBoxXYZ BoxAbout(View ownerView, XYZ head)
         {
-            var head = TagHeadPosition ?? XYZ.Zero;
-            var scale = (Document.GetElement(OwnerViewId) as View)?.Scale ?? 96;
-            var half = new XYZ(0.02 * scale, 0.01 * scale, 0);
+            var scale = ownerView?.Scale ?? 96;
+            var half = (ownerView?.RightDirection ?? XYZ.BasisX) * (0.02 * scale) + (ownerView?.UpDirection ?? XYZ.BasisY) * (0.01 * scale);
+            half = new XYZ(System.Math.Abs(half.X), System.Math.Abs(half.Y), System.Math.Abs(half.Z));
             return new BoundingBoxXYZ { Min = head - half, Max = head + half };
         }
     }

@@ -5,9 +5,12 @@ using RalveZo.Glyph.Core.State;
 using RalveZo.Glyph.Model.CommandSettings.Dimensions;
 using RalveZo.Glyph.Model.CommandSettings.Tags;
 using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.Models;
+using RalveZo.Glyph.Model.Selection;
 using RalveZo.Glyph.Revit.Commands.Dimensions;
 using RalveZo.Glyph.Revit.PremadeItems;
+using RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors;
 using Xunit;
 
 namespace RalveZo.Glyph.Tests
@@ -43,6 +46,9 @@ namespace RalveZo.Glyph.Tests
             var model = new RevitModel();
             var dimensions = Run(model, Plan(model), Walls(WallLocationReference.PlanCenterline));
             Assert.Equal(new double?[] { 10, 20 }, dimensions.Select(d => d.Value).OrderBy(v => v));
+            // beside the strings over all walls, an overall string over only those two walls is not drawn again
+            Assert.Equal(new double?[] { 10, 20 }, Run(model, Plan(model), Walls(WallLocationReference.PlanCenterline, DimensionOption.AllElements, DimensionOption.OverallBuildingDimension))
+                .Select(d => d.Value).OrderBy(v => v));
         }
 
         private static string Segments(Dimension d) => d.Segments.Size > 0 ? string.Join(" ", d.Segments.Cast<DimensionSegment>().Select(g => g.Value)) : $"{d.Value}";
@@ -63,6 +69,10 @@ namespace RalveZo.Glyph.Tests
             var dimension = Run(model, plan, Walls(WallLocationReference.PlanCenterline, DimensionOption.ExteriorRoughOpeningsDimensions)).Single();
 
             Assert.Equal("2.5 3 11 3 0.5", Segments(dimension));
+            // combined with the string over all walls, the wall keeps each of its edges
+            var combined = Run(model, Plan(model), new GroupDimensionCategorySetting { GroupName = "Walls", CombineStrategy = DimensionGroupingStrategy.Combine,
+                DimensionCategorySettingsInsideGroup = new List<DimensionCategorySetting> { Walls(WallLocationReference.PlanCenterline, DimensionOption.AllElements, DimensionOption.ExteriorRoughOpeningsDimensions) } });
+            Assert.Contains(combined, d => Segments(d).Contains("2.5 3 11 3 0.5"));
         }
 
         [Fact]
@@ -103,9 +113,11 @@ namespace RalveZo.Glyph.Tests
             DimensionCategorySetting Datum(BuiltInCategory category, params DimensionOption[] options) => new DimensionCategorySetting((int)category, new List<int>(),
                 DimStringTieCondition.NoTie, WallLocationReference.PlanCenterline, DimensionGroupOption.None, options.ToList(), 0, 0, 2, null, false, false, false, null, false, null);
 
-            Assert.Equal(new[] { "12 8", "20" }, Run(model, plan, Datum(BuiltInCategory.OST_Grids, DimensionOption.OverallBuildingDimension)).Select(Segments).OrderBy(v => v));
-            Assert.Equal(new[] { "20", "8", "8 12" }, Run(model, elevation, Datum(BuiltInCategory.OST_Grids, DimensionOption.OverallBuildingDimension), Datum(BuiltInCategory.OST_Levels))
+            Assert.Equal(new[] { "20" }, Run(model, plan, Datum(BuiltInCategory.OST_Grids, DimensionOption.OverallBuildingDimension)).Select(Segments));
+            Assert.Equal(new[] { "12 8", "20" }, Run(model, Plan(model), Datum(BuiltInCategory.OST_Grids, DimensionOption.AllElements, DimensionOption.OverallBuildingDimension))
                 .Select(Segments).OrderBy(v => v));
+            Assert.Equal(new[] { "20", "8", "8 12" }, Run(model, elevation, Datum(BuiltInCategory.OST_Grids, DimensionOption.AllElements, DimensionOption.OverallBuildingDimension),
+                Datum(BuiltInCategory.OST_Levels)).Select(Segments).OrderBy(v => v));
         }
 
         [Fact]
@@ -241,6 +253,60 @@ namespace RalveZo.Glyph.Tests
             bool Overlap(BoundingBoxXYZ a, BoundingBoxXYZ b) => a.Min.X < b.Max.X && b.Min.X < a.Max.X && a.Min.Y < b.Max.Y && b.Min.Y < a.Max.Y;
             Assert.False(Overlap(tags[0], tags[1]));
             Assert.DoesNotContain(tags, tag => model.Walls.Any(wall => Overlap(tag, wall.get_BoundingBox(null))));
+        }
+
+        [Fact]
+        public void TagsInAnElevationStandApart()
+        {
+            var model = new RevitModel();
+            var doc = model.Document;
+            var plan = Plan(model);
+            ViewSection elevation;
+            using (var t = new Transaction(doc, "Inner wall and an elevation"))
+            {
+                t.Start();
+                Wall.Create(doc, Line.CreateBound(new XYZ(8, 0, 0), new XYZ(8, 10, 0)), model.Level.Id, false);
+                elevation = ElevationMarker.CreateElevationMarker(doc, model.TypeOf(ViewFamily.Elevation), new XYZ(10, -10, 0), 48).CreateElevation(doc, plan.Id, 1);
+                t.Commit();
+            }
+            var task = new TagViewsByCategoryTaskTask();
+            ((TagCreationSettings)task.Settings).TagCategorySettings.Add(new TagCreationSetting((int)BuiltInCategory.OST_Walls, Symbol(doc, BuiltInCategory.OST_WallTags).UniqueId, false, true, 1, 4));
+
+            ViewJobTests.Run(doc, task, elevation);
+
+            // the south and north walls' tags start at the same point of the elevation
+            var toView = elevation.CropBox.Transform.Inverse;
+            var tags = new FilteredElementCollector(doc).OfClass(typeof(IndependentTag)).Select(tag => tag.get_BoundingBox(elevation))
+                .Select(b => (Min: toView.OfPoint(b.Min), Max: toView.OfPoint(b.Max))).ToList();
+            Assert.Equal(5, tags.Count);
+            Assert.DoesNotContain(tags, a => tags.Any(b => !a.Equals(b) && a.Min.X < b.Max.X && b.Min.X < a.Max.X && a.Min.Y < b.Max.Y && b.Min.Y < a.Max.Y));
+        }
+
+        [Fact]
+        public void AnnotateFloorPlansBundleTagsBesideTheDimensionsItMade()
+        {
+            var model = new RevitModel();
+            var doc = model.Document;
+            var plan = Plan(model);
+            using (var t = new Transaction(doc, "Inner wall and crop"))
+            {
+                t.Start();
+                Wall.Create(doc, Line.CreateBound(new XYZ(8, 0, 0), new XYZ(8, 10, 0)), model.Level.Id, false);
+                plan.CropBoxActive = true;
+                t.Commit();
+            }
+            var bundle = new AnnotateFloorPlansBundle();
+            bundle.Tasks[0].ElementSelectionLists = new List<ElementSelectionList> { new ElementSelectionList { SelectedFilteredElements = new List<string> { plan.UniqueId } } };
+            ((DimensionViewByCategorySettings)bundle.Tasks[0].Settings).DimensionCategoryOrGroupSettings.Add(Walls(WallLocationReference.PlanCenterline));
+            ((TagCreationSettings)bundle.Tasks[1].Settings).TagCategorySettings.Add(new TagCreationSetting((int)BuiltInCategory.OST_Rooms, Symbol(doc, BuiltInCategory.OST_RoomTags).UniqueId, false, true, 1, 4));
+            GlyphLogger.TaskLogs.Clear();
+
+            TaskBundleExecuteHelper.ExecuteBundle(bundle, null);
+
+            // the dimension string over three walls has segments; the tag step still finds the view's collision image
+            Assert.Contains(new FilteredElementCollector(doc).OfClass(typeof(Dimension)).Cast<Dimension>(), d => d.Segments.Size == 2);
+            Assert.Single(new FilteredElementCollector(doc).OfClass(typeof(Autodesk.Revit.DB.Architecture.RoomTag)).ToElements());
+            Assert.DoesNotContain(GlyphLogger.TaskLogs.Values.SelectMany(l => l), l => l.Status == Status.Failed);
         }
 
         private static Element Symbol(Document doc, BuiltInCategory category) =>

@@ -7,6 +7,7 @@ using NPOI.XSSF.UserModel;
 using RalveZo.Glyph.Model.CommandSettings.Dimensions;
 using RalveZo.Glyph.Model.CommandSettings.Sheets;
 using RalveZo.Glyph.Model.Enums;
+using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.Settings.SheetSchema;
 using RalveZo.Glyph.Model.Task;
 using RalveZo.Glyph.Model.Selection;
@@ -142,13 +143,7 @@ namespace RalveZo.Glyph.Tests
         public void AssemblySheetsTakeTheParameterSetter()
         {
             var model = new RevitModel();
-            AssemblyInstance assembly;
-            using (var t = new Transaction(model.Document, "Assembly"))
-            {
-                t.Start();
-                assembly = AssemblyInstance.Create(model.Document, new List<ElementId> { model.Walls[0].Id }, new ElementId(BuiltInCategory.OST_Walls));
-                t.Commit();
-            }
+            var assembly = ViewJobTests.SouthWallAssembly(model);
             var settings = new SheetCreationSettings { TitleBlockTypeUniqueId = TitleBlock(model.Document),
                 ParameterSetter = new GlyphFilterSet { Filters = new List<GlyphFilter> { new GlyphFilter { ParameterName = "Title on Sheet", Input = "South wall" } } } };
             RevitState.Document = model.Document;
@@ -156,6 +151,9 @@ namespace RalveZo.Glyph.Tests
             var unit = new SheetCreationAssemblyCommand().Execute(settings, new List<GlyphElementUnit> { new GlyphElementUnit { InputUniqueIds = new List<string> { assembly.UniqueId } } }, null).Single();
 
             Assert.Equal("South wall", model.Document.GetElement(unit.OutputUniqueIds.Single()).LookupParameter("Title on Sheet").AsString());
+            // an input that is no longer in the document is logged, not skipped silently
+            Assert.Empty(new SheetCreationAssemblyCommand().Execute(settings, new List<GlyphElementUnit> { new GlyphElementUnit { InputUniqueIds = new List<string> { "deleted" } } }, null));
+            Assert.Contains(GlyphLogger.TaskLogs.Values.SelectMany(l => l), l => l.ElementId == "deleted" && l.Status == Status.Failed);
         }
 
         [Fact]
@@ -184,6 +182,36 @@ namespace RalveZo.Glyph.Tests
             Assert.All(placed, p => Assert.Equal(p.Key.ViewType == Autodesk.Revit.DB.ViewType.FloorPlan, p.Value.MaximumPoint.X < 3.5 / 2));
             var plan = placed.Keys.Single(v => v.ViewType == Autodesk.Revit.DB.ViewType.FloorPlan);
             Assert.Equal(2, new FilteredElementCollector(doc).OfClass(typeof(Dimension)).Count(d => d.OwnerViewId == plan.Id));
+        }
+
+        [Fact]
+        public void CurtainWallBundleDimensionsTheMullionsOfEachElevation()
+        {
+            var model = new RevitModel();
+            var doc = model.Document;
+            var curtainWall = new FilteredElementCollector(doc).OfClass(typeof(WallType)).Cast<WallType>().First(t => t.Kind == WallKind.Curtain);
+            Wall wall;
+            using (var t = new Transaction(doc, "A plan and a curtain wall with two mullions"))
+            {
+                t.Start();
+                ViewPlan.Create(doc, model.TypeOf(ViewFamily.FloorPlan), model.Level.Id);
+                wall = Wall.Create(doc, Line.CreateBound(new XYZ(0, -10, 0), new XYZ(10, -10, 0)), curtainWall.Id, model.Level.Id, 10, 0, false, false);
+                foreach (var x in new[] { 3.0, 7.0 })
+                    wall.CurtainGrid.AddGridLine(false, new XYZ(x, -10, 0), false).AddMullions(null, new FilteredElementCollector(doc).OfClass(typeof(MullionType)).Cast<MullionType>().First(), false);
+                t.Commit();
+            }
+            var bundle = new CurtainWallElevationsBundle();
+            ViewJobTests.WithViewTypes(doc, bundle.Tasks[0]);
+            bundle.Tasks[0].ElementSelectionLists = new List<ElementSelectionList> { new ElementSelectionList { SelectedFilteredElements = new List<string> { wall.UniqueId } } };
+            ((SheetCreationSettings)bundle.Tasks[2].Settings).TitleBlockTypeUniqueId = TitleBlock(doc);
+            RevitState.Document = doc;
+
+            TaskBundleExecuteHelper.ExecuteBundle(bundle, null);
+
+            // the widths of the two mullions (2 1/2 in) and the space between them, in the elevation placed on the sheet
+            var dimension = new FilteredElementCollector(doc).OfClass(typeof(Dimension)).Cast<Dimension>().Single();
+            Assert.Equal(new[] { "0.21", "3.79", "0.21" }, dimension.Segments.Cast<DimensionSegment>().Select(g => g.ValueString));
+            Assert.Equal(dimension.OwnerViewId, new FilteredElementCollector(doc).OfClass(typeof(Viewport)).Cast<Viewport>().Single().ViewId);
         }
     }
 }
