@@ -21,17 +21,22 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.SettingsProcessor
         public static (List<ViewDimensionData>, SelectionModeEnum) SettingsPreprocessor(Document doc, IGlyphTaskSettings taskSettings,
             List<GlyphElementUnit> glyphElementUnits, GlyphGroupElementUnits groupElementUnits)
         {
-            if (!(taskSettings is DimensionViewByCategorySettings settings))
-                throw new GlyphException(Status.Failed, "No categories to dimension were set.");
-            var categorySettings = settings.DimensionCategoryOrGroupSettings?.Any() == true
+            var settings = taskSettings as DimensionViewByCategorySettings;
+            var categorySettings = settings?.DimensionCategoryOrGroupSettings?.Any() == true
                 ? settings.DimensionCategoryOrGroupSettings
-                : (settings.DimensionCategorySettings ?? new List<DimensionCategorySetting>()).Cast<BaseDimensionCategorySetting>().ToList();
+                : (settings?.DimensionCategorySettings ?? new List<DimensionCategorySetting>()).Cast<BaseDimensionCategorySetting>().ToList();
             if (!categorySettings.Any())
+            {
+                GlyphLogger.Log(new TaskLog { Status = Status.Failed, Notes = "No categories to dimension were set." });
                 throw new GlyphException(Status.Failed, "No categories to dimension were set.");
+            }
 
             var (views, only) = CommandHelpers.GetViewsAndElements(doc, glyphElementUnits);
             if (!views.Any())
+            {
+                GlyphLogger.Log(new TaskLog { Status = Status.SuccessSeeNotes, Notes = "No views were selected." });
                 throw new GlyphException(Status.SuccessSeeNotes, "No views were selected.");
+            }
             var defaultType = doc.GetElement(settings.DimStyleTypeId ?? string.Empty) as DimensionType
                               ?? new FilteredElementCollector(doc).OfClass(typeof(DimensionType)).OfType<DimensionType>().FirstOrDefault();
 

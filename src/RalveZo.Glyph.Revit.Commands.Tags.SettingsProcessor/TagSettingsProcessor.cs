@@ -21,10 +21,16 @@ namespace RalveZo.Glyph.Revit.Commands.Tags.SettingsProcessor
         public static (List<ViewTagData>, TagCreationSettings) SettingsPreprocessor(Document doc, IGlyphTaskSettings taskSettings, List<GlyphElementUnit> glyphElementUnits)
         {
             if (!(taskSettings is TagCreationSettings settings) || !settings.TagCategorySettings.Any())
+            {
+                GlyphLogger.Log(new TaskLog { Status = Status.Failed, Notes = "No categories to tag were set." });
                 throw new GlyphException(Status.Failed, "No categories to tag were set.");
+            }
             var (views, only) = CommandHelpers.GetViewsAndElements(doc, glyphElementUnits);
             if (!views.Any())
+            {
+                GlyphLogger.Log(new TaskLog { Status = Status.SuccessSeeNotes, Notes = "No views were selected." });
                 throw new GlyphException(Status.SuccessSeeNotes, "No views were selected.");
+            }
             var onlyIds = only.Any() ? new HashSet<string>(only) : null;
 
             var result = new List<ViewTagData>();

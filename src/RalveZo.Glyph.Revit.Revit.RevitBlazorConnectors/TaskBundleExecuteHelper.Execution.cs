@@ -29,10 +29,14 @@ namespace RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors
         public static List<GlyphElementUnit> ExecuteCommandBasedOnGlyphTask(GlyphTask glyphTask, IGlyphTaskSettings settings,
             List<GlyphElementUnit> glyphElementUnits, GlyphGroupElementUnits groupElementUnits, Action<int> updateProgressBar)
         {
-            var command = FindCommandBasedOnGlyphTask(glyphTask)
-                          ?? throw new GlyphException($"The task '{glyphTask?.Name}' has no command to run.");
             GlyphLogger.CurrentTaskLogId = (glyphTask.GlyphItemId.ToString(), DateTime.Now);
             GlyphLogger.CurrentItemName = glyphTask.Name;
+            var command = FindCommandBasedOnGlyphTask(glyphTask);
+            if (command == null)
+            {
+                GlyphLogger.Log(new TaskLog { Status = Status.Failed, Notes = $"The task '{glyphTask.Name}' has no command to run." });
+                throw new GlyphException($"The task '{glyphTask.Name}' has no command to run.");
+            }
             return command.Execute(settings ?? glyphTask.Settings, glyphElementUnits ?? new List<GlyphElementUnit>(),
                 groupElementUnits, updateProgressBar ?? (_ => { }));
         }

@@ -18,6 +18,7 @@ namespace RalveZo.Glyph.UI.Web2.Models
         ReceiveFilteredElementsOnly,
         ReceiveNewParametersFromCategory,
         ReceiveScheduleFilters,
+        ReceiveSheetImportRows,
         RequestSaveItems,
         RequestSaveItemsDocumentChanged,
         OpenSnackBar,
@@ -45,6 +46,7 @@ namespace RalveZo.Glyph.UI.Web2.Models
         SaveEULAAcceptedVersionAndAnalytics,
         GetParametersFromCategory,
         BuildScheduleFilterSetViewModels,
+        GetSheetImportRows,
         ClearCopilotConversationHistory,
         SetTrialAssistantUsage,
         SetActiveMode

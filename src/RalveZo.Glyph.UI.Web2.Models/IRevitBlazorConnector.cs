@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using RalveZo.Glyph.Model.CommandSettings.Sheets;
 using RalveZo.Glyph.Model.Selection;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
 using RalveZo.Glyph.Model.Task;
@@ -24,6 +25,7 @@ namespace RalveZo.Glyph.UI.Web2.Models
         List<string> GetFilteredElements(ElementSelectionList elementSelectionList);
         string GetParametersFromCategory(int categoryId);
         List<RoomScheduleFilter> GetFiltersFromSchedule(string scheduleUniqueId);
+        List<ElementSelection> GetSheetImportRows(SheetImportSettings settings);
         void ClearCopilotConversationHistory();
         void SetTrialAssistantUsage(string usage);
         void SetActiveMode(string mode);

@@ -6,6 +6,7 @@ using Autodesk.Windows;
 using Newtonsoft.Json;
 using RalveZo.Glyph.Core.JSON;
 using RalveZo.Glyph.Core.State;
+using RalveZo.Glyph.Model.CommandSettings.Sheets;
 using RalveZo.Glyph.Model.JSON;
 using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.PremadeItems;
@@ -104,9 +105,76 @@ namespace RalveZo.Glyph.Tests
             _revit.RunTask(levels);
             StartupTests.UiApplication.DoIdle();
 
-            Assert.Contains(GlyphLogger.TaskLogs.Values.SelectMany(l => l), l => l.Status == Status.Failed && l.Notes == "No categories to dimension were set.");
+            // the command logs its failure once
+            Assert.Single(GlyphLogger.TaskLogs.Values.SelectMany(l => l), l => l.Status == Status.Failed && l.Notes == "No categories to dimension were set.");
             Assert.Contains(_sent, m => m.Name == RevitToBlazorFunctions.OpenSnackBar.ToString() && m.Payload.Contains("Task failed, see report for more details."));
             Assert.Contains("Level 1 - Floor Plan", new FilteredElementCollector(model.Document).OfClass(typeof(ViewPlan)).Select(v => v.Name));
+        }
+
+        [Fact]
+        public void AnAssistantAnswerWithNoTaskReportsNoEarlierRun()
+        {
+            var model = new RevitModel();
+            StartupTests.OpenAndActivatePlan(model);
+            var levels = ViewJobTests.WithViewTypes(model.Document, RevitState.GlyphItemList.Tasks.OfType<CreateViewsByLevelsTask>().Single());
+            levels.ElementSelectionLists = new List<ElementSelectionList> { new ElementSelectionList { SelectedFilteredElements = new List<string> { model.Level.UniqueId } } };
+            _revit.RunTask(levels);
+            StartupTests.UiApplication.DoIdle();
+            _sent.Clear();
+            using (var service = new AIService.TaskAssistantService())
+            {
+                System.Environment.SetEnvironmentVariable("GLYPH_AI_URL", service.CompletionsUrl);
+                try
+                {
+                    _revit.RunCopilotTask("hello there");
+                    for (var i = 0; i < 100 && !_sent.Any(m => m.Name == RevitToBlazorFunctions.ReceiveCopilotAnswer.ToString()); i++) System.Threading.Thread.Sleep(50);
+                    StartupTests.UiApplication.DoIdle();
+                }
+                finally
+                {
+                    System.Environment.SetEnvironmentVariable("GLYPH_AI_URL", null);
+                }
+            }
+
+            Assert.Contains(_sent, m => m.Name == RevitToBlazorFunctions.ReceiveCopilotAnswer.ToString());
+            Assert.DoesNotContain(_sent, m => m.Name == RevitToBlazorFunctions.OpenSnackBar.ToString());
+        }
+
+        [Fact]
+        public void TheImportTasksRowsAreTheWorkbooksSheetRowsAndTheRowsPickedBecomeSheets()
+        {
+            var model = new RevitModel();
+            StartupTests.OpenAndActivatePlan(model);
+            var path = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid() + ".xlsx");
+            var book = new NPOI.XSSF.UserModel.XSSFWorkbook();
+            var sheet = book.CreateSheet("Sheets");
+            var rows = new[] { ("Number", "Name"), ("A101", "Plans"), ("", "No number"), ("A103", "Details") };
+            for (var i = 0; i < rows.Length; i++)
+            {
+                sheet.CreateRow(i).CreateCell(0).SetCellValue(rows[i].Item1);
+                sheet.GetRow(i).CreateCell(1).SetCellValue(rows[i].Item2);
+            }
+            using (var file = File.Create(path)) book.Write(file);
+            var task = RevitState.GlyphItemList.Tasks.Single(t => t.Settings is SheetImportSettings);
+            var settings = (SheetImportSettings)task.Settings;
+            settings.FilePath = path;
+            settings.TitleBlockTypeUniqueId = new FilteredElementCollector(model.Document).OfCategory(BuiltInCategory.OST_TitleBlocks).WhereElementIsElementType().First().UniqueId;
+            try
+            {
+                // the first column the sheet number, the second its name, as the workbook's screen sets them; a row without a number is no sheet
+                var listed = _revit.GetSheetImportRows(ReadAsThePage<SheetImportSettings>(JsonConvert.SerializeObject(settings, SentToPage)));
+                Assert.Equal(new[] { ("0", "A101 - Plans"), ("2", "A103 - Details") }, listed.Select(r => (r.UniqueId, r.Name)));
+                task.ElementSelectionLists = new List<ElementSelectionList> { new ElementSelectionList { SelectedFilteredElements = listed.Select(r => r.UniqueId).ToList() } };
+
+                _revit.RunTask(ReadAsThePage<GlyphTask>(JsonConvert.SerializeObject(task, SentToPage)));
+                StartupTests.UiApplication.DoIdle();
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+
+            Assert.Equal(new[] { "A101 Plans", "A103 Details" }, new FilteredElementCollector(model.Document).OfClass(typeof(ViewSheet)).Cast<ViewSheet>().Select(s => s.SheetNumber + " " + s.Name));
         }
 
         [Fact]

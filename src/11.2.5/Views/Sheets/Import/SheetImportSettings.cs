@@ -28,7 +28,10 @@ namespace RalveZo.Glyph.Model.CommandSettings.Sheets
         /// <summary>The cell the worksheet's data starts at, below its headings.</summary>
         public string StartingCell { get; set; } = "A2";
 
-        /// <summary>The sheet parameter (its id) each column's values go to, by the column's place from the starting cell.</summary>
+        /// <summary>
+        /// The sheet parameter (its id) each column's values go to, by the column's place from the starting cell; with none given,
+        /// the first column is the sheet number and the second its name, as the workbook's screen sets them.
+        /// </summary>
         public Dictionary<int, int> ColumnParameterIds { get; set; } = new Dictionary<int, int>();
 
         [JsonConstructor]
@@ -48,7 +51,9 @@ namespace RalveZo.Glyph.Model.CommandSettings.Sheets
             var sheetData = TabularWorkbookData.CreateTabularWorkbookData(Path.GetFileName(FilePath), new[] { worksheet }, new[] { StartingCell }).Worksheets.Single();
             var data = new SheetImportData();
             data.WorkbookData.Add(sheetData);
-            foreach (var column in ColumnParameterIds.Where(c => c.Key < sheetData.Columns.Count))
+            var columns = ColumnParameterIds.Any() ? ColumnParameterIds
+                : new Dictionary<int, int> { [0] = (int)Autodesk.Revit.DB.BuiltInParameter.SHEET_NUMBER, [1] = (int)Autodesk.Revit.DB.BuiltInParameter.SHEET_NAME };
+            foreach (var column in columns.Where(c => c.Key < sheetData.Columns.Count))
                 data.AddColumnParameterKeyValuePair(sheetData.Columns[column.Key].ColumnId, column.Value);
             return data;
         }
