@@ -10,7 +10,6 @@ using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.Exceptions;
 using RalveZo.Glyph.Model.Logger;
 using RalveZo.Glyph.Model.Models;
-using RalveZo.Glyph.Revit.Commands.General.ParameterSetter;
 using RalveZo.Glyph.Revit.Commands.Views;
 using RalveZo.Glyph.Revit.Core.Commands;
 
@@ -49,12 +48,7 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets
                     var name = settings.SheetNaming?.GetSettingString(assembly);
                     sheet.Name = string.IsNullOrEmpty(name) ? assembly.Name : name;
                     GlyphLogger.Log(new TaskLog { ElementId = sheet.Id.ToString(), ElementName = sheet.Title, ElementAction = ElementAction.CreateSheet, Status = Status.Success });
-                    foreach (var filter in settings.ParameterSetter?.Filters ?? new List<GlyphFilter>())
-                    {
-                        var successful = ParameterSetterUtil.SetParameter(sheet, filter.ParameterName, filter.Input, out var log);
-                        GlyphLogger.Log(new TaskLog { ElementId = sheet.Id.ToString(), ElementName = sheet.Title, ElementAction = ElementAction.SetParameter,
-                            Status = successful ? Status.Success : Status.Failed, Notes = log });
-                    }
+                    CreateViewsByAssemblyCommand.SetParameters(sheet, sheet.Title, settings.ParameterSetter);
                     results.Add(new GlyphElementUnit { InputUniqueIds = new List<string> { assembly.UniqueId }, OutputUniqueIds = new List<string> { sheet.UniqueId } });
                     updateProgressBar?.Invoke(results.Count * 100 / assemblies.Count);
                 }

@@ -64,12 +64,7 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                         });
                         if (doc.GetElement(setting.ViewTemplate ?? string.Empty) is View template && template.IsTemplate)
                             view.ViewTemplateId = template.Id;
-                        foreach (var filter in setting.ParameterSetter?.Filters ?? new List<GlyphFilter>())
-                        {
-                            var successful = ParameterSetterUtil.SetParameter(view, filter.ParameterName, filter.Input, out var log);
-                            GlyphLogger.Log(new TaskLog { ElementId = view.Id.ToString(), ElementName = view.Name, ElementAction = ElementAction.SetParameter,
-                                Status = successful ? Status.Success : Status.Failed, Notes = log });
-                        }
+                        SetParameters(view, view.Name, setting.ParameterSetter);
                     }
                     results.Add(new GlyphElementUnit { InputUniqueIds = new List<string> { assembly.UniqueId }, OutputUniqueIds = views.Select(v => v.UniqueId).ToList() });
                     updateProgressBar?.Invoke(results.Count * 100 / assemblies.Count);
@@ -77,6 +72,17 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                 transaction.Commit();
             }
             return results;
+        }
+
+        /// <summary>Sets the parameters the setter names on the view (or sheet), each logged under the name given.</summary>
+        internal static void SetParameters(View view, string name, GlyphFilterSet parameterSetter)
+        {
+            foreach (var filter in parameterSetter?.Filters ?? new List<GlyphFilter>())
+            {
+                var successful = ParameterSetterUtil.SetParameter(view, filter.ParameterName, filter.Input, out var log);
+                GlyphLogger.Log(new TaskLog { ElementId = view.Id.ToString(), ElementName = name, ElementAction = ElementAction.SetParameter,
+                    Status = successful ? Status.Success : Status.Failed, Notes = log });
+            }
         }
 
         /// <summary>

@@ -23,6 +23,10 @@ namespace RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors
         public static GlyphExternalCommand FindCommandBasedOnGlyphTask(GlyphTask glyphTask) =>
             glyphTask?.Command as GlyphExternalCommand;
 
+        /// <summary>Runs the task on its own settings, the elements its selections give (see <see cref="GetTaskInputUnits"/>) and its dimension groups.</summary>
+        public static List<GlyphElementUnit> ExecuteTask(GlyphTask glyphTask) =>
+            ExecuteCommandBasedOnGlyphTask(glyphTask, glyphTask.Settings, GetTaskInputUnits(glyphTask, null), GetGlyphElementUnitsFromDimensionGroupLists(glyphTask), null);
+
         /// <summary>
         /// Runs the task's command on the settings and element units, in a task log of its own, and gives back the units it made.
         /// </summary>
