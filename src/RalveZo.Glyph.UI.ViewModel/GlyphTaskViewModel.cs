@@ -129,7 +129,7 @@ namespace RalveZo.Glyph.UI.ViewModel
                 case TaskObject.ScopeBox: return Lists((EnumToIntConverter.LevelCategoryEnum, false), (EnumToIntConverter.ScopeBoxCategoryEnum, false));
                 case TaskObject.Spreadsheet: return Lists((EnumToIntConverter.SheetCategoryEnum, false));
                 case TaskObject.Category when itemAction == ItemAction.Create:
-                    return Lists((EnumToIntConverter.WallsCategoryEnum, true));
+                    return Lists((actionObject == TaskObject.Legend ? EnumToIntConverter.DoorsCategoryEnum : EnumToIntConverter.WallsCategoryEnum, true));
                 case TaskObject.Category when itemAction == ItemAction.Dimension || itemAction == ItemAction.Tag:
                     var lists = Lists(actionObject == TaskObject.View ? (EnumToIntConverter.ViewCategoryEnum, false) : (EnumToIntConverter.SheetCategoryEnum, false)).ToList();
                     var categoryList = Lists((EnumToIntConverter.WallsCategoryEnum, true)).Single();
