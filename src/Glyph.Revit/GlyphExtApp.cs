@@ -59,7 +59,6 @@ using RalveZo.Glyph.UI;
 
 using RalveZo.Glyph.UI.Web2.Pages;
 
-
 using RalveZo.Glyph.UI.Web2.Models;
 
 using RalveZo.Glyph.UI.ViewModel;
@@ -83,6 +82,7 @@ using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.DB.ExtensibleStorage;
 
 using Newtonsoft.Json;
+
 using RibbonButton = RalveZo.Revit.Application.Ribbon.RibbonButton;
 
 namespace RalveZo.Glyph.Revit

@@ -19,8 +19,6 @@ namespace RalveZo.Glyph.Model.LanguageConverter
         public static string SheetNameParameterString() => "Sheet Name";
         public static string SheetNumberParameterString() => "Sheet Number";
         public static string TypeString() => "Type";
-        public static string NameString() => "Name";
-        public static string LevelString() => "Level";
         public static string RoomString() => "Room";
         public static string ScopeBoxString() => "Scope Box";
         public static string WallString() => "Walls";

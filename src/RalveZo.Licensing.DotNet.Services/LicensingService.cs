@@ -88,16 +88,6 @@ namespace RalveZo.Licensing.DotNet.Services
         }
 
         /// <summary>
-        /// Ends the session on the server.
-        /// </summary>
-        public static async Task<Result> EndSession(Session session, string accessToken, LicensingUrlType urlType)
-        {
-            var answer = await Send<JObject>(new HttpRequestMessage(HttpMethod.Delete,
-                ChaosApiBaseUrl.GetUrl(urlType) + $"/api/v2/sessions/{session.session_id}"), accessToken);
-            return answer.Success ? Result.CreateSuccessfulResult() : Result.CreateFailedResult(answer.Error);
-        }
-
-        /// <summary>
         /// Sends the request; a refusal comes back as a failed result carrying the server's "error" text.
         /// </summary>
         private static async Task<Result<T>> Send<T>(HttpRequestMessage request, string accessToken)

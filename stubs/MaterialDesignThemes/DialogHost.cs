@@ -1,7 +1,6 @@
 // Stand-in for MaterialDesignThemes.Wpf (the Material Design in XAML toolkit): the controls and commands the add-in's XAML and
 // code-behinds use, as plain WPF controls with no Material styling.
 using System;
-using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
@@ -38,12 +37,10 @@ namespace MaterialDesignThemes.Wpf
         public SnackbarMessageQueue MessageQueue { get; set; } = new SnackbarMessageQueue();
     }
 
-    /// <summary>The messages waiting to show, each with its action.</summary>
+    /// <summary>The messages waiting to show: nothing shows them here.</summary>
     public class SnackbarMessageQueue
     {
-        public List<object> Messages { get; } = new List<object>();
-
         public void Enqueue(object content, object actionContent, Action<object> actionHandler, object actionArgument, bool promote,
-            bool neverConsiderToBeDuplicate, TimeSpan? durationOverride = null) => Messages.Add(content);
+            bool neverConsiderToBeDuplicate, TimeSpan? durationOverride = null) { }
     }
 }

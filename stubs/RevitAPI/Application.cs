@@ -200,11 +200,9 @@ namespace Autodesk.Revit.UI
     [Flags] public enum TaskDialogCommonButtons { None = 0, Ok = 1, Yes = 2, No = 4, Cancel = 8, Retry = 16, Close = 32 }
     public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2, CommandLink3, CommandLink4 }
 
-    /// <summary>A dialog that nobody sees: it records what it showed and answers with <see cref="NextResult"/>.</summary>
+    /// <summary>A dialog that nobody sees: it answers Close, as a dialog closed unread does.</summary>
     public class TaskDialog
     {
-        public static readonly List<string> Shown = new List<string>();
-        public static TaskDialogResult NextResult { get; set; } = TaskDialogResult.Close;
         public TaskDialog(string title) { Title = title; }
         public string Title { get; set; }
         public string MainInstruction { get; set; }
@@ -216,9 +214,9 @@ namespace Autodesk.Revit.UI
         public bool TitleAutoPrefix { get; set; }
         public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent) { }
         public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent, string supportingContent) { }
-        public TaskDialogResult Show() { Shown.Add($"{Title}: {MainInstruction} {MainContent}".Trim()); return NextResult; }
-        public static TaskDialogResult Show(string title, string mainInstruction) { Shown.Add($"{title}: {mainInstruction}"); return NextResult; }
-        public static TaskDialogResult Show(string title, string mainInstruction, TaskDialogCommonButtons buttons) { Shown.Add($"{title}: {mainInstruction}"); return NextResult; }
+        public TaskDialogResult Show() => TaskDialogResult.Close;
+        public static TaskDialogResult Show(string title, string mainInstruction) => TaskDialogResult.Close;
+        public static TaskDialogResult Show(string title, string mainInstruction, TaskDialogCommonButtons buttons) => TaskDialogResult.Close;
     }
 }
 
@@ -243,8 +241,6 @@ namespace Autodesk.Revit.UI.Selection
         public void QueuePoint(XYZ point) => PickQueue.Enqueue(new Reference(ElementId.InvalidElementId, ElementId.InvalidElementId) { GlobalPoint = point });
         public ICollection<ElementId> GetElementIds() => _ids.ToList();
         public Reference PickObject(ObjectType type) => PickObject(type, null, null);
-        public Reference PickObject(ObjectType type, string statusPrompt) => PickObject(type, null, statusPrompt);
-        public Reference PickObject(ObjectType type, ISelectionFilter filter) => PickObject(type, filter, null);
         public Reference PickObject(ObjectType type, ISelectionFilter filter, string statusPrompt)
         {
             while (PickQueue.Count > 0)

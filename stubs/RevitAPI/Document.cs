@@ -172,8 +172,6 @@ namespace Autodesk.Revit.DB
         public bool CanAddSubcategory => Parent == null;
         public CategoryNameMap SubCategories { get; } = new CategoryNameMap();
         public Color LineColor { get; set; } = new Color(0, 0, 0);
-        public void SetLineWeight(int weight, GraphicsStyleType type) { }
-        public void SetLinePatternId(ElementId id, GraphicsStyleType type) { }
         public static Category GetCategory(Document doc, BuiltInCategory category) => doc.Settings.Categories.get_Item(category);
         public static Category GetCategory(Document doc, ElementId id) => doc.Settings.Categories.Get(id);
     }
@@ -182,10 +180,7 @@ namespace Autodesk.Revit.DB
 
     public class Color
     {
-        public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; }
-        public byte Red { get; }
-        public byte Green { get; }
-        public byte Blue { get; }
+        public Color(byte red, byte green, byte blue) { }
     }
 
     public class CategoryNameMap : IEnumerable
@@ -199,10 +194,8 @@ namespace Autodesk.Revit.DB
 
     public class Categories : CategoryNameMap
     {
-        private readonly Document _doc;
-        internal Categories(Document doc)
+        internal Categories()
         {
-            _doc = doc;
             foreach (BuiltInCategory bic in Enum.GetValues(typeof(BuiltInCategory)))
             {
                 if (bic == BuiltInCategory.INVALID) continue;
@@ -213,19 +206,11 @@ namespace Autodesk.Revit.DB
         }
         public Category get_Item(BuiltInCategory category) => Items.FirstOrDefault(c => c.Id.Value == (long)category);
         internal Category Get(ElementId id) => Items.FirstOrDefault(c => c.Id == id) ?? Items.SelectMany(c => c.SubCategories.Items).FirstOrDefault(c => c.Id == id);
-        public Category NewSubcategory(Category parentCategory, string name)
-        {
-            _doc.EnsureModifiable();
-            var sub = new Category(name, new ElementId(_doc.NextParameterId()), parentCategory.CategoryType, parentCategory);
-            parentCategory.SubCategories.Items.Add(sub);
-            _doc.Record(() => parentCategory.SubCategories.Items.Remove(sub));
-            return sub;
-        }
     }
 
     public class Settings
     {
-        internal Settings(Document doc) { Categories = new Categories(doc); }
+        internal Settings() { Categories = new Categories(); }
         public Categories Categories { get; }
     }
 
@@ -245,7 +230,7 @@ namespace Autodesk.Revit.DB
         private Document(Application application, string title, string pathName, bool projectTemplate)
         {
             Application = application; Title = title; PathName = pathName;
-            Settings = new Settings(this);
+            Settings = new Settings();
             if (!projectTemplate)
             {
                 IsFamilyDocument = true;
@@ -525,9 +510,7 @@ namespace Autodesk.Revit.DB
 
     public class ProjectPosition
     {
-        public ProjectPosition(double eastWest, double northSouth, double elevation, double angle) { EastWest = eastWest; NorthSouth = northSouth; Elevation = elevation; Angle = angle; }
-        public double EastWest { get; set; }
-        public double NorthSouth { get; set; }
+        public ProjectPosition(double eastWest, double northSouth, double elevation, double angle) { Elevation = elevation; Angle = angle; }
         public double Elevation { get; set; }
         public double Angle { get; set; }
     }
@@ -668,7 +651,6 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
         public FilteredElementCollector WhereElementIsViewIndependent() => Where(e => e.OwnerViewId == ElementId.InvalidElementId);
         public FilteredElementCollector WherePasses(ElementFilter filter) => Where(filter.PassesFilter);
-        public FilteredElementCollector OwnedByView(ElementId viewId) => Where(e => e.OwnerViewId == viewId);
         public IList<Element> ToElements() => _query.ToList();
         public ICollection<ElementId> ToElementIds() => _query.Select(e => e.Id).ToList();
         public Element FirstElement() => _query.FirstOrDefault();

@@ -71,7 +71,6 @@ namespace Autodesk.Revit.DB
         public bool IsValidObject { get; internal set; } = true;
         public Category Category { get; internal set; }
         public virtual string Name { get => Get<string>("Name", string.Empty); set => Set("Name", value); }
-        public bool Pinned { get => Get<bool>("Pinned"); set => Set("Pinned", value); }
         public virtual ElementId LevelId { get => Get("LevelId", ElementId.InvalidElementId); set => Set("LevelId", value); }
         public ElementId OwnerViewId { get => Get("OwnerViewId", ElementId.InvalidElementId); internal set => Set("OwnerViewId", value); }
         public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
@@ -788,10 +787,7 @@ namespace Autodesk.Revit.DB
         internal ExternalFileReference(ModelPath path) { _path = path; }
         public ModelPath GetAbsolutePath() => _path;
         public ModelPath GetPath() => _path;
-        public ExternalFileReferenceType ExternalFileReferenceType => ExternalFileReferenceType.RevitLink;
     }
-
-    public enum ExternalFileReferenceType { CADLink, DWFMarkup, Decal, KeynoteTable, AssemblyCodeTable, RevitLink, StructuralLink, PointCloud, ImportedRevitModel }
 
     public class AssemblyInstance : Element
     {
@@ -1071,7 +1067,6 @@ namespace Autodesk.Revit.DB
     public partial class FabricationPart : Element
     {
         internal FabricationPart(BuiltInCategory category) : base(category) { }
-        public ConnectorManager ConnectorManager => new ConnectorManager();
         public FabricationHostedInfo GetHostedInfo() => new FabricationHostedInfo(HostElementId);
     }
 
@@ -1079,10 +1074,6 @@ namespace Autodesk.Revit.DB
     {
         internal FabricationHostedInfo(ElementId hostId) { HostId = hostId; }
         public ElementId HostId { get; }
-    }
-
-    public class ConnectorManager
-    {
     }
 }
 

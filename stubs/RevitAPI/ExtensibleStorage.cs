@@ -9,9 +9,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
     public class Field
     {
-        internal Field(string name, Type valueType) { FieldName = name; ValueType = valueType; }
+        internal Field(string name, Type valueType) { FieldName = name; }
         public string FieldName { get; }
-        public Type ValueType { get; }
     }
 
     public class Schema

@@ -183,7 +183,6 @@ namespace Autodesk.Revit.DB
         public void HideElements(ICollection<ElementId> ids) { foreach (var id in ids) _hidden.Add(id); }
         public void UnhideElements(ICollection<ElementId> ids) { foreach (var id in ids) _hidden.Remove(id); }
         public void IsolateElementTemporary(ElementId id) => _isolated = new HashSet<ElementId> { id };
-        public void IsolateElementsTemporary(ICollection<ElementId> ids) => _isolated = new HashSet<ElementId>(ids);
         public void DisableTemporaryViewMode(TemporaryViewMode mode) => _isolated = null;
         public bool IsHidden(ElementId id) => _hidden.Contains(id);
         public OverrideGraphicSettings GetCategoryOverrides(ElementId categoryId) => new OverrideGraphicSettings();
@@ -512,9 +511,8 @@ namespace Autodesk.Revit.DB
     public class ScheduleSortGroupField
     {
         public ScheduleSortGroupField(ScheduleFieldId fieldId) { FieldId = fieldId; }
-        public ScheduleSortGroupField(ScheduleFieldId fieldId, ScheduleSortOrder order) { FieldId = fieldId; SortOrder = order; }
+        public ScheduleSortGroupField(ScheduleFieldId fieldId, ScheduleSortOrder order) { FieldId = fieldId; }
         public ScheduleFieldId FieldId { get; }
-        public ScheduleSortOrder SortOrder { get; }
     }
 
     public class ViewSheet : View
@@ -702,8 +700,6 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public enum DimensionShape { Linear, Angular, Radial, ArcLength, SpotElevation, SpotCoordinate, SpotSlope, Diameter, LinearFixed, DiameterLinked }
-
     public class Dimension : Element
     {
         internal Dimension() : base(BuiltInCategory.OST_Dimensions) { }
@@ -719,7 +715,6 @@ namespace Autodesk.Revit.DB
         public XYZ TextPosition { get => Get("TextPosition", Origin); set => Set("TextPosition", value); }
         public XYZ LeaderEndPosition { get => Get("LeaderEnd", Origin); set => Set("LeaderEnd", value); }
         public bool HasLeader { get; set; }
-        public DimensionShape DimensionShape => DimensionShape.Linear;
         public string ValueOverride { get => Get<string>("ValueOverride"); set => Set("ValueOverride", value); }
         public string Above { get; set; }
         public string Below { get; set; }
@@ -1021,10 +1016,7 @@ namespace Autodesk.Revit.DB
         internal FillPattern(string name, bool solid) { Name = name; IsSolidFill = solid; }
         public string Name { get; }
         public bool IsSolidFill { get; }
-        public FillPatternTarget Target => FillPatternTarget.Drafting;
     }
-
-    public enum FillPatternTarget { Drafting, Model }
 
     public class FillPatternElement : Element
     {

@@ -309,6 +309,34 @@ namespace RalveZo.Glyph.Tests
             Assert.DoesNotContain(GlyphLogger.TaskLogs.Values.SelectMany(l => l), l => l.Status == Status.Failed);
         }
 
+        [Fact]
+        public void SheetsAreDimensionedAndTaggedInTheViewsPlacedOnThem()
+        {
+            var model = new RevitModel();
+            var doc = model.Document;
+            var plan = Plan(model);
+            ViewSheet sheet;
+            using (var t = new Transaction(doc, "Sheet, door and crop"))
+            {
+                t.Start();
+                plan.CropBoxActive = true;
+                doc.Create.NewFamilyInstance(new XYZ(5, 0, 0), (FamilySymbol)Symbol(doc, BuiltInCategory.OST_Doors), model.Walls[0], model.Level, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                sheet = ViewSheet.Create(doc, Symbol(doc, BuiltInCategory.OST_TitleBlocks).Id);
+                Viewport.Create(doc, sheet.Id, plan.Id, new XYZ(1, 1, 0));
+                t.Commit();
+            }
+            var dimensionTask = new DimensionViewsBySheetTask();
+            ((DimensionViewByCategorySettings)dimensionTask.Settings).DimensionCategoryOrGroupSettings.Add(Walls(WallLocationReference.PlanCenterline));
+            var tagTask = new TagSheetsByCategoryTaskTask();
+            ((TagCreationSettings)tagTask.Settings).TagCategorySettings.Add(new TagCreationSetting((int)BuiltInCategory.OST_Doors, Symbol(doc, BuiltInCategory.OST_DoorTags).UniqueId, false, true, 1, 4));
+
+            ViewJobTests.Run(doc, dimensionTask, sheet);
+            ViewJobTests.Run(doc, tagTask, sheet);
+
+            Assert.Equal(new double?[] { 10, 20 }, new FilteredElementCollector(doc, plan.Id).OfClass(typeof(Dimension)).Cast<Dimension>().Select(d => d.Value).OrderBy(v => v));
+            Assert.Single(new FilteredElementCollector(doc, plan.Id).OfClass(typeof(IndependentTag)).ToElements());
+        }
+
         private static Element Symbol(Document doc, BuiltInCategory category) =>
             new FilteredElementCollector(doc).OfClass(typeof(FamilySymbol)).OfCategory(category).First();
     }

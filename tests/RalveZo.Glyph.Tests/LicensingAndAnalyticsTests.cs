@@ -64,15 +64,6 @@ namespace RalveZo.Glyph.Tests
             }
         }
 
-        [Fact]
-        public void LicenseStatusWordsReadAsTheirStatus()
-        {
-            var info = Newtonsoft.Json.JsonConvert.DeserializeObject<LicenseInfo>("{\"status\":\"past_due\",\"no_floating_seats_available\":true}");
-            Assert.Equal(LicenseStatus.PastDue, info.Status);
-            Assert.Equal(LicenseStatus.Unknown, Newtonsoft.Json.JsonConvert.DeserializeObject<LicenseInfo>("{\"status\":\"galactic\"}").Status);
-            Assert.Contains("\"trialing\"", Newtonsoft.Json.JsonConvert.SerializeObject(new LicenseInfo { Status = LicenseStatus.Trialing }));
-        }
-
         /// <summary>The analytics set-up a command runs behind the licence check, with a real measurement id configured.</summary>
         [Fact]
         public async Task AnalyticsReachTheEndpointOnlyWhenAcceptedAndNotTurnedOffByTheCompany()

@@ -96,6 +96,25 @@ namespace RalveZo.Glyph.Tests
         }
 
         [Fact]
+        public void SheetsByCategoryMakeOnePerElementAndGenericSheetsTheirNumber()
+        {
+            var model = new RevitModel();
+            var task = new CreateSheetsByCategoryTask();
+            var settings = (SheetCreationSettings)task.Settings;
+            settings.TitleBlockTypeUniqueId = TitleBlock(model.Document);
+
+            var units = ViewJobTests.Run(model.Document, task, model.Walls[0], model.Walls[1]);
+            Assert.Equal(new[] { model.Walls[0].UniqueId, model.Walls[1].UniqueId }, units.SelectMany(u => u.InputUniqueIds));
+            Assert.Equal(2, Sheets(model.Document).Count);
+
+            settings.UseAsGenericTask = true;
+            settings.NumberOfSheets = 3;
+            ViewJobTests.Run(model.Document, task, new string[0]);
+            Assert.Equal(5, Sheets(model.Document).Count);
+            Assert.Equal(5, Sheets(model.Document).Select(s => s.SheetNumber).Distinct().Count());
+        }
+
+        [Fact]
         public void ViewsArePackedInsideTheirZonesAndOverflowOntoANewSheet()
         {
             var model = new RevitModel();

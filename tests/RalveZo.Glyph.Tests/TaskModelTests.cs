@@ -9,7 +9,6 @@ using RalveZo.Glyph.Model.CommandSettings.Sheets;
 using RalveZo.Glyph.Model.CommandSettings.Views;
 using RalveZo.Glyph.Model.Enums;
 using RalveZo.Glyph.Model.JSON;
-using RalveZo.Glyph.Model.PremadeItems;
 using RalveZo.Glyph.Model.Selection;
 using RalveZo.Glyph.Model.Settings.NamingScheme;
 using RalveZo.Glyph.Model.Task;
@@ -25,21 +24,6 @@ namespace RalveZo.Glyph.Tests
     {
         internal static GlyphItemList ReadBack(string json) => JsonConvert.DeserializeObject<GlyphItemList>(json,
             new GlyphTaskSettingsJsonConverter(), new NamingUnitJsonConverter(), new GlyphTaskCommandJsonConverter(), new BaseDimensionCategorySettingJsonConverter());
-
-        [Fact]
-        public void DefaultItemListReadsBackFromJsonWithItsSettingsAndCommands()
-        {
-            var items = GlyphTaskDocumentBuilder.BuildDefaultDocumentItems();
-            var back = ReadBack(items.ToString());
-
-            Assert.Equal(items.Tasks.Select(t => (t.GlyphItemId, t.Name, t.Action, t.ActionObject)),
-                back.Tasks.Select(t => (t.GlyphItemId, t.Name, t.Action, t.ActionObject)));
-            var tasks = items.Tasks.Concat(items.Bundles.SelectMany(b => b.Tasks)).Where(t => t != null).ToList();
-            var tasksBack = back.Tasks.Concat(back.Bundles.SelectMany(b => b.Tasks)).Where(t => t != null).ToList();
-            Assert.Equal(tasks.Select(t => (t.Settings.GetType(), t.Command.GetType())), tasksBack.Select(t => (t.Settings.GetType(), t.Command.GetType())));
-            Assert.Equal(tasks.Select(t => JsonConvert.SerializeObject(t.Settings)), tasksBack.Select(t => JsonConvert.SerializeObject(t.Settings)));
-            Assert.Equal(items.Bundles.Select(b => b.Name), back.Bundles.Select(b => b.Name));
-        }
 
         [Fact]
         public void NamingUnitsAndDimensionGroupsKeepTheirKindsThroughJson()

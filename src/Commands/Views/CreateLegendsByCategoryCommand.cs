@@ -31,6 +31,8 @@ using ViewType = RalveZo.Glyph.Model.Enums.ViewType;
 
 namespace RalveZo.Glyph.Revit.Commands.Views
 {
+    using Convert = System.Convert;
+
     [Autodesk.Revit.Attributes.TransactionAttribute(TransactionMode.Manual)]
     public class CreateLegendsByCategoryCommand : RalveZo.Glyph.Revit.Core.Commands.GlyphExternalCommand
     {
@@ -610,7 +612,7 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                             var edgeEndPoint = x.AsCurve().GetEndPoint(0);
                             var edgeIsOnFrontSide = DimensionRefineryHelper.DistanceBetweenPlaneAndPoint(plane, edgeEndPoint).AlmostEquals(0);
                             var xValue = Math.Round(edgeEndPoint.X, 2);
-                            double zValue = System.Convert.ToInt32(edgeEndPoint.Z);
+                            double zValue = Convert.ToInt32(edgeEndPoint.Z);
                             if (edgeIsOnFrontSide && !edgeHorizontalXValueTrackers.Contains(xValue))
                             {
                                 if (zValue.Equals(wallHeight) || zValue.Equals(levelToUse.ProjectElevation))
@@ -670,7 +672,7 @@ namespace RalveZo.Glyph.Revit.Commands.Views
             {
                 var edgeEndPoint = x.AsCurve().GetEndPoint(0);
                 var edgeIsOnBackSide = DimensionRefineryHelper.DistanceBetweenPlaneAndPoint(plane, edgeEndPoint);
-                double zValue = System.Convert.ToInt32(edgeEndPoint.Z);
+                double zValue = Convert.ToInt32(edgeEndPoint.Z);
                 if (edgeIsOnBackSide.AlmostEquals(0))
                 {
                     if(zValue.Equals(wallHeight) || zValue.Equals(levelToUse.ProjectElevation))

@@ -12,6 +12,8 @@ using ThirdParty.Revit;
 
 namespace RalveZo.Glyph.Revit.Commands.AnnotationCollision;
 
+using Convert = System.Convert;
+
 public class AnnotationCollision
 {
     public Bitmap ExportedImage { get; set; }
@@ -303,7 +305,7 @@ public class AnnotationCollision
         double height = viewBoundingBox.Min.DistanceTo(new UV(viewBoundingBox.Max.U, viewBoundingBox.Min.V));
         ImageExportOptions options = new ImageExportOptions();
         options.ZoomType = ZoomFitType.FitToPage;
-        options.PixelSize = System.Convert.ToInt32(height * magnification);
+        options.PixelSize = Convert.ToInt32(height * magnification);
         options.FilePath = imagePath;
         options.ViewName = view.Name;
         options.SetViewsAndSheets(new List<ElementId>() { view.Id });
@@ -389,8 +391,8 @@ public class AnnotationCollision
             pointResult = new XYZ(val1, val2, 0);
         }
 
-        int x = Math.Abs(System.Convert.ToInt32(pointResult.X * magnification));
-        int y = Math.Abs(System.Convert.ToInt32(pointResult.Y * magnification));
+        int x = Math.Abs(Convert.ToInt32(pointResult.X * magnification));
+        int y = Math.Abs(Convert.ToInt32(pointResult.Y * magnification));
         return (x, y);
     }
 
@@ -410,7 +412,7 @@ public class AnnotationCollision
 
             XYZ pointFromLocTocropViewOutlineMaxPoint = new(viewBoundingBox.Max.U, viewBoundingBox.Min.V, 0);
 
-            XYZ smallVectorFromPixel = new XYZ(System.Convert.ToDouble(newPixelValue.Item1) / 250, -System.Convert.ToDouble(newPixelValue.Item2) / 250, 0);
+            XYZ smallVectorFromPixel = new XYZ(Convert.ToDouble(newPixelValue.Item1) / 250, -Convert.ToDouble(newPixelValue.Item2) / 250, 0);
             XYZ pointFromLocTocropViewOutlineMinPoint = XYZUtil.MovePointByVectorAndDistance(smallVectorFromPixel, XYZ.BasisY,
                                                                                              viewBoundingBox.Max.V - viewBoundingBox.Min.V);
 
@@ -490,8 +492,8 @@ public class AnnotationCollision
         }
 
         XYZ firstModyfyPoint = dimensionMovements.FirstOrDefault();
-        int firstModyfyPointX = System.Convert.ToInt32(firstModyfyPoint.X);
-        int firstModyfyPointY = System.Convert.ToInt32(firstModyfyPoint.Y);
+        int firstModyfyPointX = Convert.ToInt32(firstModyfyPoint.X);
+        int firstModyfyPointY = Convert.ToInt32(firstModyfyPoint.Y);
 
         List<(DimensionSegmentText, (int, int) maxPoint, (int, int) minPoint)> dimensionSegmentAndPixelPoints =
                                              BuildDimensionSegmentAndPixelPoint(view, bottomCurve, leftCurve, magnification, dimensionHeightWidth.SegmentTexts);
@@ -520,8 +522,8 @@ public class AnnotationCollision
                 }
                 else
                 {
-                    firstModyfyPointX = System.Convert.ToInt32(getNextMovementIfClosest.X);
-                    firstModyfyPointY = System.Convert.ToInt32(getNextMovementIfClosest.Y);
+                    firstModyfyPointX = Convert.ToInt32(getNextMovementIfClosest.X);
+                    firstModyfyPointY = Convert.ToInt32(getNextMovementIfClosest.Y);
                     firstModyfyPoint = getNextMovementIfClosest;
                     increaseDistancePixelValue = 0;
                     continue;
@@ -741,21 +743,21 @@ public class AnnotationCollision
         }
         List<XYZ> tagMovements = GetTagMovementsBasedOnCategoryAndViewType(view, elementdirecton, elementCategory, view.ViewType);
 
-        int firstModyfyPointX = System.Convert.ToInt32(tagMovements.FirstOrDefault().X);
-        int firstModyfyPointY = System.Convert.ToInt32(tagMovements.FirstOrDefault().Y);
+        int firstModyfyPointX = Convert.ToInt32(tagMovements.FirstOrDefault().X);
+        int firstModyfyPointY = Convert.ToInt32(tagMovements.FirstOrDefault().Y);
         List<((int, int), double)> percentageGetOfHiddenArea = new List<((int, int), double)>();
         int countCombinations = 0;
         double pixelWidthScale = PixelWidthInRevitCoordinates(annotationCollision.ExportedImage.Width, annotationCollision.CropBoxBottomCurve.Length);
         int valueIncreaseDistancePixelValue = 10;
         if (view.Document.DisplayUnitSystem == DisplayUnit.METRIC)
         {
-            int numberOfMM = System.Convert.ToInt32(Math.Ceiling(1.5 / pixelWidthScale));
-            valueIncreaseDistancePixelValue = System.Convert.ToInt32(numberOfMM * maxValueAwayFromElement);
+            int numberOfMM = Convert.ToInt32(Math.Ceiling(1.5 / pixelWidthScale));
+            valueIncreaseDistancePixelValue = Convert.ToInt32(numberOfMM * maxValueAwayFromElement);
         }
         else if (view.Document.DisplayUnitSystem == DisplayUnit.IMPERIAL)
         {
-            int numberOfInch = System.Convert.ToInt32(Math.Ceiling(0.4 / pixelWidthScale));
-            valueIncreaseDistancePixelValue = System.Convert.ToInt32(numberOfInch * maxValueAwayFromElement);
+            int numberOfInch = Convert.ToInt32(Math.Ceiling(0.4 / pixelWidthScale));
+            valueIncreaseDistancePixelValue = Convert.ToInt32(numberOfInch * maxValueAwayFromElement);
         }
         int increaseDistancePixelValue = 1;
         while (ratioArea > goodPercentage)
@@ -781,8 +783,8 @@ public class AnnotationCollision
                     possibleTagPlacementMinPoint = minPlacementConvertedToPixel;
                     possibleTagPixelPoint = pointConvertedToPixel;
                     increaseDistancePixelValue = 1;
-                    firstModyfyPointX = System.Convert.ToInt32(getNextMovementIfClosest.X);
-                    firstModyfyPointY = System.Convert.ToInt32(getNextMovementIfClosest.Y);
+                    firstModyfyPointX = Convert.ToInt32(getNextMovementIfClosest.X);
+                    firstModyfyPointY = Convert.ToInt32(getNextMovementIfClosest.Y);
                     continue;
                 }
             }

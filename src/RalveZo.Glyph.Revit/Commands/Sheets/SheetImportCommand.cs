@@ -19,6 +19,8 @@ using System.Collections;
 
 namespace RalveZo.Glyph.Revit.Commands.Sheets
 {
+  using Convert = System.Convert;
+
   [Transaction(TransactionMode.Manual)]
   public class SheetImportCommand : GlyphExternalCommand
   {
@@ -239,7 +241,7 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets
             return false;
 
           case StorageType.Integer:
-            return p.Set(System.Convert.ToInt32(o));
+            return p.Set(Convert.ToInt32(o));
 
           case StorageType.Double:
             return p.Set((double)o);

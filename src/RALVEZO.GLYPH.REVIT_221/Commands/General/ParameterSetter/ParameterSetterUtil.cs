@@ -5,6 +5,8 @@ using System.Collections.Generic;
 
 namespace RalveZo.Glyph.Revit.Commands.General.ParameterSetter
 {
+	using Convert = System.Convert;
+
 	public class ParameterSetterUtil
 	{
 		private static List<int> listOfSettingsParameterInTheUI = new List<int> { -1007401, -1007400, -1002051, -1002052, -1002050, -1005176, -1005112, -1012202 };
@@ -71,7 +73,7 @@ namespace RalveZo.Glyph.Revit.Commands.General.ParameterSetter
 					return result;
 				case StorageType.Double:
 					{
-						double value3 = System.Convert.ToDouble(input);
+						double value3 = Convert.ToDouble(input);
 						result = parameter.Set(value3);
 						return result;
 					}
@@ -178,7 +180,7 @@ namespace RalveZo.Glyph.Revit.Commands.General.ParameterSetter
 			if (input.Contains(" 1 : "))
 			{
 				string s = input.Replace(" 1 : ", "");
-				int num = System.Convert.ToInt32(s);
+				int num = Convert.ToInt32(s);
 				return num;
 			}
 			return -1;

@@ -217,8 +217,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
                 {
                     if (DoesReferencePlaneExistInFamily(dElement.ModelElement.Element as FamilyInstance, 1, out var type))
                     {
-                        var reference = GetSpecialFamilyReference(view, dElement.ModelElement.Element as FamilyInstance, type, out var line);
-                        if (reference != null) refArray.Append(reference);
+                        refArray.Append(GetSpecialFamilyReference(view, dElement.ModelElement.Element as FamilyInstance, type, out var line));
                     }
                     continue;
                 }
