@@ -159,18 +159,16 @@ namespace Autodesk.Revit.DB
 
     public class Category
     {
-        internal Category(string name, ElementId id, CategoryType type, Category parent = null)
+        internal Category(string name, ElementId id, CategoryType type)
         {
-            Name = name; Id = id; CategoryType = type; Parent = parent;
+            Name = name; Id = id; CategoryType = type;
         }
         public string Name { get; }
         public ElementId Id { get; }
         public CategoryType CategoryType { get; }
-        public Category Parent { get; }
         public BuiltInCategory BuiltInCategory => Enum.IsDefined(typeof(BuiltInCategory), (int)Id.Value) ? (BuiltInCategory)(int)Id.Value : BuiltInCategory.INVALID;
         public bool IsTagCategory => Name.EndsWith("Tags");
-        public bool CanAddSubcategory => Parent == null;
-        public CategoryNameMap SubCategories { get; } = new CategoryNameMap();
+        public bool CanAddSubcategory => true;
         public Color LineColor { get; set; } = new Color(0, 0, 0);
         public static Category GetCategory(Document doc, BuiltInCategory category) => doc.Settings.Categories.get_Item(category);
         public static Category GetCategory(Document doc, ElementId id) => doc.Settings.Categories.Get(id);
@@ -205,7 +203,7 @@ namespace Autodesk.Revit.DB
             }
         }
         public Category get_Item(BuiltInCategory category) => Items.FirstOrDefault(c => c.Id.Value == (long)category);
-        internal Category Get(ElementId id) => Items.FirstOrDefault(c => c.Id == id) ?? Items.SelectMany(c => c.SubCategories.Items).FirstOrDefault(c => c.Id == id);
+        internal Category Get(ElementId id) => Items.FirstOrDefault(c => c.Id == id);
     }
 
     public class Settings
