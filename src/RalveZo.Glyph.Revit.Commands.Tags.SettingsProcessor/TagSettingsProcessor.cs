@@ -22,13 +22,11 @@ namespace RalveZo.Glyph.Revit.Commands.Tags.SettingsProcessor
         {
             if (!(taskSettings is TagCreationSettings settings) || !settings.TagCategorySettings.Any())
             {
-                GlyphLogger.Log(new TaskLog { Status = Status.Failed, Notes = "No categories to tag were set." });
                 throw new GlyphException(Status.Failed, "No categories to tag were set.");
             }
             var (views, only) = CommandHelpers.GetViewsAndElements(doc, glyphElementUnits);
             if (!views.Any())
             {
-                GlyphLogger.Log(new TaskLog { Status = Status.SuccessSeeNotes, Notes = "No views were selected." });
                 throw new GlyphException(Status.SuccessSeeNotes, "No views were selected.");
             }
             var onlyIds = only.Any() ? new HashSet<string>(only) : null;

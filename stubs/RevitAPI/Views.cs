@@ -139,6 +139,14 @@ namespace Autodesk.Revit.DB
             return copy.Id;
         }
 
+        /// <summary>A view template made from the view: a copy of it that is a template.</summary>
+        public View CreateViewTemplate()
+        {
+            var template = (View)Document.GetElement(Duplicate(ViewDuplicateOption.Duplicate));
+            template.IsTemplate = true;
+            return template;
+        }
+
         private string NextCopyName(string name)
         {
             for (var i = 1; ; i++)
