@@ -62,9 +62,7 @@ namespace RalveZo.Glyph.UI.ViewModels.Revit
         {
             unchecked
             {
-                var hashCode = base.GetHashCode();
-                hashCode = (hashCode * 397) ^ CategoryEnum;
-                hashCode = (hashCode * 397) ^ (ParameterName != null ? ParameterName.GetHashCode() : 0);
+                var hashCode = 0;
                 hashCode = (hashCode * 397) ^ ParameterId;
                 return hashCode;
             }
