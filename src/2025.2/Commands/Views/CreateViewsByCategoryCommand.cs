@@ -402,13 +402,13 @@ namespace RalveZo.Glyph.Revit.Commands.Views
 
                         try
                         {
-                            planView = CreatePlanViewByElement(doc, elementRefined, uniqueName, rcpViewFamilyType.Id, rcpViewTemplate, rcpViewCreationSetting.GetCropOffsetTupleClockWise(), rcpViewCreationSetting.ParameterSetter, rcpViewCreationSetting.IsOrientationEnabled, rcpViewCreationSetting.SelectedViewOrientation);
+                            var rcpView = CreatePlanViewByElement(doc, elementRefined, uniqueName, rcpViewFamilyType.Id, rcpViewTemplate, rcpViewCreationSetting.GetCropOffsetTupleClockWise(), rcpViewCreationSetting.ParameterSetter, rcpViewCreationSetting.IsOrientationEnabled, rcpViewCreationSetting.SelectedViewOrientation);
 
-                            if (planView == null)
+                            if (rcpView == null)
                             {
                                 throw new GlyphException("View plan failed");
                             }
-                            producedViews.Add(planView);
+                            producedViews.Add(rcpView);
                         }
                         catch (GlyphException e)
                         {
