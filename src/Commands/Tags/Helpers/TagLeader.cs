@@ -120,7 +120,7 @@ namespace RalveZo.Glyph.Revit.Commands.Tags.Helpers
 
 			// calculate direction of the normal vector
 			double normalSum = unnormalVector.X * unnormalVector.Y;
-			normalSum = normalSum / Math.Abs(normalSum);
+			normalSum = Math.Sign(normalSum);
 
 			// vector for elbowPosition
 			XYZ elbowVector = new XYZ(unnormalVector.X - unnormalVector.Y * Math.Tan(normalSum * Math.PI / 4), 0, 0);
@@ -215,13 +215,13 @@ namespace RalveZo.Glyph.Revit.Commands.Tags.Helpers
 			if (_side == ViewSides.Left)
 			{
 				tagToMove = new XYZ(-Math.Abs(_tagWidth) * 0.5 - 0.1, 0, 0);
-				_tag.TagHeadPosition = headOffset + _tagCenter + tagToMove;
+				_tag.TagHeadPosition = currentView.CropBox.Transform.OfPoint(headOffset + _tagCenter + tagToMove);
 			}
 
 			else
 			{
 				tagToMove = new XYZ(Math.Abs(_tagWidth) * 0.5 + 0.1, 0, 0);
-				_tag.TagHeadPosition = headOffset + _tagCenter + tagToMove;
+				_tag.TagHeadPosition = currentView.CropBox.Transform.OfPoint(headOffset + _tagCenter + tagToMove);
 			}
 		}
 
