@@ -392,6 +392,8 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                 catch (Exception ex)
                 {
                     GlyphLogger.Log(new TaskLog { Status = Status.Failed, Notes = ex.ToString() });
+                    if (tg.HasStarted()) { tg.RollBack(); }
+                    throw;
                 }
                 tg.Assimilate();
             }
@@ -437,7 +439,7 @@ namespace RalveZo.Glyph.Revit.Commands.Views
             Wall wall = null;
             
 
-            var totalWidthOfCategories = familiesAndSymbol.Select(f => GetWidthOfFamilySymbol(f.Item2)).Sum() + 40;
+            var totalWidthOfCategories = familiesAndSymbol.Select(f => GetWidthOfFamilySymbol(f.Item2)).Sum() + familiesAndSymbol.Count * (offset + 15) + 40;
             var wallLine = Line.CreateBound(startPoint, startPoint.MovePointByVectorAndDistance(new XYZ(1, 0, 0), totalWidthOfCategories));
             FilteredElementCollector levelCol = new FilteredElementCollector(doc);
             ElementCategoryFilter levelFilter = new ElementCategoryFilter(BuiltInCategory.OST_Levels);
@@ -864,7 +866,7 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                 var horizontalEdges = tuple.HorizontalEdges;
                 if (verticalEdges.Any())
                 {
-                    horizontalEdges.Add(tuple.FirstEdge);
+                    if (tuple.FirstEdge != null) horizontalEdges.Add(tuple.FirstEdge);
                     var xMinValue = verticalEdges.Select(x => x.AsCurve().GetEndPoint(0).X).Min();
                     var minCurve = verticalEdges.FirstOrDefault(e => e.AsCurve().GetEndPoint(0).X.Equals(xMinValue)).AsCurve();
                     var newStartPoint = minCurve.GetEndPoint(0).MovePointByVectorAndDistance(-XYZ.BasisX, dimensionOffset);
@@ -872,6 +874,7 @@ namespace RalveZo.Glyph.Revit.Commands.Views
                     var dimensionRefinery = new DimensionRefinery(dimensioningLine, horizontalEdges.Select(d => new DimElement(new ModelElement(tuple.FamilyInstance), d)).ToList());
                     dimensionsNeedingRefinery.Add(dimensionRefinery);
                     
+                    if (!horizontalEdges.Any()) continue;
                     var zMaxValue = horizontalEdges.Select(e => e.AsCurve().GetEndPoint(0).Z).Max();
                     var firstHorizontalEdgeCurve = horizontalEdges.Select(e => e.AsCurve()).FirstOrDefault(c => c.GetEndPoint(0).Z.Equals(zMaxValue));
                     if (firstHorizontalEdgeCurve is null) continue;
