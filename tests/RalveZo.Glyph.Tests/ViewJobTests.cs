@@ -196,6 +196,8 @@ namespace RalveZo.Glyph.Tests
             Assert.Equal(new[] { "W-S - Floor Plan", "W-S - Building Elevation", "W-E - Floor Plan", "W-E - Building Elevation" }, views.Select(v => v.Name));
             Assert.Equal(new[] { 20.0, 10.0 }, new[] { views[1], views[3] }.Select(e => System.Math.Round(e.CropBox.Max.X - e.CropBox.Min.X, 6)));
             Assert.All(new[] { views[1], views[3] }, e => Assert.True(e.ViewDirection.DotProduct(((LocationCurve)model.Walls[views.IndexOf(e) / 2].Location).Curve.Evaluate(0.5, true) - e.Origin) < 0));
+            // a room, placed by a point but no family instance, gets its plan and elevation too
+            Assert.Equal(2, Outputs(model.Document, Run(model.Document, task, model.Room)).Count);
         }
 
         [Fact]

@@ -278,7 +278,7 @@ namespace RalveZo.Glyph.Revit.Commands.Views.Helpers
             } else if (location == null && element is FamilyInstance fInst) {
                 XYZ normDirNorm = fInst.FacingOrientation.Normalize();
                 locationCurve = CreateLocationCurveFromPoint(element, normDirNorm, bBox);
-            } else if (location is not LocationPoint && element is not null) {
+            } else if (element is not null) {
                 locationCurve = CreateBaseCurveFromBoundingBox(bBox);
             }
 
