@@ -23,7 +23,7 @@ namespace RalveZo.Common.IO
         }
         public static XSSFWorkbook GetWorkbookFromFile(string filepath)
         {
-            using (var stream = new FileStream(filepath, FileMode.Open))
+            using (var stream = new FileStream(filepath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 return new XSSFWorkbook(stream, false);
             }
