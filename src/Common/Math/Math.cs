@@ -19,7 +19,7 @@ namespace RalveZo.Common.Math
         public static double FtToIn(double feet) => feet * 12;
         public static double InToFt(double inches) => inches / 12;
 
-        public static Tuple<int, double> ToFeetInches(double inches) => new Tuple<int, double>((int)System.Math.Floor(inches / 12), inches % 12);
+        public static Tuple<int, double> ToFeetInches(double inches) => new Tuple<int, double>((int)System.Math.Truncate(inches / 12), inches % 12);
 
         /// <summary>
         /// So we can compare real values with computed floating point calculations
