@@ -8,7 +8,8 @@ using Newtonsoft.Json;
     [JsonObject]
     public class SchemaViewItem : ISchemaViewItem
     {
-        public EvolveElementId Id { get; }
+        [JsonProperty]
+        public EvolveElementId Id { get; private set; }
         public AnchorPoint AnchorPoint { get; set; } = AnchorPoint.Center;
 
         [JsonConstructor]
