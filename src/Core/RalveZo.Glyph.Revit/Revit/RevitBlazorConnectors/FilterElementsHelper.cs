@@ -148,8 +148,8 @@ namespace RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors
 
                 foreach (var element in elements)
                 {
-                    // Make sure it can Cast to LinkedElementViewModel
-                    if (element is not LinkedElementViewModel) continue;
+                    // Skip missing entries, earlier filter passes may return plain ElementViewModels
+                    if (element is null) continue;
 
                     // UniqueId returns string containing the Id of the linked Element and the Link Instance Id
                     var uniqueIdProperties = element.UniqueId.Split('@');
