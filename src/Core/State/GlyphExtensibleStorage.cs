@@ -58,6 +58,10 @@ namespace RalveZo.Glyph.Core.State
         {
             Field schemaField = GlyphExtensibleStorageSchema.GetField(fieldName);
             Entity entity = element.GetEntity(GlyphExtensibleStorageSchema);
+            if (!entity.IsValid())
+            {
+                return null;
+            }
             return entity.Get<string>(schemaField);
         }
 
