@@ -135,7 +135,7 @@ namespace RalveZo.Revit.Views
                     stringViewType = "3D View";
                     break;
                 case ViewType.Detail:
-                    stringViewType = "Floor Plan";
+                    stringViewType = "Detail View";
                     break;
                 case ViewType.AreaPlan:
                     stringViewType = "Area Plan";
