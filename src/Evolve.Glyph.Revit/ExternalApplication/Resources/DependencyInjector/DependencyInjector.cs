@@ -137,7 +137,7 @@ public class DependencyInjector {
     ret = (object) null;
     if (!type.IsConcrete())
       return false;
-    foreach (ConstructorInfo ctor in ((IEnumerable<ConstructorInfo>) ((IEnumerable<ConstructorInfo>) type.GetConstructors(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)).OrderBy<ConstructorInfo, bool>((Func<ConstructorInfo, bool>) (x => ((IEnumerable<Attribute>) CustomAttributeExtensions.GetCustomAttributes((MemberInfo) x)).Any<Attribute>((Func<Attribute, bool>) (y => y is InjectDependencyAttribute)))).ThenBy<ConstructorInfo, int>((Func<ConstructorInfo, int>) (x => !x.IsPublic ? 1 : 0)).ThenByDescending<ConstructorInfo, int>((Func<ConstructorInfo, int>) (x => x.GetParameters().Length))).ToArray<ConstructorInfo>())
+    foreach (ConstructorInfo ctor in ((IEnumerable<ConstructorInfo>) ((IEnumerable<ConstructorInfo>) type.GetConstructors(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)).OrderByDescending<ConstructorInfo, bool>((Func<ConstructorInfo, bool>) (x => ((IEnumerable<Attribute>) CustomAttributeExtensions.GetCustomAttributes((MemberInfo) x)).Any<Attribute>((Func<Attribute, bool>) (y => y is InjectDependencyAttribute)))).ThenBy<ConstructorInfo, int>((Func<ConstructorInfo, int>) (x => !x.IsPublic ? 1 : 0)).ThenByDescending<ConstructorInfo, int>((Func<ConstructorInfo, int>) (x => x.GetParameters().Length))).ToArray<ConstructorInfo>())
     {
       object constructed;
       if (this.TryDynamicConstruct(out constructed, ctor, tmpOverrides))
@@ -186,7 +186,7 @@ public class DependencyInjector {
     if (on == null)
       return;
     Type type = on.GetType();
-    foreach (MethodInfo method in type.WithBaseTypes().SelectMany<Type, MethodInfo>((Func<Type, IEnumerable<MethodInfo>>) (x => (IEnumerable<MethodInfo>) x.GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Public))).Where<MethodInfo>((Func<MethodInfo, bool>) (x => ((IEnumerable<object>) ((MemberInfo) x).GetCustomAttributes(true)).Any<object>((Func<object, bool>) (a => a is InjectDependencyAttribute)))).OrderByDescending<MethodInfo, int>((Func<MethodInfo, int>) (x => x.GetParameters().Length)).ToArray<MethodInfo>())
+    foreach (MethodInfo method in type.WithBaseTypes().SelectMany<Type, MethodInfo>((Func<Type, IEnumerable<MethodInfo>>) (x => (IEnumerable<MethodInfo>) x.GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Public | BindingFlags.DeclaredOnly))).Where<MethodInfo>((Func<MethodInfo, bool>) (x => ((IEnumerable<object>) ((MemberInfo) x).GetCustomAttributes(true)).Any<object>((Func<object, bool>) (a => a is InjectDependencyAttribute)))).OrderByDescending<MethodInfo, int>((Func<MethodInfo, int>) (x => x.GetParameters().Length)).ToArray<MethodInfo>())
       this.TryDynamicInvokeVoid(ref on, method, tmpOverrides);
     foreach (PropertyInfo property in type.WithBaseTypes().SelectMany<Type, PropertyInfo>((Func<Type, IEnumerable<PropertyInfo>>) (x => (IEnumerable<PropertyInfo>) x.GetProperties(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Public))).Where<PropertyInfo>((Func<PropertyInfo, bool>) (x => x.CanWrite && ((IEnumerable<object>) ((MemberInfo) x).GetCustomAttributes(true)).Any<object>((Func<object, bool>) (a => a is InjectDependencyAttribute)))).ToArray<PropertyInfo>())
     {
