@@ -65,6 +65,8 @@ public static class DocumentStateManager
             }
 
             // A document switched so set the active document regardless.
+            RevitState.Document = doc;
+            GlyphState.Instance.RevitGlyphUnit = RevitDisplayUnitConverter.ConvertRevitUnitsToGlyphRevitUnits(doc.DisplayUnitSystem);
             RevitStateViewModel.Instance.CurrentProjectName = doc.Title;
             RevitStateViewModel.Instance.RevitVersion = RevitState.UiApplication.Application.VersionNumber;
 
@@ -290,10 +292,12 @@ public static class DocumentStateManager
     public static GlyphItemList CreateOrLoadGlyphItems(Document doc)
     {
 
-        // Create data storage if it does not exist.
-        var dataStorage = EnsureDataStorageWait(doc);
+        // Find the existing data storage; it is created when items are first saved.
+        var dataStorage = new FilteredElementCollector(doc)
+            .OfClass(typeof(DataStorage))
+            .FirstOrDefault(e => GlyphExtensibleStorage.HasGlyphSchema(e)) as DataStorage;
 
-        if (!GlyphExtensibleStorage.HasGlyphSchema(dataStorage))
+        if (dataStorage == null || !GlyphExtensibleStorage.HasGlyphSchema(dataStorage))
         {
             return GlyphTaskDocumentBuilder.BuildDefaultDocumentItems();
         }
