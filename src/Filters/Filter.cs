@@ -62,11 +62,11 @@ public static class Filter
                 //search by type requested 
                 if (parameterName == LanguageConverter.TypeString())
                 {
-                    var elementParameter = element.LookupParameter(parameterName).AsValueString();
+                    var elementParameter = element.LookupParameter(parameterName)?.AsValueString();
                     //we need custom behaviour to only search the wall family TYPE
                     if (element is Wall asWall && asWall.WallType is not null)
                     {
-                        elementParameter = $"{asWall.WallType.FamilyName}: {element.LookupParameter(parameterName).AsValueString()}";
+                        elementParameter = $"{asWall.WallType.FamilyName}: {element.LookupParameter(parameterName)?.AsValueString()}";
                     }
                     if (Compare(filterEvaluator, elementParameter, input))
                     {
@@ -252,7 +252,7 @@ public static class Filter
                 //Try get the value as string first. Useful for scope boxes
                 return parameter.AsValueString() ?? parameter.AsString().ToString();
             case StorageType.ElementId:
-                return parameter.AsValueString() ?? parameter.AsString().ToString();
+                return parameter.AsValueString() ?? parameter.AsElementId().ToString();
             case StorageType.None:
             default:
                 return string.Empty;
