@@ -56,7 +56,7 @@ namespace RalveZo.Glyph.UI.ViewModel.StatusReport
         public ObservableCollection<GlyphLogViewModel> CreateAppLogsViewModels(List<(DateTime, AppLog)> appLogs)
         {
             var appLogsViewModels = new ObservableCollection<GlyphLogViewModel>();
-            appLogs.Reverse();
+            appLogs = Enumerable.Reverse(appLogs).ToList();
 
             foreach (var appLog in appLogs.Take(30))
             {                
