@@ -147,6 +147,12 @@ namespace Autodesk.Revit.DB
             return template;
         }
 
+        /// <summary>Takes the other view's template parameters (scale, detail level, discipline, display style), once.</summary>
+        public void ApplyViewTemplateParameters(View otherView)
+        {
+            Scale = otherView.Scale; DetailLevel = otherView.DetailLevel; Discipline = otherView.Discipline; DisplayStyle = otherView.DisplayStyle;
+        }
+
         private string NextCopyName(string name)
         {
             for (var i = 1; ; i++)

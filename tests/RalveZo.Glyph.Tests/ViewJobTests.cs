@@ -247,6 +247,21 @@ namespace RalveZo.Glyph.Tests
             Run(model.Document, task, model.Level);
             var second = Outputs(model.Document, Run(model.Document, task, model.Level));
             Assert.Equal("Level 1 - Floor Plan (2)", second.Single().Name);
+
+            // a plan made from a parent view stands on its own level and takes the parent's scale
+            Level upper;
+            using (var t = new Transaction(model.Document, "Level 2"))
+            {
+                t.Start();
+                upper = Level.Create(model.Document, 10);
+                second.Single().Scale = 48;
+                t.Commit();
+            }
+            var plan = ((ViewCreationSettings)task.Settings).AllViewCreationSettings.Single(s => s.MakeView);
+            plan.CreationModeSelected = ViewCreationMode.Dependent;
+            plan.ParentViewIdSelected = second.Single().UniqueId;
+            var fromParent = (ViewPlan)Outputs(model.Document, Run(model.Document, task, upper)).Single();
+            Assert.Equal((upper.Id, 48), (fromParent.GenLevel.Id, fromParent.Scale));
         }
     }
 }

@@ -934,9 +934,10 @@ public class CreateViewsByLevelCommand : GlyphExternalCommand
                 }
                 else
                 {
-                    view = doc.GetElement(
-                        parentView.Duplicate(ViewDuplicateOption.Duplicate)) as ViewPlan;
-                    view?.ChangeTypeId(viewFamilyType.Id);
+                    view =
+                        ViewPlan.Create(doc, viewFamilyType.Id,
+                            level.Id);
+                    view?.ApplyViewTemplateParameters(parentView);
                 }
 
                 if (view is null)
