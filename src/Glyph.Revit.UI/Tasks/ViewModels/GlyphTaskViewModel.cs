@@ -1350,7 +1350,7 @@ namespace RalveZo.Glyph.UI.Tasks
                         Action != ItemAction.Import));
             }
 
-            SettingsCollection = CreateTaskSettingsViewModel(source, source.SettingsCollection.CommandSettings);
+            SettingsCollection = CreateTaskSettingsViewModel(this, source.SettingsCollection.CommandSettings);
 
             if (SettingsCollection is TaskSheetImportSettingsViewModel taskSheetImportSettingsViewModel)
             {
