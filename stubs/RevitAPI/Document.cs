@@ -169,12 +169,9 @@ namespace Autodesk.Revit.DB
         public BuiltInCategory BuiltInCategory => Enum.IsDefined(typeof(BuiltInCategory), (int)Id.Value) ? (BuiltInCategory)(int)Id.Value : BuiltInCategory.INVALID;
         public bool IsTagCategory => Name.EndsWith("Tags");
         public bool CanAddSubcategory => true;
-        public Color LineColor { get; set; } = new Color(0, 0, 0);
         public static Category GetCategory(Document doc, BuiltInCategory category) => doc.Settings.Categories.get_Item(category);
         public static Category GetCategory(Document doc, ElementId id) => doc.Settings.Categories.Get(id);
     }
-
-    public enum GraphicsStyleType { Projection, Cut }
 
     public class Color
     {

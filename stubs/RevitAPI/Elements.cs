@@ -703,7 +703,6 @@ namespace Autodesk.Revit.DB
     {
         protected CurveElement(BuiltInCategory category) : base(category) { }
         public Curve GeometryCurve { get => ((LocationCurve)Location).Curve; set => Location = new LocationCurve(value); }
-        public Element LineStyle { get => Document.GetElement(Get("LineStyle", ElementId.InvalidElementId)); set => Set("LineStyle", value.Id); }
         public SketchPlane SketchPlane => null;
         protected override IEnumerable<GeometryObject> BuildGeometry() { yield return GeometryCurve; }
     }
@@ -806,13 +805,6 @@ namespace Autodesk.Revit.DB
     {
         private Phase() : base(BuiltInCategory.OST_Phases) { }
         public static Phase Create(Document document, string name) { var p = document.AddElement(new Phase()); p.Name = name; return p; }
-    }
-
-    public class GraphicsStyle : Element
-    {
-        internal GraphicsStyle() : base(BuiltInCategory.INVALID) { }
-        public Category GraphicsStyleCategory { get; internal set; }
-        public GraphicsStyleType GraphicsStyleType => GraphicsStyleType.Projection;
     }
 
     public class ParameterElement : Element

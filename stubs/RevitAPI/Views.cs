@@ -201,6 +201,7 @@ namespace Autodesk.Revit.DB
         public bool IsHidden(ElementId id) => _hidden.Contains(id);
         public OverrideGraphicSettings GetCategoryOverrides(ElementId categoryId) => new OverrideGraphicSettings();
         public void SetCategoryOverrides(ElementId categoryId, OverrideGraphicSettings settings) { }
+        public void SetElementOverrides(ElementId elementId, OverrideGraphicSettings settings) { }
         public bool CanHaveAnnotationCrop => ViewType != ViewType.ThreeD && ViewType != ViewType.DrawingSheet;
         public bool AreGraphicsOverridesAllowed() => !(this is ViewSchedule) && ViewType != ViewType.DrawingSheet;
     }
@@ -228,6 +229,7 @@ namespace Autodesk.Revit.DB
         public OverrideGraphicSettings(OverrideGraphicSettings other) { }
         public OverrideGraphicSettings SetCutForegroundPatternColor(Color color) => this;
         public OverrideGraphicSettings SetCutForegroundPatternId(ElementId id) => this;
+        public OverrideGraphicSettings SetProjectionLineColor(Color color) => this;
     }
 
     public class ViewCropRegionShapeManager

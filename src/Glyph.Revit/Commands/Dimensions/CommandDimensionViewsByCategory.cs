@@ -343,6 +343,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions
                 
                 try
                 {
+                    if (dimensionRefinery is not GroupDimensionRefinery)
                     dimensionRefinery.References = DimReferencesOrchestrator.GetDimElementReferences(
                         view,
                         dimensionRefinery,
@@ -396,9 +397,10 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions
                                 dimensionRefinery.References);
                             successful++;
                         }
-                        if (newDimension == null || elementType is not DimensionType elementTypeAsDimensionType) continue;
+                        if (newDimension == null) continue;
 
-                        newDimension.DimensionType = elementTypeAsDimensionType;
+                        if (elementType is DimensionType elementTypeAsDimensionType)
+                            newDimension.DimensionType = elementTypeAsDimensionType;
 
                         transaction.Commit();
 
@@ -458,9 +460,9 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions
 
                                 DetailCurve detailCurve1 = doc.Create.NewDetailCurve(view, arc1);
 
-                                var gs1 = detailCurve1.LineStyle as GraphicsStyle;
+                                var gs1 = new OverrideGraphicSettings().SetProjectionLineColor(new Color(255, 0, 0));
 
-                                gs1.GraphicsStyleCategory.LineColor = new Color(255, 0, 0);
+                                view.SetElementOverrides(detailCurve1.Id, gs1);
                             }
 
                             transaction.Commit();
