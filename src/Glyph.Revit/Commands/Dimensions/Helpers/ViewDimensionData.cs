@@ -167,7 +167,9 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
             {
                 var newStartPoint = new XYZ(oriCurve.GetEndPoint(0).X, oriCurve.GetEndPoint(0).Y, 0);
                 var newEndPoint = new XYZ(oriCurve.GetEndPoint(1).X, oriCurve.GetEndPoint(1).Y, 0);
-                if (newStartPoint.DistanceTo(newEndPoint) > modelElement.Element.Document.Application.ShortCurveTolerance)
+                if (!(oriCurve is Line))
+                    oriCurve = oriCurve.CreateTransformed(Transform.CreateTranslation(new XYZ(0, 0, -oriCurve.GetEndPoint(0).Z)));
+                else if (newStartPoint.DistanceTo(newEndPoint) > modelElement.Element.Document.Application.ShortCurveTolerance)
                     oriCurve = Line.CreateBound(newStartPoint, newEndPoint);
             }
             
