@@ -622,7 +622,7 @@ namespace RalveZo.Glyph.Revit.Convert.UI
         /// <returns>Collection of RevitLegendViewModel</returns>
         public static IEnumerable<RevitLegendViewModel> BuildRevitLegendViewViewModels(Document doc)
         {
-            IEnumerable<View> legends = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Views).OfClass(typeof(View)).ToElements().OfType<View>().OrderBy(x => x.Name);
+            IEnumerable<View> legends = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Views).OfClass(typeof(View)).ToElements().OfType<View>().Where(x => x.ViewType == ViewType.Legend && !x.IsTemplate).OrderBy(x => x.Name);
 
             return BuildRevitLegendViewViewModels(legends);
         }
@@ -886,7 +886,7 @@ namespace RalveZo.Glyph.Revit.Convert.UI
         public static IEnumerable<ViewportTypeViewModel> BuildViewportTypeViewModels(Document doc)
         {
             //Get viewports
-            var viewportTypesCollector = new FilteredElementCollector(doc).OfClass(typeof(ElementType));
+            var viewportTypesCollector = new FilteredElementCollector(doc).OfClass(typeof(ElementType)).OfCategory(BuiltInCategory.OST_Viewports);
             var viewportTypes = viewportTypesCollector.OfType<ElementType>().Where(x => x != null).ToList();
 
             foreach (var type in BuildViewportTypesViewModels(viewportTypes))
