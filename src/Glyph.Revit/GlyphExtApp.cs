@@ -201,6 +201,7 @@ namespace RalveZo.Glyph.Revit
                     GlyphState.Instance.Language = LanguageRevitConverter.ConvertRevitLanguageToGlyphLanguage(RevitState.UiApplication.Application.Language);
 
 
+                    CreateOrLoadGlyphItemsQueueNotWait(RevitState.Document);
                     return;
                 }
                 // Otherwise do it normally

@@ -72,6 +72,8 @@ namespace RalveZo.Glyph.Tests
             Assert.Equal(new[] { "Start", "Glyph AI Assistant" }, items.Take(2).Select(i => i.Text));
             Assert.Equal(14, items.Count(i => i.Id.Contains("%Glyph%cmdTask")));
             Assert.Equal(GlyphTaskDocumentBuilder.BuildDefaultDocumentItems().Tasks.Select(t => t.Name), RevitState.GlyphItemList.Tasks.Select(t => t.Name));
+            // loading the tasks leaves the document as it was: a storage element comes only when tasks are saved
+            Assert.Empty(new FilteredElementCollector(model.Document).OfClass(typeof(DataStorage)).ToElements());
         }
 
         [Fact]
