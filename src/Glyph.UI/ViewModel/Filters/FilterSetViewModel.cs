@@ -95,7 +95,7 @@ namespace RalveZo.Glyph.UI.ViewModel.Filters
             }
             catch (Exception e)
             {
-                FilterOrFilterSets.Clear();
+                FilterOrFilterSets.Remove(filterVm);
                 throw e;
             }
             FilterOrFilterSets.Add(filterVm);
