@@ -380,7 +380,7 @@ namespace RalveZo.Glyph.UI.Tasks.TaskSettingCollections.Dimension
 
         private void SetMultipleReferenceSelected(List<int> referenceSelected)
         {
-            if (referenceSelected.Count >= this.References.Count)
+            if (referenceSelected.Count > this.References.Count)
                 return;
             using (List<int>.Enumerator enumerator = referenceSelected.GetEnumerator())
             {
