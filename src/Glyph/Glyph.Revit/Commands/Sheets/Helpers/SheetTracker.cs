@@ -55,6 +55,7 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets.Helpers
 
             foreach (ZoneTracker zone in regularZones)
             {
+                viewPortTypeId = null;
                 if (zone.Settings.ViewportTypeId != null)
                     viewPortTypeId = doc.GetElement(zone.Settings.ViewportTypeId)?.Id;
 
