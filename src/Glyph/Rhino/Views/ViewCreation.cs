@@ -36,13 +36,17 @@ namespace RalveZo.Revit.Views
                 var roomPlan = ViewPlan.Create(doc, planViewTypeId, levelId);
 
                 // End the method if the curveloop was not able to be pulled
-                if (curveloop == null) return roomPlan;
+                if (curveloop == null)
+                {
+                    if (t.HasStarted()) t.Commit();
+                    return roomPlan;
+                }
 
                 // Rotate the room plan
                 if (rotate)
                 {
                     var rotatedAngle = Math.Round(ViewUtil.FindAngleToRotate(curveloop), 4);
-                    if (rotatedAngle != MathExtensions.Angle2Rads(90) || rotatedAngle != 0)
+                    if (rotatedAngle != MathExtensions.Angle2Rads(90) && rotatedAngle != 0)
                     {
                         ViewUtil.RotateView(roomPlan, rotatedAngle);
                     }
@@ -213,7 +217,7 @@ namespace RalveZo.Revit.Views
 
                 var roomCallout = ViewSection.CreateCallout(doc, parentview.Id, planViewTypeId, minPnt, maxPnt);
                 var rotatedAngle = Math.Round(ViewUtil.FindAngleToRotate(roomBoundary), 4);
-                if (rotatedAngle != MathExtensions.Angle2Rads(90) || rotatedAngle != 0)
+                if (rotatedAngle != MathExtensions.Angle2Rads(90) && rotatedAngle != 0)
                 {
                     ViewUtil.RotateView(roomCallout, rotatedAngle);
                 }
@@ -327,7 +331,7 @@ namespace RalveZo.Revit.Views
                 var firstFaceXEdge = faceListB[0].GetEdgesAsCurveLoops().First();
                 var sectionDepth = 1.0;
                 var sectionHeight = 1.0;
-                foreach (var loop in firstFaceXEdge)
+                foreach (var loop in firstFaceXEdge.OrderBy(c => c.Direction().IsParallel(XYZ.BasisZ) ? 0 : 1))
                 {
                     if (loop.Direction().IsParallel(XYZ.BasisZ))
                         sectionHeight = loop.Length;
@@ -495,7 +499,7 @@ namespace RalveZo.Revit.Views
                 {
                     max = levelBounding.Max + 10 * XYZ.BasisZ;
                 }
-                max = max + -new XYZ(cropOffset, cropOffset, cropOffset);
+                max = max + new XYZ(cropOffset, cropOffset, cropOffset);
 
                 var boundingBox = new BoundingBoxXYZ()
                 {
