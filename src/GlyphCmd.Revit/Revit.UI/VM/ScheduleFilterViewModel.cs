@@ -122,7 +122,7 @@ namespace RalveZo.Glyph.UI.ViewModels.Revit.Elements
             {
                 IsValueTextBoxEnabled = false;
             }
-            if (!_isRoomValuesChecked)
+            else
             {
                 IsValueTextBoxEnabled = true;
             }
