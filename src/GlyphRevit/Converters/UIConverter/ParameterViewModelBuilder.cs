@@ -115,7 +115,7 @@ namespace RalveZo.Glyph.Revit.Convert.UI
             if (!parameters.Any())
                 return new List<string>();
 
-            parameters = parameters.GroupBy(p => p.Id.GetElementIdInteger()).Select(g => g.First()).ToList();
+            parameters = parameters.GroupBy(p => p.Element.Id.GetElementIdInteger()).Select(g => g.First()).ToList();
                 var parameterValues = new List<string>();
 
                 parameterValues = parameters.Select(p => GetParameterValueAsString(p)).Distinct().ToList();
@@ -269,7 +269,8 @@ namespace RalveZo.Glyph.Revit.Convert.UI
                 yield break;
             var parameters = element.GetOrderedParameters().ToList();
             var name = element.get_Parameter(BuiltInParameter.SYMBOL_ID_PARAM);
-            parameters.Add(name);
+            if (name != null)
+                parameters.Add(name);
             foreach (var parameter in parameters)
             {
                 yield return parameter;
