@@ -123,7 +123,7 @@ namespace RalveZo.Glyph.UI.ViewModels.SheetSchema.SheetGrouping
             }
 
             //If the view count is more than the sheets we need to create new sheet viewmodels and add the related views to them
-            var viewIndex = 1;
+            var viewIndex = 0;
             foreach (var sheetViewModel in sheetsSelected)
             {
                 
@@ -331,7 +331,7 @@ namespace RalveZo.Glyph.UI.ViewModels.SheetSchema.SheetGrouping
             var selectedViewsUniqueIds = new List<string>();
             foreach (var viewVmGroup in selectedViews)
             {
-                selectedViewsUniqueIds.AddRange(viewVmGroup.Select(x=>x.UniqueId));
+                selectedViewsUniqueIds.AddRange(viewVmGroup.Where(x => x != null).Select(x=>x.UniqueId));
             }
 
             foreach (var view in allViews)
@@ -497,7 +497,7 @@ namespace RalveZo.Glyph.UI.ViewModels.SheetSchema.SheetGrouping
                                     if (!allowCurrentViewsIdsSelected.Contains(viewUniqueId))
                                     {
                                         var viewToRemove = sheet.ViewGroupsViewModels.FirstOrDefault(x =>
-                                            x.ViewSelected.UniqueId.Equals(viewUniqueId));
+                                            x.ViewSelected != null && x.ViewSelected.UniqueId.Equals(viewUniqueId));
                                         sheet.ViewGroupsViewModels.Remove(viewToRemove);
 
                                     }
