@@ -56,7 +56,7 @@ namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Views
                 DimensionTypeUniqueId = DimensionTypeSelected == null? "" : DimensionTypeSelected.UniqueId,
                 OverrideDimension = OverrideDimension,
                 OverrideDimensionText = OverrideDimensionText,
-                ViewTemplate = ViewTemplateSelected.UniqueId,
+                ViewTemplate = ViewTemplateSelected == null? "" : ViewTemplateSelected.UniqueId,
                 DimensionOffset = UnitUtil.GetCorrectUnitsBasedOnProjectUnits(
                     GlyphState.Instance.RevitGlyphUnit,
                     OffsetDimensions),
