@@ -1020,8 +1020,8 @@ namespace RalveZo.Glyph.UI.ViewModel
 
                 var tasks = bundles.SelectMany(b => b.TaskViewModels).ToList();
 
-                // Step 2: Get the non-null tasks
-                var selectedTasks = tasks.Where(vm => vm != null).Cast<GlyphTaskViewModel>().ToList();
+                // Step 2: Get the top-level tasks
+                var selectedTasks = Instance.CurrentGlyphItemViewModels.Where(vm => vm is GlyphTaskViewModel).Cast<GlyphTaskViewModel>().ToList();
                 tasks.AddRange(selectedTasks);
 
                 foreach (var bundle in bundles)
