@@ -74,6 +74,9 @@ namespace RalveZo.Glyph.UI.Tasks.TaskSettingCollections.Dimension
                            ?? RevitStateViewModel.Instance.DimensionTypes.FirstOrDefault() as DimensionTypeViewModel;
             
             UseAnnotationCollision = settings.AutoCollisionSelected != null && settings.AutoCollisionSelected.Value;
+
+            if (settings.SelectionMode is SelectionModeEnum selectionMode)
+                SelectionModeSelected = selectionMode;
         }
 
         private ObservableCollection<DimensionCategoryViewModel> SetCategoriesSelectedBasedOnSettings(List<DimensionCategorySetting> dimensionCategorySettings)
