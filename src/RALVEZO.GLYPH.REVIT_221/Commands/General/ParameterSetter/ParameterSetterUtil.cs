@@ -73,7 +73,12 @@ namespace RalveZo.Glyph.Revit.Commands.General.ParameterSetter
 					return result;
 				case StorageType.Double:
 					{
-						double value3 = Convert.ToDouble(input);
+						double value3;
+						if (!double.TryParse(input, out value3))
+						{
+							errorMessage = "Parameter value is not a number.";
+							return false;
+						}
 						result = parameter.Set(value3);
 						return result;
 					}
