@@ -25,7 +25,7 @@ public abstract partial class EvolveDockablePaneWindow : Window, IDisposable, ID
 
         // Modeless pane
         DockablePaneProviderData DPData = new DockablePaneProviderData();
-        DPData.EditorInteraction.InteractionType = interactionType;
+        data.EditorInteraction = new EditorInteraction(interactionType);
 
         data.InitialState = new DockablePaneState();
         data.InitialState.DockPosition = DockPosition.Floating;
