@@ -124,7 +124,7 @@ namespace RalveZo.Glyph.UI.ViewModels.SheetSchema.SheetGrouping
                 return sheetGroupViewModelSets;
             }
 
-            var count = 1;
+            var count = 0;
             foreach (var sheetView in sheetsSelected)
             {
                 var sheetGroupViewModel = new SheetGroupViewModel(sheetView);
@@ -418,7 +418,7 @@ namespace RalveZo.Glyph.UI.ViewModels.SheetSchema.SheetGrouping
                             {
                                 var viewGroupViewModel =
                                     sheetGroupToModify.ViewGroupsViewModels.FirstOrDefault(x =>
-                                        x.ViewSelected.UniqueId.Equals(viewUniqueId));
+                                        x.ViewSelected != null && x.ViewSelected.UniqueId.Equals(viewUniqueId));
                                 sheetGroupToModify.ViewGroupsViewModels.Remove(viewGroupViewModel);
                             }
                             else
