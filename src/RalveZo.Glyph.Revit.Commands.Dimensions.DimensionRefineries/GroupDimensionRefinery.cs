@@ -29,7 +29,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.DimensionRefineries
             for (var i = 0; i < ElementsBeingDimensioned.Count; i++)
             {
                 var wall = ElementsBeingDimensioned[i];
-                if (!(wall.ModelElement?.Element is Wall) || wall is WallDimElement) continue;
+                if (!(wall.ModelElement?.Element is Wall) || wall is WallDimElement || wall.Edge != null) continue;
                 ElementsBeingDimensioned[i] = new WallDimElement(wall.ModelElement);
                 _elementSettings[ElementsBeingDimensioned[i]] = _elementSettings[wall];
                 _elementSettings.Remove(wall);
