@@ -53,7 +53,9 @@ namespace RalveZo.Glyph.Revit.Commands
             var corners = new[]
             {
                 new XYZ(cropBox.Min.X, cropBox.Min.Y, cropBox.Min.Z), new XYZ(cropBox.Max.X, cropBox.Max.Y, cropBox.Max.Z),
-                new XYZ(cropBox.Min.X, cropBox.Max.Y, cropBox.Min.Z), new XYZ(cropBox.Max.X, cropBox.Min.Y, cropBox.Max.Z)
+                new XYZ(cropBox.Min.X, cropBox.Max.Y, cropBox.Min.Z), new XYZ(cropBox.Max.X, cropBox.Min.Y, cropBox.Max.Z),
+                new XYZ(cropBox.Max.X, cropBox.Min.Y, cropBox.Min.Z), new XYZ(cropBox.Min.X, cropBox.Max.Y, cropBox.Max.Z),
+                new XYZ(cropBox.Min.X, cropBox.Min.Y, cropBox.Max.Z), new XYZ(cropBox.Max.X, cropBox.Max.Y, cropBox.Min.Z)
             }.Select(t.OfPoint).ToList();
             return new BoundingBoxXYZ
             {
