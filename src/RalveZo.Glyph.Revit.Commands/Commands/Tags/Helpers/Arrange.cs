@@ -485,10 +485,9 @@ namespace RalveZo.Glyph.Revit.Commands.Tags.Helpers
                 double width = tagLeaders.Max(x => x.TagWidth);
 
                 double offSet = height * 1.2;
-                Transform tr = cb.Transform;
-                var minPoint = tr.OfPoint(cb.Min);
-                var maxPoint = tr.OfPoint(cb.Max);
-                offSet = (maxPoint.Z - minPoint.Z) / tagLeaders.Count;
+                var minPoint = cb.Min;
+                var maxPoint = cb.Max;
+                offSet = (maxPoint.Y - minPoint.Y) / tagLeaders.Count;
                 int count = (int)GMath.Round((maxPoint.Y - minPoint.Y) / offSet);
 
                 XYZ p0 = new XYZ(maxPoint.X, maxPoint.Y, 0);
@@ -497,9 +496,9 @@ namespace RalveZo.Glyph.Revit.Commands.Tags.Helpers
                 for (int c = 0; c < tagLeaders.Count; c++)
                 {
                     if (side == ViewSides.Left)
-                        tagPositions.Add(p2 + new XYZ(0, 0, offSet * c));
+                        tagPositions.Add(p2 + new XYZ(0, offSet * c, 0));
                     else
-                        tagPositions.Add(p0 + new XYZ(0, 0, offSet * c));
+                        tagPositions.Add(p0 - new XYZ(0, offSet * c, 0));
                 }
             }
 
