@@ -77,10 +77,10 @@ public class AnnotationCollision
             if (t.HasStarted())
             {
                 t.RollBack();
-                tg.Assimilate();
+                tg.RollBack();
                 return null;
             }
-            tg.Assimilate();
+            tg.RollBack();
             return null;
         }
     }
@@ -479,6 +479,7 @@ public class AnnotationCollision
 
         XYZ lastPointFirstTextSegment = dimensionHeightWidth.SegmentTexts.FirstOrDefault().Origin;
         (int pixelX, int pixelY) possibleTextPlacementPoint = RevitPointToPixelPoint(view, lastPointFirstTextSegment, bottomCurve, leftCurve, magnification);
+        (int pixelX, int pixelY) originalTextPlacementPoint = possibleTextPlacementPoint;
 
         double goodPercentage = 20;
         double ratioArea = 1000;
@@ -525,6 +526,7 @@ public class AnnotationCollision
                     firstModyfyPointX = Convert.ToInt32(getNextMovementIfClosest.X);
                     firstModyfyPointY = Convert.ToInt32(getNextMovementIfClosest.Y);
                     firstModyfyPoint = getNextMovementIfClosest;
+                    possibleTextPlacementPoint = originalTextPlacementPoint;
                     increaseDistancePixelValue = 0;
                     continue;
                 }
@@ -553,8 +555,8 @@ public class AnnotationCollision
             {
                 allCombinationsSaved.Add((ratioArea, possibleTextPlacementPoint, newQuadrantSquares, firstModyfyPoint));
 
-                possibleTextPlacementPoint = (possibleTextPlacementPoint.pixelX + (firstModyfyPointX * increaseDistancePixelValue),
-                                              possibleTextPlacementPoint.pixelY - (firstModyfyPointY * increaseDistancePixelValue));
+                possibleTextPlacementPoint = (originalTextPlacementPoint.pixelX + (firstModyfyPointX * (increaseDistancePixelValue + 1)),
+                                              originalTextPlacementPoint.pixelY - (firstModyfyPointY * (increaseDistancePixelValue + 1)));
                 increaseDistancePixelValue += 1;
             }
         }
