@@ -926,7 +926,8 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
             {
                 closestWall = perpendicularWalls.OrderBy(x => ((LocationCurve)x.Location).Curve.Distance(((LocationPoint)familyInstance.Location).Point)).FirstOrDefault();
             }
-            return GetWallLayerDimensionReferences(view, dimensionRefinery, new List<DimElement> { new DimElement(new ModelElement(closestWall)) }, new List<int> { (int)wallLocationReference }, false)[0];
+            var closestWallReferences = GetWallLayerDimensionReferences(view, dimensionRefinery, new List<DimElement> { new DimElement(new ModelElement(closestWall)) }, new List<int> { (int)wallLocationReference }, false);
+            return closestWallReferences.Size > 0 ? closestWallReferences[0] : null;
         }
         public static ReferenceArray GetDimElementReferences(View view, DimensionRefinery dimensionRefinery, List<int> references, DimStringTieCondition dimStringTieCondition, WallLocationReference wallLocationReference, int categoryId) 
         {
