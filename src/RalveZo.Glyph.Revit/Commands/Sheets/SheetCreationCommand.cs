@@ -119,9 +119,9 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets
         {
             var sheetsCreateSettingsList = CreateSettingsList(doc, sheetCreationSettings, glyphElementUnits);
 
-            var sheets = MakeSheets(doc, sheetsCreateSettingsList, updateProgressBar!);
+            var sheets = MakeSheets(doc, sheetsCreateSettingsList, updateProgressBar ?? (_ => { }));
 
-            updateProgressBar!(100);
+            updateProgressBar?.Invoke(100);
 
             return sheets;
         }
