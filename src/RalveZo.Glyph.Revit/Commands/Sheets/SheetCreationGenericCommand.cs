@@ -182,7 +182,7 @@ public class SheetCreationGenericCommand : GlyphExternalCommand
                             {
                                 // This might not work, but we want to remove the sheet if it fails.
                                 doc.Delete(sheet.Id);
-                                sheet = ViewSheet.Create(doc, titleBlockTypeId);
+                                throw;
                             }
 
                             GlyphLogger.Log(new TaskLog()
