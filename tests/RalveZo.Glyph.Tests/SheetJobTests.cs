@@ -42,6 +42,7 @@ namespace RalveZo.Glyph.Tests
                 row.CreateCell(0).SetCellValue(rows[i].Item1);
                 row.CreateCell(1).SetCellValue(rows[i].Item2);
                 if (rows[i].Item3 is double scale) row.CreateCell(2).SetCellValue(scale); else row.CreateCell(2).SetCellValue((string)rows[i].Item3);
+                row.CreateCell(3).SetCellValue(i == 0 ? "Id" : "1");
             }
             using (var file = File.Create(path)) book.Write(file);
 
@@ -52,7 +53,7 @@ namespace RalveZo.Glyph.Tests
             settings.TitleBlockTypeUniqueId = TitleBlock(model.Document);
             settings.ColumnParameterIds = new Dictionary<int, int>
             {
-                [0] = (int)BuiltInParameter.SHEET_NUMBER, [1] = (int)BuiltInParameter.SHEET_NAME, [2] = (int)BuiltInParameter.VIEW_SCALE
+                [0] = (int)BuiltInParameter.SHEET_NUMBER, [1] = (int)BuiltInParameter.SHEET_NAME, [2] = (int)BuiltInParameter.VIEW_SCALE, [3] = (int)BuiltInParameter.ID_PARAM
             };
             var saved = TaskModelTests.ReadBack(new GlyphItemList { Tasks = new List<GlyphTask> { task } }.ToString()).Tasks.Single();
             try
@@ -66,6 +67,8 @@ namespace RalveZo.Glyph.Tests
             }
 
             Assert.Equal(new[] { ("A101", "Plans", 48), ("A103", "Details", 12) }, Sheets(model.Document).Select(s => (s.SheetNumber, s.Name, s.Scale)));
+            // a column on a read-only parameter is told for each sheet
+            Assert.Equal(2, GlyphLogger.TaskLogs[GlyphLogger.CurrentTaskLogId].Count(l => l.Notes == "Parameter is read only"));
         }
 
         [Fact]

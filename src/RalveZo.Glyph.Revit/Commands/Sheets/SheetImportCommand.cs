@@ -163,7 +163,7 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets
                   else
                   {
                     bool isSetSuccessful = Set(parameter, cell.Value, out string validInput);
-                    if (!string.IsNullOrEmpty(validInput) && isSetSuccessful)
+                    if (!string.IsNullOrEmpty(validInput) && !isSetSuccessful)
                     {
                       GlyphLogger.Log(new TaskLog
                       {
