@@ -348,6 +348,12 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets
                 {
                     foreach (var vt in sheetPackInput.UngroupedViewTrackers)
                     {
+                        if (!sheetPackInput.UngroupedSheetTrackers.Any())
+                        {
+                            GlyphLogger.Log(new TaskLog { Status = Status.Failed, Notes = SheetPackError.LastSheetWasUsed.GetDescription() });
+                            continue;
+                        }
+
                         var sheetsWithGroupViews = sheetPackInput.UngroupedSheetTrackers.Where(st => st.PositionedViews.Any()).ToList();
 
                         // SheetTrack points to and data the will be saved to the sheet
