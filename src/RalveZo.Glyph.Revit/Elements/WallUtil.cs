@@ -173,7 +173,12 @@ namespace RalveZo.Revit.Elements
                 if (referenceWithContext2 != null)
                 {
                     var reference = referenceWithContext2.GetReference();
+                    using var t2 = new Transaction(currentDoc).SetErrorHandling();
+                    if (!currentDoc.IsModifiable)
+                        t2.Start("Set Wall Top Constraint");
                     w.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE)!.Set(reference.ElementId);
+                    if (t2.HasStarted())
+                        t2.Commit();
                 }
             }
             
