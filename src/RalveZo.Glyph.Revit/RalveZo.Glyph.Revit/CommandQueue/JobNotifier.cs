@@ -74,12 +74,15 @@ public class JobNotifier
         }
 
         retVal.Item1.WaitOne();
-        retVal = BlockWaits[id].Single(x => ReferenceEquals(x.Item1, retVal.Item1));
-        retVal.Item1.Dispose();
         lock (BlockWaits)
         {
-            BlockWaits.Remove(id);
+            List<Tuple<Semaphore, object, Exception>> waits = BlockWaits[id];
+            retVal = waits.Single(x => ReferenceEquals(x.Item1, retVal.Item1));
+            waits.Remove(retVal);
+            if (waits.Count == 0)
+                BlockWaits.Remove(id);
         }
+        retVal.Item1.Dispose();
         if (retVal.Item3 != null)
             throw retVal.Item3;
         return retVal.Item2;
