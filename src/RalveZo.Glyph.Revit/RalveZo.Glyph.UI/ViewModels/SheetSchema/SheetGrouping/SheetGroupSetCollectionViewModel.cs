@@ -115,7 +115,7 @@ namespace RalveZo.Glyph.UI.ViewModels.SheetSchema.SheetGrouping
                 return sheetGroupSetCollection;
             }
 
-            int j = 1;
+            int j = 0;
             foreach (var sheetViewModel in sheetsSelected)
             {
                 var sheetGroupViewModel = new SheetGroupViewModel(sheetViewModel);
@@ -196,7 +196,8 @@ namespace RalveZo.Glyph.UI.ViewModels.SheetSchema.SheetGrouping
                 if (!(objArray.LastOrDefault() is SheetGroupViewModel sheetGroupViewModel)) return;
 
                 sheetGroupViewModel.ViewGroupsViewModels.Remove(viewGroupViewModel);
-                UnassignedAllsViewsSelectedTracker.Add(viewGroupViewModel.ViewSelected);
+                if (viewGroupViewModel.ViewSelected != null)
+                    UnassignedAllsViewsSelectedTracker.Add(viewGroupViewModel.ViewSelected);
             }
             catch (Exception exception)
             {
@@ -256,7 +257,7 @@ namespace RalveZo.Glyph.UI.ViewModels.SheetSchema.SheetGrouping
                     if (sheetGroupViewModel.ViewGroupsViewModels.Where(x => x.ViewSelected != null).Any(v => v.ViewSelected.UniqueId.Equals(viewGroupViewModel.ViewSelected.UniqueId)))
                     {
                         // find matching view
-                        var selected = sheetGroupViewModel.ViewGroupsViewModels.FirstOrDefault(v => v.ViewSelected.UniqueId.Equals(viewGroupViewModel.ViewSelected.UniqueId));
+                        var selected = sheetGroupViewModel.ViewGroupsViewModels.FirstOrDefault(v => v.ViewSelected != null && !v.ViewModelGuid.Equals(viewGroupViewModel.ViewModelGuid) && v.ViewSelected.UniqueId.Equals(viewGroupViewModel.ViewSelected.UniqueId));
                         if (selected == null) continue;
                         if (viewGroupViewModel.ViewModelGuid.Equals(selected.ViewModelGuid)) continue;
 
@@ -301,7 +302,7 @@ namespace RalveZo.Glyph.UI.ViewModels.SheetSchema.SheetGrouping
             var selectedUniqueIds = new List<string>();
             foreach (var selectedView in selectedViews)
             {
-                selectedUniqueIds.AddRange(selectedView.Select(_ => _.UniqueId));
+                selectedUniqueIds.AddRange(selectedView.Where(_ => _ != null).Select(_ => _.UniqueId));
             }
 
             foreach (var view in allViews)
@@ -452,7 +453,7 @@ namespace RalveZo.Glyph.UI.ViewModels.SheetSchema.SheetGrouping
                         if (!viewsUniqueIds.Contains(viewUniqueId))
                         {
                             var viewGroupToRemove =
-                                matchingSheet.ViewGroupsViewModels.FirstOrDefault(x => x.ViewSelected.UniqueId.Equals(viewUniqueId)); 
+                                matchingSheet.ViewGroupsViewModels.FirstOrDefault(x => x.ViewSelected != null && x.ViewSelected.UniqueId.Equals(viewUniqueId)); 
                             matchingSheet.ViewGroupsViewModels.Remove(viewGroupToRemove);
                         }
                         else
