@@ -307,15 +307,15 @@ namespace RalveZo.Glyph.UI.ViewModel.SheetSchema
                                 Index = zone.Index,
                                 Left = zone.Left == 0 ? 0 : SheetPackLayout.SheetPackEditorWidth * zone.Left / 588,
                                 Right = zone.Right == 588 ? SheetPackLayout.SheetPackEditorWidth : SheetPackLayout.SheetPackEditorWidth * zone.Right / 588,
-                                Top = SheetPackLayout.SheetPackEditorHeight * zone.Top / SheetPackLayout.SheetPackEditorHeight,
-                                Bottom = zone.Bottom == SheetPackLayout.SheetPackEditorHeight ? SheetPackLayout.SheetPackEditorHeight : SheetPackLayout.SheetPackEditorHeight * zone.Bottom / SheetPackLayout.SheetPackEditorHeight
+                                Top = SheetPackLayout.SheetPackEditorHeight * zone.Top / 420,
+                                Bottom = zone.Bottom == 420 ? SheetPackLayout.SheetPackEditorHeight : SheetPackLayout.SheetPackEditorHeight * zone.Bottom / 420
                             }
                         };
 
                         var zoneSettings = layout.ZonesAndSettings.ElementAtOrDefault(gridData.Zones.IndexOf(zone)).Item2;
                         layout.NewZonesAndSettings.Add((zonePanel, zoneSettings));
                         newZonePanelAndHolding.ZonePanelsInside.Add(zonePanel);
-                        var newZoneViewModel = new ZoneViewModel(newZonePanelAndHolding)
+                        var newZoneViewModel = new ZoneViewModel(zonePanel)
                         {
                             ArrangeOrientation = zoneSettings.ArrangeOrientation,
                             HorizontalSpacing = zoneSettings.HorizontalSpacing,
