@@ -143,7 +143,7 @@ namespace RalveZo.Glyph.UI.ParameterSetter
             }
             catch (System.Exception exception)
             {
-                ParameterSets.Clear();
+                ParameterSets.Remove(filterFactory);
                 GlyphLogger.Log(new AppLog
                 {
                     Status = Status.Failed,
