@@ -149,6 +149,7 @@ namespace RalveZo.Glyph.UI.Tasks
             if(e.NewItems !=null)
                 SubscribeToChanges(
                     e.NewItems.Cast<GlyphTaskViewModel>().ToList());
+            RefreshEnableBundleExecution();
         }
 
         private ObservableCollection<GlyphTaskViewModel> SortTaskViewModels()
@@ -263,14 +264,16 @@ namespace RalveZo.Glyph.UI.Tasks
 
                             if (selectionViewModelSelectionList.IsListVisible)
                             {
-                                inputIds.AddRange(previousTaskElementDictionary[selectionViewModelSelectionList.Category.Name]);
+                                if (previousTaskElementDictionary.TryGetValue(selectionViewModelSelectionList.Category.Name, out var previousUnits))
+                                    inputIds.AddRange(previousUnits);
                                 continue;
                             }
                             else
                             {
                                 if (!selectionViewModelSelectionList.FilterSet.FilterOrFilterSets.Any())
                                 {
-                                    inputIds.AddRange(previousTaskElementDictionary[selectionViewModelSelectionList.Category.Name]);
+                                    if (previousTaskElementDictionary.TryGetValue(selectionViewModelSelectionList.Category.Name, out var previousUnitsUnfiltered))
+                                        inputIds.AddRange(previousUnitsUnfiltered);
                                     continue;
                                 }
                                 
@@ -295,7 +298,7 @@ namespace RalveZo.Glyph.UI.Tasks
                             previousTaskElementDictionary.Add(selectionViewModelSelectionList.Category.Name,
                                 new List<GlyphElementUnit>());
                         previousTaskElementDictionary[selectionViewModelSelectionList.Category.Name]
-                            .AddRange(inputIds);
+                            .AddRange(unitIds);
                     }
 
                     BeforeTaskExecute?.Invoke(inputIds);
