@@ -166,7 +166,7 @@ namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Sheets
             {
                 SheetImportData newData = new SheetImportData();
 
-                if(WorkSheet.SelectedSheet == null) //handle no selection
+                if(WorkSheet.SelectedSheet == null || !WorkSheet.SelectedSheet.Any()) //handle no selection
                 {
                     return newData;
                 }
