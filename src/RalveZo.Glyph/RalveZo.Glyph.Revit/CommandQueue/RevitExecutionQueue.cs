@@ -50,8 +50,15 @@ public class RevitExecutionQueue : IExternalEventHandler
 
     public static void EnqueueWait(IEnumerable<Action> jobs, ThreadRouter onThread = ThreadRouter.Main)
     {
+        if (RevitThreadId == Thread.CurrentThread.ManagedThreadId)
+        {
+            foreach (Action jb in jobs) jb();
+            return;
+        }
+
         Guid id = Guid.NewGuid();
         Action[] jbs = jobs.ToArray();
+        if (jbs.Length == 0) return;
         bool[] done = new bool[jbs.Length];
         for (int i = 0; i < jbs.Length; i++) done[i] = false;
 
@@ -114,6 +121,14 @@ public class RevitExecutionQueue : IExternalEventHandler
 
     public static void EnqueueWait(Guid id, MethodInfo job, object invokeObject, params object[] invokeParams)
     {
+        if (RevitThreadId == Thread.CurrentThread.ManagedThreadId)
+        {
+            object result = job.Invoke(invokeObject, invokeParams);
+            if (result is IEnumerable<ThreadRouter> steps) foreach (ThreadRouter _ in steps) { }
+            else if (result is Action action) action();
+            return;
+        }
+
         if (job.ReturnType == typeof(IEnumerable<ThreadRouter>))
         {
             Enqueue(ProcessAndRelease(id, (IEnumerable<ThreadRouter>) job.Invoke(invokeObject, invokeParams)));
@@ -210,8 +225,8 @@ public class RevitExecutionQueue : IExternalEventHandler
                     if (jobState.MoveNext())
                     {
                         ExecutionQueue.Enqueue(jobState);
-                        ThreadPool.QueueUserWorkItem(_ => { Process(); });
                     }
+                    ThreadPool.QueueUserWorkItem(_ => { Process(); });
                     return;
                 case ThreadRouter.Main:
                     if (jobState.MoveNext())
@@ -220,10 +235,17 @@ public class RevitExecutionQueue : IExternalEventHandler
                 case ThreadRouter.Secondary:
                     ThreadPool.QueueUserWorkItem(_ =>
                     {
-                        if (jobState.MoveNext())
+                        try
                         {
-                            ExecutionQueue.Enqueue(jobState);
-                            Process();
+                            if (jobState.MoveNext())
+                            {
+                                ExecutionQueue.Enqueue(jobState);
+                                Process();
+                            }
+                        }
+                        catch (Exception)
+                        {
+                            jobState.Dispose();
                         }
                     });
                     break;
