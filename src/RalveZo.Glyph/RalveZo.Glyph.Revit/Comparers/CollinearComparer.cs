@@ -12,7 +12,7 @@ namespace RalveZo.Revit.Comparers
             Line l1 = line1.Clone() as Line;
             l1.MakeUnbound();
             SetComparisonResult result = l1.Intersect(lin2);
-            if (result == SetComparisonResult.Disjoint)
+            if (result == SetComparisonResult.Superset || result == SetComparisonResult.Equal)
                 return true;
             else
                 return false;
@@ -20,7 +20,7 @@ namespace RalveZo.Revit.Comparers
 
         public int GetHashCode(Curve obj)
         {
-            return obj.GetHashCode();
+            return 0;
         }
     }
 }
