@@ -21,14 +21,11 @@ namespace RalveZo.Revit.Comparers
         {
             Curve c = obj.AsCurveFollowingFace(f);
             c.MakeUnbound();
-            // get sample points
-            XYZ _p = c.Evaluate(-1, false);
-            XYZ p = c.Evaluate(0, false);
-            XYZ q = c.Evaluate(1, false);
-            int hc1 = JtUtil.PointString(_p).GetHashCode();
-            int hc2 = JtUtil.PointString(p).GetHashCode();
-            int hc3 = JtUtil.PointString(q).GetHashCode();
-            int h = hc1 + hc2 + hc3;
+            // get sample point: foot of the perpendicular from the origin, shared by collinear lines
+            XYZ p = c is Line line
+                ? line.Origin - line.Direction * line.Origin.DotProduct(line.Direction)
+                : c.Evaluate(0, false);
+            int h = JtUtil.PointString(p).GetHashCode();
             return h;
         }
     }
