@@ -137,8 +137,8 @@ namespace RalveZo.Glyph.UI.Controls
             var appLoggerViewModels = new ObservableCollection<GlyphLogViewModel>();
 
             //only show the newest runs
-            appLogs.Reverse();
-            foreach (var appLog in appLogs.Take(30))
+            var newestAppLogs = appLogs.AsEnumerable().Reverse();
+            foreach (var appLog in newestAppLogs.Take(30))
             {
                 var log = appLog.appLog;
 
