@@ -96,7 +96,7 @@ namespace RalveZo.Glyph.UI.ViewModel.SheetSchema.SheetGrouping
             }
             else
             {
-                int k = 1;
+                int k = 0;
                 foreach (var sheet in sheetsSelected)
                 {
                     var sheetGroupViewModel = new SheetGroupViewModel(sheet);
