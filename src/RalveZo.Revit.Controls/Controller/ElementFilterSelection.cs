@@ -45,7 +45,7 @@ namespace RalveZo.Glyph.Revit.Convert.UI
 
             foreach (var element in elementsSelected)
             {
-                if (isFamilyInstance)
+                if (isFamilyInstance && element is FamilyInstance)
                 {
                     var familySymbol = RevitState.Document.GetElement(element.GetTypeId()) as FamilySymbol;
                     // Only export element with unique families
@@ -80,7 +80,7 @@ namespace RalveZo.Glyph.Revit.Convert.UI
 
             foreach (var element in elementsSelected)
             {
-                if (isFamilyInstance)
+                if (isFamilyInstance && element is FamilyInstance)
                 {
                     var familySymbol = RevitState.Document.GetElement(element.GetTypeId()) as FamilySymbol;
                     // Only export element with unique types
