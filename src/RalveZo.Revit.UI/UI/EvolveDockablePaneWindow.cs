@@ -20,7 +20,7 @@ namespace RalveZo.Revit.UI
         {
             m_left = startX;
             m_top = startY;
-            m_bottom = m_top - height;
+            m_bottom = m_top + height;
             m_right = m_left + width;
         }
 
