@@ -94,9 +94,16 @@ namespace RalveZo.Glyph.UI.ViewModels.Settings.NamingSettings
 
         public void RefreshParameterViewModels()
         {
-            SelectableParametersForNaming =
-                new ObservableCollection<ParameterViewModel>(
-                    ParameterViewModelBuilder.GetParameterViewModelsForCategory(CategoryElementId).OrderBy(x => x.ParameterName));
+            var parameters = ParameterViewModelBuilder.GetParameterViewModelsForCategory(CategoryElementId).OrderBy(x => x.ParameterName).ToList();
+            if (SelectableParametersForNaming == null)
+            {
+                SelectableParametersForNaming = new ObservableCollection<ParameterViewModel>(parameters);
+            }
+            else
+            {
+                SelectableParametersForNaming.Clear();
+                foreach (var parameter in parameters) SelectableParametersForNaming.Add(parameter);
+            }
             if (CategoryElementId == ScopeBoxesCategoryId && SelectableParametersForNaming.Count > 0)
             {   
                 // First rename "Name" to "Scope Box - Name"
@@ -327,7 +334,7 @@ namespace RalveZo.Glyph.UI.ViewModels.Settings.NamingSettings
             RefreshParameterViewModels();
             var units = NamingScheme.MakeDefaultNaming(TaskObject.Category, "Sheet")
                 .GetNamingSchemeUnits();
-            DisplayNamingUnits = UpdateDisplayNamingUnits(units);
+            UpdateNamingScheme(UpdateDisplayNamingUnits(units));
             UpdateNamingSchemeIndices();
         }
     }
