@@ -14,7 +14,7 @@ namespace RalveZo.Revit.Filter
     {
         [JsonProperty] private int categoryId { get; set; }
         public int ParameterId { get; set; }
-        public FilterEvaluator FilterEvaluator { get; private set; }
+        [JsonProperty] public FilterEvaluator FilterEvaluator { get; private set; }
         public object ValueToFilterBy { get; set; }
 
         [JsonConstructor]
@@ -73,6 +73,9 @@ namespace RalveZo.Revit.Filter
                 case int _:
                     paramValue = p.AsInteger();
                     break;
+                case long _:
+                    paramValue = (long)p.AsInteger();
+                    break;
                 case double _:
                     paramValue = p.AsDouble();
                     break;
@@ -95,16 +98,17 @@ namespace RalveZo.Revit.Filter
             {
                 return false;
             }
+            object valueToCompare = ValueToFilterBy is ElementId idToFilterBy ? (object)idToFilterBy.GetElementIdInteger() : ValueToFilterBy;
             switch (FilterEvaluator)
             {
                 case FilterEvaluator.Equals:
-                    return paramValueToEvaluate.Equals(ValueToFilterBy);
+                    return paramValueToEvaluate.Equals(valueToCompare);
                 case FilterEvaluator.DoesNotEqual:
-                    return !paramValueToEvaluate.Equals(ValueToFilterBy);
+                    return !paramValueToEvaluate.Equals(valueToCompare);
                 case FilterEvaluator.GreaterThan:
-                    return paramValueToEvaluate.CompareTo(ValueToFilterBy) == 1;
+                    return paramValueToEvaluate.CompareTo(valueToCompare) == 1;
                 case FilterEvaluator.LessThan:
-                    return paramValueToEvaluate.CompareTo(ValueToFilterBy) == -1;
+                    return paramValueToEvaluate.CompareTo(valueToCompare) == -1;
                 case FilterEvaluator.Contains:
                     return ValueToFilterBy is string valueToFilterBy && paramValueToEvaluate.ToString().Contains(valueToFilterBy);
             }
