@@ -48,7 +48,8 @@ namespace RalveZo.Revit.Filter
                     break;
 
                 case StorageType.Double:
-                    double.TryParse(input as string, out double doubValue);
+                    if (!(input is double doubValue))
+                        double.TryParse(input as string, out doubValue);
                     ParsedUserValue = doubValue;
                     break;
 
@@ -70,7 +71,8 @@ namespace RalveZo.Revit.Filter
                     }
                     else
                     {
-                        int.TryParse(input as string, out int intValue);
+                        if (!(input is int intValue))
+                            int.TryParse(input as string, out intValue);
                         ParsedUserValue = intValue;
                     }
 
