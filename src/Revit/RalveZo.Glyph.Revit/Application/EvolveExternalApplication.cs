@@ -81,7 +81,7 @@ namespace RalveZo.Revit.Application
         private void OnViewActivated(object sender, ViewActivatedEventArgs e)
         {
             UIApplication uiApp = sender as UIApplication;
-            if (e.CurrentActiveView.Document.PathName != e.PreviousActiveView?.Document.PathName)
+            if (e.PreviousActiveView is null || !e.CurrentActiveView.Document.Equals(e.PreviousActiveView.Document))
             {
                 CurrentUIDocument = uiApp.ActiveUIDocument;
                 CurrentDocument = CurrentUIDocument.Document;
