@@ -112,7 +112,7 @@ namespace RalveZo.Revit.Parameters
                 if(p == null) //If we cant find the parameter this way (e.g. Type Parameter), then use element type instead.
                 {
                     e = doc.NewCollector().OfCategory((BuiltInCategory)categoryId).WhereElementIsElementType().FirstElement();
-                    p = e.GetParameterById(parameterId);
+                    p = e?.GetParameterById(parameterId);
                 }
 
                 return p;
