@@ -123,7 +123,7 @@ namespace RalveZo.Revit.Sheets
         public static BoundingBoxUV? GetTitleblockDrawingArea(ViewSheet sheet, out bool success)
         {
             FamilyInstance tblock = GetTitleBlockInstance(sheet);
-            return GetTitleblockDrawingArea(tblock.Symbol, out success);
+            return GetTitleblockDrawingArea(tblock?.Symbol, out success);
         }
 
         public static BoundingBoxUV? GetTitleblockDrawingArea(FamilySymbol titleBlockType, out bool success)
@@ -383,6 +383,7 @@ namespace RalveZo.Revit.Sheets
             bottomBorder = bottomLeft.Y - tBlockMin.V;
             titleBlockFamilyOutline = tBlock_uv;
 
+            famTitleblockDoc.Close(false);
             return success;
         }
 
@@ -396,7 +397,7 @@ namespace RalveZo.Revit.Sheets
         public static bool GetTitleBlockBorderWidths(ViewSheet sheet, out double rightBorder, out double topBorder, out double leftBorder, out double bottomBorder)
         {
             FamilyInstance tblockInstance = GetTitleBlockInstance(sheet);
-            var tblockFamily = tblockInstance.Symbol;
+            var tblockFamily = tblockInstance?.Symbol;
             bool success = GetTitleBlockBorderWidths(tblockFamily, out rightBorder, out topBorder, out leftBorder, out bottomBorder);
             return success;
         }
