@@ -328,7 +328,7 @@ namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Dimension
                 || categoryId.Equals((int) BuiltInCategory.OST_Doors))
             {
                 if (!referenceSelected.Any()) return references.FirstOrDefault();
-                return referenceSelected.Count == 1 ? references[0] : references[1];
+                return referenceSelected[0] == 1 ? references[1] : references[0];
             }
 
             if (categoryId.Equals((int) BuiltInCategory.OST_Walls)) return references.FirstOrDefault();
@@ -451,7 +451,7 @@ namespace RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Dimension
                 && !_selectedReferences.Any(x => x.ReferenceEnum == 7)
                 && !_selectedReferences.Any(x => x.ReferenceEnum == 8))
             {
-                var curtainOption = References.FirstOrDefault(r => r.ReferenceEnum == 6);
+                var curtainOption = References.FirstOrDefault(r => r.ReferenceEnum == 7);
                 if (curtainOption != null) referenceSelections.Add(curtainOption);
             }
 
