@@ -271,17 +271,18 @@ public partial class CreateViewsByRoomCommand : GlyphExternalCommand
         if (currentBottomCurve == null) 
             return elevation; 
 
-        var xyz1LowerLeft = currentBottomCurve.GetEndPoint(0);
+        var xyz1LowerLeft = currentCropBox.Min;
         var horizontalVOffsetValue = -viewCropOffset.bottomRight; //leftside
         var horizontalOffsetValue = -viewCropOffset.topRight; //rightside
         var newPoint1LowerLeft =
-            xyz1LowerLeft.MovePointByVectorAndDistance(elevation.RightDirection.Negate(), horizontalVOffsetValue);
+            xyz1LowerLeft.MovePointByVectorAndDistance(XYZ.BasisX.Negate(), horizontalVOffsetValue);
         var newPoint3UpperRight =
-            currentCropBox.Max.MovePointByVectorAndDistance(elevation.RightDirection, horizontalOffsetValue);
+            currentCropBox.Max.MovePointByVectorAndDistance(XYZ.BasisX, horizontalOffsetValue);
              
 
         var newCropBox = new BoundingBoxXYZ
         {
+            Transform = currentCropBox.Transform,
             Min = newPoint1LowerLeft,
             Max = newPoint3UpperRight
         };
