@@ -45,6 +45,7 @@ public static class SheetCreation
         var linedColl = new List<Element>();
         FilteredElementCollector col = new FilteredElementCollector( doc )
             .OwnedByView( sheet.Id )
+            .OfCategory( BuiltInCategory.OST_TitleBlocks )
             .OfClass( typeof( FamilyInstance ) );
 
         foreach ( Element e in col )
