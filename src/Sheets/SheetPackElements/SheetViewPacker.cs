@@ -223,7 +223,7 @@ namespace RalveZo.Revit.Sheets.SheetPackElements
 
                                                     //now update the DBCorner
                                                     var fiCorner = firstViewItem.GetCorner(currentAnchor);
-                                                    newDbCorner = new XY(fiCorner.X, fiCorner.Y + maxSize + verticalSpacing);
+                                                    newDbCorner = new XY(fiCorner.X, fiCorner.Y - maxSize - verticalSpacing);
 
                                                     //now update the first viewitem
                                                     firstViewItem = null;
@@ -379,7 +379,8 @@ namespace RalveZo.Revit.Sheets.SheetPackElements
                     var viewHeight = vCropBox.GetHeight();
 
                     var viewScale = elevationView.Scale;
-                    maxHeight = viewHeight / viewScale;
+                    var viewRealHeight = viewHeight / viewScale;
+                    maxHeight = Math.Max(maxHeight, viewRealHeight);
                     var viewRealWidth = viewWidth / viewScale;
 
                     ViewItem vbuffer = new ViewItem(startGroupPoint,
@@ -389,7 +390,7 @@ namespace RalveZo.Revit.Sheets.SheetPackElements
                     viewItemsForGroup.Add(vbuffer);
 
                     ViewItem vbuffer2 = new ViewItem(new XYZ(startGroupPoint.X, vbuffer.CornerBottomLeft.Y, 0),
-                        new XYZ(startGroupPoint.X + viewBufferLeft, vbuffer.CornerBottomLeft.Y - maxHeight, 0),
+                        new XYZ(startGroupPoint.X + viewBufferLeft, vbuffer.CornerBottomLeft.Y - viewRealHeight, 0),
                         "buffer_left");
                     viewItemsForGroup.Add(vbuffer2);
 
