@@ -119,7 +119,7 @@ namespace RalveZo.Glyph.UI.ViewModel.ParameterSetter
             }
             catch (Exception ex)
             {
-                ParameterSets.Clear();
+                ParameterSets.Remove(newParameterSet);
                 GlyphLogger.Log(new AppLog
                 {
                     Status = Status.Failed,
