@@ -196,6 +196,12 @@ namespace RalveZo.Glyph.UI.ViewModel.Selection
                         collection = RevitStateViewModel.Instance.ScopeBoxes;
                     else if (Category.ElementId == EnumToIntConverter.RoomCategoryEnum)
                         collection = RevitStateViewModel.Instance.Rooms;
+                    else if (Category.ElementId == EnumToIntConverter.ViewCategoryEnum)
+                        collection = RevitStateViewModel.Instance.Views;
+                    else if (Category.ElementId == EnumToIntConverter.SheetCategoryEnum)
+                        collection = RevitStateViewModel.Instance.Sheets;
+                    else if (Category.ElementId == EnumToIntConverter.TitleBlockCategoryEnum)
+                        collection = RevitStateViewModel.Instance.TitleBlocks;
                     else if (Category.ElementId == (int)Autodesk.Revit.DB.BuiltInCategory.OST_Assemblies)
                         collection = RevitStateViewModel.Instance.Assemblies;
 
