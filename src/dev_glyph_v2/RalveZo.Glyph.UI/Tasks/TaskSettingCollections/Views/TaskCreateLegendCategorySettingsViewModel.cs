@@ -272,7 +272,7 @@ namespace RalveZo.Glyph.UI.Tasks.TaskSettingCollections.Views
                         DimensionTypeUniqueId    = this.DimensionTypeSelected == null ? "" : this.DimensionTypeSelected.UniqueId,
                         OverrideDimension        = this.OverrideDimension,
                         OverrideDimensionText    = this.OverrideDimensionText,
-                        ViewTemplate             = this.ViewTemplateSelected.UniqueId,
+                        ViewTemplate             = this.ViewTemplateSelected == null ? "" : this.ViewTemplateSelected.UniqueId,
                         DimensionOffset          = UnitUtil.GetCorrectUnitsBasedOnProjectUnits(RevitState.DisplayUnitSystem, this.OffsetDimensions),
                         PhaseCreatedUniqueId   = this.PhaseCreatedSelected.UniqueId,
                         PhaseDemoUniqueId = this.PhaseDemoSelected.UniqueId
