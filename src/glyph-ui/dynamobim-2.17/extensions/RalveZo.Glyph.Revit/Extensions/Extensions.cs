@@ -264,7 +264,7 @@ namespace RalveZo.Revit.Extensions
                     case StorageType.Double:
                         return p.Set((double)o);
                     case StorageType.String:
-                        return p.Set(o.ToString());
+                        return p.Set(o?.ToString());
                     case StorageType.ElementId:
                         return (o is ElementId id) ?
                             p.Set(id) :
@@ -461,7 +461,14 @@ namespace RalveZo.Revit.Extensions
                 // transaction fails if existing named view is found
                 // uses string to try and find the next alphanumeric part
                 // to increment off of
-                v.Name = StringUtil.IncrementAlphanumString(name);
+                try
+                {
+                    v.Name = StringUtil.IncrementAlphanumString(name);
+                }
+                catch (Autodesk.Revit.Exceptions.ArgumentException)
+                {
+                    wasSuccessful = false;
+                }
             }
 
             return wasSuccessful;
