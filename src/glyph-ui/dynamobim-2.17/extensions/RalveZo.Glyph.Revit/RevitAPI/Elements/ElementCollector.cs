@@ -109,7 +109,7 @@ namespace RalveZo.Revit.Elements
             FilteredElementCollector col = new FilteredElementCollector(view.Document, view.Id);
             var iTags = col
                 .OfClass(typeof(SpatialElementTag))
-                .Cast<Autodesk.Revit.DB.Architecture.RoomTag>()
+                .OfType<Autodesk.Revit.DB.Architecture.RoomTag>()
                 .ToList();
 
             return iTags;
