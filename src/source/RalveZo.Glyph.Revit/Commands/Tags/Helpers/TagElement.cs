@@ -499,7 +499,7 @@ namespace RalveZo.Glyph.Revit.Commands.Tags.Helpers
                         XYZ curveMidpoint = locCurve.Curve.Midpoint();
                         if(curveMidpoint != null)
                         {
-                            var topZ = curveMidpoint.Z + el.get_Parameter(BuiltInParameter.WALL_BASE_OFFSET).AsDouble();
+                            var topZ = curveMidpoint.Z + (el.get_Parameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM)?.AsDouble() ?? 0);
                             var bottomZ = curveMidpoint.Z;
                             var unadjustedMid = curveMidpoint.MovePointByVectorAndDistance(XYZ.BasisZ, (topZ - bottomZ) / 2);
                             if(view.CropBoxActive)
