@@ -51,12 +51,17 @@ namespace RalveZo.Glyph.UI.GlyphCopilotUI
         public static void CloseUI()
         {
             if (instance != null && instance.IsVisible)
+            {
+                var window = instance;
                 instance = null;
+                window.Close();
+            }
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            CloseUI();
+            if (instance == this)
+                instance = null;
         }
 
         /// <summary>
