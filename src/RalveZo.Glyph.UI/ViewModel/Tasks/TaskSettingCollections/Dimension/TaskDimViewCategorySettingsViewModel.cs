@@ -24,6 +24,7 @@ public partial class TaskDimViewCategorySettingsViewModel : BaseCommandSettingVi
         SelectedDimensionCategoryOrGroupSettings = settings.DimensionCategoryOrGroupSettings != null
             ? SetCategoriesSelectedBasedOnSettings(settings.DimensionCategoryOrGroupSettings)
             : CreateDefaultCategory();
+        SelectionModeSelected = settings.SelectionMode;
     }
 
     private ObservableCollection<BaseDimensionCategoryViewModel>
