@@ -186,7 +186,7 @@ namespace RalveZo.Glyph.Revit
                 // if an active document was changed on the fly
                 if (previousViewActiveView != null && currentActiveView != null)
                 {
-                    if (previousViewActiveView.Document.PathName.Equals(currentActiveView.Document.PathName)) return;
+                    if (previousViewActiveView.Document.Equals(currentActiveView.Document)) return;
 
 
                     SaveTasksFromBlazor();
