@@ -232,14 +232,13 @@ namespace RalveZo.Glyph.Revit
 
         public static void CreateOrLoadGlyphItemsQueueNotWait(Document doc)
         {
-            var dataStorage = DocumentStateManager.EnsureDataStorage(doc, CallBack);
+            var dataStorage = new FilteredElementCollector(doc)
+                .OfClass(typeof(DataStorage))
+                .FirstOrDefault(e => GlyphExtensibleStorage.HasGlyphSchema(e)) as DataStorage;
 
-            if(dataStorage != null)
-            {
-                SetDataStorage(dataStorage);
+            SetDataStorage(dataStorage);
 
-                AssignButtons();
-            }
+            AssignButtons();
         }
 
         private static void SetDataStorage(DataStorage dataStorage)
@@ -298,15 +297,6 @@ namespace RalveZo.Glyph.Revit
 
                 RevitState.GlyphItemList = GlyphTaskDocumentBuilder.BuildDefaultDocumentItems();
             }
-        }
-
-        private static void CallBack(DataStorage? dataStorage)
-        {
-            
-            SetDataStorage(dataStorage);
-
-            AssignButtons();
-
         }
 
         private static void AssignButtons()
