@@ -186,7 +186,7 @@ namespace RalveZo.Glyph.Revit
                 // if an active document was changed on the fly
                 if (previousViewActiveView != null && currentActiveView != null)
                 {
-                    if (previousViewActiveView.Document.PathName.Equals(currentActiveView.Document.PathName)) return;
+                    if (previousViewActiveView.Document.Equals(currentActiveView.Document)) return;
 
 
                     SaveTasksFromBlazor();
@@ -201,6 +201,7 @@ namespace RalveZo.Glyph.Revit
                     GlyphState.Instance.Language = LanguageRevitConverter.ConvertRevitLanguageToGlyphLanguage(RevitState.UiApplication.Application.Language);
 
 
+                    CreateOrLoadGlyphItemsQueueNotWait(RevitState.Document);
                     return;
                 }
                 // Otherwise do it normally
@@ -231,14 +232,13 @@ namespace RalveZo.Glyph.Revit
 
         public static void CreateOrLoadGlyphItemsQueueNotWait(Document doc)
         {
-            var dataStorage = DocumentStateManager.EnsureDataStorage(doc, CallBack);
+            var dataStorage = new FilteredElementCollector(doc)
+                .OfClass(typeof(DataStorage))
+                .FirstOrDefault(e => GlyphExtensibleStorage.HasGlyphSchema(e)) as DataStorage;
 
-            if(dataStorage != null)
-            {
-                SetDataStorage(dataStorage);
+            SetDataStorage(dataStorage);
 
-                AssignButtons();
-            }
+            AssignButtons();
         }
 
         private static void SetDataStorage(DataStorage dataStorage)
@@ -297,15 +297,6 @@ namespace RalveZo.Glyph.Revit
 
                 RevitState.GlyphItemList = GlyphTaskDocumentBuilder.BuildDefaultDocumentItems();
             }
-        }
-
-        private static void CallBack(DataStorage? dataStorage)
-        {
-            
-            SetDataStorage(dataStorage);
-
-            AssignButtons();
-
         }
 
         private static void AssignButtons()

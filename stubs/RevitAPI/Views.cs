@@ -147,6 +147,12 @@ namespace Autodesk.Revit.DB
             return template;
         }
 
+        /// <summary>Takes the other view's template parameters (scale, detail level, discipline, display style), once.</summary>
+        public void ApplyViewTemplateParameters(View otherView)
+        {
+            Scale = otherView.Scale; DetailLevel = otherView.DetailLevel; Discipline = otherView.Discipline; DisplayStyle = otherView.DisplayStyle;
+        }
+
         private string NextCopyName(string name)
         {
             for (var i = 1; ; i++)
@@ -195,6 +201,7 @@ namespace Autodesk.Revit.DB
         public bool IsHidden(ElementId id) => _hidden.Contains(id);
         public OverrideGraphicSettings GetCategoryOverrides(ElementId categoryId) => new OverrideGraphicSettings();
         public void SetCategoryOverrides(ElementId categoryId, OverrideGraphicSettings settings) { }
+        public void SetElementOverrides(ElementId elementId, OverrideGraphicSettings settings) { }
         public bool CanHaveAnnotationCrop => ViewType != ViewType.ThreeD && ViewType != ViewType.DrawingSheet;
         public bool AreGraphicsOverridesAllowed() => !(this is ViewSchedule) && ViewType != ViewType.DrawingSheet;
     }
@@ -222,6 +229,7 @@ namespace Autodesk.Revit.DB
         public OverrideGraphicSettings(OverrideGraphicSettings other) { }
         public OverrideGraphicSettings SetCutForegroundPatternColor(Color color) => this;
         public OverrideGraphicSettings SetCutForegroundPatternId(ElementId id) => this;
+        public OverrideGraphicSettings SetProjectionLineColor(Color color) => this;
     }
 
     public class ViewCropRegionShapeManager

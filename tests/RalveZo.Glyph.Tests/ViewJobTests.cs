@@ -196,6 +196,8 @@ namespace RalveZo.Glyph.Tests
             Assert.Equal(new[] { "W-S - Floor Plan", "W-S - Building Elevation", "W-E - Floor Plan", "W-E - Building Elevation" }, views.Select(v => v.Name));
             Assert.Equal(new[] { 20.0, 10.0 }, new[] { views[1], views[3] }.Select(e => System.Math.Round(e.CropBox.Max.X - e.CropBox.Min.X, 6)));
             Assert.All(new[] { views[1], views[3] }, e => Assert.True(e.ViewDirection.DotProduct(((LocationCurve)model.Walls[views.IndexOf(e) / 2].Location).Curve.Evaluate(0.5, true) - e.Origin) < 0));
+            // a room, placed by a point but no family instance, gets its plan and elevation too
+            Assert.Equal(2, Outputs(model.Document, Run(model.Document, task, model.Room)).Count);
         }
 
         [Fact]
@@ -245,6 +247,21 @@ namespace RalveZo.Glyph.Tests
             Run(model.Document, task, model.Level);
             var second = Outputs(model.Document, Run(model.Document, task, model.Level));
             Assert.Equal("Level 1 - Floor Plan (2)", second.Single().Name);
+
+            // a plan made from a parent view stands on its own level and takes the parent's scale
+            Level upper;
+            using (var t = new Transaction(model.Document, "Level 2"))
+            {
+                t.Start();
+                upper = Level.Create(model.Document, 10);
+                second.Single().Scale = 48;
+                t.Commit();
+            }
+            var plan = ((ViewCreationSettings)task.Settings).AllViewCreationSettings.Single(s => s.MakeView);
+            plan.CreationModeSelected = ViewCreationMode.Dependent;
+            plan.ParentViewIdSelected = second.Single().UniqueId;
+            var fromParent = (ViewPlan)Outputs(model.Document, Run(model.Document, task, upper)).Single();
+            Assert.Equal((upper.Id, 48), (fromParent.GenLevel.Id, fromParent.Scale));
         }
     }
 }
