@@ -55,11 +55,11 @@ public static class SheetCreation
 
         var eaId = linedColl[ 0 ].Id;
         var ea = doc.GetElement( eaId );
-        SheetUtil.GetTitleBlockBorderWidths( sheet, out double leftWidth, out double topPad,
-            out double rightWidth, out double bottomWidth );
+        SheetUtil.GetTitleBlockBorderWidths( sheet, out double rightWidth, out double topPad,
+            out double leftWidth, out double bottomWidth );
         var eaBox = ea.get_BoundingBox( sheet );
         var topLeft = new XYZ( eaBox.Min.X, eaBox.Max.Y, 0.0 );
-        var diffPt = new XYZ( rightWidth, -topPad, 0.0 );
+        var diffPt = new XYZ( leftWidth, -topPad, 0.0 );
         return topLeft + diffPt;
     }
 }

@@ -22,21 +22,21 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets.Helpers
         {
             TitleBlockTypeId = FamilyElementUtil.GetElementIdInteger(titleBlockType.Id);
 
-            double xMin;
-            double yMin;
-            double xMax;
-            double yMax;
+            double rightBorder;
+            double topBorder;
+            double leftBorder;
+            double bottomBorder;
             BoundingBoxUV tbOutline;
-            DrawingAreaCalculatedSuccesfully = SheetUtil.GetTitleBlockBorderWidths(titleBlockType, out xMin, out yMin, out xMax, out yMax, out tbOutline);
+            DrawingAreaCalculatedSuccesfully = SheetUtil.GetTitleBlockBorderWidths(titleBlockType, out rightBorder, out topBorder, out leftBorder, out bottomBorder, out tbOutline);
 
             var outlineWidth = tbOutline.Max.U - tbOutline.Min.U;
-            Width = outlineWidth - (xMin + xMax);
+            Width = outlineWidth - (rightBorder + leftBorder);
 
             var outlineHeight = tbOutline.Max.V - tbOutline.Min.V;
-            Height = outlineHeight - (yMax + yMin);
+            Height = outlineHeight - (bottomBorder + topBorder);
 
-            BorderLeft = xMax;
-            BorderBottom = yMax;
+            BorderLeft = leftBorder;
+            BorderBottom = bottomBorder;
         }
     }
 }

@@ -18,12 +18,12 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets
             if (symbol == null)
                 return null;
 
-            SheetUtil.GetTitleBlockBorderWidths(symbol, out var bottomWidth, out var rightWidth, out var topWidth, out var leftWidth);
+            SheetUtil.GetTitleBlockBorderWidths(symbol, out var rightWidth, out var topWidth, out var leftWidth, out var bottomWidth);
 
             var bb = ((Element)symbol).get_BoundingBox(null);
             if (bb == null)
                 return null;
-            return new SheetSizeData(bb.GetWidth(), bb.GetHeight(), bottomWidth, rightWidth, topWidth, leftWidth);
+            return new SheetSizeData(bb.GetWidth(), bb.GetHeight(), rightWidth, topWidth, leftWidth, bottomWidth);
         }
     }
 }
