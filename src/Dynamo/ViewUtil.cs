@@ -107,8 +107,8 @@ namespace RalveZo.Revit.Views
             FilterRule fr = new FilterStringRule(fvp, fsr, stringToSearch);
             ElementFilter filter = new ElementParameterFilter(fr);
 
-            FilteredElementCollector fecOfCOLORFILLSCHEMA = new FilteredElementCollector(doc);
-            var ids = fecOfCOLORFILLSCHEMA.OfClass(typeof(Autodesk.Revit.DB.ViewFamilyType)).WherePasses(filter).ToElementIds();
+            FilteredElementCollector viewFamilyTypeCollector = new FilteredElementCollector(doc);
+            var ids = viewFamilyTypeCollector.OfClass(typeof(Autodesk.Revit.DB.ViewFamilyType)).WherePasses(filter).ToElementIds();
             return ids.FirstOrDefault();
         }
 

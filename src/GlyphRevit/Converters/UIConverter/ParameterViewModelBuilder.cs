@@ -78,11 +78,11 @@ namespace RalveZo.Glyph.Revit.Convert.UI
 
         public static List<string> GetAllParameterValues(Document doc, int categoryId, string parameterName)
         {
-            var rye = doc.NewCollector()
+            var elementTypes = doc.NewCollector()
                 .OfCategory((BuiltInCategory)categoryId)
                 .WhereElementIsElementType()
                 .ToElements();
-            List<Element> elements = rye.ToList();
+            List<Element> elements = elementTypes.ToList();
             List<Parameter> parameters;
 
             if (parameterName == LanguageConverter.TypeString())
@@ -99,17 +99,17 @@ namespace RalveZo.Glyph.Revit.Convert.UI
                 .ToList();
             if (!parameters.Any())
             {
-                var rey = doc.NewCollector()
+                var elementInstances = doc.NewCollector()
                 .OfCategory((BuiltInCategory)categoryId)
                 .WhereElementIsNotElementType()
                 .ToElements();
-                List<Element> elementList = rey.ToList();
+                List<Element> elementList = elementInstances.ToList();
 
-                List<Parameter> pp = elementList
+                List<Parameter> instanceParameters = elementList
                     .Select(e => e.Parameters.OfType<Parameter>().FirstOrDefault(p => p.Definition.Name == parameterName))
                     .Where(p => p != null)
                     .Where(p => p.HasValue).ToList();
-                    parameters = pp;
+                    parameters = instanceParameters;
                     
             }
             if (!parameters.Any())
