@@ -232,11 +232,7 @@ namespace RalveZo.Glyph.Revit
 
         public static void CreateOrLoadGlyphItemsQueueNotWait(Document doc)
         {
-            var dataStorage = new FilteredElementCollector(doc)
-                .OfClass(typeof(DataStorage))
-                .FirstOrDefault(e => GlyphExtensibleStorage.HasGlyphSchema(e)) as DataStorage;
-
-            SetDataStorage(dataStorage);
+            SetDataStorage(DocumentStateManager.FindDataStorage(doc));
 
             AssignButtons();
         }

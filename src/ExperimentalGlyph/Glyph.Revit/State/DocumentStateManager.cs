@@ -293,11 +293,9 @@ public static class DocumentStateManager
     {
 
         // Find the existing data storage; it is created when items are first saved.
-        var dataStorage = new FilteredElementCollector(doc)
-            .OfClass(typeof(DataStorage))
-            .FirstOrDefault(e => GlyphExtensibleStorage.HasGlyphSchema(e)) as DataStorage;
+        var dataStorage = FindDataStorage(doc);
 
-        if (dataStorage == null || !GlyphExtensibleStorage.HasGlyphSchema(dataStorage))
+        if (dataStorage == null)
         {
             return GlyphTaskDocumentBuilder.BuildDefaultDocumentItems();
         }
@@ -383,11 +381,15 @@ public static class DocumentStateManager
         }
     }
 
-    private static DataStorage EnsureDataStorageWait(Document doc)
-    {
-        var dataStorage = new FilteredElementCollector(doc)
+    /// <summary>The document's Glyph storage element, or null where no items were saved in it yet.</summary>
+    public static DataStorage FindDataStorage(Document doc) =>
+        new FilteredElementCollector(doc)
             .OfClass(typeof(DataStorage))
             .FirstOrDefault(e => GlyphExtensibleStorage.HasGlyphSchema(e)) as DataStorage;
+
+    private static DataStorage EnsureDataStorageWait(Document doc)
+    {
+        var dataStorage = FindDataStorage(doc);
 
         if (dataStorage != null)
             return dataStorage;
@@ -418,49 +420,6 @@ public static class DocumentStateManager
         return dataStorage;
     }
 
-    public static DataStorage EnsureDataStorage(Document doc, Action<DataStorage> callback)
-    {
-        // First try to find existing storage
-        var dataStorage = new FilteredElementCollector(doc)
-            .OfClass(typeof(DataStorage))
-            .FirstOrDefault(e => GlyphExtensibleStorage.HasGlyphSchema(e)) as DataStorage;
-
-        if (dataStorage != null)
-            return dataStorage;
-
-        // If it doesn't exist, create it inside a transaction.
-        RevitExecutionQueue.Enqueue(() =>
-        {
-            using (var t = new Transaction(doc).SetErrorHandling())
-            {
-                try
-                {
-                    t.Start("Create Glyph DataStorage");
-                    dataStorage = DataStorage.Create(doc);
-                    t.Commit();
-                    
-                    // Safe to call after the transaction commits.
-                    callback?.Invoke(dataStorage);
-                }
-                catch (Exception ex)
-                {
-                    GlyphState.Instance.AppAnalytics.PostRevitAnalyticsEvent(
-                        EventName.ErrorGlyph.ToString(),
-                        AnalyticsEventStatus.Failed,
-                        new List<AnalyticsEventParam>
-                        {
-                            new(EventProperty.details.ToString(),
-                                AnalyticsHelper.TrimErrorAndGetLine("f873:" + ex.Message + ex.StackTrace))
-                        }, true);
-                    throw;
-                }
-            }
-        }, ThreadRouter.Main);
-
-        // If someone asks for the value, you need to manually wait (Wait version above)...
-        // Or just ignore the value and use the callback.
-        return dataStorage;
-    }
 
 
 
