@@ -11,7 +11,7 @@ namespace RalveZo.Revit
             {
                 return value;
             }
-            return Math.Round(value * 3.048, 2);
+            return Math.Round(value / 0.3048, 2);
         }
 
         public static double ConvertBackToDisplayUnitsBasedOnProjectUnits(DisplayUnit displayUnits, double value)
@@ -24,7 +24,7 @@ namespace RalveZo.Revit
             {
                 return value;
             }
-            return Math.Round(value / 3.048, 2);
+            return Math.Round(value * 0.3048, 2);
         }
     }
 }

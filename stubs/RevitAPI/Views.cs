@@ -556,7 +556,7 @@ namespace Autodesk.Revit.DB
             }
             return sheet;
         }
-        public string SheetNumber { get => Get<string>("SheetNumber", string.Empty); set { if (Document.AllElements.OfType<ViewSheet>().Any(s => s != this && s.SheetNumber == value)) throw new Exceptions.ArgumentException("Sheet number is already in use."); Set("SheetNumber", value); } }
+        public string SheetNumber { get => Get<string>("SheetNumber", string.Empty); set { if (string.IsNullOrWhiteSpace(value) || value.IndexOfAny("{}[]|;<>?`~".ToCharArray()) >= 0) throw new Exceptions.ArgumentException("sheetNumber is empty or holds a prohibited character."); if (Document.AllElements.OfType<ViewSheet>().Any(s => s != this && s.SheetNumber == value)) throw new Exceptions.ArgumentException("Sheet number is already in use."); Set("SheetNumber", value); } }
         public bool IsPlaceholder => false;
         public ISet<ElementId> GetAllPlacedViews() => new HashSet<ElementId>(Document.AllElements.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.ViewId));
         public ICollection<ElementId> GetAllViewports() => Document.AllElements.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.Id).ToList();

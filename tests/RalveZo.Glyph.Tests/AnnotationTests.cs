@@ -143,6 +143,27 @@ namespace RalveZo.Glyph.Tests
         }
 
         [Fact]
+        public void FurnitureIsDimensionedOnlyOnTheNamedPlanesSquareToTheString()
+        {
+            var model = new RevitModel();
+            var plan = Plan(model);
+            using (var t = new Transaction(model.Document, "Tables"))
+            {
+                t.Start();
+                var table = Family.Load(model.Document, "Table", "Table", BuiltInCategory.OST_Furniture);
+                foreach (var (x, y) in new[] { (5.0, 3.0), (12.0, 6.0) })
+                    model.Document.Create.NewFamilyInstance(new XYZ(x, y, 0), table, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                t.Commit();
+            }
+            var tables = new DimensionCategorySetting((int)BuiltInCategory.OST_Furniture, new List<int>(), DimStringTieCondition.NoTie, WallLocationReference.PlanCenterline,
+                DimensionGroupOption.GroupByDirection, null, 0, 0, 2, null, false, false, false, null, false, new List<string> { "CenterLeftRight", "CenterFrontBack" });
+
+            var dimensions = Run(model, plan, tables);
+
+            Assert.Equal(new[] { "3", "7" }, dimensions.Select(Segments).OrderBy(v => v));
+        }
+
+        [Fact]
         public void AStringTiedToAllGridsReachesEveryGrid()
         {
             var model = new RevitModel();

@@ -201,6 +201,8 @@ namespace RalveZo.Glyph.Tests
                 Assert.Equal("Second Project", state.CurrentProjectName);
                 Assert.Equal(new[] { second.Level.UniqueId, new FilteredElementCollector(second.Document).OfClass(typeof(Level)).Cast<Level>().Single(l => l.Name == "Roof").UniqueId },
                     state.Levels.Select(l => l.UniqueId));
+                // viewport types are told by family and type
+                Assert.Equal(new[] { "Viewport: Title w Line", "Viewport: No Title" }, state.ViewportTypes.Select(v => v.ElementName));
             }
             finally
             {

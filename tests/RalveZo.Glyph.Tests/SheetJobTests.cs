@@ -96,6 +96,12 @@ namespace RalveZo.Glyph.Tests
 
             Assert.Equal(new[] { model.Level.UniqueId }, units.SelectMany(u => u.InputUniqueIds));
             Assert.Single(Sheets(model.Document));
+
+            // a number Revit refuses leaves the sheet its name, and is told as failed
+            ((SheetCreationSettings)task.Settings).SheetNumber = "A?1";
+            ViewJobTests.Run(model.Document, task, new[] { model.Level.UniqueId });
+            Assert.Equal(Sheets(model.Document)[0].Name, Sheets(model.Document)[1].Name);
+            Assert.Equal(Status.Failed, GlyphLogger.TaskLogs[GlyphLogger.CurrentTaskLogId].Single(l => l.ElementAction == ElementAction.SheetNumberChanged).Status);
         }
 
         [Fact]

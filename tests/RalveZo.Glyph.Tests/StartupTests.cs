@@ -95,6 +95,21 @@ namespace RalveZo.Glyph.Tests
         }
 
         [Fact]
+        public void AJobThatEndsBeforeItsCallerWaitsStillHandsBackItsResultOrError()
+        {
+            Guid done = Guid.NewGuid(), failed = Guid.NewGuid();
+            JobNotifier.NotifyReturn(done, 7);
+            JobNotifier.NotifyException(failed, new InvalidOperationException("no view"));
+
+            var waitDone = System.Threading.Tasks.Task.Run(() => JobNotifier.WaitOnReturn<int>(done));
+            var waitFailed = System.Threading.Tasks.Task.Run(() => JobNotifier.WaitOnReturn(failed));
+
+            Assert.True(waitDone.Wait(5000));
+            Assert.Equal(7, waitDone.Result);
+            Assert.IsType<InvalidOperationException>(Assert.Throws<AggregateException>(() => waitFailed.Wait(5000)).InnerException);
+        }
+
+        [Fact]
         public void SavedItemsReadBackFromTheDocumentAndAnExportedFileImportsIntoAnother()
         {
             var first = new RevitModel();

@@ -14,6 +14,8 @@ using RalveZo.Glyph.Model.Task;
 using RalveZo.Glyph.Revit;
 using RalveZo.Glyph.Revit.Commands.Views;
 using RalveZo.Glyph.Revit.PremadeItems;
+using RalveZo.Glyph.UI.ViewModel;
+using RalveZo.Glyph.UI.ViewModel.Tasks.TaskSettingCollections.Views;
 using RalveZo.Glyph.Revit.Revit.RevitBlazorConnectors;
 using Xunit;
 using ViewType = RalveZo.Glyph.Model.Enums.ViewType;
@@ -237,6 +239,14 @@ namespace RalveZo.Glyph.Tests
             var windowLegend = model.Document.GetElement(Run(model.Document, task, window).Single().OutputUniqueIds.Single());
             Assert.Equal("LEGEND - ELEVATION - WINDOWS", windowLegend.Name);
             Assert.NotEmpty(new FilteredElementCollector(model.Document, windowLegend.Id).OfClass(typeof(Dimension)).ToElements());
+
+            // in a metric project the task's settings give its offsets in metres
+            StartupTests.OnRevitThread();
+            model.Document.DisplayUnitSystem = DisplayUnit.METRIC;
+            StartupTests.OpenAndActivatePlan(model);
+            var metric = (TaskCreateLegendCategorySettingsViewModel)GlyphTaskViewModel.CreateTaskSettingsViewModel(new GlyphTaskViewModel(task), task.Settings);
+            Assert.Equal(1.22, metric.OffsetBetweenFamilyTypes);
+            RalveZo.Glyph.Model.GlyphState.Instance.RevitGlyphUnit = RevitDisplayUnit.Imperial;
         }
 
         [Fact]

@@ -40,13 +40,13 @@ namespace RalveZo.Revit.Sheets.SheetPackElements
         }
 
         public static List<ViewGroup> CycleSchemaRow(Document doc, SheetSchema sheetSchema, 
-            IEnumerable<View> viewsForSchemaCheckAndSort, XY diffVector)
+            IEnumerable<View> viewsForSchemaCheckAndSort, XY diffVector, IEnumerable<SchemaDrawBoxColumn> columns = null)
         {
             var usableRowWidth = sheetSchema.Width - sheetSchema.BorderLeft - sheetSchema.BorderRight;
             var usableRowHeight = sheetSchema.Height - sheetSchema.BorderTop - sheetSchema.BorderBottom;
             var viewGroups = new List<ViewGroup>();
 
-            foreach (var schemaDrawBoxColumn in sheetSchema.DrawBoxes.Columns)
+            foreach (var schemaDrawBoxColumn in columns ?? sheetSchema.DrawBoxes.Columns)
             {
                 foreach (var drawBoxOrRow in schemaDrawBoxColumn.DrawBoxesOrRows)
                 {
@@ -245,7 +245,7 @@ namespace RalveZo.Revit.Sheets.SheetPackElements
                         case SchemaDrawBoxRow schemaDrawBoxSchemaRow:
 
                             //recursive call
-                            viewGroups.AddRange(CycleSchemaRow(doc, sheetSchema, viewsForSchemaCheckAndSort, diffVector));
+                            viewGroups.AddRange(CycleSchemaRow(doc, sheetSchema, viewsForSchemaCheckAndSort, diffVector, schemaDrawBoxSchemaRow.Columns));
 
                             break;
                     }
@@ -430,7 +430,8 @@ namespace RalveZo.Revit.Sheets.SheetPackElements
 
                     var viewScale = section.Scale;
                     var viewRealWidth = viewWidth / viewScale;
-                    maxHeight = viewHeight / viewScale;
+                    var viewRealHeight = viewHeight / viewScale;
+                    maxHeight = Math.Max(maxHeight, viewRealHeight);
 
                     ViewItem vbuffer = new ViewItem(startGroupPoint,
                         new XYZ(startGroupPoint.X + viewRealWidth + viewBufferLeft,
@@ -438,7 +439,7 @@ namespace RalveZo.Revit.Sheets.SheetPackElements
                         "buffer_top");
 
                     ViewItem vbuffer2 = new ViewItem(new XYZ(startGroupPoint.X, vbuffer.CornerBottomLeft.Y, 0),
-                        new XYZ(startGroupPoint.X + viewBufferLeft, vbuffer.CornerBottomLeft.Y - maxHeight, 0),
+                        new XYZ(startGroupPoint.X + viewBufferLeft, vbuffer.CornerBottomLeft.Y - viewRealHeight, 0),
                         "buffer_left");
 
 
@@ -477,7 +478,8 @@ namespace RalveZo.Revit.Sheets.SheetPackElements
                     var viewWidth = vCropBox.GetWidth();
 
                     var viewScale = planView.Scale;
-                    maxHeight = viewHeight / viewScale;
+                    var viewRealHeight = viewHeight / viewScale;
+                    maxHeight = Math.Max(maxHeight, viewRealHeight);
                     var viewRealWidth = viewWidth / viewScale;
 
                     ViewItem vbuffer = new ViewItem(startGroupPoint,
@@ -488,7 +490,7 @@ namespace RalveZo.Revit.Sheets.SheetPackElements
                     viewItemsForGroup.Add(vbuffer);
 
                     ViewItem vbuffer2 = new ViewItem(new XYZ(startGroupPoint.X, vbuffer.CornerBottomLeft.Y, 0),
-                        new XYZ(startGroupPoint.X + viewBufferLeft, vbuffer.CornerBottomLeft.Y - maxHeight, 0),
+                        new XYZ(startGroupPoint.X + viewBufferLeft, vbuffer.CornerBottomLeft.Y - viewRealHeight, 0),
                         "buffer_left");
 
                     viewItemsForGroup.Add(vbuffer2);
@@ -527,7 +529,8 @@ namespace RalveZo.Revit.Sheets.SheetPackElements
                     var viewWidth = vCropBox.GetWidth();
 
                     var viewScale = ceilingPlanView.Scale;
-                    maxHeight = viewHeight / viewScale;
+                    var viewRealHeight = viewHeight / viewScale;
+                    maxHeight = Math.Max(maxHeight, viewRealHeight);
                     var viewRealWidth = viewWidth / viewScale;
 
                     ViewItem vbuffer = new ViewItem(startGroupPoint,
@@ -538,7 +541,7 @@ namespace RalveZo.Revit.Sheets.SheetPackElements
                     viewItemsForGroup.Add(vbuffer);
 
                     ViewItem vbuffer2 = new ViewItem(new XYZ(startGroupPoint.X, vbuffer.CornerBottomLeft.Y, 0),
-                        new XYZ(startGroupPoint.X + viewBufferLeft, vbuffer.CornerBottomLeft.Y - maxHeight, 0),
+                        new XYZ(startGroupPoint.X + viewBufferLeft, vbuffer.CornerBottomLeft.Y - viewRealHeight, 0),
                         "buffer_left");
 
                     viewItemsForGroup.Add(vbuffer2);

@@ -10,14 +10,15 @@ using Newtonsoft.Json;
     public class SchemaDrawBox : BaseSchemaDrawBoxItem
     {
         public ISchemaViewItem ViewItem { get; set; }
+        [JsonProperty]
         public XY TopLeftCorner { get; private set; }
         
-        [JsonIgnore]
-        public XY TopRightCorner { get; }
-        [JsonIgnore]
-        public XY BottomLeftCorner { get; }
-        [JsonIgnore]
-        public XY BottomRightCorner { get; }
+        [JsonProperty]
+        public XY TopRightCorner { get; private set; }
+        [JsonProperty]
+        public XY BottomLeftCorner { get; private set; }
+        [JsonProperty]
+        public XY BottomRightCorner { get; private set; }
 
         
         [JsonConstructor]

@@ -28,7 +28,7 @@ namespace RalveZo.Glyph.UI.ViewModels.Revit.Elements
 
         #region Constructors
 
-        public ViewportTypeViewModel(int elementId, string familyName, string uniqueId, string viewFamilyType) : base(familyName, familyName, elementId, uniqueId)
+        public ViewportTypeViewModel(int elementId, string familyName, string uniqueId, string viewFamilyType) : base(viewFamilyType, familyName, elementId, uniqueId)
         {
             ViewportType = viewFamilyType;
         }

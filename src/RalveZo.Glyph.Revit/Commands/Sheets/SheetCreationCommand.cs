@@ -175,12 +175,13 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets
 
                             var sheet = ViewSheet.Create(doc, titleBlockTypeId);
                             sheet.Name = settings.SheetName;
+                            string? sheetNumberError = null;
                             try
                             {
                                 sheet.SheetNumber = sheetNumber;
                                 existingSheetNumbers.Add(sheetNumber);
                             }
-                            catch
+                            catch (Exception numberException)
                             {
                                 // It's strange that you need to delete and re-create the sheet, but it appears that
                                 // setting the sheetNumber to an incremented sheetNumber results in the same sheet 
@@ -188,6 +189,8 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets
                                 doc.Delete(sheet.Id);
 
                                 sheet = ViewSheet.Create(doc, titleBlockTypeId);
+                                sheet.Name = settings.SheetName;
+                                sheetNumberError = $"Sheet number '{sheetNumber}' was not taken ({numberException.Message}); the sheet keeps '{sheet.SheetNumber}'.";
                             }
 
                             sheetsList.Add(sheet);
@@ -213,7 +216,8 @@ namespace RalveZo.Glyph.Revit.Commands.Sheets
                                 ElementId = sheet.Id.ToString()!,
                                 ElementName = sheet.Title,
                                 ElementAction = ElementAction.SheetNumberChanged,
-                                Status = Status.Success
+                                Status = sheetNumberError == null ? Status.Success : Status.Failed,
+                                Notes = sheetNumberError
                             });
 
                             if (settings.ParameterSetter?.Filters?.Any() == true)

@@ -9,6 +9,9 @@ public class JobNotifier
 {
     public static Dictionary<Guid, List<Tuple<Semaphore, object, Exception>>> BlockWaits { get; } = [];
 
+    // a job that ends before its caller waits on it leaves its return here, for WaitOnReturn to take
+    private static Dictionary<Guid, Tuple<object, Exception>> EarlyReturns { get; } = [];
+
     public static void NotifyReturn(Guid id)
     {
         NotifyReturn(id, null);
@@ -25,6 +28,8 @@ public class JobNotifier
                 tuple = tuple.Select(x => new Tuple<Semaphore, object, Exception>(x.Item1, retVal, null)).ToList();
                 BlockWaits[id] = tuple;
             }
+            else
+                EarlyReturns[id] = new Tuple<object, Exception>(retVal, null);
         }
 
         if (tuple != null)
@@ -42,6 +47,8 @@ public class JobNotifier
                 tuple = tuple.Select(x => new Tuple<Semaphore, object, Exception>(x.Item1, null, excep)).ToList();
                 BlockWaits[id] = tuple;
             }
+            else
+                EarlyReturns[id] = new Tuple<object, Exception>(null, excep);
         }
 
         if (tuple != null)
@@ -61,6 +68,12 @@ public class JobNotifier
             new Tuple<Semaphore, object, Exception>(new Semaphore(0, 1), null, null);
         lock (BlockWaits)
         {
+            if (EarlyReturns.TryGetValue(id, out Tuple<object, Exception> early))
+            {
+                EarlyReturns.Remove(id);
+                retVal = new Tuple<Semaphore, object, Exception>(retVal.Item1, early.Item1, early.Item2);
+                retVal.Item1.Release();
+            }
             if (BlockWaits.TryGetValue(id, out List<Tuple<Semaphore, object, Exception>> semaphore))
             {
                 semaphore.Add(retVal);

@@ -2,7 +2,7 @@ namespace RalveZo.Glyph.UI.ViewModel.Revit.Elements
 {
     public partial class ViewportTypeViewModel : ElementTypeViewModel
     {
-        public ViewportTypeViewModel(int elementId, string familyName, string uniqueId, string viewFamilyType) : base(familyName, familyName, elementId, uniqueId)
+        public ViewportTypeViewModel(int elementId, string familyName, string uniqueId, string viewFamilyType) : base(viewFamilyType, familyName, elementId, uniqueId)
         {
             ViewportType = viewFamilyType;
         }
