@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using Autodesk.Revit.DB;
 using RalveZo.Glyph.Revit.Commands.Dimensions.Helpers;
 using RalveZo.Revit.Geometry.Extensions;
@@ -29,10 +28,7 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.DimensionReferences
                 {
                     var reference = instance.GetReferenceByName(name);
                     if (reference == null) continue;
-                    // the named plane's line in the instance's geometry, found as the chosen planes' lines are
-                    var stableRef = reference.ConvertToStableRepresentation(view.Document).Replace("SURFACE", "LINEAR");
-                    var line = (instance.get_Geometry(new Options { ComputeReferences = true, View = view, IncludeNonVisibleObjects = true }).OfType<GeometryInstance>().FirstOrDefault()?.GetSymbolGeometry()
-                        .OfType<Line>().FirstOrDefault(l => l.Reference?.ConvertToStableRepresentation(view.Document) == stableRef)?.CreateTransformed(instance.GetTotalTransform())) as Line;
+                    DimReferencesHelper.GetReferencePlaneLine(view, instance, reference, out var line);
                     if (line == null || line.Direction.IsPerpendicular(dimensionRefinery.Line.Direction)) refArray.Append(reference);
                 }
             }

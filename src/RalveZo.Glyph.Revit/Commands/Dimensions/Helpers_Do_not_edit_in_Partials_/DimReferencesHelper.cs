@@ -26,6 +26,16 @@ namespace RalveZo.Glyph.Revit.Commands.Dimensions.Helpers
                 return null;
             }
 
+            return GetReferencePlaneLine(view, inst, refToUse, out referencePlaneLine);
+        }
+
+        /// <summary>
+        /// The line, in the instance's geometry, of the reference plane that a reference of the instance stands for, and the line's own reference.
+        /// </summary>
+        internal static Reference GetReferencePlaneLine(View view, FamilyInstance inst, Reference refToUse, out Line referencePlaneLine)
+        {
+            var doc = view.Document;
+            referencePlaneLine = null;
             var stableRef = refToUse.ConvertToStableRepresentation(doc)
                 .Replace("SURFACE", "LINEAR");
             var opt = new Options
